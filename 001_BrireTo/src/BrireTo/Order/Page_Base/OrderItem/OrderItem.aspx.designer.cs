@@ -1,0 +1,15 @@
+namespace BrireTo.Order.Page_Base.OrderItem
+{
+    public partial class OrderItem
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected global::System.Web.UI.HtmlControls.HtmlTable tb_HDFKFS;
+
+        protected global::System.Web.UI.HtmlControls.HtmlInputText lblJf;
+
+        protected global::System.Web.UI.HtmlControls.HtmlInputText tb_pjh;
+
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl div_tip;
+    }
+}

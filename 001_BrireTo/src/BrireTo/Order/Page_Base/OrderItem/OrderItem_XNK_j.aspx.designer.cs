@@ -1,0 +1,13 @@
+namespace BrireTo.Order.Page_Base.OrderItem
+{
+    public partial class OrderItem_XNK
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+
+        protected global::System.Web.UI.HtmlControls.HtmlInputText lblJf;
+
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl div_YHQ;
+
+        protected global::System.Web.UI.HtmlControls.HtmlInputText tb_pjh;
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using WebFileLoader;
+using BfLog;
+using BaseUtilsNew;
+
+namespace BrireTo.Order.Page_Base.OrderKDPH_Pad
+{
+    public partial class OrderKDPH_Pad : BasePage_p
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            this.InitJs(PageFile.BfDdl,
+                        PageFile.Print,
+                        PageFile.Barcode,
+                        PageFile.OpenPage,
+                        "Page_Base/OrderKdph_Pad/OrderKDPH_Pad_j.js");
+        }
+
+
+    }
+}

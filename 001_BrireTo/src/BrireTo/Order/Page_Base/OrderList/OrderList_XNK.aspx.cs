@@ -1,0 +1,20 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using WebFileLoader;
+using BfLog;
+using BaseUtilsNew;
+
+namespace BrireTo.Order.Page_Base.OrderList
+{
+    public partial class OrderList_XNK : BasePage_p
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            this.InitJs(PageFile.BfDdl,
+                           "Page_Base/OrderList/OrderList_XNK_j.js");
+        }
+    }
+}

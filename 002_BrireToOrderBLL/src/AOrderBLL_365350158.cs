@@ -1,0 +1,16 @@
+using System.Web;
+using BrireTo.Order.EntifyModel;
+using BrireTo.Order.Model;
+using BFLog.bflog;
+using Newtonsoft.Json;
+using BFLog.bflogFactory;
+
+namespace BrireTo.Order.BLL
+{
+    /// <summary>
+    /// 订单系统BLL基类
+    /// </summary>
+    public partial class AOrderBLL : BaseBLL
+    {
+    }
+}

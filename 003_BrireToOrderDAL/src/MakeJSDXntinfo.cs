@@ -1,0 +1,8 @@
+using Com.Oradb.Operator;
+
+namespace BrireTo.Order.DAL
+{
+    public class MakeJSDXntinfo
+    {
+    }
+}
