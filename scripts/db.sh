@@ -14,7 +14,7 @@ if ! sql -e "select 1" >/dev/null 2>&1; then
   fi
   mariadbd --no-defaults --datadir="$data" --socket="$run/mysqld.sock" --port="$port" --bind-address=127.0.0.1 \
     --pid-file="$run/mysqld.pid" --log-error="$run/mysqld.err" --user="$(id -un)" \
-    --sql-mode=ORACLE --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci \
+    --sql-mode=ORACLE,EMPTY_STRING_IS_NULL --character-set-server=utf8mb4 --collation-server=utf8mb4_general_ci \
     --lower-case-table-names=1 --skip-log-bin >/dev/null 2>&1 &
   for i in $(seq 1 60); do sql -e "select 1" >/dev/null 2>&1 && break; sleep 0.5; done
   sql -e "select 1" >/dev/null || { cat "$run/mysqld.err" >&2; exit 1; }
