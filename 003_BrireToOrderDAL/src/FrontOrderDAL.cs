@@ -1,8 +1,6 @@
 using System;
 using System.Data;
 using System.Text;
-using BF.Utils;
-using BrireTo.Order.EntifyModel.Log;
 
 namespace BrireTo.Order.DAL
 {

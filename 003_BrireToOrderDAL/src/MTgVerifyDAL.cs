@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using BrireTo.Order.EntifyModel;
-using BFDataBase;
 using System.Data;
 using System.Configuration;
 

@@ -1,4 +1,3 @@
-using Com.Oradb.Operator;
 
 namespace BrireTo.Order.DAL
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using System.Globalization;
-using Com.Oradb.Operator;
 
 namespace BrireTo.Order.DAL
 {

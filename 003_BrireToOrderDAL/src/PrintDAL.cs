@@ -1,12 +1,10 @@
 using BrireTo.Order.EntifyModel;
-using BRIROLOR.Carrylib;
 using System;
 using System.Data;
 using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Web;
-using XXF.BaseUtils;
 
 namespace BrireTo.Order.DAL
 {

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using BFLogFactory;
 using DataProvider;
-using BrireTo.Order.Common;
 using System.Data;
 using BrireTo.Order.EntifyModel;
-using Carrylib_v2;
 using System.Linq;
 
 namespace BrireTo.Order.DAL
