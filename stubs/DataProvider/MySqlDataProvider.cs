@@ -122,7 +122,7 @@ namespace DataProvider
 
         internal static object DbValue(object value)
         {
-            if (value == null) return DBNull.Value;
+            if (value == null || (value is string && ((string)value).Length == 0)) return DBNull.Value; // Oracle: '' is NULL
             if (value is Enum) return Convert.ToInt32(value);
             if (value is bool) return (bool)value ? 1 : 0;
             return value;
