@@ -714,7 +714,7 @@ namespace BrireTo.Order.BLL
                                 xsProc.V_DHDBH = nDhdInfo.JLBH;
                                 xsProc.V_YHMSG = "";
                                 xsProc.V_ERRORMSG = "";
-                                res = odal.Proc_B2cMakexsjl(xsProc, ref rMsg);
+                                res = odal.Proc_B2cMakexsjl(xsProc, out rMsg);
                                 // Failure is judged by a non-empty rMsg, not by the procedure's
                                 // return value. The transaction is rolled back, and the children
                                 // that were already committed stay in place.
@@ -747,7 +747,7 @@ namespace BrireTo.Order.BLL
                             xsProc.V_DHDBH = nDhdInfo.JLBH;
                             xsProc.V_YHMSG = "";
                             xsProc.V_ERRORMSG = "";
-                            res = odal.Proc_B2cMakexsjl(xsProc, ref rMsg);
+                            res = odal.Proc_B2cMakexsjl(xsProc, out rMsg);
                             if (rMsg != "")
                             {
                                 res = false;

@@ -2,28 +2,21 @@ using System;
 using System.Data;
 using System.Collections.Generic;
 
-using BFDatabase;
 
 using BrireTo.Order.Model;
 using BrireTo.Order.DAL;
 using BrireTo.Order.EntifyModel;
 using System.Collections;
 using CrmLib;
-using BrireTo.Carry.BLL;
 using BrireTo.XLlib;
 using Newtonsoft.Json;
 using BrireTo.SysParam;
 using Newtonsoft.Json.Linq;
-using BrireTo.Common.Helperjson;
-using Carrylib;
 using AbroadBuyLib;
 
 using System.Web;
 using System.Drawing.Imaging;
 using PaymentLib;
-using PaymentLib.Ali;
-using bfnote;
-using Carrylib_v2;
 using PaymentLib.Wx;
 
 namespace BrireTo.Order.BLL
@@ -152,7 +145,7 @@ namespace BrireTo.Order.BLL
 
             //订单商品信息
             int recordcount = 0;
-            DataTable dt_spxx = baseDAL.Get_DHDITEM(-1, -1, jlbh, out recordcount);
+            DataTable dt_spxx = baseDAL.Get_DHDITEM(-1, -1, jlbh, ref recordcount);
             // The item array is sized from the DAL's recordcount, not from dt_spxx.Rows.Count. The
             // two must agree, or the indexer goes out of range.
             orderitem.spxxinfo = new SpxxInfo[recordcount];
@@ -526,7 +519,7 @@ namespace BrireTo.Order.BLL
                         dt.Add(int.Parse(fkfsdt.Rows[i]["ID"].ToString()), decimal.Parse(fkfsdt.Rows[i]["FKJE"].ToString()));
                 }
             }
-            baseDAL.DhdQueRen(jlbh, CurrentUsr, dt, "1", ref msg);
+            baseDAL.DhdQueRen(jlbh, CurrentUsr, dt, "1", out msg);
             // DhdQueRen reports failure only through msg, so any non-empty text means failure. The
             // caller's msg must therefore be empty on entry.
             if (!string.IsNullOrEmpty(msg))

@@ -1,8 +1,3 @@
-using Carrylib;
-using BrireTo.ERPWebSvr.EntifyModel;
-using BrireTo.ERPWebSvr.Model;
-using BrireTo.MemberWebSvr.EntifyModel;
-using BrireTo.MemberWebSvr.Model;
 using BrireTo.Order.DAL;
 using BrireTo.Order.EntifyModel;
 using BrireTo.Order.Model;
@@ -14,13 +9,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using BrireTo.XLlib;
-using BFLibrary.Qt;
 using b2cVip = BrireTo.Order.Model;
-using WeiXinApi;
 using System.Configuration;
 using System.Data;
-using CrmInterface;
-using BaseUtils;
 
 namespace BrireTo.Order.BLL
 {
@@ -103,7 +94,7 @@ namespace BrireTo.Order.BLL
             bool flg = false;
             // B2COrderSubmit can assign the order number through jlbh. Every later step uses that
             // value.
-            flg = orderDAL.B2COrderSubmit(orderInfo, ref jlbh);
+            flg = orderDAL.B2COrderSubmit(orderInfo, out jlbh);
 
             if (!flg)
             {
@@ -655,7 +646,7 @@ namespace BrireTo.Order.BLL
                                     #endregion
 
                                     // 〔处理指定类商品赠送，非赠送商品不分拆
-                                    var p_ppInfo = promResultInfoList.SingleOrDefault(o => o.promType == BLLEnumDef.EnumPromType.指定商品赠送 && o.productInx == dhdItem.INX);
+                                    var p_ppInfo = promResultInfoList.SingleOrDefault(o => o.promType == BllEnumDef.EnumPromType.指定商品赠送 && o.productInx == dhdItem.INX);
                                     // For a gift promotion, the original line is kept only in the
                                     // gift table. It is replaced by one line per sub-product, and
                                     // isHandle stops it from also being added below.
@@ -935,7 +926,7 @@ namespace BrireTo.Order.BLL
                 // the updated amounts and gifts.
                 UpdateDHDInfo(jlbh, _orderSubmitInfo, ref strFkqk);
                 // splitErpJlbhs receives the split order numbers as a comma-separated list.
-                orderDAL.Proc_B2cSplitDhd(new Proc_B2CSPLITDHDInfo() { V_JLBH = jlbh }, ref splitErpJlbhs, ref _rMsg);
+                orderDAL.Proc_B2cSplitDhd(new Proc_B2CSPLITDHDInfo() { V_JLBH = jlbh }, out splitErpJlbhs, out _rMsg);
 
                 #endregion
 

@@ -6,16 +6,7 @@ using BrireTo.Order.EntifyModel;
 using System.Data;
 using BrireTo.SysParam;
 using BrireTo.Order.Model;
-using BrireTo.Erp;
-using BrireTo.CRM;
-using BrireTo.Promotion;
-using BrireTo.Docuquery;
-using BFWebService;
-using BrireTo.Order.Model.Entity;
 using BrireTo.Order.Model.Enum;
-using BrireTo.VirtualGift;
-using BrireTo.Product;
-using BrireTo.Tuan;
 
 namespace BrireTo.Order.BLL
 {

@@ -5,7 +5,6 @@ using BrireTo.Order.EntifyModel;
 using BrireTo.Order.Model;
 using System.Data;
 using System.Web.Services.Protocols;
-using BFLog4Net;
 using BrireTo.SysParam;
 using BrireTo.Order.DAL;
 namespace BrireTo.Order.BLL

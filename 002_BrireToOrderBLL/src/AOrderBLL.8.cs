@@ -53,7 +53,7 @@ namespace BrireTo.Order.BLL
                     dhdh.V_QMQJE = "";
                     dhdh.V_YHMSG = "";
                     dhdh.V_ERRORMSG = "";
-                    dhdh = baseDAL.Proc_B2CProcTHDHD(dhdh, ref rMsg);
+                    dhdh = baseDAL.Proc_B2CProcTHDHD(dhdh, out rMsg);
 
                     // The procedure signals success with an empty error text or the literal text
                     // "null", compared case-insensitively. Anything else aborts, and the
@@ -291,7 +291,7 @@ namespace BrireTo.Order.BLL
                     //原单已结算，原单退货付款
                     if (olddhd.FKQK == "1" && olddhd.FKRQ != "")
                     {
-                        string fkfs = baseDAL.Get_THD_FKFS(olddhd.JLBH);
+                        var fkfs = baseDAL.Get_THD_FKFS(olddhd.JLBH);
                         B2C_HYXXInfo b2c_hyxxinfo = new B2C_HYXXInfo();
                         // Original-order statuses "0" to "3" mean it is not yet confirmed, so the
                         // return cannot be finished.
@@ -398,7 +398,7 @@ namespace BrireTo.Order.BLL
                     dhdh.V_QMQJE = "";
                     dhdh.V_YHMSG = "";
                     dhdh.V_ERRORMSG = "";
-                    dhdh = baseDAL.Proc_B2CProcTHDHD(dhdh, ref rMsg);
+                    dhdh = baseDAL.Proc_B2CProcTHDHD(dhdh, out rMsg);
 
                     // Same success rule as in approval: an empty error text or "null".
                     if (!string.IsNullOrEmpty(dhdh.V_ERRORMSG.Trim()) && dhdh.V_ERRORMSG.Trim().ToLower() != "null")
@@ -427,7 +427,7 @@ namespace BrireTo.Order.BLL
                     //原单已结算，原单退货付款
                     if (olddhd.FKQK == "1" && olddhd.FKRQ != "")
                     {
-                        string fkfs = baseDAL.Get_THD_FKFS(olddhd.JLBH);
+                        var fkfs = baseDAL.Get_THD_FKFS(olddhd.JLBH);
                         B2C_HYXXInfo b2c_hyxxinfo = new B2C_HYXXInfo();
                         if (newdhd.STATUS == "0" ||
                             newdhd.STATUS == "1" ||
@@ -568,7 +568,7 @@ namespace BrireTo.Order.BLL
                 try
                 {
                     baseDAL.BeginTransaction();
-                    bool b = baseDAL.Proc_B2cMakexsjl(dhdh, ref rMsg);
+                    bool b = baseDAL.Proc_B2cMakexsjl(dhdh, out rMsg);
                     // A message or a false result aborts the sales-record transaction and ends the
                     // method.
                     if (rMsg != "" || !b)

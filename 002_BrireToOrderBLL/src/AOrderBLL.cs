@@ -3,16 +3,13 @@ using System.Data;
 
 using BFLogFactory;
 
-using BaseUtilsnew;
 using AbroadBuyLib;
 using BrireTo.Order.DAL;
 using BrireTo.Order.EntifyModel;
 using BrireTo.Order.Model;
 using System.Collections.Generic;
 using BrireTo.SysParam;
-using BFImageManager.ImageManager;
 using System.Web;
-using BrireTo.ERP.BLL;
 namespace BrireTo.Order.BLL
 {
     /// <summary>

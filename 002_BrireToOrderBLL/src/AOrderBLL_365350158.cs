@@ -1,9 +1,7 @@
 using System.Web;
 using BrireTo.Order.EntifyModel;
 using BrireTo.Order.Model;
-using BFLog.bflog;
 using Newtonsoft.Json;
-using BFLog.bflogFactory;
 
 namespace BrireTo.Order.BLL
 {

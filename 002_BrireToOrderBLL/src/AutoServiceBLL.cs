@@ -68,7 +68,7 @@ namespace BrireTo.Order.BLL
             {
                 for (int i = 0; i < hwgsrch.Rows.Count; i++)
                 {
-                    OrderInfo info = new OrderInfo();
+                    AbroadBuyLib.OrderModel.OrderInfo info = new AbroadBuyLib.OrderModel.OrderInfo();
                     AbroadBuyLib.OrderModel.ReturnObj returnobj = new ReturnObj();
                     // JKMC selects the cross-border interface. Each branch fills the shared login
                     // info and query status from its own configuration keys before calling
@@ -525,7 +525,7 @@ namespace BrireTo.Order.BLL
                 // ERP shipping and order confirmation run for every row. The rmsg from the ERP
                 // call is not checked before the confirmation.
                 erpbll.ErpOrderFaHuo(dr["JLBH"].ToString(), "-1", "系统自动", out rmsg);
-                orderDal.DhdQueRen(dr["JLBH"].ToString(), new XTCZYInfo(){ PERSON_ID="-1", PERSON_NAME="系统自动"}, null, "1", ref rmsg);
+                orderDal.DhdQueRen(dr["JLBH"].ToString(), new XTCZYInfo(){ PERSON_ID="-1", PERSON_NAME="系统自动"}, null, "1", out rmsg);
             }
             return true;
         }
@@ -691,7 +691,7 @@ namespace BrireTo.Order.BLL
                 try
                 {
                     baseDal.BeginTransaction();
-                    result = baseDal.Proc_B2cMakexsjl(info, ref rMsg);
+                    result = baseDal.Proc_B2cMakexsjl(info, out rMsg);
                     // rMsg is shared across iterations. Once any message is set, later orders are
                     // also treated as failed unless the procedure clears it.
                     if (rMsg != "" || !result)
@@ -760,7 +760,7 @@ namespace BrireTo.Order.BLL
                         try
                         {
                             baseDal.BeginTransaction();
-                            result = baseDal.Proc_B2cMakexsjl(info, ref rMsg);
+                            result = baseDal.Proc_B2cMakexsjl(info, out rMsg);
                             if (rMsg != "" || !result)
                             {
                                 baseDal.AbortTransaction();
@@ -958,7 +958,7 @@ namespace BrireTo.Order.BLL
             bool result = true;
             // GetHandleOrder fills apiStep for this API name. The same step is used both to select
             // the pending records and to mark them.
-            baseDal.GetHandleOrder("BFPLAT.ERP.SAVE.XSJL.GET", ref rMsg, ref apiStep, ref stepDesc);
+            baseDal.GetHandleOrder("BFPLAT.ERP.SAVE.XSJL.GET", ref rMsg, out apiStep, out stepDesc);
             DataTable dt = baseDal.GetCrmXsjlMsgInfo(apiStep);//获取销售记录数据
             List<XsjlToErpRequest> infoList = new List<XsjlToErpRequest>();
             foreach (DataRow dr in dt.Rows)
@@ -980,11 +980,11 @@ namespace BrireTo.Order.BLL
                     {
                         // CanHandle is checked per order and may update apiStep. An order is sent
                         // only when its step allows it now.
-                        if (baseDal.CanHandle("BFPLAT.ERP.SAVE.XSJL.GET", item.jlbh.ToString(), ref rMsg, ref apiStep))
+                        if (baseDal.CanHandle("BFPLAT.ERP.SAVE.XSJL.GET", item.jlbh.ToString(), ref rMsg, out apiStep))
                         {
                             result = bfplatUtil.SendXsjlToErp(item.content, GetAutoServiceParamCompanyCode(), ref rMsg);
                             //更新发送状态
-                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, apiStep: apiStep);
+                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, steps: apiStep);
 
                             B2C_DHDZTInfo info1 = new B2C_DHDZTInfo();
                             info1.JLBH = item.jlbh.ToString();
@@ -1186,7 +1186,7 @@ namespace BrireTo.Order.BLL
             bool result = true;
             // Follows the same pattern as the ERP push: step lookup, CanHandle check per order,
             // status update, then an order log entry whose BZ holds the CRM response.
-            baseDal.GetHandleOrder("BFPLAT.CRM.VIP.SAVERSALEBILLARTICLES", ref rMsg, ref apiStep, ref stepDesc);
+            baseDal.GetHandleOrder("BFPLAT.CRM.VIP.SAVERSALEBILLARTICLES", ref rMsg, out apiStep, out stepDesc);
             DataTable dt = baseDal.GetCrmXsjlMsgInfo(apiStep);//获取销售记录数据
             List<XsjlToErpRequest> infoList = new List<XsjlToErpRequest>();
             foreach (DataRow dr in dt.Rows)
@@ -1206,11 +1206,11 @@ namespace BrireTo.Order.BLL
                 {
                     foreach (XsjlToErpRequest item in infoList)//逐个推送
                     {
-                        if (baseDal.CanHandle("BFPLAT.CRM.VIP.SAVERSALEBILLARTICLES", item.jlbh.ToString(), ref rMsg, ref apiStep))
+                        if (baseDal.CanHandle("BFPLAT.CRM.VIP.SAVERSALEBILLARTICLES", item.jlbh.ToString(), ref rMsg, out apiStep))
                         {
                             result = bfplatUtil.SendXsjlToCrm(item.content, GetAutoServiceParamCompanyCode(), ref rMsg, ref response);
                             //更新发送状态
-                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, apiStep: apiStep);
+                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, steps: apiStep);
 
                             B2C_DHDZTInfo info1 = new B2C_DHDZTInfo();
                             info1.JLBH = item.jlbh.ToString();
@@ -1254,7 +1254,7 @@ namespace BrireTo.Order.BLL
             string apiStep = string.Empty;
             string stepDesc = string.Empty;
             bool result = true;
-            baseDal.GetHandleOrder("BFPLAT.CRM.VIP.PRECHECKOUTBILL", ref rMsg, ref apiStep, ref stepDesc);
+            baseDal.GetHandleOrder("BFPLAT.CRM.VIP.PRECHECKOUTBILL", ref rMsg, out apiStep, out stepDesc);
             DataTable dt = baseDal.GetCrmXsjlMsgInfo(apiStep);//获取销售记录数据
             List<XsjlToErpRequest> infoList = new List<XsjlToErpRequest>();
             foreach (DataRow dr in dt.Rows)
@@ -1274,11 +1274,11 @@ namespace BrireTo.Order.BLL
                 {
                     foreach (XsjlToErpRequest item in infoList)//逐个推送
                     {
-                        if (baseDal.CanHandle("BFPLAT.CRM.VIP.PRECHECKOUTBILL", item.jlbh.ToString(), ref rMsg, ref apiStep))
+                        if (baseDal.CanHandle("BFPLAT.CRM.VIP.PRECHECKOUTBILL", item.jlbh.ToString(), ref rMsg, out apiStep))
                         {
                             result = bfplatUtil.SendPreCheckToCrm(item.content, GetAutoServiceParamCompanyCode(), ref rMsg);
                             //更新发送状态
-                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, apiStep: apiStep);
+                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, steps: apiStep);
 
                             B2C_DHDZTInfo info1 = new B2C_DHDZTInfo();
                             info1.JLBH = item.jlbh.ToString();
@@ -1321,7 +1321,7 @@ namespace BrireTo.Order.BLL
             string apiStep = string.Empty;
             string stepDesc = string.Empty;
             bool result = true;
-            baseDal.GetHandleOrder("BFPLAT.CRM.VIP.CONFIRMCHECKOUTBILL", ref rMsg, ref apiStep, ref stepDesc);
+            baseDal.GetHandleOrder("BFPLAT.CRM.VIP.CONFIRMCHECKOUTBILL", ref rMsg, out apiStep, out stepDesc);
             DataTable dt = baseDal.GetCrmXsjlMsgInfo(apiStep);//获取销售记录数据
             List<XsjlToErpRequest> infoList = new List<XsjlToErpRequest>();
             foreach (DataRow dr in dt.Rows)
@@ -1341,11 +1341,11 @@ namespace BrireTo.Order.BLL
                 {
                     foreach (XsjlToErpRequest item in infoList)//逐个推送
                     {
-                        if (baseDal.CanHandle("BFPLAT.CRM.VIP.CONFIRMCHECKOUTBILL", item.jlbh.ToString(), ref rMsg, ref apiStep))
+                        if (baseDal.CanHandle("BFPLAT.CRM.VIP.CONFIRMCHECKOUTBILL", item.jlbh.ToString(), ref rMsg, out apiStep))
                         {
                             result = bfplatUtil.SendConfirmCheckToCrm(item.content, GetAutoServiceParamCompanyCode(), ref rMsg);
                             //更新发送状态
-                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, apiStep: apiStep);
+                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, steps: apiStep);
 
                             B2C_DHDZTInfo info1 = new B2C_DHDZTInfo();
                             info1.JLBH = item.jlbh.ToString();
@@ -1389,7 +1389,7 @@ namespace BrireTo.Order.BLL
             string stepDesc = string.Empty;
             string response = string.Empty;
             bool result = true;
-            baseDal.GetHandleOrder("BFPLAT.CRM.VIP.CALCRSALEBILLCENT", ref rMsg, ref apiStep, ref stepDesc);
+            baseDal.GetHandleOrder("BFPLAT.CRM.VIP.CALCRSALEBILLCENT", ref rMsg, out apiStep, out stepDesc);
             DataTable dt = baseDal.GetCrmXsjlMsgInfo(apiStep);//获取销售记录数据
             List<XsjlToErpRequest> infoList = new List<XsjlToErpRequest>();
             foreach (DataRow dr in dt.Rows)
@@ -1409,11 +1409,11 @@ namespace BrireTo.Order.BLL
                 {
                     foreach (XsjlToErpRequest item in infoList)//逐个推送
                     {
-                        if (baseDal.CanHandle("BFPLAT.CRM.VIP.CALCRSALEBILLCENT", item.jlbh.ToString(), ref rMsg, ref apiStep))
+                        if (baseDal.CanHandle("BFPLAT.CRM.VIP.CALCRSALEBILLCENT", item.jlbh.ToString(), ref rMsg, out apiStep))
                         {
                             result = bfplatUtil.CalCrmBillCent(item.content, GetAutoServiceParamCompanyCode(), ref rMsg, ref response);
                             //更新发送状态
-                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, apiStep: apiStep);
+                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, steps: apiStep);
 
                             B2C_DHDZTInfo info1 = new B2C_DHDZTInfo();
                             info1.JLBH = item.jlbh.ToString();
@@ -1456,7 +1456,7 @@ namespace BrireTo.Order.BLL
             string stepDesc = string.Empty;
             string response = string.Empty;
             bool result = true;
-            baseDal.GetHandleOrder("BFPLAT.POS.SAVE.ORDER", ref rMsg, ref apiStep, ref stepDesc);
+            baseDal.GetHandleOrder("BFPLAT.POS.SAVE.ORDER", ref rMsg, out apiStep, out stepDesc);
             DataTable dt = baseDal.GetCrmXsjlMsgInfo(apiStep);//获取销售记录数据
             List<XsjlToErpRequest> infoList = new List<XsjlToErpRequest>();
             foreach (DataRow dr in dt.Rows)
@@ -1476,11 +1476,11 @@ namespace BrireTo.Order.BLL
                 {
                     foreach (XsjlToErpRequest item in infoList)//逐个推送
                     {
-                        if (baseDal.CanHandle("BFPLAT.POS.SAVE.ORDER", item.jlbh.ToString(), ref rMsg, ref apiStep))
+                        if (baseDal.CanHandle("BFPLAT.POS.SAVE.ORDER", item.jlbh.ToString(), ref rMsg, out apiStep))
                         {
                             result = bfplatUtil.SavePosXsjl(item.content, GetAutoServiceParamCompanyCode(), ref rMsg, ref response);
                             //更新发送状态
-                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, apiStep: apiStep);
+                            baseDal.updateCrm2JsonStatus(item.sktno, item.jlbh, result ? 1 : 2, steps: apiStep);
 
                             B2C_DHDZTInfo info1 = new B2C_DHDZTInfo();
                             info1.JLBH = item.jlbh.ToString();
@@ -1532,7 +1532,7 @@ namespace BrireTo.Order.BLL
                 try
                 {
                     baseDal.BeginTransaction();
-                    result = baseDal.Proc_B2cMakeModelData(info, ref rMsg);
+                    result = baseDal.Proc_B2cMakeModelData(info, out rMsg);
                     // Each template configuration row runs in its own transaction, which is rolled
                     // back when rMsg is non-empty or the procedure fails.
                     if (rMsg != "" || !result)
@@ -1586,7 +1586,7 @@ namespace BrireTo.Order.BLL
                     {
                         if (result.Exists(o => o.status == "SIGNED"))
                         {
-                            dal.DhdQueRen(dr["JLBH"].ToString(), new XTCZYInfo() { PERSON_ID = "-1", PERSON_NAME = "系统自动" }, null, "1", ref rMsg);
+                            dal.DhdQueRen(dr["JLBH"].ToString(), new XTCZYInfo() { PERSON_ID = "-1", PERSON_NAME = "系统自动" }, null, "1", out rMsg);
                         }
                     }
                 }

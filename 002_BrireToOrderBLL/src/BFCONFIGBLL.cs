@@ -4,7 +4,6 @@ using System.Data.Common;
 
 using BrireTo.Order.EntifyModel;
 using BrireTo.Order.DAL;
-using BrireTo.Order.EntifyModel.CustomModel;
 
 namespace BrireTo.Order.BLL
 {
@@ -55,7 +54,7 @@ namespace BrireTo.Order.BLL
             // A null or empty sys_key skips the storage lookup, and both outputs stay empty.
             if (!string.IsNullOrEmpty(sys_key))
             {
-                baseDal.GetSysSecretKey(sys_key, interfaceId, ref Id, ref SecretKey);
+                baseDal.GetSysSecretKey(sys_key, interfaceId, out Id, out SecretKey);
             }
         }
 

@@ -3,7 +3,6 @@ using System;
 using BrireTo.Order.EntifyModel;
 using BrireTo.Order.DAL;
 
-using CrmProj;
 using Erplib;
 
 namespace BrireTo.Order.BLL

@@ -2,28 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using App.BLL;
-using App.Common;
-using App.Model;
-using App.EntifyModel;
-using App.EntifyModel.Agent;
-using BF.CrmLib;
-using App.EntifyModel.Recharge;
-using ErpLib;
 
-using schema;
-using BF.CrmProj;
 using System.Data;
 
 using System.Data.SqlClient;
 using System.Text.RegularExpressions;
-using App.Common.Apiservice;
-using App.DAL;
 using System.Security.Cryptography;
 
-using App.DAL.SQl;
-using ThirdLib.JD;
-using App.Log;
 using PaymentLib;
 using System.Security.Cryptography.X509Certificates;
 
@@ -31,8 +16,6 @@ using System.Text.RegularExpressions;
 using System.Globalization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ThirdLib.Common;
-using App.EntifyModel.AbroaderBll;
 
 
 namespace BrireTo.Order.BLL

@@ -858,7 +858,7 @@ namespace BrireTo.Order.BLL
                     // Step rows in B2C_DHDERPZT record progress. Step 1 is submit, 2 is pay, 3 is
                     // cancel and 4 is ship, or receive for refunds. The checks elsewhere read
                     // these rows, so the STEP values and this write order must stay consistent.
-                    success = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo(){JLBH = jlbh,STEP = 1.ToString(),BZ = "下单",FLAG = "1",CZRQ = DateTime.Now.ToString(),CZR = erpOrderSubmintInfo.vipId,CZRMC = b2cHyxxInfo.NAME}, out rMsg);
+                    success = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo(){JLBH = jlbh,STEP = 1.ToString(),BZ = "下单",FLAG = "1",CZRQ = DateTime.Now.ToString(),CZR = erpOrderSubmintInfo.vipId,CZRMC = b2cHyxxInfo.NAME}, ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -1099,7 +1099,7 @@ namespace BrireTo.Order.BLL
                 bool success = false;
                 try
                 {
-                    success = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 3.ToString(), BZ = "取消", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrid, CZRMC = czrName }, out rMsg);
+                    success = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 3.ToString(), BZ = "取消", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrid, CZRMC = czrName }, ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -1401,7 +1401,7 @@ namespace BrireTo.Order.BLL
                 //更新订单的 erpbh
                 try
                 {
-                    isSuccess = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 2.ToString(), BZ = "付款", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrId, CZRMC = czrName }, out rMsg);
+                    isSuccess = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 2.ToString(), BZ = "付款", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrId, CZRMC = czrName }, ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -1597,7 +1597,7 @@ namespace BrireTo.Order.BLL
                 //更新订单的 erpbh
                 try
                 {
-                    isSuccess = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 4.ToString(), BZ = "发货", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrId, CZRMC = czrName }, out rMsg);
+                    isSuccess = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 4.ToString(), BZ = "发货", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrId, CZRMC = czrName }, ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -1756,7 +1756,7 @@ namespace BrireTo.Order.BLL
                 {
                     // The refund shares the step numbering with forward orders: 1 is refund
                     // placed, 2 is refund paid, 3 is refund cancelled and 4 is goods received.
-                    success = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 1.ToString(), BZ = "退单下单", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrid, CZRMC = czrName }, out rMsg);
+                    success = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 1.ToString(), BZ = "退单下单", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrid, CZRMC = czrName }, ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -2044,7 +2044,7 @@ namespace BrireTo.Order.BLL
                 //更新订单的 erpbh
                 try
                 {
-                    isSuccess = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 2.ToString(), BZ = "退款付款", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrid, CZRMC = czrName }, out rMsg);
+                    isSuccess = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 2.ToString(), BZ = "退款付款", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrid, CZRMC = czrName }, ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -2155,7 +2155,7 @@ namespace BrireTo.Order.BLL
                 bool success = false;
                 try
                 {
-                    success = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 3.ToString(), BZ = "退单取消", FLAG = "1", CZRQ = DateTime.Now.ToString() , CZR = czrid, CZRMC = czrName }, out rMsg);
+                    success = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 3.ToString(), BZ = "退单取消", FLAG = "1", CZRQ = DateTime.Now.ToString() , CZR = czrid, CZRMC = czrName }, ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -2267,7 +2267,7 @@ namespace BrireTo.Order.BLL
                 bool success = false;
                 try
                 {
-                    success = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 4.ToString(), BZ = "退单收货", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrId, CZRMC = czrName }, out rMsg);
+                    success = baseDAL.ErpOrderHandle(new B2C_DHDERPZTInfo() { JLBH = jlbh, STEP = 4.ToString(), BZ = "退单收货", FLAG = "1", CZRQ = DateTime.Now.ToString(), CZR = czrId, CZRMC = czrName }, ref rMsg);
                 }
                 catch (Exception ex)
                 {

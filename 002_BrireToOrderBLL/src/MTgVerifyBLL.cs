@@ -142,7 +142,7 @@ namespace BrireTo.Order.BLL
                            mkinfo.v_YHMsg = "";
                            mkinfo.v_ErrorMsg = "";
 
-                           B2CMAKETGQXSJL outItems = baseDal.Proc_MakeTgqYzjl(mkinfo, ref rMsg);
+                           B2CMAKETGQXSJL outItems = baseDal.Proc_MakeTgqYzjl(mkinfo, out rMsg);
                            // A null result from the posting procedure falls through to the final
                            // return false with rMsg as the procedure left it.
                            if (outItems != null)
@@ -291,7 +291,7 @@ namespace BrireTo.Order.BLL
                        {
                            if (ntime.CompareTo(DateTime.Now) >= 0)
                            {
-                               B2CMAKETGQXSJL outItems = baseDal.Proc_MakeTgqYzjl(mkinfo, ref msg);
+                               B2CMAKETGQXSJL outItems = baseDal.Proc_MakeTgqYzjl(mkinfo, out msg);
                                // A null posting result leaves SuccFlag and ErrorMsg at their
                                // defaults for this code.
                                if (outItems != null)
@@ -505,7 +505,7 @@ namespace BrireTo.Order.BLL
                                DateTime ntime = DateTime.Parse(outinfo.JSRQ);
                                if (ntime.CompareTo(DateTime.Now) >= 0)
                                {
-                                   B2CMAKETGQXSJL outItems = baseDal.Proc_MakeTgqYzjl(mkinfo, ref msg);
+                                   B2CMAKETGQXSJL outItems = baseDal.Proc_MakeTgqYzjl(mkinfo, out msg);
                                    if (outItems != null)
                                    {
                                        if (string.IsNullOrEmpty(outItems.v_ErrorMsg) || outItems.v_ErrorMsg == "null")
@@ -617,7 +617,7 @@ namespace BrireTo.Order.BLL
        /// </summary>
        public bool DGZTYZ(string jlbh, string yzm, Model.WldwInfo CurrentUsr, ref string msg)
        {
-           if (baseDal.canYz(jlbh, CurrentUsr.RYID, ref msg))
+           if (baseDal.canYz(jlbh, CurrentUsr.RYID, out msg))
            {
                B2C_DHDITEMInfo B2CDHDITEMInfo = baseDal.GetObject<B2C_DHDITEMInfo>(new B2C_DHDITEMInfo() { YZM = yzm, JLBH = jlbh });
                if (B2CDHDITEMInfo == null)

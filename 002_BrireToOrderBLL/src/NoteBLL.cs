@@ -111,7 +111,7 @@ namespace BrireTo.Order.BLL
                     // Delayed send: the row keeps STATUS "0" and is left for AutoSend to pick up.
                     case "2":
                         log.BZ = log.BZ + log.FSSJ + "延迟发送,已经记录短信队列\r\n";
-                        baseDal.Insert<B2C_NOTELOGInfo>(log);
+                        baseDal.Insert(log);
                         break;
                     default:
                         BaseBLL._log.Error("短信类型:" + type + ",的TYPE无效");

@@ -85,7 +85,7 @@ namespace BrireTo.Order.BLL
         {
             msg = "";
             
-            return baseDAL.DelJsd(jlbh, ref msg);
+            return baseDAL.DelJsd(jlbh, out msg);
             
         }
         /// <summary>
@@ -100,7 +100,7 @@ namespace BrireTo.Order.BLL
             string shxm = ""; 
             msg = "";
 
-            bool rs = baseDAL.shjsd(jlbh, userId, ref msg,ref shxm);
+            bool rs = baseDAL.shjsd(jlbh, userId, out msg,out shxm);
           
             if (!rs)
             {
@@ -224,7 +224,7 @@ namespace BrireTo.Order.BLL
                     jzrq = dt.Rows[i]["jzrq"].ToString();
                     bmdm = dt.Rows[i]["bmdm"].ToString();
                     
-                    rs = baseDAL.jsd_qr(jsdbh, jzrq, dhdbh, bmdm, ref rMsg);
+                    rs = baseDAL.jsd_qr(jsdbh, jzrq, dhdbh, bmdm, out rMsg);
                   
                     if (!rs)
                     {
@@ -481,7 +481,7 @@ namespace BrireTo.Order.BLL
             try {
             this.baseDAL.BeginTransaction();
 
-           pass = baseDAL.JsdXntCheck(jsdbh, mdid, bmdm, wldw, userId, ref msg,ref shxm);
+           pass = baseDAL.JsdXntCheck(jsdbh, mdid, bmdm, wldw, userId, out msg,out shxm);
             if (pass)
             {
                 this.baseDAL.CommitTransaction();
@@ -525,7 +525,7 @@ namespace BrireTo.Order.BLL
             {
                 this.baseDAL.BeginTransaction();
 
-                pass = baseDAL.JsdMakeManual(Ytdm, mdid, bmdm, wldw, userId, ref msg, ref shxm);
+                pass = baseDAL.JsdMakeManual(Ytdm, mdid, bmdm, wldw, userId, out msg, out shxm);
                 if (pass)
                 {
                     this.baseDAL.CommitTransaction();

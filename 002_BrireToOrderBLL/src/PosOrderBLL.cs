@@ -8,13 +8,10 @@ using BrireTo.Order.DAL;
 using BrireTo.Order.Model;
 using AbroadBuyLib;
 
-using WeiXinApi;
 //ERP交互
-using BrireTo.lib;
 
 using Newtonsoft.Json;
 using BrireTo.Order.BLL;
-using BrireTo.Order.EntifyModel.Payment;
 using System.Linq;
 
 
@@ -285,7 +282,7 @@ namespace BrireTo.Order.BLL
                 // Saving the bill link here lets GetPosOrder and PosOrderPayment2 find the order
                 // by POS bill and branch.
                 baseDAL.UpdateObject<B2C_DHD_ERPInfo>(new B2C_DHD_ERPInfo() { JLBH=posOrderPaymentInfo.JLBH, MPOSBH= posOrderPaymentInfo.POSBILLID + "[#]" + posOrderPaymentInfo.FDBH });
-                if (!baseDAL.OrderHandle(b2CDHDZTInfo, ref rMsg))
+                if (!baseDAL.OrderHandle(b2CDHDZTInfo, ref rMsg, b2CDHDZTInfo.STATUS))
                 {
                     baseDAL.AbortTransaction();
                     return false;
@@ -419,7 +416,7 @@ namespace BrireTo.Order.BLL
                
                 // Status step 0 records the payment before the order is marked paid within the
                 // same transaction.
-                if (!baseDAL.OrderHandle(b2CDHDZTInfo, ref rMsg))
+                if (!baseDAL.OrderHandle(b2CDHDZTInfo, ref rMsg, b2CDHDZTInfo.STATUS))
                 {
                     baseDAL.AbortTransaction();
                     return false;
@@ -465,7 +462,7 @@ namespace BrireTo.Order.BLL
                         STATUS = "1",
                         BZ = "小POS付款并收货"
                     };
-                    if (!baseDAL.OrderHandle(b2CDHDZTInfo, ref rMsg))
+                    if (!baseDAL.OrderHandle(b2CDHDZTInfo, ref rMsg, b2CDHDZTInfo.STATUS))
                     {
                         baseDAL.AbortTransaction();
                         return false;
@@ -668,7 +665,7 @@ namespace BrireTo.Order.BLL
                     BZ = "小POS下单"
                 };
 
-                if (!baseDAL.OrderHandle(b2CDHDZTInfo, ref rMsg))
+                if (!baseDAL.OrderHandle(b2CDHDZTInfo, ref rMsg, b2CDHDZTInfo.STATUS))
                 {
                     baseDAL.AbortTransaction();
                     return false;
@@ -692,7 +689,7 @@ namespace BrireTo.Order.BLL
                     //订单拆分,对所有订单进行拆分
                     bool isSucc = false;
                     string lstnewdjbh = "";
-                    orderDAL.Proc_B2cSplitDhd(new Proc_B2CSPLITDHDInfo() { V_JLBH = jlbh }, ref lstnewdjbh, ref rMsg);
+                    orderDAL.Proc_B2cSplitDhd(new Proc_B2CSPLITDHDInfo() { V_JLBH = jlbh }, out lstnewdjbh, out rMsg);
                     // The split procedure returns new order numbers as a comma list; "null" or
                     // empty means no split happened and the original order is submitted.
                     if (!lstnewdjbh.Equals("null") && lstnewdjbh != null && !lstnewdjbh.Equals(""))

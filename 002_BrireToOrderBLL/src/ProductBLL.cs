@@ -3,7 +3,6 @@ using System.Data;
 using BrireTo.Order.DAL.Product;
 using BrireTo.Order.Model;
 using BrireTo.Order.EntifyModel;
-using BrireTo.Order.EntifyModel.B2C.ZJ;
 using System.Web;
 using BrireTo.Order.EntifyModel.View;
 

@@ -189,7 +189,7 @@ namespace BrireTo.Order.BLL
     /// <summary>
     /// 促销计算BLL类
     /// </summary>
-    public class PosPromotionBLL : IPromotionBLL
+    public class PromotionBLL : IPromotionBLL
     {
         protected PosManager posManager;
 
@@ -234,7 +234,15 @@ namespace BrireTo.Order.BLL
         /// </summary>
         private List<PromotionResultInfo> _promotionReultInfoList;
 
-        public PosPromotionBLL(List<PromotionProductInfo> promotionProductInfoList
+        /// <summary>
+        /// Without a card number; an empty member type counts as 0.
+        /// </summary>
+        public PromotionBLL(List<PromotionProductInfo> promotionProductInfoList, string crmHyId, string vipType)
+            : this(promotionProductInfoList, crmHyId, string.IsNullOrEmpty(vipType) ? "0" : vipType, null)
+        {
+        }
+
+        public PromotionBLL(List<PromotionProductInfo> promotionProductInfoList
             , string crmHyId, string vipType, string hykno)
         {
             this.baseDAL = new ErpOrderDAL();
@@ -406,6 +414,24 @@ namespace BrireTo.Order.BLL
                 flag = true;
             }
             return flag;
+        }
+
+        /// <summary>
+        /// 获取产品的最低价格: 以商品条码和门店款台向POS询价, 零售价减去折扣
+        /// </summary>
+        public bool GetErpProductPrice(string productId, string fdbh, ref decimal productPrice)
+        {
+            System.Data.DataTable dt = baseDAL.GetProductSpxxInfo(productId, fdbh);
+            B2C_MDDYInfo info = baseDAL.GetObject<B2C_MDDYInfo>(new B2C_MDDYInfo() { ERPMDID = fdbh });
+            double price = 0, discount = 0;
+            string msg;
+            if (dt == null || dt.Rows.Count == 0 || info == null
+                || !GetErpProductPrice(productId, dt.Rows[0]["BARCODE"].ToString(), "1", info.SKTNO, fdbh, ref price, ref discount, out msg))
+            {
+                return false;
+            }
+            productPrice = (decimal)(price - discount);
+            return true;
         }
 
         /// <summary>

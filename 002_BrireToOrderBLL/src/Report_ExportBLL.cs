@@ -1,6 +1,5 @@
 using BrireTo.Order.DAL;
 using System.Data;
-using BF.Log;
 using System.Data.SqlClient;
 
 namespace BrireTo.Order.BLL

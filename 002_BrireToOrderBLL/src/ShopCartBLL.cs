@@ -711,7 +711,7 @@ namespace BrireTo.Order.BLL
             try
             {
                 shopCartDAL.BeginTransaction();
-                result = shopCartDAL.ExecB2CProcCXD(hyid, ddly, ref rMsg);
+                result = shopCartDAL.ExecB2CProcCXD(hyid, ddly, out rMsg);
                 if (result)
                 {
                     shopCartDAL.CommitTransaction();
@@ -742,7 +742,7 @@ namespace BrireTo.Order.BLL
             try
             {
                 shopCartDAL.BeginTransaction();
-                result = shopCartDAL.ExecB2CProcCXD(hyid, ddly, ref rMsg);
+                result = shopCartDAL.ExecB2CProcCXD(hyid, ddly, out rMsg);
                 if (result)
                 {
                     shopCartDAL.CommitTransaction();

@@ -10,7 +10,7 @@ namespace BrireTo.Order.BLL
     /// <summary>
     /// 实体超市ERP接口
     /// </summary>
-    public class SuperMarkErpPosBLL : BaseBLL, IErpBLL
+    public class SuperMarkErpPosBLL : SuperMarketErpBLL, IErpBLL
     {
         /// <summary>
         /// 基础DAL
@@ -1146,6 +1146,14 @@ namespace BrireTo.Order.BLL
                 jylx = ((int)OrderTransactionType.wake_sale).ToString();
             }
             return jylx;
+        }
+
+        /// <summary>
+        /// 通过个性化选择面产品ID，查询明细产品信息
+        /// </summary>
+        public DataTable GetProductSpxxInfo(string xsmsp_id)
+        {
+            return new PosOrderDAL().GetProductSpxxInfo(xsmsp_id);
         }
     }
 }

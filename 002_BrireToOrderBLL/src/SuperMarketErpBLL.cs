@@ -468,7 +468,7 @@ namespace BrireTo.Order.BLL
                         CZRQ = DateTime.Now.ToString(),
                         CZR = orderInfo.DHR,
                         CZRMC = hyxxinfo.NAME
-                    }, out rMsg);
+                    }, ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -623,7 +623,7 @@ namespace BrireTo.Order.BLL
                         CZRQ = DateTime.Now.ToString(),
                         CZR = czrid,
                         CZRMC = czrName
-                    },out rMsg);
+                    },ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -807,7 +807,7 @@ namespace BrireTo.Order.BLL
                         CZRQ = DateTime.Now.ToString(),
                         CZR = czrId,
                         CZRMC = czrName
-                    },out rMsg);
+                    },ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -918,7 +918,7 @@ namespace BrireTo.Order.BLL
                         CZRQ = DateTime.Now.ToString(),
                         CZR = czrId,
                         CZRMC = czrName
-                    },out rMsg);
+                    },ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -1049,7 +1049,7 @@ namespace BrireTo.Order.BLL
                         CZRQ = DateTime.Now.ToString(),
                         CZR = czrid,
                         CZRMC = czrName
-                    },out rMsg);
+                    },ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -1215,7 +1215,7 @@ namespace BrireTo.Order.BLL
                         CZRQ = DateTime.Now.ToString(),
                         CZR = czrid,
                         CZRMC = czrName
-                    },out rMsg);
+                    },ref rMsg);
                 }
                 catch (Exception ex)
                 {
@@ -1291,7 +1291,7 @@ namespace BrireTo.Order.BLL
                             CZRQ = DateTime.Now.ToString(),
                             CZR = czrid,
                             CZRMC = czrName
-                        }, out rMsg);
+                        }, ref rMsg);
                     }
                     catch (Exception ex)
                     {
@@ -1367,7 +1367,7 @@ namespace BrireTo.Order.BLL
                         CZRQ = DateTime.Now.ToString(),
                         CZR = czrId,
                         CZRMC = czrName
-                    },out rMsg);
+                    },ref rMsg);
                 }
                 catch (Exception ex)
                 {

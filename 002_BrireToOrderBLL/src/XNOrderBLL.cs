@@ -104,7 +104,7 @@ namespace BrireTo.Order.BLL
                     V_DHFS = SXBJ,
                     V_DDLY = ddly
                 };
-                pMakeDhd = baseDAL.MakeDHD(pMakeDhd, "B2CMakeDHDBASE", ref _rMsg);
+                pMakeDhd = baseDAL.MakeDHD(pMakeDhd, "B2CMakeDHDBASE", out _rMsg);
                 // A database error aborts the order and clears the user's whole cart.
                 if (_rMsg != "")
                 {

@@ -59,7 +59,7 @@ namespace BrireTo.Order.BLL
     }
     public class DropDownMenuBLL : BaseBLL
     {
-        private DropDownMenuDAL baseDAL = new DropDownMenuDAL(BaseBLL.SXBJ);
+        private DropDownMenuDAL baseDAL = new DropDownMenuDAL(null);
         protected string _rMsg;
         protected static BFLogFactory.LogWriter _log;
         /// <summary>

@@ -341,7 +341,9 @@ namespace DataProvider
                                 continue;
                             }
                             var prop = resultType.GetProperty(outs[i][0], BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
-                            if (prop != null) prop.SetValue(result, ToType(v is decimal ? Normal((decimal)v) : v, prop.PropertyType), null);
+                            // a NULL output reads back as the text "null", as the Oracle client gives it
+                            if (prop != null) prop.SetValue(result, v == DBNull.Value && prop.PropertyType == typeof(string) ? "null"
+                                : ToType(v is decimal ? Normal((decimal)v) : v, prop.PropertyType), null);
                         }
                     }
                 }

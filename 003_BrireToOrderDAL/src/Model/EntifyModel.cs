@@ -19,6 +19,63 @@ namespace BrireTo.Order.EntifyModel
         public string YYYDM { get; set; }
     }
 
+    /// <summary>Row of table B2C_CARRYCOMPANY.</summary>
+    public class B2C_CARRYCOMPANYInfo
+    {
+        public string ID { get; set; }
+        public string CARRYID { get; set; }
+        public string KDJKDM { get; set; }
+        public string MC { get; set; }
+        public string YXBJ { get; set; }
+    }
+
+    /// <summary>Row of table B2C_CARRYGZD (freight rule sheet).</summary>
+    public class B2C_CARRYGZDInfo
+    {
+        public string JLBH { get; set; }
+        public string TITLE { get; set; }
+        public string STATUS { get; set; }
+        public string CARRYID { get; set; }
+        public string HYGPID { get; set; }
+        public string DQGRPID { get; set; }
+        public string KSRQ { get; set; }
+        public string JSRQ { get; set; }
+        public string DJR { get; set; }
+        public string DJRMC { get; set; }
+        public string DJSJ { get; set; }
+        public string ZXR { get; set; }
+        public string ZXRMC { get; set; }
+        public string ZXSJ { get; set; }
+        public string QDR { get; set; }
+        public string QDRMC { get; set; }
+        public string QDSJ { get; set; }
+        public string ZZR { get; set; }
+        public string ZZRMC { get; set; }
+        public string ZZSJ { get; set; }
+    }
+
+    /// <summary>Row of table B2C_CARRYGZDITEM.</summary>
+    public class B2C_CARRYGZDITEMInfo
+    {
+        public string JLBH { get; set; }
+        public string INX { get; set; }
+        public string SPGPID { get; set; }
+        public string JEXX { get; set; }
+        public string ZLXX { get; set; }
+    }
+
+    /// <summary>Row of table B2C_ZTDDDEF (pickup point).</summary>
+    public class B2C_ZTDDDEFInfo
+    {
+        public string ID { get; set; }
+        public string MC { get; set; }
+        public string ADDRESS { get; set; }
+        public string PHONE { get; set; }
+        public string DQDM { get; set; }
+        public string STATUS { get; set; }
+        public string SHDM { get; set; }
+    }
+
     /// <summary>Row of table B2C_CZYBM.</summary>
     public class B2C_CZYBMInfo
     {
@@ -348,6 +405,8 @@ namespace BrireTo.Order.EntifyModel
     public class B2C_FKFSITEMInfo
     {
         public string ID { get; set; }
+        public string NAME { get; set; }
+        public string VALUE { get; set; }
     }
 
     /// <summary>Row of table B2C_FKFS.</summary>

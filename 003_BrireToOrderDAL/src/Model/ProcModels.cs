@@ -3,6 +3,39 @@ using DataProvider;
 
 namespace BrireTo.Order.EntifyModel
 {
+    /// <summary>B2CAUTOMAKEEXPRESS: gather checked orders into waybills (B2C_EXPRESS); V_MAXNUMBER orders a waybill, V_LIMITNUM waybills a run.</summary>
+    public class Proc_B2CAUTOMAKEEXPRESSInfo
+    {
+        [ParameterDirection("InputOutput"), OracleDbType("VARCHAR2")] public string V_KDJLBH { get; set; }
+        [ParameterDirection("Input"), OracleDbType("NUMBER")] public string V_MAXNUMBER { get; set; }
+        [ParameterDirection("Input"), OracleDbType("NUMBER")] public string V_LIMITNUM { get; set; }
+        [ParameterDirection("Output"), OracleDbType("VARCHAR2")] public string V_MSG { get; set; }
+    }
+
+    /// <summary>B2CCALCPSJESJ: actual freight of a waybill by district, carrier and weight.</summary>
+    public class Proc_B2CCALCPSJESJInfo
+    {
+        [ParameterDirection("Input"), OracleDbType("VARCHAR2")] public string V_DISTRICT { get; set; }
+        [ParameterDirection("Input"), OracleDbType("NUMBER")] public string V_PSGS { get; set; }
+        [ParameterDirection("Input"), OracleDbType("NUMBER")] public string V_SUMZL { get; set; }
+        [ParameterDirection("Output"), OracleDbType("NUMBER")] public string V_PSJE { get; set; }
+        [ParameterDirection("Output"), OracleDbType("VARCHAR2")] public string V_YHMSG { get; set; }
+        [ParameterDirection("Output"), OracleDbType("VARCHAR2")] public string V_ERRORMSG { get; set; }
+    }
+
+    /// <summary>B2CCALCCARTORDHDPSJE: freight of a member's cart/order; V_YPSJE is the freight before reductions.</summary>
+    public class Proc_B2CCALCCARTORDHDPSJEInfo
+    {
+        [ParameterDirection("Input"), OracleDbType("VARCHAR2")] public string V_QGDBH { get; set; }
+        [ParameterDirection("Input"), OracleDbType("NUMBER")] public string V_DDLY { get; set; }
+        [ParameterDirection("Input"), OracleDbType("NUMBER")] public string V_HYID { get; set; }
+        [ParameterDirection("Input"), OracleDbType("VARCHAR2")] public string V_DISTRICT { get; set; }
+        [ParameterDirection("Input"), OracleDbType("NUMBER")] public string V_PSFS { get; set; }
+        [ParameterDirection("Input"), OracleDbType("NUMBER")] public string V_PSGS { get; set; }
+        [ParameterDirection("Output"), OracleDbType("NUMBER")] public string V_PSJE { get; set; }
+        [ParameterDirection("Output"), OracleDbType("NUMBER")] public string V_YPSJE { get; set; }
+    }
+
     /// <summary>B2CCancleDHD: cancel an order.</summary>
     public class Proc_B2CCancleDHDInfo
     {
