@@ -134,7 +134,7 @@ namespace BaseUtilsNew
             return path;
         }
 
-        public static string StrNoHtml(string s)
+        public static string StrNoHtml(this string s)
         {
             if (s == null) return null;
             return HttpUtility.HtmlDecode(Regex.Replace(s, "<[^>]*>", "")).Trim();

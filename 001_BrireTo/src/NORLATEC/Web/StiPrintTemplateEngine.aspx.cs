@@ -15,14 +15,13 @@ using DataProvider;
 using BrireTo.Order.Manager;
 using BrireTo.Order.BLL;
 using BrireTo.Order.Manager.Manager_Base;
+using Manager_Base = BrireTo.Order.Manager.Manager_Base;
 using System.Data.OleDb;
 using BrireTo.Order;
 using LoginServiceLib;
-using LoginServiceLib.BLL;
 using NORLATEC.Web.controls.ReportModel;
 using BrireTo.Order.Model;
 using System.Data.SqlClient;
-using Stimulsoft.Base.Design;
 using BaseUtilsNew;
 
 namespace NORLATEC.Web

@@ -201,7 +201,7 @@ namespace BrireTo.Order.Page_Base.OrderCheck
 
                     //erp审核
                     ErpBLL _erpbll = new ErpBLL();
-                    if (!_erpbll.ErpOrderCheck(_jlbhArray[i], ref _msg))
+                    if (!_erpbll.ErpOrderCheck(_jlbhArray[i], out _msg))
                     { result.SuccFlag = -1; result.ErrorMsg = _msg; return result; }
 
 

@@ -150,7 +150,7 @@ namespace BrireTo.Order.Page_Base.OrderInput
                 scpos.Add(new ShopCartProductInfo
                 { productId = dr["productId"].ToString(), productNum=int.Parse(dr["productNum"].ToString()), selFlag=int.Parse( dr["selFlag"].ToString()),productType= int.Parse(ddly)});
             }
-            bll.ModifyShopcartProductNumber(hyid, scpos, ref errMsg);
+            bll.ModifyShopcartProductNumber(hyid, scpos, out errMsg);
 
             if (errMsg == "")
             {
@@ -215,7 +215,7 @@ namespace BrireTo.Order.Page_Base.OrderInput
                 List<ShopCartProductInfoOutData> cartList = new List<ShopCartProductInfoOutData>();
                 string errMsg = "";
                 ShopCartBLL bll = new ShopCartBLL();
-                bll.GetShopcartProductList(hyid, ddly, ref cartList, ref errMsg);
+                bll.GetShopcartProductList(hyid, ddly, out cartList, out errMsg);
 
                 return new ResultClass
                 {
@@ -250,7 +250,7 @@ namespace BrireTo.Order.Page_Base.OrderInput
                 {
                     scpis.Add( new ShopCartProductInfo { productId = spid, productNum =(float)1, selFlag=1, productType=ddly});
                 }
-                bll.AddProductToShopCart(hyid, scpis, ref errMsg);
+                bll.AddProductToShopCart(hyid, scpis, out errMsg);
 
                 if (!string.IsNullOrEmpty(errMsg))
                 {
@@ -287,7 +287,7 @@ namespace BrireTo.Order.Page_Base.OrderInput
             ShopCartBLL bll = new ShopCartBLL();
             try
             {
-                DataTable dt_cxdJl = bll.ExecB2CProcCXD(hyid, ddly);
+                var dt_cxdJl = bll.ExecB2CProcCXD(hyid, ddly);
                 DataTable dt_gifts = bll.GetGifts(hyid,ddly);
 
                 return new ResultClass
@@ -316,7 +316,7 @@ namespace BrireTo.Order.Page_Base.OrderInput
             scpi.productNum =int.Parse(spsl);
             try
             {
-                int iResult = bll.ModifyShopcartProductNumber(hyid, scpi, ref errMsg);
+                int iResult = bll.ModifyShopcartProductNumber(hyid, scpi, out errMsg);
                 if (iResult == 0)
                 {
                     return new ResultClass
@@ -351,7 +351,7 @@ namespace BrireTo.Order.Page_Base.OrderInput
             scpi.productId = spid;
             try
             {
-                int iResult = bll.DeleteProductFromShopCart(hyid, scpi, ref errMsg);
+                int iResult = bll.DeleteProductFromShopCart(hyid, scpi, out errMsg);
 
                 if (iResult == 0)
                 {
@@ -480,7 +480,7 @@ namespace BrireTo.Order.Page_Base.OrderInput
                     scpinfo.selFlag =int.Parse( dr["selFlag"].ToString());
                     proList.Add(scpinfo);
                 }
-              iMessage1= sbll.ModifyShopcartProductNumber(hyid,proList,ref errMsg1);
+              iMessage1= sbll.ModifyShopcartProductNumber(hyid,proList,out errMsg1);
                 if (iMessage1 < 0)
                 {
                     return new ResultClass
@@ -535,7 +535,7 @@ namespace BrireTo.Order.Page_Base.OrderInput
             string orderJlbh = "";
            
             bll.SetOrderSubmitInfo = info;
-              int iResult=  bll.OrderSubmit(ref orderJlbh, ref errMsg2);
+              int iResult=  bll.OrderSubmit(ref orderJlbh, out errMsg2);
 
             if (iResult >0)
             {

@@ -296,7 +296,7 @@ namespace BrireTo.Order.Page_Base.OrderInput
                 zsinfo.FLAG = "1";
                 zsinfo.STEP = ((int)ENUM_STEP.YWLZT).ToString();
                 zsinfo.STATUS = ((int)ENUM_WULI.WL_YCK).ToString();
-                flag = orderBll.OrderHandle(zsinfo, out errMsg, ((int)ENUM_WULI.WL_YCK).ToString());
+                flag = orderBll.OrderHandle(zsinfo, ref errMsg, ((int)ENUM_WULI.WL_YCK).ToString());
             }
 
             //快捷订单状态变更为已出库
@@ -309,7 +309,7 @@ namespace BrireTo.Order.Page_Base.OrderInput
                 zsinfo.STATUS = ((int)ENUM_WULI.WL_YCK).ToString();
                 zsinfo.FLAG = "1";
                 zsinfo.STEP = ((int)ENUM_STEP.YWLZT).ToString();
-                flag = orderBll.OrderHandle(zsinfo, out errMsg, ((int)ENUM_WULI.WL_YCK).ToString());
+                flag = orderBll.OrderHandle(zsinfo, ref errMsg, ((int)ENUM_WULI.WL_YCK).ToString());
             }
 
             // If the status change fails, SuccFlag is -1 but billNO is still returned, because the

@@ -81,8 +81,8 @@ namespace BrireTo.Order.Page_Base.OrderItem
         {
            
             AOrderBLL aOrderBLL = new AOrderBLL();
-            string err;
-            if (aOrderBLL.Set_DHD_ZZ(jlbh, CurrentUsr,true,CompanyCode, out err))
+            string err = "";
+            if (aOrderBLL.Set_DHD_ZZ(jlbh, CurrentUsr,true,CompanyCode, ref err))
             {
                 return new ResultClass() { SuccFlag = 0 };
             }
@@ -98,11 +98,11 @@ namespace BrireTo.Order.Page_Base.OrderItem
         public ResultClass Set_DHD_QRSH(String jlbh)
         {
             AOrderBLL aOrderBLL = new AOrderBLL();
-            string err;
+            string err = "";
             // fkfs is required; if it is missing, ToString on null throws before the BLL is
             // called.
             DataTable fkfs = JsonConvert.DeserializeObject(HttpContext.Current.Request.Params["fkfs"].ToString(), typeof(DataTable)) as DataTable;
-            if (aOrderBLL.Set_DHD_QRSH(jlbh, CurrentUsr, fkfs, out err))
+            if (aOrderBLL.Set_DHD_QRSH(jlbh, CurrentUsr, fkfs, ref err))
             {
                 return new ResultClass() { SuccFlag = 0 };
             }
@@ -115,8 +115,8 @@ namespace BrireTo.Order.Page_Base.OrderItem
         public ResultClass XFYH(String jlbh)
         {
             AOrderBLL aOrderBLL = new AOrderBLL();
-            string err;
-            if (aOrderBLL.xfyh(jlbh,CompanyCode, out err))
+            string err = "";
+            if (aOrderBLL.xfyh(jlbh,CompanyCode, ref err))
             {
                 return new ResultClass() { SuccFlag = 0 };
             }
@@ -193,7 +193,7 @@ namespace BrireTo.Order.Page_Base.OrderItem
             AOrderBLL aOrderBLL = new AOrderBLL();
             try
             {
-                DataTable dt=aOrderBLL.GetOrderItem(jlbh);
+                var dt=aOrderBLL.GetOrderItem(jlbh);
                 return new ResultClass() { SuccFlag = 0, BackObject = dt };
             }
             catch (Exception ex)

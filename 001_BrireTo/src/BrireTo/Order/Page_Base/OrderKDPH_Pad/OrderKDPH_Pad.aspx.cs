@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using WebFileLoader;
-using BfLog;
 using BaseUtilsNew;
 
 namespace BrireTo.Order.Page_Base.OrderKDPH_Pad

@@ -1,4 +1,3 @@
-using BfLog;
 using BaseUtilsNew;
 using BrireTo.Order.BLL;
 using BrireTo.Order.EntifyModel;
@@ -132,7 +131,7 @@ namespace BrireTo.Order.Page_Base.OrderKDPH_Pad
             
             aOrderBLL.Get_CSPHHZD_YZM(dhdbh);
 
-            if (!aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = CurrentUsr == null ? "0" : CurrentUsr.PERSON_ID, CZRMC = CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSOutbound).ToString() }, out msg, Convert.ToInt32(DHD_Status.POSOutbound).ToString()))
+            if (!aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = CurrentUsr == null ? "0" : CurrentUsr.PERSON_ID, CZRMC = CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSOutbound).ToString() }, ref msg, Convert.ToInt32(DHD_Status.POSOutbound).ToString()))
             {
                 result.SuccFlag = -1;
                 result.ErrorMsg = dhdbh + "-此快递单发货失败，" + dhdbh + "订单状态更新失败";
@@ -143,13 +142,13 @@ namespace BrireTo.Order.Page_Base.OrderKDPH_Pad
                 result.ErrorMsg = msg;
                 return result;
             }
-            if (aOrderBLL.Set_DHD_QRSH(dhdbh, CurrentUsr, dt, out msg))
+            if (aOrderBLL.Set_DHD_QRSH(dhdbh, CurrentUsr, dt, ref msg))
             {
                 result.SuccFlag = 0;
             }
             else
             {
-                aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = CurrentUsr == null ? "0" : CurrentUsr.PERSON_ID, CZRMC = CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSCancel).ToString() }, out msg, Convert.ToInt32(DHD_Status.POSCancel).ToString());
+                aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = CurrentUsr == null ? "0" : CurrentUsr.PERSON_ID, CZRMC = CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSCancel).ToString() }, ref msg, Convert.ToInt32(DHD_Status.POSCancel).ToString());
             }
             result.ErrorMsg = msg;
             return result;

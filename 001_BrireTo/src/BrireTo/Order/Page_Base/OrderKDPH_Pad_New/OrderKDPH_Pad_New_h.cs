@@ -1,4 +1,3 @@
-using BfLog;
 
 using System;
 using System.Data;
@@ -197,7 +196,7 @@ namespace BrireTo.Order.Page_Base.OrderKDPH_Pad_New
                 return result;
             }
 
-            if (!aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = userinfo == null ? "0" : userinfo.PERSON_ID, CZRMC = userinfo == null ? "" : userinfo.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSOutbound).ToString() }, out msg, Convert.ToInt32(DHD_Status.POSOutbound).ToString()))
+            if (!aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = userinfo == null ? "0" : userinfo.PERSON_ID, CZRMC = userinfo == null ? "" : userinfo.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSOutbound).ToString() }, ref msg, Convert.ToInt32(DHD_Status.POSOutbound).ToString()))
             {
                 result.SuccFlag = -1;
                 result.ErrorMsg = dhdbh + "-此快递单发货失败，" + dhdbh + "订单状态更新失败";
@@ -208,14 +207,14 @@ namespace BrireTo.Order.Page_Base.OrderKDPH_Pad_New
                 result.ErrorMsg = res;
                 return result;
             }
-            if (aOrderBLL.Set_DHD_QRSH(dhdbh, userinfo, dt, out msg))
+            if (aOrderBLL.Set_DHD_QRSH(dhdbh, userinfo, dt, ref msg))
             {
                 aOrderBLL.setMSMQ_wx(dhdbh);
                 result.SuccFlag = 0;
             }
             else
             {
-                aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = userinfo == null ? "0" : userinfo.PERSON_ID, CZRMC = userinfo == null ? "" : userinfo.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSCancel).ToString() }, out msg, Convert.ToInt32(DHD_Status.POSCancel).ToString());
+                aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = userinfo == null ? "0" : userinfo.PERSON_ID, CZRMC = userinfo == null ? "" : userinfo.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSCancel).ToString() }, ref msg, Convert.ToInt32(DHD_Status.POSCancel).ToString());
             }
             result.ErrorMsg = msg;
             return result;

@@ -8,7 +8,6 @@ using BrireTo.Order.BLL;
 using BaseUtilsNew;
 using BrireTo.Order.Model;
 using Newtonsoft.Json;
-using BfLog;
 using System.Data;
 using Aspose.Cells;
 using System.IO;

@@ -1,4 +1,3 @@
-using BfLog;
 
 using System;
 using System.Data;

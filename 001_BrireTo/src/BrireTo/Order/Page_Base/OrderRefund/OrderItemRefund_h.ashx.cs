@@ -97,7 +97,7 @@ namespace BrireTo.Order.Page_Base.OrderRefund
 
 
             if (OrderBLL.SaveRefundOrder(sum.ToString(), jlbh, thfs, thtj, thyy, true, false, CurrentUsr.PERSON_ID, CurrentUsr.PERSON_NAME,
-                    list, listTgqS, CompanyCode, out errMsg))
+                    list, listTgqS, CompanyCode, ref errMsg))
             {
                 rc.SuccFlag = 0;
                 rc.ErrorMsg = errMsg;

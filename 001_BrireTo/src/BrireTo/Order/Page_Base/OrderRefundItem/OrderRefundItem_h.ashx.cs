@@ -120,7 +120,7 @@ namespace BrireTo.Order.Page_Base.OrderRefundItem
             }
 
             #region 更新状态，生成退货单退货配置
-            if (OrderBLL.Set_THdShenHe(jlbh, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, DHDMODEL.DHDBH, scbz, fkfs, out errMsg))
+            if (OrderBLL.Set_THdShenHe(jlbh, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, DHDMODEL.DHDBH, scbz, fkfs, ref errMsg))
             {
                 return new ResultClass { SuccFlag = 0 };
             }
@@ -184,7 +184,7 @@ namespace BrireTo.Order.Page_Base.OrderRefundItem
                 {
                     return new ResultClass { SuccFlag = -1, ErrorMsg = errMsg };
                 }             
-                if (OrderBLL.Set_THd_DaiChuLi(jlbh, DHDMODEL.DHDBH, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, scbz, out errMsg))
+                if (OrderBLL.Set_THd_DaiChuLi(jlbh, DHDMODEL.DHDBH, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, scbz, ref errMsg))
                 {
                     return new ResultClass { SuccFlag = 0 };
                 }
@@ -202,7 +202,7 @@ namespace BrireTo.Order.Page_Base.OrderRefundItem
                 return new ResultClass { SuccFlag = -1, ErrorMsg = "订单类型或状态错误1" };
             }
             #region 更新状态
-            if (OrderBLL.Set_THd_DaiChuLi(jlbh, DHDMODEL.DHDBH, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, scbz, out errMsg))
+            if (OrderBLL.Set_THd_DaiChuLi(jlbh, DHDMODEL.DHDBH, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, scbz, ref errMsg))
             {
                 return new ResultClass { SuccFlag = 0 };
             }
@@ -232,7 +232,7 @@ namespace BrireTo.Order.Page_Base.OrderRefundItem
             }
             #endregion
 
-            if (OrderBLL.Set_ThdQueRenShouHuo(jlbh, DHDMODEL.DHDBH, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, sSCCDYF, sGKCDYF, psje, out errMsg))
+            if (OrderBLL.Set_ThdQueRenShouHuo(jlbh, DHDMODEL.DHDBH, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, sSCCDYF, sGKCDYF, psje, ref errMsg))
             {
                 return new ResultClass { SuccFlag = 0 };
             }
@@ -258,7 +258,7 @@ namespace BrireTo.Order.Page_Base.OrderRefundItem
                 return new ResultClass { SuccFlag = -1, ErrorMsg = "订单类型或状态错误" };
             }
             #endregion
-            if (OrderBLL.Set_ThdTuiKuanQueRen(jlbh, DHDMODEL.DHDBH, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, tkbz, companyCode, out errMsg))
+            if (OrderBLL.Set_ThdTuiKuanQueRen(jlbh, DHDMODEL.DHDBH, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, tkbz, companyCode, ref errMsg))
             {
                 return new ResultClass { SuccFlag = 0 };
             }
@@ -293,7 +293,7 @@ namespace BrireTo.Order.Page_Base.OrderRefundItem
             #endregion
 
             #region 更新状态
-            if (OrderBLL.Set_ThdZZ(jlbh, DHDMODEL.DHDBH, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, out errMsg))
+            if (OrderBLL.Set_ThdZZ(jlbh, DHDMODEL.DHDBH, CurrentUsr == null ? "" : CurrentUsr.PERSON_ID, CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, ref errMsg))
             {
                 return new ResultClass { SuccFlag = 0 };
             }
@@ -315,7 +315,7 @@ namespace BrireTo.Order.Page_Base.OrderRefundItem
                  pzlist.Add(modle);
             }
             BrireTo.Order.BLL.AOrderBLL OrderBLL = new BLL.AOrderBLL();
-            if (OrderBLL.Save_THPZ(pzlist, out errMsg))
+            if (OrderBLL.Save_THPZ(pzlist, ref errMsg))
             {
                 return new ResultClass { SuccFlag = 0 };
             }
@@ -326,7 +326,7 @@ namespace BrireTo.Order.Page_Base.OrderRefundItem
         {
             string errMsg = "";
             BrireTo.Order.BLL.AOrderBLL OrderBLL = new BLL.AOrderBLL();
-            List<BrireTo.Order.EntifyModel.B2C_DHD_THPZInfo> list = OrderBLL.Get_THPZ(jlbh, out  errMsg);
+            List<BrireTo.Order.EntifyModel.B2C_DHD_THPZInfo> list = OrderBLL.Get_THPZ(jlbh, ref  errMsg);
             if (errMsg == "")
             {
                 return new ResultClass { SuccFlag = 0, BackObject = list };

@@ -184,7 +184,7 @@ namespace BrireTo.Order.Page_CW.OrderCheck
 
                     //进行erp手册调整
                     ErpBLL erpBll = new ErpBLL();
-                    if (!erpBll.ErpOrderCheck(_Codes[i], ref returnMessage))
+                    if (!erpBll.ErpOrderCheck(_Codes[i], out returnMessage))
                     {
                         resultPrice.SuccFlag = -1;
                         resultPrice.ErrorMsg = returnMessage;

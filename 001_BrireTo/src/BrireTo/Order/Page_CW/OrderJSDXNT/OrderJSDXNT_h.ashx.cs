@@ -289,7 +289,7 @@ namespace BrireTo.Order.Page_CW.OrderJSDXNT
 
             OrderJsdBLL bll = new OrderJsdBLL();
             string errorMsgTmp = "";
-            bool flag = bll.JsdXntCheck(jsdbh, mdid, bmdm, wldw, userId, ref errorMsgTmp);
+            bool flag = bll.JsdXntCheck(jsdbh, mdid, bmdm, wldw, userId, out errorMsgTmp);
             if (flag)
             {
                 result.SuccFlag = 0;
@@ -330,7 +330,7 @@ namespace BrireTo.Order.Page_CW.OrderJSDXNT
 
             OrderJsdBLL bll = new OrderJsdBLL();
             string errorMsgTmp = "";
-            bool flag = bll.JsdMakeManual(ytdm, mdid, bmdm, wldw, userId, ref errorMsgTmp);
+            bool flag = bll.JsdMakeManual(ytdm, mdid, bmdm, wldw, userId, out errorMsgTmp);
             if (flag)
             {
                 result.SuccFlag = 0;

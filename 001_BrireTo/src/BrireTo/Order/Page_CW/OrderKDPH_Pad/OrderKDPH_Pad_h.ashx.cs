@@ -174,7 +174,7 @@ namespace BrireTo.Order.Page_CW.OrderKDPH_Pad
 
             string json = "";
             var erpBLL = new ErpBLL();
-            var flag = erpBLL.ErpOrderFaHuo(dhdbh, CurrentUsr.PERSON_ID, CurrentUsr.PERSON_NAME, ref json);
+            var flag = erpBLL.ErpOrderFaHuo(dhdbh, CurrentUsr.PERSON_ID, CurrentUsr.PERSON_NAME, out json);
 
             if (!flag)
             {

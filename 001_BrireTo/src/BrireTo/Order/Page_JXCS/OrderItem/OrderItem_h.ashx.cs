@@ -246,7 +246,7 @@ namespace BrireTo.Order.Page_JXCS.OrderItem
             AOrderBLL ab = new AOrderBLL();
             try
             {
-                DataTable dt = ab.GetOrderItem(jlbh);
+                var dt = ab.GetOrderItem(jlbh);
                 return new ResultClass()
                 {
                     SuccFlag = 0,

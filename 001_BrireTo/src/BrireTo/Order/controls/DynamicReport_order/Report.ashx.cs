@@ -12,7 +12,6 @@ using BrireTo.Order.BLL;
 using MyControlsNew;
 using Stimulsoft.Report;
 using Stimulsoft.Report.Dictionary;
-using Stimulsoft.Report.Check;
 using Aspose.Cells;
 using Newtonsoft.Json;
 using Stimulsoft.Report.Export;
@@ -85,7 +84,7 @@ namespace BrireTo.Order.controls.DynamicReport_order
 
                 DataTable dt = null;
 
-                DataTable resultDt = bll.GetData(vTableType, vSqlType, strWhere, iPage - 1, iRows, false, out dt);
+                DataTable resultDt = bll.GetData(vTableType, vSqlType, strWhere, iPage - 1, iRows, false, ref dt);
 
                 string firstColumn = context.Request["firstColumn"];
                 string sumColumn = context.Request["sumColumn"];

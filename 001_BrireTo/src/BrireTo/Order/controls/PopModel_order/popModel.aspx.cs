@@ -8,7 +8,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using BrireTo.Order.Common;
 using BrireTo.Order.BLL;
 using System.Text;
 using System.Data.SqlClient;
@@ -109,20 +108,20 @@ namespace BrireTo.Order.controls.PopModel_order
                 ControlerBLL logic = new ControlerBLL();
 
                 #region 执行SQL
-                DataTable dtResult = logic.ExecuteSqlToTable(10, pageindex, sqlwhere);
+                DataTable dtResult = logic.ExecuteSqlToTable(10, pageindex, sqlwhere, null);
                 ViewState["dt_onlyyou"] = dtResult;
                 bool allSel = System.Convert.ToBoolean(this.hf_ReturnList.Value);
                 if (allSel)
                 {//如果返回选中全部记录
                     string returnstr = hf_ReturnField.Value.Replace(" ", "");
-                    DataView dv = new DataView(logic.ExecuteSqlToTable(-1, -1, sqlwhere));
+                    DataView dv = new DataView(logic.ExecuteSqlToTable(-1, -1, sqlwhere, null));
                     this.Session["dtAllData"] = dv.ToTable(false, returnstr.Split('$'));
 
                 }
                 #endregion
                 #region 计算总数
                 string countSql = "select count(1) from " + sqlwhere.Substring(getSqlcondition(sqlwhere, 0));
-                string retCount = logic.ExecuteSqlToTable(-1, -1, countSql).Rows[0][0].ToString();
+                string retCount = logic.ExecuteSqlToTable(-1, -1, countSql, null).Rows[0][0].ToString();
                 if (string.IsNullOrEmpty(retCount.Trim()))
                 {
                     count = 0;

@@ -40,7 +40,7 @@ namespace BrireTo.Order.controls.PopModel_order
         private DataTable ExecuteSql(string sql)
         {
             ControlerBLL ctrbll = new ControlerBLL();
-            DataTable dt = ctrbll.ExecuteSqlToTable(-1, -1, sql);
+            DataTable dt = ctrbll.ExecuteSqlToTable(-1, -1, sql, null);
 
             return dt;
         }

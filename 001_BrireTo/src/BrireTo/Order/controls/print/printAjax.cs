@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using BrireTo.Order.Common;
 using Newtonsoft.Json;
 using System.Data;
 using System.Data.SqlClient;

@@ -127,7 +127,7 @@ namespace NORLATEC.Web.controls.PopModel
                 HttpContext.Current.Session["dt_onlyyou_sql"] = dicSql;
                 string count = bll.GetDataCount(sql);
                 DataTable pageDataTable = null;
-                DataTable resultDt = bll.GetData(vTableType, vSqlType, sql, intpage, introw, false, out pageDataTable);
+                DataTable resultDt = bll.GetData(vTableType, vSqlType, sql, intpage, introw, false, ref pageDataTable);
                 if (selectallresult == "1")
                 {
                     if (!resultDt.Columns.Contains("ROWID"))

@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Data;
 using System.Linq;
-using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Caching;

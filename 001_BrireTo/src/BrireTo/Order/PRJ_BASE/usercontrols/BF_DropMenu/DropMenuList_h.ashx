@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="NORLATEC.Web.PRJ_BASE.usercontrols.BF_DropMenu.DropMenuList_h" %>

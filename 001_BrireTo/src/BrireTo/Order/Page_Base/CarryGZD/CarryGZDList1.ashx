@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="BrireTo.Order.Page_Base.CarryGZD.CarryGZDList1" %>

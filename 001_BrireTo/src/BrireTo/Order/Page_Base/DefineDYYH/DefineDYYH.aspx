@@ -1,0 +1,8 @@
+<%@ Page Language="C#" AutoEventWireup="true" Inherits="BrireTo.Order.Page_Base.DefineUser.DefineDYYH" %>
+<html>
+<head runat="server"></head>
+<body>
+<form id="form1" runat="server">
+</form>
+</body>
+</html>

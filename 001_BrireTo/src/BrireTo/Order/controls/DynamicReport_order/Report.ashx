@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="BrireTo.Order.controls.DynamicReport_order.Report" %>

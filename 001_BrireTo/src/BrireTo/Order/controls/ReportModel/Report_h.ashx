@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="NORLATEC.Web.controls.ReportModel.Report_h" %>
