@@ -8,8 +8,7 @@ web="$root/001_BrireTo/src/BrireTo/Order"
 run="$root/.run"; mkdir -p "$run/nginx"
 "$root/scripts/stop.sh" >/dev/null 2>&1 || true
 dotnet build "$root/001_BrireTo/BrireTo.csproj" -v:q -nologo
-if [ "$KEEP_DB" = 1 ]; then DB_KEEP=1; fi
-if [ -z "$DB_KEEP" ]; then "$root/scripts/db.sh" brireto; fi
+if [ "$KEEP_DB" != 1 ]; then "$root/scripts/db.sh" "${DB_NAME:-brireto}"; fi
 export MONO_IOMAP=all
 nohup fastcgi-mono-server4 /applications=/:"$web" /socket=tcp:127.0.0.1:$fcgi /printlog=false \
   >"$run/fastcgi.log" 2>&1 &

@@ -5,6 +5,6 @@ set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 export MONO_IOMAP=all
 dotnet build "$root/BrireTo.sln" -v:q -nologo
-PORT=8080 "$root/scripts/start.sh"
+PORT="${PORT:-8080}" "$root/scripts/start.sh"
 trap '"$root/scripts/stop.sh"' EXIT
 dotnet test "$root/BrireTo.sln" --no-build "$@"
