@@ -1,6 +1,7 @@
 #!/bin/bash
 # Builds the site and serves it on http://127.0.0.1:$PORT/ (fastcgi-mono-server4 behind nginx),
-# with MariaDB and a fresh database brireto (KEEP_DB=1 keeps the one there is).
+# with MariaDB and a fresh database brireto (KEEP_DB=1 keeps the one there is; SAMPLE=1 loads the sample
+# data of 003_BrireToOrderDAL/sample/).
 set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 port="${PORT:-8080}"; fcgi="${FCGI_PORT:-9000}"
@@ -9,6 +10,11 @@ run="$root/.run"; mkdir -p "$run/nginx"
 "$root/scripts/stop.sh" >/dev/null 2>&1 || true
 dotnet build "$root/001_BrireTo/BrireTo.csproj" -v:q -nologo
 if [ "$KEEP_DB" != 1 ]; then "$root/scripts/db.sh" "${DB_NAME:-brireto}"; fi
+if [ "$SAMPLE" = 1 ]; then
+  for f in "$root"/003_BrireToOrderDAL/sample/*.sql; do
+    [ -e "$f" ] && mariadb --protocol=socket -S "$root/.run/mysqld.sock" -uroot "${DB_NAME:-brireto}" < "$f"
+  done
+fi
 export MONO_IOMAP=all
 nohup fastcgi-mono-server4 /applications=/:"$web" /socket=tcp:127.0.0.1:$fcgi /printlog=false \
   >"$run/fastcgi.log" 2>&1 &

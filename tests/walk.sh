@@ -1,6 +1,6 @@
 #!/bin/bash
 # Walks the site: signs in, requests every page and every handler op with no other parameters, and prints
-# one line per URL: status, size, first 80 chars of the body (of the error title when it is not a 200).
+# one line per URL: status, size, first 80 chars of the body (for an ASP.NET error: exception, message, first frame).
 # Usage: tests/walk.sh [base URL]   (default http://127.0.0.1:8080)
 base="${1:-http://127.0.0.1:8080}"; base="${base%/}"
 jar=$(mktemp); out=$(mktemp); trap 'rm -f "$jar" "$out"' EXIT
@@ -10,11 +10,15 @@ get() {
   code=$(curl -s -b "$jar" -c "$jar" -o "$out" -w '%{http_code}' --max-time 60 "$base/$1")
   size=$(stat -c %s "$out")
   if [ "$code" != 200 ] && grep -qi '<title>' "$out"; then
-    text=$(tr '\r\n' '  ' <"$out" | sed -e 's/.*<title>\([^<]*\)<\/title>.*/\1/I')
+    # ASP.NET error page: exception type, message and the first frame
+    text=$(sed -n '/<body>/,/<!--/p' "$out" | sed 's/<[^>]*>//g; s/&lt;[^&]*&gt;//g' | grep -v '^\s*$' |
+      sed -n '2,3p;/^ *at /{p;q}' | tr -s ' \r\n' '   ')
+    text="${text:0:150}"
   else
     text=$(tr '\r\n\t' '   ' <"$out")
   fi
-  printf '%s %7s %-60s %s\n' "$code" "$size" "$1" "${text:0:80}"
+  [ "$code" = 200 ] && text="${text:0:80}"
+  printf '%s %7s %-60s %s\n' "$code" "$size" "$1" "$text"
 }
 pages="Page_Base/CarryGZD/CarryGZDList.aspx Page_Base/CarryGZD/DefineCarryGZD.aspx Page_Base/CheckCost/CheckCost.aspx
 Page_Base/CloudPrint/CloudPrint.aspx Page_Base/DefineUser/DefineDYYH.aspx Page_Base/DefineDYYH/DefineDYYH.aspx
