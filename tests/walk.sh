@@ -1,6 +1,7 @@
 #!/bin/bash
 # Walks the site: signs in, requests every page and every handler op with no other parameters, and prints
 # one line per URL: status, size, first 80 chars of the body (for an ASP.NET error: exception, message, first frame).
+# It changes data: run it on a fresh database (scripts/start.sh makes one).
 # Usage: tests/walk.sh [base URL]   (default http://127.0.0.1:8080)
 base="${1:-http://127.0.0.1:8080}"; base="${base%/}"
 jar=$(mktemp); out=$(mktemp); trap 'rm -f "$jar" "$out"' EXIT
@@ -77,6 +78,9 @@ PRJ_BASE/usercontrols/BF_DropMenu/DropMenuList_h.ashx type showdata getonedata g
 controls/PopModel/popModel_h.ashx op Query condition
 controls/ReportModel/Report_h.ashx op Query condition saveUserSetting echartquery specialChart"
 for u in $pages; do get "$u"; done
+later=""   # deleting ops run last: with no key some of them empty a whole table (the operators too)
 while read -r u par ops; do
-  if [ "$par" = - ]; then get "$u"; else for o in $ops; do get "$u?$par=$o"; done; fi
+  if [ "$par" = - ]; then get "$u"; else for o in $ops; do
+    case "${o,,}" in del*) later="$later $u?$par=$o";; *) get "$u?$par=$o";; esac; done; fi
 done <<<"$handlers"
+for u in $later; do get "$u"; done

@@ -23,7 +23,7 @@ namespace BrireTo.Tests
             string js = File.ReadAllText(root + "/sys_config.js");
             Assert.Equal("$.Baseutils.isLoadedConfig=1;$.Baseutils.projectName='/shop/';$.Baseutils.dialogType='layer';"
                 + "$.Baseutils.PopModelDisplayMode='dialog';$.Baseutils.PopModelDisplaySize='800,600';"
-                + "$.Baseutils.bflibGlobFuncUrl='http://127.0.0.1:8080/bflib/';InitGlobFunc($.Baseutils.bflibGlobFuncUrl);", js);
+                + "$.Baseutils.bflibGlobFuncUrl='/bflib/';InitGlobFunc($.Baseutils.bflibGlobFuncUrl);", js);
         }
     }
 }
