@@ -7,7 +7,7 @@ root="$(cd "$(dirname "$0")/.." && pwd)"
 port="${PORT:-8080}"; fcgi="${FCGI_PORT:-9000}"
 web="$root/001_BrireTo/src/BrireTo/Order"
 run="$root/.run"; mkdir -p "$run/nginx"
-"$root/scripts/stop.sh" >/dev/null 2>&1 || true
+for p in "$run/nginx/nginx.pid" "$run/fastcgi.pid"; do [ -f "$p" ] && kill "$(cat "$p")" 2>/dev/null || true; rm -f "$p"; done
 dotnet build "$root/001_BrireTo/BrireTo.csproj" -v:q -nologo
 if [ "$KEEP_DB" != 1 ]; then "$root/scripts/db.sh" "${DB_NAME:-brireto}"; fi
 if [ "$SAMPLE" = 1 ]; then

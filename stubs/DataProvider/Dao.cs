@@ -91,6 +91,7 @@ namespace DataProvider
         {
             string table; List<string> keys;
             var values = Values(entity, out table, out keys);
+            if (values.Count == 0) throw new InvalidOperationException("no condition to delete " + table + " rows by");
             return _provider.ExecuteNonQuery("DELETE FROM " + table + Where(values.Keys), values);
         }
 
