@@ -18,5 +18,13 @@ namespace BrireTo.Tests
             Assert.Equal(-1, (int)answer["SuccFlag"]);
             Assert.Equal("无效type", (string)answer["ErrorMsg"]);
         }
+
+        [Fact]
+        public void FailureInPageLoadAnswersJsonError()
+        {
+            var answer = Web.Json("BF_ddl.ashx?type=getsqldata");
+            Assert.Equal(-1, (int)answer["SuccFlag"]);
+            Assert.False(string.IsNullOrEmpty((string)answer["ErrorMsg"]));
+        }
     }
 }

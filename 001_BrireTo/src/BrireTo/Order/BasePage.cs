@@ -39,7 +39,8 @@ namespace BrireTo.Order
 
     /// <summary>
     /// Base of the ajax handlers: ProcessRequest answers with what Page_Load returns, a string as it is and
-    /// anything else as JSON; without a signed-in operator it answers SuccFlag nologin instead.
+    /// anything else as JSON; without a signed-in operator it answers SuccFlag nologin instead, and a failure of
+    /// Page_Load answers Requesterror with its message (and is logged).
     /// </summary>
     public abstract class BasePage_h : IHttpHandler, IRequiresSessionState
     {
@@ -51,7 +52,20 @@ namespace BrireTo.Order
         public virtual void ProcessRequest(HttpContext context)
         {
             Context = context;
-            object result = CurrentUsr == null ? new ResultClass { SuccFlag = ResultType.nologin, ErrorMsg = "未登录或登录已超时" } : Page_Load(context);
+            object result;
+            try
+            {
+                result = CurrentUsr == null ? new ResultClass { SuccFlag = ResultType.nologin, ErrorMsg = "未登录或登录已超时" } : Page_Load(context);
+            }
+            catch (System.Threading.ThreadAbortException)
+            {
+                throw;
+            }
+            catch (Exception ex)
+            {
+                Log.Error(context.Request.Url.ToString(), ex);
+                result = new ResultClass { SuccFlag = ResultType.Requesterror, ErrorMsg = ex.Message };
+            }
             if (result != null)
             {
                 context.Response.Write(result as string ?? JsonConvert.SerializeObject(result));
