@@ -67,6 +67,8 @@ INSERT INTO B2C_ZTDDDEF (ID, MC, ADDRESS, PHONE, DQDM, STATUS, SHDM) VALUES
 INSERT INTO B2C_FKFS (ID, ZFTYPE, NAME, ISSHOW, TYPE, INX, SXFBL, ISYHQ, JYQBJ) VALUES
   (1, 0, '现金', 1, 0, 1, 0, 0, 0), (101, 1, '在线支付', 1, 1, 2, 0, 0, 0), (106, 1, '微花', 1, 1, 3, 0, 0, 0),
   (107, 1, '积分', 1, 1, 4, 0, 0, 0), (108, 1, '储值卡', 1, 1, 5, 0, 0, 0);
+-- WeChat Pay, the payment method the refund confirmation sends back through the gateway (id 57 in code).
+INSERT INTO B2C_FKFS (ID, ZFTYPE, NAME, ISSHOW, TYPE, INX, SXFBL, ISYHQ, JYQBJ) VALUES (57, 1, '微信支付', 1, 1, 6, 0, 0, 0);
 INSERT INTO B2C_REPORT (DJLX, DJMC, YXBJ, DJTYPE, RPT_NAME, DYCS) VALUES
   (1, '订单配货单', 1, 1, 'PHD', 1), (2, '快递单', 1, 1, 'KDD', 1);
 
