@@ -5,7 +5,7 @@ namespace BrireTo.Order.DAL
 {
     /// <summary>
     /// Freight import batches (B2C_DHDYFDRD with its lines B2C_DHDYFDRDITEM): saving, checking (which books the
-    /// imported freight PSJESJ onto the waybills B2C_EXPRESS of the same PSDJH) and deleting.
+    /// imported freight PSJESJ onto the waybills B2C_EXPRESS and the orders B2C_DHD of the same PSDJH) and deleting.
     /// </summary>
     public class OrderYFDRDAL : BaseDAL
     {
@@ -53,6 +53,10 @@ namespace BrireTo.Order.DAL
                 }
                 _dataProvider.ExecuteNonQuery(@"update B2C_EXPRESS E set PSJESJ=(select max(I.PSJESJ) from B2C_DHDYFDRDITEM I where I.JLBH=:JLBH and I.PSDJH=E.PSDJH)
                     where E.PSDJH in (select PSDJH from B2C_DHDYFDRDITEM where JLBH=:JLBH)", new { JLBH = jlbh });
+                // 订单的实际运费(运费核对): 同运单号的订单中单号最小的一张记整单运费, 其余记0
+                _dataProvider.ExecuteNonQuery(@"update B2C_DHD D set PSJESJ=case when D.JLBH=(select min(O.JLBH) from B2C_DHD O where O.PSDJH=D.PSDJH)
+                    then (select max(I.PSJESJ) from B2C_DHDYFDRDITEM I where I.JLBH=:JLBH and I.PSDJH=D.PSDJH) else 0 end
+                    where D.PSDJH in (select PSDJH from B2C_DHDYFDRDITEM where JLBH=:JLBH)", new { JLBH = jlbh });
                 _dataProvider.CommitTransaction();
                 return true;
             }

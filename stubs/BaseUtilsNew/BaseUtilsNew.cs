@@ -127,10 +127,12 @@ namespace BaseUtilsNew
 
     public static class StringExt
     {
+        /// <summary>Joins the parts into one path (later parts taken as relative, either slash); creates nothing.</summary>
         public static string MakeDir(string[] parts)
         {
-            string path = Path.Combine(parts);
-            Directory.CreateDirectory(path);
+            string path = parts[0];
+            for (int i = 1; i < parts.Length; i++)
+                path = Path.Combine(path, (parts[i] ?? "").Replace('\\', '/').TrimStart('/'));
             return path;
         }
 

@@ -1,6 +1,7 @@
 // Stand-in for the outside data-access library DataProvider: the Oracle server it talked to is replaced by
-// MariaDB in Oracle mode, which lacks the Oracle "(+)" outer join. This turns such joins into LEFT JOINs and
-// ":NAME" binds into the "@NAME" parameters of MySqlConnector before a statement is sent.
+// MariaDB in Oracle mode, which lacks the Oracle "(+)" outer join and an alias on dual. This turns such joins into
+// LEFT JOINs, "dual X" into a one-row derived table X and ":NAME" binds into the "@NAME" parameters of MySqlConnector
+// before a statement is sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -36,6 +37,12 @@ namespace DataProvider
                 }
             }
             return sb.ToString();
+        }
+
+        /// <summary>Oracle's one-row table dual under an alias ("FROM dual I"), which MariaDB refuses, as a derived table.</summary>
+        public static string Dual(string sql)
+        {
+            return Regex.Replace(sql, @"\bFROM\s+dual\s+(?!(WHERE|GROUP|ORDER|UNION|CONNECT|START|FOR|MINUS)\b)(\w+)", "FROM (SELECT 'X' DUMMY) $2", RegexOptions.IgnoreCase);
         }
 
         /// <summary>Turns the Oracle "(+)" outer joins of a statement into LEFT JOINs.</summary>
