@@ -65,6 +65,17 @@ BEGIN
 END;
 //
 
+-- to_number(text): the number a text spells (numbers pass as they are); any other text is an error.
+CREATE OR REPLACE FUNCTION to_number(p_str VARCHAR2) RETURN DOUBLE DETERMINISTIC
+AS
+BEGIN
+  IF TRIM(p_str) NOT REGEXP '^[-+]?([0-9]+[.]?[0-9]*|[.][0-9]+)([eE][-+]?[0-9]+)?$' THEN
+    SIGNAL SQLSTATE '22018' SET MESSAGE_TEXT = 'invalid number';
+  END IF;
+  RETURN CAST(TRIM(p_str) AS DOUBLE);
+END;
+//
+
 -- wm_concat(x): the non-null values of a group joined with commas (NULL for none).
 CREATE OR REPLACE AGGREGATE FUNCTION wm_concat(p_val VARCHAR2) RETURN VARCHAR2
 AS

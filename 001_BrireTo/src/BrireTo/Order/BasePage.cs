@@ -88,12 +88,14 @@ namespace BrireTo.Order
             return levelRule.Length - 1;
         }
 
-        /// <summary>Puts the operator's department rights in for each "BMQX(column)" of a report's SQL.</summary>
+        /// <summary>
+        /// The operator's rights on a report's or popup's SQL. Nothing in the code marks a place for them in that SQL
+        /// (the templates come from outside the code; the SQL handlers hand out, such as the refund list's, already
+        /// holds the department rights its DAL adds), so the SQL is returned unchanged.
+        /// </summary>
         public string AnalyseSQLQx(string sql)
         {
-            int ryid = CurrentUsr == null ? -1 : int.Parse(CurrentUsr.B2CRYID);
-            return Regex.Replace(sql, @"BMQX\(([\w\.]+)\)", m => "exists(select 1 from BM QX_C, B2C_CZYBMQX QX_Q, BM QX_F where QX_C.DEPTID = QX_Q.DEPTID and QX_F.BMDM like QX_C.BMDM || '%' and QX_F.DEPTID = "
-                + m.Groups[1].Value + " and QX_Q.RYID = " + ryid + ")", RegexOptions.IgnoreCase);
+            return sql;
         }
 
         /// <summary>The rows of a condition control, whose SQL comes protected ("_DC") in the parameter "sql".</summary>

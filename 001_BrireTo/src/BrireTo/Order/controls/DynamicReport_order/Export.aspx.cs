@@ -125,7 +125,7 @@ namespace BrireTo.Order.controls.DynamicReport_order
 
             }
 
-            dt = dt.AsDataView().ToTable(false, dcArr.ToArray());
+            dt = new DataView(dt).ToTable(false, dcArr.ToArray());
 
             foreach (DataColumn dc in dt.Columns)
             {
