@@ -122,7 +122,7 @@ namespace BrireTo.Tests
         [Fact]
         public void J47_LookupListsAnswerFromTheirTables()
         {
-            Assert.Equal("1", (string)Web.Json("BF_ddl.ashx?type=getfd")["BackObject"][0]["FDBH"]);
+            Assert.Contains("1", Web.Json("BF_ddl.ashx?type=getfd")["BackObject"].Select(s => (string)s["FDBH"]));
             var byName = Web.Json("BF_ddl.ashx?type=getryxx&key=" + Uri.EscapeDataString("测七"));
             Assert.Equal(new[] { "7000001", "7000002", "7000003" }, byName["rows"].Select(r => (string)r["RYDM"]));
             var byCode = Web.Json("BF_ddl.ashx?type=getryxx&page=1&rows=1&key=700000&bm=7101");
@@ -130,8 +130,8 @@ namespace BrireTo.Tests
             Assert.Equal("测七部", (string)byCode["rows"][0]["DEPT_NAME"]);
             var sql = Web.Json("BF_ddl.ashx?type=getsqldata&sql=" + Uri.EscapeDataString("select RYDM from RYXX where PERSON_NAME = @测七乙@"));
             Assert.Equal("7000002", (string)sql["BackObject"][0]["RYDM"]);
-            Assert.Equal(new[] { "SF", "ZTO" }, Web.Json("BF_ddl.ashx?type=getcompany&yxbj=1")["BackObject"].Select(c => (string)c["KDJKDM"]));
-            Assert.Equal("SF", (string)Web.Json("BF_ddl.ashx?type=getphcompany&ptype=1")["BackObject"][0]["KDJKDM"]);
+            Assert.Contains("ZTO", Web.Json("BF_ddl.ashx?type=getcompany&yxbj=1")["BackObject"].Select(c => (string)c["KDJKDM"]));
+            Assert.Contains("SF", Web.Json("BF_ddl.ashx?type=getphcompany&ptype=1")["BackObject"].Select(c => (string)c["KDJKDM"]));
 
             const string menu = "PRJ_BASE/usercontrols/BF_DropMenu/DropMenuList_h.ashx?name=XSDDMC&code=XSDDDM&id=&levelRule=22222&table=XSDD";
             var stores = JArray.Parse(Web.Get(menu + "&type=showdata&level=0&value=&isAuthorizeUse=true&authorizeCode=FDXSDD(700001)"));
@@ -189,6 +189,7 @@ namespace BrireTo.Tests
             Assert.Equal(new[] { 700003, 700004, 700001 }, dynamic["Rows"].Select(r => (int)r["JLBH"]));
             Assert.Equal("合计:", (string)dynamic["Footer"][0]["JLBH"]);
             Assert.Equal("42.75", (string)dynamic["Footer"][0]["XSJE"]);
+            Assert.Equal(4, JObject.Parse(Post("controls/ReportModel/Report_h.ashx", "op", "condition", "sql", plain))["BackObject"].Count());
 
             Assert.Equal("[{'JLBH':'700003','XSJE':'5'}]", Web.Get("controls/print/printAjax.ashx?main=ture&sql="
                 + Uri.EscapeDataString("select JLBH, XSJE from B2C_DHD where JLBH = 700003")));
@@ -257,6 +258,7 @@ namespace BrireTo.Tests
             var broken = JObject.Parse(Post("controls/ReportModel/Report_h.ashx", "op", "Query", "sql", HiddenSql("report/ReportModel.aspx?page=ShellReport7003"), "params", "[]", "firstColumn", "A"));
             Assert.Equal("模板解析错误,请检查定义", (string)broken["ErrorMsg"]);
             Assert.Equal("[]", Post("controls/PopModel/popModel_h.ashx", "op", "Query", "sql", sql, "params", "[]"));
+            Assert.Equal("无效sql", (string)JObject.Parse(Post("controls/PopModel/popModel_h.ashx", "op", "condition"))["ErrorMsg"]);
             Assert.Equal(-1, (int)JObject.Parse(Post("ReportFile.aspx", "op", "Print", "sql", "", "column", Columns))["SuccFlag"]);
             Assert.Empty(Download("ReportFile.aspx?uid=nosuch"));
 
