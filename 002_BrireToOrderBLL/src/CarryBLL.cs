@@ -266,7 +266,7 @@ namespace BrireTo.Order.BLL
             }
             DataRow dr = dt.Rows[0];
             var list = new List<Dictionary<string, string>>();
-            Action<string, string> add = (time, content) => { if (time != "") list.Add(new Dictionary<string, string> { { "content", content }, { "time", time } }); };
+            Action<string, string> add = (time, content) => { if (time != "") list.Add(new Dictionary<string, string> { { "content", content }, { "time", time }, { "updateTime", time } }); };
             add(dr["PHRQ"].ToString(), "订单已配货");
             add(dr["XDSJ"].ToString(), "已向" + dr["MC"] + "下单，运单号：" + psdjh);
             add(dr["FHRQ"].ToString(), "已发货，由" + dr["MC"] + "承运，运单号：" + psdjh);

@@ -326,6 +326,16 @@ BEGIN
 END;
 //
 
+-- A status-log row written without a STEP (the order's termination and its return order in
+-- AOrderBLL.SaveRefundOrder) is the step of its STATUS, as the other steps are (5 = terminated).
+CREATE OR REPLACE TRIGGER B2C_DHDZT_STEP BEFORE INSERT ON B2C_DHDZT FOR EACH ROW
+BEGIN
+  IF :NEW.STEP IS NULL THEN
+    :NEW.STEP := :NEW.STATUS;
+  END IF;
+END;
+//
+
 -- B2CAUTOMAKEEXPRESS: puts the checked orders (STATUS 1) without waybill on new waybills (B2C_EXPRESS,
 -- STATUS 0): orders of the same member, consignee, address, delivery mode, carrier and pickup point share
 -- one, at most V_MAXNUMBER orders a waybill and V_LIMITNUM waybills a run. The run is one batch: PCH =

@@ -144,7 +144,8 @@ namespace BrireTo.Order
         }
     }
 
-    public class BasePage_p : BasePage
+    /// <summary>IRequiresSessionState: a page class served through an .ashx (no page directive) still gets the session.</summary>
+    public class BasePage_p : BasePage, IRequiresSessionState
     {
     }
 
