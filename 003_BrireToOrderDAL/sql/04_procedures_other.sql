@@ -48,7 +48,8 @@ AS
   v_rate NUMBER;
   v_je NUMBER;
 BEGIN
-  SELECT DHDBH, -(NVL(XSJE, 0) + NVL(PSJE, 0)) INTO v_dhdbh, v_left FROM B2C_DHD WHERE JLBH = V_JLBH AND DDLX IN (1, 6);
+  -- freight back whatever its sign (a terminated order's return carries the order's PSJE as it is)
+  SELECT DHDBH, ABS(NVL(PSJE, 0)) - NVL(XSJE, 0) INTO v_dhdbh, v_left FROM B2C_DHD WHERE JLBH = V_JLBH AND DDLX IN (1, 6);
   IF V_QMQJE IS NOT NULL THEN
     DELETE FROM B2C_DHDFKFS WHERE JLBH = V_JLBH AND FKFS = 30;
     IF V_QMQJE <> 0 THEN
