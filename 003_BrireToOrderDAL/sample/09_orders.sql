@@ -42,9 +42,9 @@ INSERT INTO B2C_DHDITEM (JLBH, INX, SUBINX, SP_ID, SPNAME, SHDM, FDBH, DEPTID, S
   (100104, 2, 0, 100002, '样例大米', '01', '1', 2, 1, 0, 40, 40, 0, 40, 1, 0),
   (100105, 1, 0, 100001, '样例苹果', '01', '1', 2, 2, 0, 5, 5, 0, 10, NULL, 0),
   (100105, 2, 0, 100002, '样例大米', '01', '1', 2, 1, 0, 40, 40, 0, 40, NULL, 0);
-INSERT INTO B2C_DHDFKFS (JLBH, FKFS, FKJE, FKRQ, FKFSNAME) VALUES
-  (100102, 101, 52.5, sysdate, '在线支付'), (100103, 101, 50, sysdate, '在线支付'),
-  (100104, 101, 50, sysdate, '在线支付'), (100105, 101, 50, sysdate, '在线支付');
+INSERT INTO B2C_DHDFKFS (JLBH, FKFS, FKJE, YFJE, FKRQ, FKFSNAME) VALUES
+  (100102, 101, 52.5, 0, sysdate, '在线支付'), (100103, 101, 50, 10, sysdate, '在线支付'),
+  (100104, 101, 50, 0, sysdate, '在线支付'), (100105, 101, 50, 0, sysdate, '在线支付');
 INSERT INTO B2C_DHDFPJL (JLBH, FPLX, FPNR, FPTYPE, FPTT, STATUS) VALUES (100102, 0, '食品', 1, '样例公司', 0);
 INSERT INTO B2C_DHDZT (JLBH, STEP, STATUS, FLAG, CZRQ, CZRMC, CZR) VALUES
   (100102, 1, 1, 1, sysdate, '系统管理员', 1), (100103, 1, 1, 1, sysdate, '系统管理员', 1),
