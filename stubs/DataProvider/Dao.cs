@@ -28,7 +28,7 @@ namespace DataProvider
             return name.ToUpperInvariant();
         }
 
-        /// <summary>COLUMN_NAME and COLUMN_KEY of the table, read once.</summary>
+        /// <summary>COLUMN_NAME, COLUMN_KEY and DATA_TYPE of the table, read once.</summary>
         private DataTable Columns(string table)
         {
             lock (_columns)
@@ -85,6 +85,7 @@ namespace DataProvider
             string table; List<string> keys;
             var values = Values(entity, out table, out keys);
             if (keys.Count == 0) throw new InvalidOperationException("table " + table + " has no primary key");
+            if (keys.Any(k => !values.ContainsKey(k))) return 0; // a key left null matches no row (Oracle: KEY = NULL)
             var set = values.Keys.Where(k => !keys.Contains(k)).ToList();
             if (set.Count == 0) return 0;
             string sql = "UPDATE " + table + " SET " + string.Join(", ", set.Select(k => k + " = :" + k)) + Where(keys);
