@@ -58,6 +58,8 @@ INSERT INTO B2C_CZY (RYID, NAME, LOGNAME, TYPE, PERSON_ID, PASSWORD)
 INSERT INTO B2C_CZYBM (RYID, DEPTID) VALUES (1, 1);
 INSERT INTO B2C_CZYBMQX (RYID, DEPTID, PERSON_ID) VALUES (1, 1, 1);
 INSERT INTO B2C_CZYSBQX (RYID, SBID) VALUES (1, 1);
+-- Rights on the settlement statement steps (4201002 delete, 4201003 confirm/revoke, 4201004 approve).
+INSERT INTO XTCZY_QX (PERSON_ID, MSG_ID) VALUES (1, 4201002), (1, 4201003), (1, 4201004);
 
 -- Carriers, pickup point, payment methods (TYPE = the order's payment kind; 106 and 107 are named in code).
 INSERT INTO B2C_CARRY (CARRYID, CARRYMC) VALUES (1, '顺丰速运'), (2, '中通快递');
