@@ -72,8 +72,9 @@ INSERT INTO B2C_FKFS (ID, ZFTYPE, NAME, ISSHOW, TYPE, INX, SXFBL, ISYHQ, JYQBJ) 
 INSERT INTO B2C_REPORT (DJLX, DJMC, YXBJ, DJTYPE, RPT_NAME, DYCS) VALUES
   (1, '订单配货单', 1, 1, 'PHD', 1), (2, '快递单', 1, 1, 'KDD', 1);
 
--- Counters already used by the rows above.
-INSERT INTO BHZT (TBLNAME, JLBH) VALUES ('B2C_CZY', 1), ('B2C_FKFS', 1000), ('B2C_HYJFCXD', 1000);
+-- Counters already used by the rows above. Payment methods take ids from two counters (B2C_FKFS when
+-- defined with their ERP mapping, B2C_HYJFCXD when saved whole): they start apart so the ids do not meet.
+INSERT INTO BHZT (TBLNAME, JLBH) VALUES ('B2C_CZY', 1), ('B2C_FKFS', 1000), ('B2C_HYJFCXD', 5000);
 
 -- Back-office menu: groups '01'..'04', pages under them (POS is the tree code); the operator has all.
 INSERT INTO B2C_MENU (MENUID, NAME, URL, POS, XSBJ, TYPE) VALUES

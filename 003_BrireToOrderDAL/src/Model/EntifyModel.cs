@@ -79,6 +79,7 @@ namespace BrireTo.Order.EntifyModel
     /// <summary>Row of table B2C_CZYBM.</summary>
     public class B2C_CZYBMInfo
     {
+        public string DEPTID { get; set; }
         public string RYID { get; set; }
     }
 
@@ -96,6 +97,7 @@ namespace BrireTo.Order.EntifyModel
     /// <summary>Row of table B2C_CZYMENU.</summary>
     public class B2C_CZYMENUInfo
     {
+        public string MENUID { get; set; }
         public string RYID { get; set; }
     }
 
@@ -103,6 +105,7 @@ namespace BrireTo.Order.EntifyModel
     public class B2C_CZYSBQXInfo
     {
         public string RYID { get; set; }
+        public string SBID { get; set; }
     }
 
     /// <summary>Row of table B2C_CZYWLDWFD.</summary>
