@@ -58,6 +58,8 @@ INSERT INTO B2C_CZY (RYID, NAME, LOGNAME, TYPE, PERSON_ID, PASSWORD)
 INSERT INTO B2C_CZYBM (RYID, DEPTID) VALUES (1, 1);
 INSERT INTO B2C_CZYBMQX (RYID, DEPTID, PERSON_ID) VALUES (1, 1, 1);
 INSERT INTO B2C_CZYSBQX (RYID, SBID) VALUES (1, 1);
+-- Rights on the settlement statement steps (4201002 delete, 4201003 confirm/revoke, 4201004 approve).
+INSERT INTO XTCZY_QX (PERSON_ID, MSG_ID) VALUES (1, 4201002), (1, 4201003), (1, 4201004);
 
 -- Carriers, pickup point, payment methods (TYPE = the order's payment kind; 106 and 107 are named in code).
 INSERT INTO B2C_CARRY (CARRYID, CARRYMC) VALUES (1, '顺丰速运'), (2, '中通快递');
@@ -72,8 +74,9 @@ INSERT INTO B2C_FKFS (ID, ZFTYPE, NAME, ISSHOW, TYPE, INX, SXFBL, ISYHQ, JYQBJ) 
 INSERT INTO B2C_REPORT (DJLX, DJMC, YXBJ, DJTYPE, RPT_NAME, DYCS) VALUES
   (1, '订单配货单', 1, 1, 'PHD', 1), (2, '快递单', 1, 1, 'KDD', 1);
 
--- Counters already used by the rows above.
-INSERT INTO BHZT (TBLNAME, JLBH) VALUES ('B2C_CZY', 1), ('B2C_FKFS', 1000), ('B2C_HYJFCXD', 1000);
+-- Counters already used by the rows above. Payment methods take ids from two counters (B2C_FKFS when
+-- defined with their ERP mapping, B2C_HYJFCXD when saved whole): they start apart so the ids do not meet.
+INSERT INTO BHZT (TBLNAME, JLBH) VALUES ('B2C_CZY', 1), ('B2C_FKFS', 1000), ('B2C_HYJFCXD', 5000);
 
 -- Back-office menu: groups '01'..'04', pages under them (POS is the tree code); the operator has all.
 INSERT INTO B2C_MENU (MENUID, NAME, URL, POS, XSBJ, TYPE) VALUES
