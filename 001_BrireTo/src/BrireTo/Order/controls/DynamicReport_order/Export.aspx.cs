@@ -125,7 +125,7 @@ namespace BrireTo.Order.controls.DynamicReport_order
 
             }
 
-            dt = new DataView(dt).ToTable(false, dcArr.ToArray());
+            dt = dt.AsDataView().ToTable(false, dcArr.ToArray());
 
             foreach (DataColumn dc in dt.Columns)
             {

@@ -58,7 +58,7 @@ namespace BrireTo.Order.controls.PopModel_order
 
         private DataTable GetShowColumnTable(DataTable dt, string column)
         { //column格式ID:ID,TYPE_NO:型号ID,  GRID:报检单号
-            DataView dv = new DataView(dt);
+            DataView dv = dt.AsDataView();
             string[] cols = column.Split(',');
             List<string> listchecol = new List<string>();
             List<string> listshow = new List<string>();
