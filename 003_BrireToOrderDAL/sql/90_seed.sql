@@ -62,6 +62,16 @@ INSERT INTO B2C_CZYSBQX (RYID, SBID) VALUES (1, 1);
 -- Carriers, pickup point, payment methods (TYPE = the order's payment kind; 106 and 107 are named in code).
 INSERT INTO B2C_CARRY (CARRYID, CARRYMC) VALUES (1, '顺丰速运'), (2, '中通快递');
 INSERT INTO B2C_CARRYCOMPANY (ID, CARRYID, KDJKDM, MC, YXBJ) VALUES (1, 1, 'SF', '顺丰速运', 1), (2, 2, 'ZTO', '中通快递', 1);
+-- Carrier companies booked online at the picking review (ids named in the dispatch code).
+INSERT INTO B2C_CARRYCOMPANY (ID, CARRYID, KDJKDM, MC, YXBJ) VALUES
+  (11073, 1, 'KD11073', '接口下单快递11073', 1), (200006, 2, 'KD200006', '接口下单快递200006', 1),
+  (506, 2, 'KD506', '接口下单快递506', 1);
+-- SMS to pickup customers at the picking review: templates 2 and 3 (order, last pickup day, pickup code,
+-- address; TYPE 1 = sent at once through interface 1, the outbox file writer of the BFnote stand-in).
+INSERT INTO B2C_NOTEDEF (JLBH, NAME, CSCS, JKJLBH, CONTENT, CSSL, TYPE) VALUES
+  (2, '自提订单配货完成', 3, 1, '您的订单{0}已配货完成，请于{1}前凭取货码{2}到{3}取货', 4, 1),
+  (3, '自提订单到店', 3, 1, '您的订单{0}已到店，请于{1}前凭取货码{2}到{3}取货', 4, 1);
+INSERT INTO B2C_NOTEJKDEF (JLBH, NAME, VALUE) VALUES (1, 'class', 'BFnote.OutboxNote'), (1, 'OutboxDir', 'log/sms');
 INSERT INTO B2C_ZTDDDEF (ID, MC, ADDRESS, PHONE, DQDM, STATUS, SHDM) VALUES
   (1, '中心店服务台', '中心路1号', '010-00000000', '110101', 1, '01');
 INSERT INTO B2C_FKFS (ID, ZFTYPE, NAME, ISSHOW, TYPE, INX, SXFBL, ISYHQ, JYQBJ) VALUES

@@ -210,14 +210,15 @@ namespace BrireTo.Order.DAL
             return Convert.ToInt32(_dataProvider.ExecuteTable(sql, new { JLBH = kdjlbh, PSGS = psgs }).Rows[0]["CNT"]) > 0;
         }
 
-        /// <summary>向快递公司下单：以快递单的运单号登记，返回错误信息(成功为空)</summary>
+        /// <summary>向快递公司下单：以快递单的运单号登记(没有运单号时由快递公司按其接口代码和快递单号给出)，返回错误信息(成功为空)</summary>
         public string CreateOrder(string kdjlbh, string ddjlbh, string psgs, string companyCode)
         {
-            DataTable dt = _dataProvider.ExecuteTable("select E.PSDJH,C.MC from B2C_EXPRESS E,B2C_CARRYCOMPANY C where E.JLBH=:JLBH and C.ID=:PSGS", new { JLBH = kdjlbh, PSGS = psgs });
+            DataTable dt = _dataProvider.ExecuteTable("select E.PSDJH,C.MC,C.KDJKDM from B2C_EXPRESS E,B2C_CARRYCOMPANY C where E.JLBH=:JLBH and C.ID=:PSGS", new { JLBH = kdjlbh, PSGS = psgs });
             if (dt.Rows.Count == 0) return "快递单或快递公司不存在";
-            if (string.IsNullOrEmpty(dt.Rows[0]["PSDJH"].ToString())) return "未分配运单号，无法向" + dt.Rows[0]["MC"] + "下单";
+            string psdjh = dt.Rows[0]["PSDJH"].ToString();
+            if (psdjh == "") psdjh = dt.Rows[0]["KDJKDM"] + kdjlbh.PadLeft(10, '0');
             _dataProvider.ExecuteNonQuery("insert into B2C_EXPRESSKD (JLBH,PSGS,PSDJH,DDJLBH,COMPANYCODE,XDSJ) values (:JLBH,:PSGS,:PSDJH,:DDJLBH,:COMPANYCODE,sysdate)",
-                new { JLBH = kdjlbh, PSGS = psgs, PSDJH = dt.Rows[0]["PSDJH"].ToString(), DDJLBH = ddjlbh, COMPANYCODE = companyCode });
+                new { JLBH = kdjlbh, PSGS = psgs, PSDJH = psdjh, DDJLBH = ddjlbh, COMPANYCODE = companyCode });
             return "";
         }
 

@@ -89,7 +89,7 @@ namespace DataProvider
         private MySqlCommand Command(string sql, object parameters)
         {
             var names = new List<string>();
-            string text = OracleSql.Binds(OracleSql.OuterJoins(sql), names);
+            string text = OracleSql.Binds(OracleSql.Words(OracleSql.OuterJoins(sql)), names);
             var cmd = new MySqlCommand(text, _conn, _tran);
             foreach (var name in names.Distinct(StringComparer.OrdinalIgnoreCase))
             {
@@ -125,6 +125,8 @@ namespace DataProvider
             if (value == null || (value is string && ((string)value).Length == 0)) return DBNull.Value; // Oracle: '' is NULL
             if (value is Enum) return Convert.ToInt32(value);
             if (value is bool) return (bool)value ? 1 : 0;
+            DateTime d; // DateTime.ToString() text, as Oracle reads it in the session's date format
+            if (value is string && DateTime.TryParseExact((string)value, "G", CultureInfo.CurrentCulture, DateTimeStyles.None, out d)) return d;
             return value;
         }
 

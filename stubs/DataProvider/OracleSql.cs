@@ -1,6 +1,7 @@
 // Stand-in for the outside data-access library DataProvider: the Oracle server it talked to is replaced by
-// MariaDB in Oracle mode, which lacks the Oracle "(+)" outer join. This turns such joins into LEFT JOINs and
-// ":NAME" binds into the "@NAME" parameters of MySqlConnector before a statement is sent.
+// MariaDB in Oracle mode, which lacks the Oracle "(+)" outer join. This turns such joins into LEFT JOINs, quotes
+// the column name KEY (reserved in MariaDB) and turns ":NAME" binds into the "@NAME" parameters of
+// MySqlConnector before a statement is sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,6 +35,18 @@ namespace DataProvider
                 {
                     sb.Append(sql[i]);
                 }
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>Quotes the bare column name KEY, which Oracle allows and MariaDB reserves.</summary>
+        public static string Words(string sql)
+        {
+            string mask = Mask(sql, false);
+            var sb = new StringBuilder(sql);
+            foreach (Match m in Regex.Matches(mask, @"(?<![\w.@:""])key(?![\w""])", RegexOptions.IgnoreCase).Cast<Match>().Reverse())
+            {
+                sb.Remove(m.Index, 3).Insert(m.Index, "\"KEY\"");
             }
             return sb.ToString();
         }

@@ -15,11 +15,12 @@ namespace BrireTo.Order.Model
         SentGoods = 3
     }
 
-    /// <summary>Status and step of the POS hand-over of an order.</summary>
+    /// <summary>Status and step of an order at the pickup check: handed out (shipped, 3), or back to reviewed (8)
+    /// when the receipt can't be confirmed, as the other copy of the pickup screen does.</summary>
     public enum DHD_Status
     {
-        POSCancel = 11,
-        POSOutbound = 18
+        POSCancel = 8,
+        POSOutbound = 3
     }
 
     /// <summary>Step of an order row (B2C_DHDZT.STEP) that records the logistics state.</summary>
@@ -34,13 +35,13 @@ namespace BrireTo.Order.Model
         WL_YCK = 18
     }
 
-    /// <summary>SMS template kinds (B2C_NOTEDEF.TYPE) of the picking pages.</summary>
+    /// <summary>SMS templates (B2C_NOTEDEF.JLBH) of the picking pages.</summary>
     public enum SendType
     {
         OrderReady = 2
     }
 
-    /// <summary>SMS template kinds (B2C_NOTEDEF.TYPE) of the picking pages.</summary>
+    /// <summary>SMS templates (B2C_NOTEDEF.JLBH) of the picking pages.</summary>
     public enum SmsType
     {
         OrderDBOver = 3
