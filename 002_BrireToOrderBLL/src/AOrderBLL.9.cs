@@ -196,7 +196,7 @@ namespace BrireTo.Order.BLL
         public Proc_B2CPROCDHDFHInfo Proc_Dhdfh(Proc_B2CPROCDHDFHInfo fhinfo, string czr, string czrmc, ref string msg)
         {
             var ret = baseDAL.Proc_Dhdfh(fhinfo, ref msg);
-            if (ret != null && string.IsNullOrEmpty(ret.V_ERRORMSG))
+            if (ret != null && (string.IsNullOrEmpty(ret.V_ERRORMSG) || ret.V_ERRORMSG == "null"))
             {
                 baseDAL.OrderHandle(new B2C_DHDZTInfo { JLBH = fhinfo.V_JLBH, STEP = "3", FLAG = "1", STATUS = "3", CZR = czr, CZRMC = czrmc }, ref msg, null);
             }

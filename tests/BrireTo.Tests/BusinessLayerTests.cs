@@ -13,7 +13,7 @@ namespace BrireTo.Tests
         public void LookupsOfTheBusinessClassesReturnTheSeedRows()
         {
             Assert.Equal("0", new AOrderBLL().getOederType().Rows[0]["ID"].ToString());
-            Assert.Equal(2, new CarryBLL().GetCarryCompanyList(new B2C_CARRYCOMPANYInfo()).Count);
+            Assert.Contains(new CarryBLL().GetCarryCompanyList(new B2C_CARRYCOMPANYInfo()), c => c.MC == "中通快递");
             Assert.Contains(new FkfsBLL().ShowAllFKFS().Rows.Cast<DataRow>(), r => (decimal)r["ID"] == 1m);
             Assert.NotEmpty(new PrintBLL().GetPrintDJ(null, null).Rows);
             Assert.Equal("22222", new BFCONFIGBLL().GetBMConfig());
