@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using System.Web;
 using Newtonsoft.Json.Linq;
 using NPOI.HSSF.UserModel;
 using Xunit;
@@ -292,7 +291,7 @@ namespace BrireTo.Tests
 
         private static string Field(string html, string id)
         {
-            return HttpUtility.HtmlDecode(Regex.Match(html, "id=\"" + id + "\"[^>]*value=\"([^\"]*)\"").Groups[1].Value);
+            return WebUtility.HtmlDecode(Regex.Match(html, "id=\"" + id + "\"[^>]*value=\"([^\"]*)\"").Groups[1].Value);
         }
 
         private static string Post(string path, params string[] pairs)
@@ -300,7 +299,7 @@ namespace BrireTo.Tests
             var body = new StringBuilder();
             for (int i = 0; i < pairs.Length; i += 2)
             {
-                body.Append(i == 0 ? "" : "&").Append(pairs[i]).Append('=').Append(HttpUtility.UrlEncode(pairs[i + 1]));
+                body.Append(i == 0 ? "" : "&").Append(pairs[i]).Append('=').Append(WebUtility.UrlEncode(pairs[i + 1]));
             }
             return Encoding.UTF8.GetString(Send(path, Encoding.ASCII.GetBytes(body.ToString())));
         }
