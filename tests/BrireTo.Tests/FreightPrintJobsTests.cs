@@ -203,8 +203,8 @@ namespace BrireTo.Tests
 
             Assert.Equal("请选择要导入的表", (string)Web.Json(kd + "savedata&json=%5B%5D")["ErrorMsg"]);
             // an existing sheet is not tried: the ACE OLE DB provider does not exist under Mono (see README)
-            Assert.Contains("Excel文件不存在！", Assert.Throws<InvalidOperationException>(() => Web.Get(kd + "inputdata&excelurl=upload/j4none.xlsx")).Message);
-            Assert.Contains("Excel文件不存在！", Assert.Throws<InvalidOperationException>(() => Web.Get(kd + "inputdata&excelurl=../../j4.xlsx")).Message);
+            Assert.Equal("Excel文件不存在！", (string)Web.Json(kd + "inputdata&excelurl=upload/j4none.xlsx")["ErrorMsg"]);
+            Assert.Equal("Excel文件不存在！", (string)Web.Json(kd + "inputdata&excelurl=../../j4.xlsx")["ErrorMsg"]);
         }
 
         [Fact]
