@@ -417,7 +417,8 @@ namespace BrireTo.Order.Model
         public decimal productPrice { get; set; }
         public string productFrontDis { get; set; }
         public int selFlag { get; set; }
-        public string fdbh { get; set; }
+        /// <summary>The store; "1" (as AddDbProductToShopCart puts it) when the caller names none, like the phone-order page.</summary>
+        public string fdbh { get; set; } = "1";
         public string yyydm { get; set; }
         public string CxJLBH { get; set; }
     }

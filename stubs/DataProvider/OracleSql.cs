@@ -1,6 +1,7 @@
 // Stand-in for the outside data-access library DataProvider: the Oracle server it talked to is replaced by
-// MariaDB in Oracle mode, which lacks the Oracle "(+)" outer join. This turns such joins into LEFT JOINs and
-// ":NAME" binds into the "@NAME" parameters of MySqlConnector before a statement is sent.
+// MariaDB in Oracle mode, which lacks the Oracle "(+)" outer join. This turns such joins into LEFT JOINs,
+// one-argument TO_CHAR of any value into CONCAT and ":NAME" binds into the "@NAME" parameters of
+// MySqlConnector before a statement is sent.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,6 +45,19 @@ namespace DataProvider
             if (sql.IndexOf("(+)", StringComparison.Ordinal) < 0) return sql;
             string marked = MarkOuter(sql);
             return Block(marked).Replace(Marker, "(+)");
+        }
+
+        /// <summary>Oracle's one-argument TO_CHAR also takes numbers and text, MariaDB's only dates: sent as CONCAT(x).</summary>
+        public static string ToChar(string sql)
+        {
+            string mask = Mask(sql, false);
+            foreach (Match m in Regex.Matches(mask, @"\bto_char\s*\(", RegexOptions.IgnoreCase).Cast<Match>().Reverse())
+            {
+                int open = m.Index + m.Length - 1, close = Close(mask, open);
+                if (Split(mask.Substring(open + 1, close - open - 1), ",", false).Count == 1)
+                    sql = sql.Substring(0, m.Index) + "CONCAT" + sql.Substring(open);
+            }
+            return sql;
         }
 
         private static string MarkOuter(string sql)

@@ -4,11 +4,19 @@
 // code answers instead. A receipt pushed with SavePosXsjl can be fetched with GetPosOrderInfo, refunds and
 // returns are checked against what was saved or returned before, YiLian prints need a token handed out by
 // GetYiLianToken, and a Deppon waybill moves one step further (GOT ... SIGNED) each time it is traced.
+// Receipts are also kept as files (folder of appSetting bfplatDataPath, else bfplat/ of the temp folder), so that
+// the site finds a receipt saved by another process. A receipt (amounts in hundredths) names storeId, sktno,
+// flowNo, totalMoney, goodsList [{id, name, count, price, amount, discount}] and payList; saving it as a
+// delivery order (SavePosOrderToBfplat) writes the order and its lines into the shop's order tables
+// (B2C_DHD/B2C_DHDITEM, numbered by the shop's counter), paid and checked, with the company as channel.
 // Requests that are not well-formed fail with false and rMsg, as the callers expect.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Configuration;
+using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -29,7 +37,14 @@ namespace bfplatLib
         private static readonly Dictionary<string, int> _trace = new Dictionary<string, int>();
         private static readonly Dictionary<string, List<string>> _pushed = new Dictionary<string, List<string>>();
         private static readonly string[] _traceSteps = { "GOT", "DEPARTURE", "ARRIVAL", "SENT_SCAN", "SIGNED" };
-        private static long _seq = 900000000;
+        private static readonly ConditionalWeakTable<PosOrderInfo, string> _handedOut = new ConditionalWeakTable<PosOrderInfo, string>();
+
+        private static string ReceiptFile(string key)
+        {
+            string dir = ConfigurationManager.AppSettings["bfplatDataPath"] ?? Path.Combine(Path.GetTempPath(), "bfplat");
+            Directory.CreateDirectory(dir);
+            return Path.Combine(dir, "receipt_" + string.Join("_", key.Split(Path.GetInvalidFileNameChars().Concat(new[] { '|' }).ToArray())) + ".json");
+        }
 
         private static string K(params object[] parts) { return string.Join("|", parts); }
         private static bool Empty(string s) { return string.IsNullOrWhiteSpace(s); }
@@ -79,9 +94,12 @@ namespace bfplatLib
             if (request == null || Empty(request.FDBH) || Empty(request.SKTNO) || Empty(request.JLBH)) { rMsg = "门店、款台、小票号不能为空"; return false; }
             if (!int.TryParse(request.JLBH, out flow) || flow <= 0) { rMsg = "小票号错误:" + request.JLBH; return false; }
             string json;
+            string key = K(companyCode, request.FDBH, request.SKTNO, flow);
             lock (_lock)
-                if (!_receipts.TryGetValue(K(companyCode, request.FDBH, request.SKTNO, flow), out json)) { info = null; rMsg = "小票不存在"; return true; }
+                if (!_receipts.TryGetValue(key, out json) && File.Exists(ReceiptFile(key))) json = File.ReadAllText(ReceiptFile(key));
+            if (json == null) { info = null; rMsg = "小票不存在"; return true; }
             info = JsonConvert.DeserializeObject<PosOrderInfo>(json);
+            lock (_lock) _handedOut.Add(info, json);
             if (info.goodsList == null) info.goodsList = new List<PosOrderGoods>();
             if (info.payList == null) info.payList = new List<PosOrderPay>();
             rMsg = "";
@@ -103,6 +121,7 @@ namespace bfplatLib
                     if (fdbh == null || sktno == null || !int.TryParse(no, out flow) || flow <= 0) continue;
                     o["flowNo"] = flow;
                     _receipts[K(companyCode, fdbh, sktno, flow)] = o.ToString(Formatting.None);
+                    File.WriteAllText(ReceiptFile(K(companyCode, fdbh, sktno, flow)), o.ToString(Formatting.None));
                     n++;
                 }
             response = "{\"code\":0,\"msg\":\"ok\",\"receipts\":" + n + "}";
@@ -122,12 +141,45 @@ namespace bfplatLib
             string companyCode, string bz, PosOrderInfo posOrderInfo, ref string billNo, ref string errMsg)
         {
             if (Empty(consigneeName) || Empty(consigneeAddress) || (Empty(consigneeMPhone) && Empty(consigneePhone))) { errMsg = "收货人姓名、地址、电话不能为空"; return false; }
-            if (posOrderInfo == null || posOrderInfo.flowNo <= 0) { errMsg = "小票信息错误"; return false; }
-            lock (_lock)
+            string json = null;
+            if (posOrderInfo == null || posOrderInfo.flowNo <= 0 || !_handedOut.TryGetValue(posOrderInfo, out json)) { errMsg = "小票信息错误"; return false; }
+            var r = JObject.Parse(json);
+            string fdbh = Str(r, "storeId", "fdbh"), sktno = Str(r, "sktno");
+            var db = DataProvider.DBHelper.GetDataProvider(null);
+            db.BeginTransaction();
+            try
             {
-                billNo = (++_seq).ToString();
-                _orderTotal[K(companyCode, billNo)] = (long)Math.Round(posOrderInfo.totalMoney * 100);
+                billNo = db.ExecuteTable("CALL B2CUpdateBHZT('B2C_DHD', @no); SELECT @no AS JLBH").Rows[0][0].ToString();
+                var goods = (r["goodsList"] as JArray ?? new JArray()).OfType<JObject>().ToList();
+                decimal count = 0, d;
+                for (int i = 0; i < goods.Count; i++)
+                {
+                    var g = goods[i];
+                    Func<string, decimal> n = f => decimal.TryParse(Str(g, f), NumberStyles.Number, CultureInfo.InvariantCulture, out d) ? d : 0;
+                    count += n("count");
+                    db.ExecuteNonQuery("INSERT INTO B2C_DHDITEM (JLBH, INX, SUBINX, SP_ID, SPNAME, SPSL, THSL, LSDJ, CJJ, XSJE, ZKJE, FDBH, SHDM, DEPTID, ZPBJ)"
+                        + " VALUES (:JLBH, :INX, :INX, :SP_ID, :SPNAME, :SPSL, 0, :LSDJ, :CJJ, :XSJE, :ZKJE, :FDBH,"
+                        + " (SELECT MIN(SHDM) FROM B2C_MDDY WHERE ERPMDID = :FDBH), (SELECT MAX(DEPTID) FROM SPXSMKC WHERE XSMSP_ID = :SP_ID AND FDBH = :FDBH), 0)",
+                        new { JLBH = billNo, INX = i, SP_ID = Str(g, "id"), SPNAME = Str(g, "name"), SPSL = n("count"), LSDJ = n("price") / 100,
+                              CJJ = n("count") == 0 ? 0 : Math.Round(n("amount") / 100 / n("count"), 2), XSJE = n("amount") / 100, ZKJE = n("discount") / 100, FDBH = fdbh });
+                }
+                db.ExecuteNonQuery("INSERT INTO B2C_DHD (JLBH, DDLY, DDLX, DHFS, PSFS, STATUS, FKQK, FKFS, DHRQ, FKRQ, CHANNEL_CODE, CHANNEL_JLBH, TERMINAL, FDBH,"
+                    + " DEPTID, SHRMC, SHRADDRESS, SHRPOST, SHRPHONE, SHRMPHONE, SFZHM, PSQYDM, PSQYMC, BZ, DHSL, XSJE, PSJE, JZBJ, SD, FP_STATUS)"
+                    + " VALUES (:JLBH, 0, 0, 7, 0, 1, 1, 1, SYSDATE, SYSDATE, :CHANNEL_CODE, :CHANNEL_JLBH, :TERMINAL, :FDBH,"
+                    + " (SELECT MIN(DEPTID) FROM B2C_DHDITEM WHERE JLBH = :JLBH), :SHRMC, :SHRADDRESS, :SHRPOST, :SHRPHONE, :SHRMPHONE, :SFZHM, :PSQYDM, :PSQYMC,"
+                    + " :BZ, :DHSL, :XSJE, 0, 0, 0, 0)",
+                    new { JLBH = billNo, CHANNEL_CODE = companyCode, CHANNEL_JLBH = posOrderInfo.flowNo.ToString(), TERMINAL = sktno, FDBH = fdbh,
+                          SHRMC = consigneeName, SHRADDRESS = consigneeAddress, SHRPOST = consigneePost, SHRPHONE = consigneePhone, SHRMPHONE = consigneeMPhone,
+                          SFZHM = consigneeSfzhm, PSQYDM = consigneeRegion, PSQYMC = consigneeRegionName, BZ = bz, DHSL = count, XSJE = posOrderInfo.totalMoney });
+                db.CommitTransaction();
             }
+            catch (Exception ex)
+            {
+                db.AbortTransaction();
+                errMsg = ex.Message;
+                return false;
+            }
+            lock (_lock) _orderTotal[K(companyCode, billNo)] = (long)Math.Round(posOrderInfo.totalMoney * 100);
             errMsg = "";
             return true;
         }
