@@ -1,7 +1,7 @@
 // Stand-in for the outside data-access library DataProvider: the Oracle server it talked to is replaced by
 // MariaDB in Oracle mode, which lacks the Oracle "(+)" outer join and an alias on dual. This turns such joins into
 // LEFT JOINs, "dual X" into a one-row derived table X, quotes the column name KEY (reserved in MariaDB), sends a
-// one-argument TO_CHAR of any value as CONCAT and turns ":NAME" binds into the "@NAME" parameters of
+// one-argument TO_CHAR of any value as CONCAT, writes NULLS FIRST/LAST out and turns ":NAME" binds into the "@NAME" parameters of
 // MySqlConnector before a statement is sent.
 using System;
 using System.Collections.Generic;
@@ -56,6 +56,21 @@ namespace DataProvider
         public static string Dual(string sql)
         {
             return Regex.Replace(sql, @"\bFROM\s+dual\s+(?!(WHERE|GROUP|ORDER|UNION|CONNECT|START|FOR|MINUS)\b)(\w+)", "FROM (SELECT 'X' DUMMY) $2", RegexOptions.IgnoreCase);
+        }
+
+        /// <summary>"x [ASC|DESC] NULLS FIRST|LAST", which MariaDB lacks: its nulls sort first ascending and last descending.</summary>
+        public static string Nulls(string sql)
+        {
+            string mask = Mask(sql, false);
+            var sb = new StringBuilder(sql);
+            foreach (Match m in Regex.Matches(mask, @"([\w.]+)(\s+(ASC|DESC))?\s+NULLS\s+(FIRST|LAST)\b", RegexOptions.IgnoreCase).Cast<Match>().Reverse())
+            {
+                bool desc = m.Groups[3].Value.Equals("DESC", StringComparison.OrdinalIgnoreCase);
+                bool last = m.Groups[4].Value.Equals("LAST", StringComparison.OrdinalIgnoreCase);
+                string x = sql.Substring(m.Groups[1].Index, m.Groups[1].Length);
+                sb.Remove(m.Index, m.Length).Insert(m.Index, (desc == last ? "" : x + (last ? " IS NULL, " : " IS NOT NULL, ")) + x + (desc ? " DESC" : ""));
+            }
+            return sb.ToString();
         }
 
         /// <summary>Turns the Oracle "(+)" outer joins of a statement into LEFT JOINs.</summary>
