@@ -496,7 +496,7 @@ namespace BrireTo.Order.Model
     {
     }
 
-    /// <summary>SMS template kinds (B2C_NOTEDEF.TYPE) of the auto service.</summary>
+    /// <summary>SMS templates (B2C_NOTEDEF.JLBH) of the auto service.</summary>
     public enum BankSMS
     {
         UserGetOrder = 1

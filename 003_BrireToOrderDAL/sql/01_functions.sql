@@ -81,6 +81,18 @@ EXCEPTION
 END;
 //
 
+-- NUMTODSINTERVAL(n, unit): the interval of n days (hours, minutes, seconds) in Oracle's text form
+-- '+000000000 hh:mi:ss.000000000', which the code cuts with substr.
+CREATE OR REPLACE FUNCTION NUMTODSINTERVAL(p_n NUMBER, p_unit VARCHAR2) RETURN VARCHAR2 DETERMINISTIC
+AS
+  v_s NUMBER := ABS(p_n) * CASE UPPER(p_unit) WHEN 'DAY' THEN 86400 WHEN 'HOUR' THEN 3600 WHEN 'MINUTE' THEN 60 ELSE 1 END;
+BEGIN
+  RETURN CASE WHEN p_n < 0 THEN '-' ELSE '+' END || LPAD(FLOOR(v_s / 86400), 9, '0') || ' '
+    || LPAD(FLOOR(MOD(v_s, 86400) / 3600), 2, '0') || ':' || LPAD(FLOOR(MOD(v_s, 3600) / 60), 2, '0') || ':'
+    || LPAD(FLOOR(MOD(v_s, 60)), 2, '0') || '.000000000';
+END;
+//
+
 -- B2CUpdateBHZT: the next record number for a table name, one counter per name in BHZT.
 CREATE OR REPLACE PROCEDURE B2CUpdateBHZT(p_TBLNAME IN VARCHAR2, p_JLBH OUT NUMBER)
 AS

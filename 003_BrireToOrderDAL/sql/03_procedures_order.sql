@@ -61,6 +61,26 @@ BEGIN
 END;
 //
 
+-- B2CREFRESHCART: the member's cart brought up to date before it is shown or priced: lines whose product is
+-- off sale, not kept by the line's store or out of web stock (B2CKMSL - ZDKCSL) are deselected; the
+-- selected lines get the current price (special price TJ when TJBJ is 1, else the web price WEBXJ or
+-- LSDJ of the store; lines of order source 13 keep the price the till gave) and at most the stock.
+CREATE OR REPLACE PROCEDURE B2CREFRESHCART(V_USERID IN NUMBER)
+AS
+BEGIN
+  UPDATE B2C_CART C SET SELBJ = 0
+   WHERE C.ID = V_USERID AND NOT EXISTS (SELECT 1 FROM SPXSM S, SPXSMKC K
+           WHERE S.XSMSP_ID = C.SP_ID AND K.XSMSP_ID = C.SP_ID AND K.FDBH = C.FDBH AND S.STATUS = 0
+             AND NVL(K.B2CKMSL, 0) - NVL(K.ZDKCSL, 0) > 0);
+  UPDATE B2C_CART C
+     SET XSSL = (SELECT LEAST(C.XSSL, K.B2CKMSL - NVL(K.ZDKCSL, 0)) FROM SPXSMKC K WHERE K.XSMSP_ID = C.SP_ID AND K.FDBH = C.FDBH),
+         LSDJ = CASE WHEN C.DDLY = 13 THEN C.LSDJ ELSE (SELECT CASE WHEN S.TJBJ = 1 THEN S.TJ ELSE NVL(K.WEBXJ, K.LSDJ) END
+                  FROM SPXSM S, SPXSMKC K WHERE S.XSMSP_ID = C.SP_ID AND K.XSMSP_ID = C.SP_ID AND K.FDBH = C.FDBH) END,
+         TJBJ = (SELECT NVL(TJBJ, 0) FROM SPXSM WHERE XSMSP_ID = C.SP_ID)
+   WHERE C.ID = V_USERID AND C.SELBJ = 1;
+END;
+//
+
 -- B2CMAKETMPDHD: a temporary order (new number V_JLBH of the B2C_DHD counter) from the member's selected
 -- cart lines of one order source, in B2C_TMPDHDITEM2 (lines with prices and discounts, discount =
 -- YXZKJE + HTZKJE of the cart) and B2C_TMPDHDITEM (the same lines for the ERP/CRM checks).

@@ -121,7 +121,7 @@ namespace BrireTo.Order.DAL
             try
             {
                 var ret = (Proc_B2CSPLITSPSKFSInfo)_dataProvider.ExecuteProcedure("B2CSPLITSPSKFS", typeof(Proc_B2CSPLITSPSKFSInfo), splitinfo);
-                msg = ret == null ? "" : (ret.V_ERRORMSG ?? ret.V_YHMSG ?? "");
+                msg = ret == null || ret.V_ERRORMSG == "null" ? "" : (ret.V_ERRORMSG ?? ret.V_YHMSG ?? "");
                 return string.IsNullOrEmpty(msg);
             }
             catch (Exception e)

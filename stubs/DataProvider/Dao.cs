@@ -27,7 +27,7 @@ namespace DataProvider
             return name.ToUpperInvariant();
         }
 
-        /// <summary>COLUMN_NAME and COLUMN_KEY of the table, read once.</summary>
+        /// <summary>COLUMN_NAME, COLUMN_KEY and DATA_TYPE of the table, read once.</summary>
         private DataTable Columns(string table)
         {
             lock (_columns)
@@ -35,7 +35,7 @@ namespace DataProvider
                 DataTable dt;
                 if (_columns.TryGetValue(table, out dt)) return dt;
             }
-            var cols = _provider.ExecuteTable("SELECT COLUMN_NAME, COLUMN_KEY FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE()"
+            var cols = _provider.ExecuteTable("SELECT COLUMN_NAME, COLUMN_KEY, DATA_TYPE FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE()"
                 + " AND UPPER(TABLE_NAME) = :NAME ORDER BY ORDINAL_POSITION", new { NAME = table });
             if (cols.Rows.Count == 0) throw new InvalidOperationException("table " + table + " does not exist");
             lock (_columns)
@@ -52,11 +52,14 @@ namespace DataProvider
             var cols = Columns(table);
             keys = cols.Rows.Cast<DataRow>().Where(r => Convert.ToString(r["COLUMN_KEY"]) == "PRI").Select(r => Convert.ToString(r["COLUMN_NAME"]).ToUpperInvariant()).ToList();
             var names = new HashSet<string>(cols.Rows.Cast<DataRow>().Select(r => Convert.ToString(r["COLUMN_NAME"])), StringComparer.OrdinalIgnoreCase);
+            var dates = new HashSet<string>(cols.Rows.Cast<DataRow>().Where(r => Convert.ToString(r["DATA_TYPE"]).Contains("date")).Select(r => Convert.ToString(r["COLUMN_NAME"])), StringComparer.OrdinalIgnoreCase);
             var values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             foreach (var p in entity.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
                 if (!p.CanRead || p.GetIndexParameters().Length > 0 || !names.Contains(p.Name)) continue;
                 object v = p.GetValue(entity, null);
+                DateTime d;   // a date column takes a date text in the form the code writes it (DateTime.ToString())
+                if (v is string && dates.Contains(p.Name) && DateTime.TryParse((string)v, out d)) v = d;
                 if (v != null) values[p.Name.ToUpperInvariant()] = v;
             }
             return values;

@@ -105,11 +105,11 @@ namespace BrireTo.Order.EntifyModel
         public string STATUS { get; set; }
     }
 
-    /// <summary>Row of table B2C_NOTEDEF (SMS template, looked up by TYPE).</summary>
+    /// <summary>Row of table B2C_NOTEDEF (SMS template, looked up by JLBH; TYPE 0 off, 1 sent at once, 2 queued).</summary>
     public class B2C_NOTEDEFInfo
     {
         public B2C_NOTEDEFInfo() { }
-        public B2C_NOTEDEFInfo(string type) { TYPE = type; }
+        public B2C_NOTEDEFInfo(string jlbh) { JLBH = jlbh; }
         public string JLBH { get; set; }
         public string TYPE { get; set; }
         public string CONTENT { get; set; }

@@ -1,0 +1,182 @@
+// Example: the callers of the business layer that no page reaches (a scheduler, a till, the shop front end and
+// its payment callback, a voucher terminal, the back-office dashboard, a socket client). Given a job name and
+// its inputs it creates the real classes, calls the entry of that job and prints what comes back.
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using BrireTo.Order.BLL;
+using BrireTo.Order.DAL;
+using BrireTo.Order.EntifyModel;
+using BrireTo.Order.Model;
+using Newtonsoft.Json;
+
+namespace BrireTo.Example
+{
+    public static class Program
+    {
+        private static readonly string[] Jobs =
+        {
+            "auto-cancel                      scheduler: cancel unpaid orders past their time",
+            "auto-receipt                     scheduler: confirm receipt of shipped orders",
+            "crm-submit | erp-submit | pay-queue   scheduler: queued CRM submits, ERP submits, payments",
+            "pickup-notice                    scheduler: WeChat notice of orders ready for pickup",
+            "customs-poll                     scheduler: customs status of cross-border orders",
+            "sms-queue                        scheduler: send queued SMS",
+            "pos-find <1|2|3> <receipt no.|phone|card>   till: orders to pay at the till",
+            "pos-submit <posbillid> <hyid> <bmdm> <spid:qty:price:name>...   till: submit an order",
+            "pos-pay <jlbh> <operator> <fkfs:amount:name>...   till: pay an order",
+            "cart <hyid> <fdbh> <spid:qty>...  shop: fill a member's cart and price it",
+            "tg-order <hyid> <cxdbh> <phone> <site>   shop: submit a group-buy order",
+            "tg-codes <jlbh>                  shop: issue the voucher codes of a paid group-buy order",
+            "tg-verify <wldw> <ryid> <site> <code>...   terminal: verify voucher codes",
+            "member-register <phone> <name> <password>",
+            "member-login <phone> <password>",
+            "member-address <hyid> <name> <phone> <address>",
+            "member-orders <hyid> [status]    shop: the member's order list",
+            "pay-callback <bankid> <payment no.> <cents> <bank serial>   gateway notice: order paid",
+            "pending <personid>               dashboard: pending-task count",
+            "socket <text>                    Socket_Fc exchange with a peer on 127.0.0.1:<SocketPort>",
+        };
+
+        public static int Main(string[] args)
+        {
+            try
+            {
+                Console.WriteLine(Run(args));
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("failed: " + ex);
+            }
+            return 0;
+        }
+
+        public static string Run(params string[] a)
+        {
+            WeiXinApi.WeiXinServer.Start(ConfigurationManager.AppSettings["WeiXinApiUrl"]);
+            string m = "", jlbh = "";
+            object r;
+            switch (a.Length == 0 ? "" : a[0])
+            {
+                case "auto-cancel": r = AutoServiceBLL.S_AutoCancleOrder(ref m); break;
+                case "auto-receipt": r = AutoServiceBLL.S_AutoOrderSH(ref m); break;
+                case "crm-submit": r = AutoServiceBLL.S_AutoCrmOrderSubmit(ref m); break;
+                case "erp-submit": r = AutoServiceBLL.S_AutoErpOrderSubmit(ref m); break;
+                case "pay-queue": r = AutoServiceBLL.S_AutoOrderPayment(ref m); break;
+                case "pickup-notice": r = AutoServiceBLL.S_AutoZTWeiXin(ref m); break;
+                case "customs-poll": r = AutoServiceBLL.S_AutoSrchHwg(ref m); break;
+                case "sms-queue": r = NoteBLL.S_AutoNoteSend(ref m); break;
+                case "pos-find": r = new PosOrderBLL().GetPosOrder(a[1], a[2], "0", ref m); break;
+                case "pos-submit":
+                    r = new PosOrderBLL().PosSubmitOrder(new PosOrderInfo
+                    {
+                        POSBILLID = a[1], HYID = a[2], CZYID = "-1", CZYMC = "POS",
+                        SPLIST = a.Skip(4).Select(Fields).Select((f, i) => new PosOrderSpInfo { INX = (i + 1).ToString(), ERPBMDM = a[3], XSMSP_ID = f[0],
+                            SPSL = f[1], LSDJ = f[2], XSJE = (decimal.Parse(f[1]) * decimal.Parse(f[2])).ToString("F2"), SPNAME = f[3], ZKJE = "0", HTZKJE = "0", MJJE = "0", YHJE = "0" }).ToList()
+                    }, ref jlbh, ref m);
+                    break;
+                case "pos-pay":
+                    r = new PosOrderBLL().PosOrderPayment2(new PosOrderPaymentInfo2
+                    {
+                        JLBH = a[1], SKYDM = a[2], CZYID = a[2], CZYMC = "POS", FKQK = "1", FKRQ = DateTime.Now.ToString(),
+                        FKFSLIST = a.Skip(3).Select(Fields).Select(f => new PosOrderFkfsInfo { ERPFKFS = f[0], FKJE = f[1], FKFSNAME = f[2] }).ToList()
+                    }, ref m);
+                    break;
+                case "cart":
+                    var cart = new ShopCartBLL();
+                    int added = cart.AddProductToShopCart(a[1], a.Skip(3).Select(Fields).Select((f, i) => new ShopCartProductInfo { productId = f[0], productNum = float.Parse(f[1]), fdbh = a[2], productInx = (i + 1).ToString(), selFlag = 1 }).ToList(), out m);
+                    cart.Refreshcart(a[1]);
+                    bool promotion = cart.ExecB2CProcCXD(a[1], "0");
+                    List<ShopCartProductInfoOutData> lines;
+                    cart.GetShopcartProductList(a[1], 0, out lines, out jlbh);
+                    r = new { added, promotion, lines, total = cart.GetSpZJE(a[1], "0") };
+                    break;
+                case "tg-order": r = new XNOrderBLL("").OrderSubmit(a[1], a[2], a[3], a[4], null, "", out jlbh, out m); break;
+                case "tg-codes": r = new { issued = new XNOrderBLL("").TGQProcess(a[1]), codes = new XNOrderBLL("").GetTgqCodeList(a[1]) }; break;
+                case "tg-verify": r = new MTgVerifyBLL().TuanVerify(a[1], a[2], a[3], a.Skip(4).ToList()); break;
+                case "member-register":
+                    var hyxx = new HyxxDAL();
+                    if (hyxx.CheckExist(a[1], "", "") > 0) { m = "手机号已注册"; r = false; break; }
+                    jlbh = hyxx.GetBHZT("B2C_HYXX").ToString();
+                    r = hyxx.InsertB2C_Hyxx(new B2C_HYXXInfo { ID = jlbh, MPHONE = a[1], NAME = a[2], WOOL_NAME = a[1], TMPBJ = "0" }) > 0;
+                    new FrontMemberDal().ChangePwd(a[1], a[3]);
+                    break;
+                case "member-login":
+                    var login = new HyxxDAL().UserLogin(a[1], "", "", "", a[2]);
+                    if (login.Rows.Count == 1) new HyxxDAL().UpdateMemberLoginLog(jlbh = login.Rows[0]["ID"].ToString());
+                    else m = "手机号或密码错误";
+                    r = login;
+                    break;
+                case "member-address":
+                    r = new FrontMemberDal().SaveUserAddress(new B2C_USERADDRESSInfo { HYID = a[1], SHRMC = a[2], SHRMPHONE = a[3], SHRADDRESS = a[4] }, ref m);
+                    if ((bool)r) jlbh = new FrontMemberDal().GetUserAddressList(a[1]).Rows.Count.ToString();
+                    break;
+                case "member-orders":
+                    int cnt = 0;
+                    r = new FrontOrderDAL("").GetOrderList(a[1], "", "", "", a.Length > 2 ? a[2] : "", "", "", "10", "0", "", ref cnt);
+                    jlbh = cnt.ToString();
+                    break;
+                case "pay-callback":
+                    r = new FrontPaymentBLL("").GetCall(new PaymentLib.CallBackInfo
+                    {
+                        Type = PaymentLib.SuccessType.Success, OrderNumber = a[2], OrderAmount = int.Parse(a[3]), Qid = a[4], RespTime = DateTime.Now
+                    }, a[1]);
+                    break;
+                case "pending": r = new DCLRWBLL().get_dcl(a[1]); break;
+                case "socket": r = SocketExchange(a[1], out m); break;
+                default: return "jobs:\n  " + string.Join("\n  ", Jobs);
+            }
+            return JsonConvert.SerializeObject(new { result = r, msg = m, jlbh }, Formatting.Indented);
+        }
+
+        private static string[] Fields(string s)
+        {
+            return (s + ":::").Split(':');
+        }
+
+        /// <summary>Sends text through Socket_Fc to a peer on 127.0.0.1 (started here) that answers each frame with
+        /// "ECHO:" and the text received, and reads the answer frame back.</summary>
+        private static string SocketExchange(string text, out string msg)
+        {
+            int port = int.Parse(ConfigurationManager.AppSettings["SocketPort"]);
+            var peer = new TcpListener(IPAddress.Loopback, port);
+            peer.Start();
+            var t = new Thread(() =>
+            {
+                try
+                {
+                    using (var c = peer.AcceptSocket())
+                    {
+                        string head = Encoding.Default.GetString(Read(c, 18));
+                        int size = int.Parse(head.Substring(10, 8)), check = int.Parse(head.Substring(8, 2));
+                        byte[] answer = Encoding.Default.GetBytes("ECHO:" + Encoding.Default.GetString(Read(c, size)));
+                        Read(c, check);
+                        c.Send(Encoding.Default.GetBytes("BFCRMXML08" + answer.Length.ToString("D8")).Concat(answer).Concat(Encoding.Default.GetBytes("12345678")).ToArray());
+                    }
+                }
+                catch (Exception) { }   // the client closed without a frame
+            });
+            t.Start();
+            var fc = new Socket_Fc();
+            bool ok = fc.Socket_Connet("127.0.0.1", port) && fc.Socket_Send(text) && fc.Socket_Receive();
+            msg = ok ? fc.Get_Receive_Top() + "|" + fc.Get_Receive_Check() : Socket_Fc.Error_Recieve;
+            fc.Socket_Close();
+            t.Join(5000);
+            peer.Stop();
+            return fc.Get_Receive_Xml();
+        }
+
+        private static byte[] Read(Socket c, int size)
+        {
+            byte[] b = new byte[size];
+            for (int got = 0, n; got < size; got += n)
+                if ((n = c.Receive(b, got, size - got, SocketFlags.None)) == 0) throw new SocketException();
+            return b;
+        }
+    }
+}
