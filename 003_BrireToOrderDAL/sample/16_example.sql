@@ -105,3 +105,15 @@ INSERT INTO B2C_DHD (JLBH, DDLY, DHR, SHRMC, SHRMPHONE, STATUS, DHRQ, FKQK, FKFS
 INSERT INTO B2C_DHDITEM (JLBH, INX, SUBINX, SP_ID, SPNAME, SHDM, FDBH, DEPTID, ERPBMDM, SPSL, THSL, LSDJ, CJJ, ZKJE, XSJE, ZKDBH) VALUES
   (800111, 0, 0, 800004, '样例双人套餐券', '01', '1', 2, '0101', 2, 0, 88, 30, 116, 60, '800001');
 INSERT INTO B2C_DHDFKFS_BANK (DHDBH, BANKID, ZFDBH, ORDERTIME, STATUS, JE) VALUES (800111, 101, '800111', sysdate, 0, 60);
+
+-- A voucher verifier (operator 800001, login tg800001) of site 1 of supplier 800001.
+INSERT INTO B2C_CZY (RYID, NAME, LOGNAME, TYPE, PERSON_ID, PASSWORD)
+  VALUES (800001, '样例验证员', 'tg800001', 1, 800001, pg_encrypt_decrypt.ENCRYPT_3KEY_MODE('tg800001', 1));
+INSERT INTO B2C_CZYWLDWFD (RYID, WLDWCODE, INX) VALUES (800001, '800001', 1);
+
+-- Dashboard messages (pending tasks): orders to approve and paid orders to ship (B = the order); the orders
+-- above belong to department 2.
+UPDATE B2C_DHD SET DEPTID = 2 WHERE JLBH BETWEEN 800101 AND 800199;
+INSERT INTO B2C_MESSAGE (INX, "SQL", NAME, MESSAGE, MENU_ID, URL) VALUES
+  (1, 'select count(1) CNT from B2C_DHD B where B.STATUS = 0 and B.DDLX = 0', '订单审核', '待审核订单', 4200508, 'Page_Base/OrderCheck/OrderCheck.aspx'),
+  (2, 'select count(1) CNT from B2C_DHD B where B.STATUS = 1 and B.FKQK = 1', '订单配货', '已审核待配货订单', 4200509, 'Page_Base/OrderKdph/OrderKdph.aspx');

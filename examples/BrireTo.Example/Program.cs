@@ -51,7 +51,7 @@ namespace BrireTo.Example
             }
             catch (Exception ex)
             {
-                Console.WriteLine("failed: " + ex);
+                Console.WriteLine("failed: " + ex.GetType().Name + ": " + ex.Message);
             }
             return 0;
         }

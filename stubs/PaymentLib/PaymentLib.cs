@@ -188,7 +188,8 @@ namespace PaymentLib
             try
             {
                 if (body.StartsWith("<")) foreach (var e in XElement.Parse(body).Elements()) d[e.Name.LocalName] = e.Value;
-                else { var q = HttpUtility.ParseQueryString(body); foreach (var k in q.AllKeys.Where(k => k != null)) d[k] = q[k]; }
+                else foreach (var kv in body.Split('&').Select(p => p.Split(new[] { '=' }, 2)).Where(p => p.Length == 2))   // not HttpUtility: outside a web host it swaps the config system
+                        d[Uri.UnescapeDataString(kv[0].Replace('+', ' '))] = Uri.UnescapeDataString(kv[1].Replace('+', ' '));
             }
             catch (Exception ex) { return Fail(null, "通知格式错误:" + ex.Message); }
             return Notice(d);
