@@ -105,7 +105,7 @@ namespace BrireTo.Order.EntifyModel
         public string STATUS { get; set; }
     }
 
-    /// <summary>Row of table B2C_NOTEDEF (SMS template, looked up by its JLBH; TYPE is how it is sent).</summary>
+    /// <summary>Row of table B2C_NOTEDEF (SMS template, looked up by JLBH; TYPE 0 off, 1 sent at once, 2 queued).</summary>
     public class B2C_NOTEDEFInfo
     {
         public B2C_NOTEDEFInfo() { }
