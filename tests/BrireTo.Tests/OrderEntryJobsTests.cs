@@ -180,7 +180,16 @@ insert into B2C_CARRYGZDITEM (JLBH, INX, JEXX, ZLXX) values (200001, 0, '8', '1'
             Assert.Contains(rows, r => (string)r["JLBH"] == a);
             Assert.Contains(rows, r => (string)r["JLBH"] == b);
 
-            Assert.Equal(0, (int)Web.Json(page + "checkorders&jlbhs=" + E("[\"" + a + "\",\"" + b + "\"]"))["SuccFlag"]);
+            // earlier tests leave approved orders without waybill: one run of the waybill maker may take them all
+            Db.Exec("update B2C_BFCONFIG set CUR_VAL = '1000' where JLBH = 1502");
+            try
+            {
+                Assert.Equal(0, (int)Web.Json(page + "checkorders&jlbhs=" + E("[\"" + a + "\",\"" + b + "\"]"))["SuccFlag"]);
+            }
+            finally
+            {
+                Db.Exec("update B2C_BFCONFIG set CUR_VAL = '10' where JLBH = 1502");
+            }
             var d = Db.Table("select D.STATUS, D.KDJLBH, E.SHRMC, E.PSGS, E.STATUS ESTATUS from B2C_DHD D, B2C_EXPRESS E"
                 + " where D.JLBH in (:A, :B) and E.JLBH = D.KDJLBH", new { A = a, B = b }).Rows.Cast<System.Data.DataRow>().ToList();
             Assert.Equal(2, d.Count);
