@@ -1,8 +1,9 @@
 // Stand-in for the outside data-access library DataProvider: the Oracle server it talked to is replaced by
-// MariaDB in Oracle mode, which lacks the Oracle "(+)" outer join and an alias on dual. This turns such joins into
-// LEFT JOINs, "dual X" into a one-row derived table X, quotes the column name KEY (reserved in MariaDB), sends a
-// one-argument TO_CHAR of any value as CONCAT, writes NULLS FIRST/LAST out and turns ":NAME" binds into the "@NAME" parameters of
-// MySqlConnector before a statement is sent.
+// MariaDB in Oracle mode, which reads some of Oracle's SQL otherwise. Before a statement is sent this turns "(+)"
+// outer joins into LEFT JOINs and "dual X" into a one-row derived table X, quotes the column name KEY (reserved in
+// MariaDB), spaces "--" comments, sends a one-argument TO_CHAR of any value as CONCAT and a one-argument TO_DATE of
+// a date as its day number (so that the difference of two is in days, as Oracle's date difference), writes
+// NULLS FIRST/LAST out, and turns ":NAME" binds into the "@NAME" parameters of MySqlConnector.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -40,14 +41,17 @@ namespace DataProvider
             return sb.ToString();
         }
 
-        /// <summary>Quotes the bare column name KEY, which Oracle allows and MariaDB reserves.</summary>
+        /// <summary>
+        /// Quotes the bare column name KEY, which Oracle allows and MariaDB reserves, and puts the space after "--" that
+        /// MariaDB needs to see a comment.
+        /// </summary>
         public static string Words(string sql)
         {
             string mask = Mask(sql, false);
             var sb = new StringBuilder(sql);
-            foreach (Match m in Regex.Matches(mask, @"(?<![\w.@:""])key(?![\w""])", RegexOptions.IgnoreCase).Cast<Match>().Reverse())
+            foreach (Match m in Regex.Matches(mask, @"(?<![\w.@:""])key(?![\w""])|--(?=\S)", RegexOptions.IgnoreCase).Cast<Match>().Reverse())
             {
-                sb.Remove(m.Index, 3).Insert(m.Index, "\"KEY\"");
+                sb.Remove(m.Index, m.Length).Insert(m.Index, m.Value == "--" ? "-- " : "\"KEY\"");
             }
             return sb.ToString();
         }
@@ -81,15 +85,18 @@ namespace DataProvider
             return Block(marked).Replace(Marker, "(+)");
         }
 
-        /// <summary>Oracle's one-argument TO_CHAR also takes numbers and text, MariaDB's only dates: sent as CONCAT(x).</summary>
+        /// <summary>
+        /// Oracle's one-argument TO_CHAR also takes numbers and text, MariaDB's only dates: sent as CONCAT(x). A one-argument
+        /// TO_DATE of a date is sent as TO_DAYS(x), whose differences are days as in Oracle.
+        /// </summary>
         public static string ToChar(string sql)
         {
             string mask = Mask(sql, false);
-            foreach (Match m in Regex.Matches(mask, @"\bto_char\s*\(", RegexOptions.IgnoreCase).Cast<Match>().Reverse())
+            foreach (Match m in Regex.Matches(mask, @"\bto_(char|date)\s*\(", RegexOptions.IgnoreCase).Cast<Match>().Reverse())
             {
                 int open = m.Index + m.Length - 1, close = Close(mask, open);
                 if (Split(mask.Substring(open + 1, close - open - 1), ",", false).Count == 1)
-                    sql = sql.Substring(0, m.Index) + "CONCAT" + sql.Substring(open);
+                    sql = sql.Substring(0, m.Index) + (m.Value.StartsWith("to_d", StringComparison.OrdinalIgnoreCase) ? "TO_DAYS" : "CONCAT") + sql.Substring(open);
             }
             return sql;
         }
