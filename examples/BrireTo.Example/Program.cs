@@ -31,7 +31,7 @@ namespace BrireTo.Example
             "pos-submit <posbillid> <hyid> <bmdm> <spid:qty:price:name>...   till: submit an order",
             "pos-pay <jlbh> <operator> <fkfs:amount:name>...   till: pay an order",
             "cart <hyid> <fdbh> <spid:qty>...  shop: fill a member's cart and price it",
-            "tg-order <hyid> <cxdbh> <phone> <site>   shop: submit a group-buy order",
+            "tg-order <hyid> <cxdbh> <phone> <site> <fdbh> <spid:qty>   shop: put a group-buy product into the cart, submit the order",
             "tg-codes <jlbh>                  shop: issue the voucher codes of a paid group-buy order",
             "tg-verify <wldw> <ryid> <site> <code>...   terminal: verify voucher codes",
             "member-register <phone> <name> <password>",
@@ -96,7 +96,15 @@ namespace BrireTo.Example
                     cart.GetShopcartProductList(a[1], 0, out lines, out jlbh);
                     r = new { added, promotion, lines, total = cart.GetSpZJE(a[1], "0") };
                     break;
-                case "tg-order": r = new XNOrderBLL("").OrderSubmit(a[1], a[2], a[3], a[4], null, "", out jlbh, out m); break;
+                case "tg-order":
+                    // the shop puts the product of the group-buy into the cart (order source of its CXFS, as OrderSubmit derives it), then submits
+                    var tgcx = new ProductBLL().GetSpxsmTgCxInfo(a[1], a[2]);
+                    string ddly = tgcx.Select(c => c.CXFS == "17" ? "6" : c.CXFS == "18" ? "11" : c.CXFS == "19" ? "12" : "1").FirstOrDefault();
+                    var tg = Fields(a[6]);
+                    int inCart = tgcx.Count != 1 ? 0 : new ShopCartBLL("").AddProductToShopCart(a[1], new ShopCartProductInfo { productId = tg[0], productNum = float.Parse(tg[1]),
+                        fdbh = a[5], productInx = "1", selFlag = 1, productType = int.Parse(ddly), CxJLBH = a[2] }, out m);
+                    r = inCart != 0 ? inCart : new XNOrderBLL("").OrderSubmit(a[1], a[2], a[3], a[4], null, "", out jlbh, out m);
+                    break;
                 case "tg-codes": r = new { issued = new XNOrderBLL("").TGQProcess(a[1]), codes = new XNOrderBLL("").GetTgqCodeList(a[1]) }; break;
                 case "tg-verify": r = new MTgVerifyBLL().TuanVerify(a[1], a[2], a[3], a.Skip(4).ToList()); break;
                 case "member-register":

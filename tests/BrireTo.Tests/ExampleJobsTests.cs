@@ -227,6 +227,17 @@ namespace BrireTo.Tests
         }
 
         [Fact]
+        public void GroupBuyOrderIsSubmittedFromTheCartAtThePromotionPrice()
+        {
+            var order = Job("tg-order", "850002", "850001", "13985000002", "1", "1", "850004:2");
+            Assert.Equal(1, (int)order["result"]);
+            Assert.Equal("1|850001|1|2.000|60.00|13985000002", Cell("select DDLY || '|' || TGJLBH || '|' || WLDW || '|' || DHSL || '|' || XSJE || '|' || SHRMPHONE from B2C_DHD where JLBH = :J", new { J = (string)order["jlbh"] }));
+            Assert.Equal("30.00|850001", Cell("select CJJ || '|' || ZKDBH from B2C_DHDITEM where JLBH = :J", new { J = (string)order["jlbh"] }));
+            Assert.Equal("0", Cell("select count(1) from B2C_CART where ID = 850002 and DDLY = 1"));
+            Assert.Equal("服务器走神了...", (string)Job("tg-order", "850002", "859999", "13985000002", "1", "1", "850004:2")["msg"]);
+        }
+
+        [Fact]
         public void PaidGroupBuyOrderGetsOneVoucherCodePerUnitOnce()
         {
             Order(850112, 850001, "0", "1", "1", 850004, 2, 60, "update B2C_DHD set DDLY = 1, TGJLBH = 850001, WLDW = '1' where JLBH = :J");
