@@ -163,10 +163,7 @@ namespace BrireTo.Order.BLL
             XLCardBLL xlCardBLL = new XLCardBLL(); 
             List<CardPaymentInfo> xlkRtnList= null;
             List<CardPaymentInfo> xlkList = new List<CardPaymentInfo>();
-            // Cards are read from _orderSubmitInfo.paymentInfo and not from the xlInfoList
-            // argument, which is only checked for being empty. _orderSubmitInfo and its
-            // paymentInfo must therefore be set before this is called.
-            foreach (XLInfo xlInfo in _orderSubmitInfo.paymentInfo.xlInflList)
+            foreach (XLInfo xlInfo in xlInfoList)
             {
                 xlkList.Add(new CardPaymentInfo() { CardNo=xlInfo.cardNo,CardPwd=xlInfo.cardPwd, PayMoney=xlInfo.cardAmount});
             }

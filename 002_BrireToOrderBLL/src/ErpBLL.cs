@@ -386,9 +386,7 @@ namespace BrireTo.Order.BLL
                     });
                 }
 
-                // The list passed to the ERP is the caller's changeLsdjList, not the rebuilt list
-                // that carries MCID.
-                int result = baseErp.ChangeSPLSDJ(changeLsdjList, out rMsg);
+                int result = baseErp.ChangeSPLSDJ(list, out rMsg);
 
                 if (result != 0)
                 {

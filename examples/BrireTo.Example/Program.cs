@@ -39,6 +39,9 @@ namespace BrireTo.Example
             "member-address <hyid> <name> <phone> <address>",
             "member-orders <hyid> [status]    shop: the member's order list",
             "pay-callback <bankid> <payment no.> <cents> <bank serial>   gateway notice: order paid",
+            "pay <hyid> <jlbh> <bankid> <openid> [card:pwd:amount]...   shop checkout: payment methods, gateway requests, is it paid?, card payment",
+            "xl-card <card order> <order to pay> <amount per card> <refund no.>   stored-value cards: sell, balance, pay, refund",
+            "crm <hyid> <card no.> <spid> <tmp order> <order> <return order>   CRM member benefits (config 903 = 1)",
             "pending <personid>               dashboard: pending-task count",
             "socket <text>                    Socket_Fc exchange with a peer on 127.0.0.1:<SocketPort>",
         };
@@ -134,6 +137,37 @@ namespace BrireTo.Example
                     {
                         Type = PaymentLib.SuccessType.Success, OrderNumber = a[2], OrderAmount = int.Parse(a[3]), Qid = a[4], RespTime = DateTime.Now
                     }, a[1]);
+                    break;
+                case "pay":
+                    var fp = new FrontPaymentBLL("");
+                    var fpd = new FrontPaymentDAL();
+                    var bill = new PaymentLib.PayInfo { OrderNumber = a[2], OrderTime = DateTime.Now, Ip = "127.0.0.1", SpName = fp.GetDHD_SPNAME(a[2], a[1]),
+                        Je = (int)(decimal.Parse(fp.GetDHDFkqkinfo(a[1], a[2]).Rows[0]["DHDJE"].ToString()) * 100) };
+                    string appStr, jsStr, bankMsg;
+                    r = new
+                    {
+                        methods = fp.MakeBankTable(false), items = fpd.GetFKFSITEM(a[3]), promotions = fpd.GetFkfsCxInfo(a[2], ""), payOnline = fp.IsOrderPaymentStatus(a[2]),
+                        request = fp.Pay(bill, a[3]), app = fp.WxPayApp1(bill, a[3], out appStr, out m) ? appStr : m, jsapi = fp.WxPayApp2(bill, a[3], a[4], out jsStr, out m) ? jsStr : m,
+                        notice = fp.HasPay(new System.IO.MemoryStream(Encoding.UTF8.GetBytes("out_trade_no=" + a[2] + "&total_fee=" + bill.Je)), a[3]),
+                        sch = fp.SchPay(a[2]), check = fp.checkbankpay(a[2], out bankMsg), fkqk = fp.checkdhdfkqk(a[2]),
+                        cards = a.Length > 5 && fp.XlPayment(a[2], a.Skip(5).Select(Fields).Select(f => new XLInfo { cardNo = f[0], cardPwd = f[1], cardAmount = f[2] }).ToList(), ref m)
+                    };
+                    break;
+                case "xl-card":
+                    var xl = new XLCardBLL();
+                    bool sold = xl.XLBuildCard(a[1], out m);
+                    // the cards sold: the card system numbers them type + sale no. + index; the password is the last 6 digits
+                    string sale = new XLCardDAL().GetDHD_XLKTable(a[1]).Rows.Cast<System.Data.DataRow>().Select(d => d["BILLID"].ToString()).FirstOrDefault();
+                    var cards = new OrderDAL("").GetB2cDhdItemDzkFk(a[1]).Rows.Cast<System.Data.DataRow>().SelectMany(d => Enumerable.Repeat(d["DZKLX"].ToString(), (int)decimal.Parse(d["SPSL"].ToString())))
+                        .Select((t, i) => t + sale + (i + 1).ToString("D3")).Select(c => new CardPaymentInfo { CardNo = c, CardPwd = c.Substring(c.Length - 6), PayMoney = a[3] }).ToList();
+                    Func<object> balances = () => cards.Select(c => { string b, e; return xl.XLCardSearchBalance(c.CardNo, c.CardPwd, out b, out e) ? b : e; }).ToList();
+                    var before = balances();
+                    CardPayResultInfo paid;
+                    CardPayRefundResultInfo refunded;
+                    bool pays = xl.CardPayMent(CardType.星联卡, new CardPayParamInfo { OrderBillId = a[2], PosId = "001", PayCardList = cards }, out paid);
+                    var after = balances();
+                    bool refunds = pays && xl.CardPayRefund(CardType.星联卡, new CardPayRefundParamInfo { OldOrderBillId = a[2], NewOrderBillId = a[4], PosId = "001", PayCardList = paid.ResultCardList }, out refunded);
+                    r = new { sold, cards = cards.Select(c => c.CardNo), before, pays, payMsg = paid.Msg, after, refunds, end = balances(), sent = sold && xl.UpdateXlkDHDZt(a[1], "3", "-1", "系统", "卡已寄出", "1") };
                     break;
                 case "pending": r = new DCLRWBLL().get_dcl(a[1]); break;
                 case "socket": r = SocketExchange(a[1], out m); break;
