@@ -41,7 +41,7 @@ namespace BrireTo.Example
             "pay-callback <bankid> <payment no.> <cents> <bank serial>   gateway notice: order paid",
             "pay <hyid> <jlbh> <bankid> <openid> [card:pwd:amount]...   shop checkout: payment methods, gateway requests, is it paid?, card payment",
             "xl-card <card order> <order to pay> <amount per card> <refund no.>   stored-value cards: sell, balance, pay, refund",
-            "crm <hyid> <card no.> <spid> <tmp order> <order> <return order>   CRM member benefits (config 903 = 1)",
+            "crm <hyid> <card no.> <spid> <tmp order> <order> <return order> <fkfs:amount>   CRM member benefits (config 903 = 1)",
             "pending <personid>               dashboard: pending-task count",
             "socket <text>                    Socket_Fc exchange with a peer on 127.0.0.1:<SocketPort>",
         };
@@ -168,6 +168,36 @@ namespace BrireTo.Example
                     var after = balances();
                     bool refunds = pays && xl.CardPayRefund(CardType.星联卡, new CardPayRefundParamInfo { OldOrderBillId = a[2], NewOrderBillId = a[4], PosId = "001", PayCardList = paid.ResultCardList }, out refunded);
                     r = new { sold, cards = cards.Select(c => c.CardNo), before, pays, payMsg = paid.Msg, after, refunds, end = balances(), sent = sold && xl.UpdateXlkDHDZt(a[1], "3", "-1", "系统", "卡已寄出", "1") };
+                    break;
+                case "crm":
+                    var crm = new CrmBLL();
+                    var steps = new List<object>();
+                    Action<string, object> step = (n, x) => { steps.Add(new { n, x, m }); m = ""; };
+                    var crmPays = new List<orderFkfs> { new orderFkfs { fkfsId = Fields(a[7])[0], fkje = decimal.Parse(Fields(a[7])[1]) } };
+                    string crmBill = "", decMoney = "";
+                    decimal dec = 0;
+                    float cent = 0;
+                    int flowers = 0;
+                    List<CrmLib.Result.CrmPromBillItemDesc> rules;
+                    step("SearchArticlePromRule", crm.SearchArticlePromRule(int.Parse(a[1]), 1, "1", "1", "", a[3], out m, out rules) ? rules : null);
+                    var discounts = crm.CalcMemberDiscount(a[4], a[1], "1", ref m);
+                    step("CalcMemberDiscount", discounts);
+                    step("QueryCrmValidVoucher", new { voucher = crm.QueryCrmValidVoucher(a[4], a[1], a[2], discounts, ref crmBill, ref dec, ref m), crmBill, dec });
+                    step("CalcTmpdhdMemberDec", crm.CalcTmpdhdMemberDec(a[4], crmBill, crmPays, ref decMoney, ref m) ? decMoney : null);
+                    step("CrmOrderSubmit", crm.CrmOrderSubmit(new CrmOrderSubmitInfo { userId = a[1], crmHyid = a[1], crmHykNo = a[2], jlbh = a[5], IsPaymentOnLine = true, qwFKfs = crmPays[0].fkfsId, productMemberDiscountList = discounts }, ref m));
+                    step("CalcMemberDec", crm.CalcMemberDec(a[5], crmPays, ref m));
+                    step("CrmOrderPayment", crm.CrmOrderPayment(a[5], ref m));
+                    step("GetUserCent", crm.GetUserCent(a[1], ref cent, ref m) ? cent : -1);
+                    step("PayCwCent", crm.PayCwCent(a[1], a[5], 1, a[4], "积分抵扣", ref m));
+                    step("AddCwFlower", crm.AddCwFlower(a[1], a[5], 3, "赠送", ref m));
+                    step("PayCwFlower", crm.PayCwFlower(a[1], a[5], 1, "鲜花抵扣", ref m));
+                    step("GetCwFlower", crm.GetCwFlower(a[1], ref flowers, ref m) ? flowers : -1);
+                    step("UpdateVipCoupon", crm.UpdateVipCoupon(a[1], "1", 5, DateTime.Today.AddDays(30).ToString(), int.Parse(a[5]), ref m));
+                    step("CrmOrderRefund", crm.CrmOrderRefund(a[6], a[5], a[1], a[2], ref m));
+                    step("CrmOrderRefundPament", crm.CrmOrderRefundPament(a[6], a[5], a[1], a[2], ref m));
+                    step("IsCancelCrmOrder", crm.IsCancelCrmOrder(a[5], ref m));
+                    step("CRMCancelOrder", crm.CRMCancelOrder(a[5], ref m));
+                    r = steps;
                     break;
                 case "pending": r = new DCLRWBLL().get_dcl(a[1]); break;
                 case "socket": r = SocketExchange(a[1], out m); break;
