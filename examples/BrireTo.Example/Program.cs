@@ -41,6 +41,7 @@ namespace BrireTo.Example
             "pay-callback <bankid> <payment no.> <cents> <bank serial>   gateway notice: order paid",
             "pay <hyid> <jlbh> <bankid> <openid> [card:pwd:amount]...   shop checkout: payment methods, gateway requests, is it paid?, card payment",
             "xl-card <card order> <order to pay> <amount per card> <refund no.>   stored-value cards: sell, balance, pay, refund",
+            "erp <order> <return> <order to cancel> <till order> <till return> <style> <spid:barcode:price:new price>...   ERP products, stock, orders (config 904 = 1)",
             "crm <hyid> <card no.> <spid> <tmp order> <order> <return order> <fkfs:amount>   CRM member benefits (config 903 = 1)",
             "pending <personid>               dashboard: pending-task count",
             "socket <text>                    Socket_Fc exchange with a peer on 127.0.0.1:<SocketPort>",
@@ -198,6 +199,42 @@ namespace BrireTo.Example
                     step("IsCancelCrmOrder", crm.IsCancelCrmOrder(a[5], ref m));
                     step("CRMCancelOrder", crm.CRMCancelOrder(a[5], ref m));
                     r = steps;
+                    break;
+                case "erp":
+                    var erp = new ErpBLL();
+                    var till = new SuperMarkErpPosBLL();
+                    var line = new OrderDAL("").GetObject(new B2C_DHDITEMInfo { JLBH = a[1] });
+                    var codes = a.Skip(7).Select(Fields).ToList();
+                    var erpSteps = new List<object>();
+                    Action<string, object> did = (n, x) => { erpSteps.Add(new { n, x, m }); m = ""; };
+                    object found;
+                    List<DpXsmInfo> xsm;
+                    List<Erplib.ProductInfo> erpInfo;
+                    Erplib.R_PosCouponCommit coupon;
+                    Erplib.R_PosCouponCancel undone;
+                    did("SaveSPXSM", erp.SaveSPXSM(line.SHDM, line.FDBH, a[6], line.ERPBMDM, codes.Select(f => new Erplib.SPXSMInfo { XSMSP_ID = f[0], BARCODE = f[1], LSDJ = f[2] }).ToList(), out m));
+                    did("GetKSMInfos", erp.GetKSMInfos(a[6], line.ERPBMDM, "", line.FDBH, line.SHDM, out found, out m) ? found : null);
+                    did("GetXSMInfos", erp.GetXSMInfos(a[6], line.ERPBMDM, "", line.FDBH, line.SHDM, out found, out m) ? found : null);
+                    did("GetSPSXInfos", erp.GetSPSXInfos(a[6], line.ERPBMDM, "", line.FDBH, line.SHDM, out found, out m) ? found : null);
+                    did("ChangeSPLSDJ", erp.ChangeSPLSDJ(codes.Select(f => new Erplib.ChangeSPLSDJInfo { XSMSP_ID = f[0], LSDJ = f[3] }).ToList(), line.SHDM, out m));
+                    did("GetXSMInfoList", erp.GetXSMInfoList(a[6], line.ERPBMDM, "", line.FDBH, line.SHDM, out xsm, out m) ? xsm : null);
+                    did("GetErpProductInfo", erp.GetErpProductInfo(codes.Select(f => new PromotionProductErpInfo { XSMSP_ID = f[0], ERPSP_ID = f[0], BARCODE = f[1], FDBH = line.FDBH, SHDM = line.SHDM, BMDM = line.ERPBMDM }).ToList(), out erpInfo, out m) ? erpInfo : null);
+                    did("ErpOrderSubmit", erp.ErpOrderSubmit(a[1], false, out m));
+                    did("ErpGetStock", erp.ErpGetStock(a[1], out m));
+                    did("ErpOrderPayment", erp.ErpOrderPayment(a[1], "-1", "系统", out m));
+                    did("IsRefundErpOrder", erp.IsRefundErpOrder(a[1], out m));
+                    did("ErpRefundOrderSubmit", erp.ErpRefundOrderSubmit(a[2], "-1", "系统", out m));
+                    did("ErpRefundOrderPayment", erp.ErpRefundOrderPayment(a[2], "-1", "系统", out m));
+                    did("ErpOrderSubmit", erp.ErpOrderSubmit(a[3], false, out m));
+                    did("IsCancelErpOrder", erp.IsCancelErpOrder(a[3], out m));
+                    did("ErpOrderCancel", erp.ErpOrderCancel(a[3], "-1", "系统", out m));
+                    did("till ErpOrderSubmit", till.ErpOrderSubmit(a[4], out m));
+                    did("till PosCouponCommit", till.PosCouponCommit(a[4], new List<Erplib.P_PosCouponCommitInfo> { new Erplib.P_PosCouponCommitInfo { couponType = 1, balanceField = 5 } }, out coupon, out m) ? coupon : null);
+                    did("till PosCouponCancel", coupon != null && till.PosCouponCancel(new Erplib.P_PosCouponCancel { fdbh = line.FDBH, transId = coupon.transId, serverBillId = coupon.serverBillId, transMoney = 5 }, out undone, out m));
+                    did("till ErpOrderPayment", till.ErpOrderPayment(a[4], "-1", "系统", out m));
+                    did("till ErpRefundOrderSubmit", till.ErpRefundOrderSubmit(a[5], "-1", "系统", out m));
+                    did("till ErpRefundOrderPayment", till.ErpRefundOrderPayment(a[5], "-1", "系统", out m));
+                    r = erpSteps;
                     break;
                 case "pending": r = new DCLRWBLL().get_dcl(a[1]); break;
                 case "socket": r = SocketExchange(a[1], out m); break;

@@ -283,7 +283,13 @@ namespace Erplib
         public string SX2 { get; set; }
     }
 
-    public class SPXSMInfo { }
+    /// <summary>A sales code distributed to a store: its id, barcode and retail price.</summary>
+    public class SPXSMInfo
+    {
+        public string XSMSP_ID { get; set; }
+        public string BARCODE { get; set; }
+        public string LSDJ { get; set; }
+    }
 
     public class SaveSPXSMInfo
     {

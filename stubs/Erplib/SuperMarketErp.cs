@@ -237,13 +237,18 @@ namespace Erplib
             }
         }
 
-        /// <summary>Distributes the sales codes of a style to a store: they are then carried there (no stock yet).</summary>
+        /// <summary>Distributes the sales codes of a style to a store: they are then carried there (no stock yet).
+        /// A code sent with its price that the ERP does not know yet joins the style.</summary>
         public int SaveSPXSM(SaveSPXSMInfo info, out string rMsg)
         {
             lock (ErpStandIn.Sync)
             {
+                decimal price = 0;
                 string err = Offline() ?? (info == null || string.IsNullOrEmpty(info.KSMSP_ID) || string.IsNullOrEmpty(info.FDBH) || info.ListSPXSM == null || info.ListSPXSM.Count == 0 ? "配销数据不完整" : null);
                 var style = err == null ? ErpStandIn.Products.Where(p => p.Code == info.KSMSP_ID).ToList() : null;
+                if (err == null)
+                    foreach (var x in info.ListSPXSM.Where(x => x != null && !string.IsNullOrEmpty(x.XSMSP_ID) && decimal.TryParse(x.LSDJ, out price) && !ErpStandIn.Products.Any(p => p.ProductId == x.XSMSP_ID)))
+                        style.Add(new ErpProduct { ProductId = x.XSMSP_ID, Code = info.KSMSP_ID, BarCode = x.BARCODE, Price = price });
                 if (err == null && style.Count == 0) err = "款式码不存在:" + info.KSMSP_ID;
                 if (err == null)
                     foreach (var p in style.Where(p => !ErpStandIn.Products.Any(q => q.ShopId == info.FDBH && q.ProductId == p.ProductId)).ToList())
@@ -258,7 +263,7 @@ namespace Erplib
             }
         }
 
-        /// <summary>Changes the retail price of sales codes (in every store that carries them).</summary>
+        /// <summary>Changes the retail price of sales codes (in every store that carries them); each line names its merchant (MCID).</summary>
         public int ChangeSPLSDJ(List<ChangeSPLSDJInfo> list, out string rMsg)
         {
             lock (ErpStandIn.Sync)
@@ -267,7 +272,7 @@ namespace Erplib
                 string err = Offline() ?? (list == null || list.Count == 0 ? "没有调价商品" : null);
                 foreach (var c in err == null ? list : new List<ChangeSPLSDJInfo>())
                 {
-                    if (c == null || !decimal.TryParse(c.LSDJ, out price) || price < 0 || !ErpStandIn.Products.Any(p => p.ProductId == c.XSMSP_ID))
+                    if (c == null || string.IsNullOrEmpty(c.MCID) || !decimal.TryParse(c.LSDJ, out price) || price < 0 || !ErpStandIn.Products.Any(p => p.ProductId == c.XSMSP_ID))
                     {
                         err = "调价数据错误:" + (c == null ? "" : c.XSMSP_ID + " " + c.LSDJ);
                         break;
