@@ -42,6 +42,7 @@ namespace BrireTo.Example
             "pay <hyid> <jlbh> <bankid> <openid> [card:pwd:amount]...   shop checkout: payment methods, gateway requests, is it paid?, card payment",
             "xl-card <card order> <order to pay> <amount per card> <refund no.>   stored-value cards: sell, balance, pay, refund",
             "erp <order> <return> <order to cancel> <till order> <till return> <style> <spid:barcode:price:new price>...   ERP products, stock, orders (config 904 = 1)",
+            "erp-price <hyid> <fdbh> <spid:barcode:qty:price>...   ERP promotions and till prices of a cart",
             "crm <hyid> <card no.> <spid> <tmp order> <order> <return order> <fkfs:amount>   CRM member benefits (config 903 = 1)",
             "pending <personid>               dashboard: pending-task count",
             "socket <text>                    Socket_Fc exchange with a peer on 127.0.0.1:<SocketPort>",
@@ -235,6 +236,27 @@ namespace BrireTo.Example
                     did("till ErpRefundOrderSubmit", till.ErpRefundOrderSubmit(a[5], "-1", "系统", out m));
                     did("till ErpRefundOrderPayment", till.ErpRefundOrderPayment(a[5], "-1", "系统", out m));
                     r = erpSteps;
+                    break;
+                case "erp-price":
+                    var cxd = new ErpCxdBLL();
+                    var goods = a.Skip(3).Select(Fields).ToList();
+                    List<Erplib.ProductInfo> erpGoods;
+                    cxd.GetErpProductInfoList(goods.Select(f => new Erplib.ConProductInfo { shopId = a[2], productId = f[0], barCode = f[1] }).ToList(), out erpGoods, out m);
+                    var promotions = goods.Select(f =>
+                    {
+                        var dis = new Erplib.ProductDisInfo { shopId = a[2], productId = f[0], productPrice = decimal.Parse(f[3]) };
+                        Erplib.ProductDisResultInfo single;
+                        Erplib.ProductDis2ResultInfo volume;
+                        Erplib.ProductDisAndDisResultInfo other;
+                        string e1, e2, e3;
+                        return new { single = cxd.GetErpProductDis(dis, out single, out e1) == 0 ? single : null, volume = cxd.GetErpProductDis2(dis, out volume, out e2) == 0 ? volume : null,
+                            other = cxd.GetErpProductDisAndDis(new Erplib.ProductDisAndDisInfo { shopId = a[2], productId = f[0] }, out other, out e3) == 0 ? other : null };
+                    }).ToList();
+                    var prom = new PromotionBLL(goods.Select((f, i) => new PromotionProductInfo { productId = f[0], productCode = f[0], barcode = f[1], productInx = i.ToString(), fdbh = a[2],
+                        productNum = decimal.Parse(f[2]), productPrice = decimal.Parse(f[3]), productAmount = decimal.Parse(f[2]) * decimal.Parse(f[3]) }).ToList(), a[1], "1");
+                    decimal lowest = 0;
+                    r = new { erpGoods, promotions, calc = prom.CalcProm(), result = prom.GetPromotionReultInfoList(), first = prom.GetPromotionReultInfoList(goods[0][0], a[2]),
+                        lowest = prom.GetErpProductPrice(goods[0][0], a[2], ref lowest) ? lowest : (decimal?)null };
                     break;
                 case "pending": r = new DCLRWBLL().get_dcl(a[1]); break;
                 case "socket": r = SocketExchange(a[1], out m); break;
