@@ -160,7 +160,7 @@ namespace BrireTo.Example
                     bool sold = xl.XLBuildCard(a[1], out m);
                     // the cards sold: the card system numbers them type + sale no. + index; the password is the last 6 digits
                     string sale = new XLCardDAL().GetDHD_XLKTable(a[1]).Rows.Cast<System.Data.DataRow>().Select(d => d["BILLID"].ToString()).FirstOrDefault();
-                    var cards = new OrderDAL("").GetB2cDhdItemDzkFk(a[1]).Rows.Cast<System.Data.DataRow>().SelectMany(d => Enumerable.Repeat(d["DZKLX"].ToString(), (int)decimal.Parse(d["SPSL"].ToString())))
+                    var cards = new OrderDAL("").GetB2cDhdItemDzkFk(a[1]).Rows.Cast<System.Data.DataRow>().Where(d => sale != null).SelectMany(d => Enumerable.Repeat(d["DZKLX"].ToString(), (int)decimal.Parse(d["SPSL"].ToString())))
                         .Select((t, i) => t + sale + (i + 1).ToString("D3")).Select(c => new CardPaymentInfo { CardNo = c, CardPwd = c.Substring(c.Length - 6), PayMoney = a[3] }).ToList();
                     Func<object> balances = () => cards.Select(c => { string b, e; return xl.XLCardSearchBalance(c.CardNo, c.CardPwd, out b, out e) ? b : e; }).ToList();
                     var before = balances();
