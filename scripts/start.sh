@@ -9,7 +9,8 @@ web="$root/001_BrireTo/src/BrireTo/Order"
 run="$root/.run"; mkdir -p "$run/nginx"
 for p in "$run/nginx/nginx.pid" "$run/fastcgi.pid"; do [ -f "$p" ] && kill "$(cat "$p")" 2>/dev/null || true; rm -f "$p"; done
 dotnet build "$root/001_BrireTo/BrireTo.csproj" -v:q -nologo
-if [ "$KEEP_DB" != 1 ]; then "$root/scripts/db.sh" "${DB_NAME:-brireto}"; fi
+# a fresh database starts with fresh outside systems: the stand-ins' files in the temp folder go too
+if [ "$KEEP_DB" != 1 ]; then "$root/scripts/db.sh" "${DB_NAME:-brireto}"; rm -rf "${TMPDIR:-/tmp}/standin" "${TMPDIR:-/tmp}/bfplat"; fi
 if [ "$SAMPLE" = 1 ]; then
   for f in "$root"/003_BrireToOrderDAL/sample/*.sql; do
     [ -e "$f" ] && mariadb --protocol=socket -S "$root/.run/mysqld.sock" -uroot "${DB_NAME:-brireto}" < "$f"

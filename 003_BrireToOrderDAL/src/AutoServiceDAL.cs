@@ -73,15 +73,14 @@ namespace BrireTo.Order.DAL
             // Replaces all items instead of merging them. If the array is empty the order ends up
             // with no item rows and the method returns true when rmsg is empty.
             _dataProvider.ExecuteNonQuery(query, new { JLBH = jlbh });
-            // l walks backwards while i walks forwards, so items are stored in reverse order. For
-            // 3 items, inx 0 gets element 2 and inx 2 gets element 0.
-            for (int i = 0, l = b2c_kjztitms.Length - 1; i < b2c_kjztitms.Length; i++, l--)
+            // Items are stored in their order: inx l gets element l.
+            for (int l = 0; l < b2c_kjztitms.Length; l++)
             { 
                 query = "insert into b2c_dhdkjztitem (jlbh,inx,sbdh,psdjh,status,ms,ali_zfdbh,ali_lsh) values(:JLBH,:INX,:SBDH,:PSDJH,:STATUS,:MS,:ALI_ZFDBH,:ALI_LSH)";
                 _dataProvider.ExecuteNonQuery(query, new
                 {
                     JLBH = jlbh,
-                    INX = i,
+                    INX = l,
                     SBDH = b2c_kjztitms[l].SBDH ?? "",
                     PSDJH = b2c_kjztitms[l].PSDJH ?? "",
                     STATUS = b2c_kjztitms[l].STATUS ?? "",
@@ -298,7 +297,7 @@ namespace BrireTo.Order.DAL
         public DataTable GetPrintMsgInfo()
         {
             string sql = @"select 
-                            B.TERMINALID DEVICEID,B.CONTENT ,B.ORDER_ID，A.MACHINE_CODE,A.ACCESSTOKEN 
+                            B.TERMINALID DEVICEID,B.CONTENT ,B.ORDER_ID,A.MACHINE_CODE,A.ACCESSTOKEN 
                             from  DEFCLOUDPRINT A, CLOUDPRINT B
                             where A.MACHINE_CODE=B.TERMINALID AND A.DEPTID=B.DEPTID  AND  B.STATUS=0 and a.yxbj=1 ";
             return _dataProvider.ExecuteTable(sql);

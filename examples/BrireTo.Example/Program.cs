@@ -27,6 +27,23 @@ namespace BrireTo.Example
             "pickup-notice                    scheduler: WeChat notice of orders ready for pickup",
             "customs-poll                     scheduler: customs status of cross-border orders",
             "sms-queue                        scheduler: send queued SMS",
+            "dgzt                             scheduler: approve paid pickup orders (CRM, ERP, text the customer), ship approved ones",
+            "xcx-cancel                       scheduler: cancel unfinished till-channel orders (mini program, app, self pickup)",
+            "make-xsjl                        scheduler: sales records of paid orders",
+            "candao-pos                       scheduler: delivery-platform orders to the till system, then their sales records",
+            "pos-xsjl                         scheduler: queued sales records to the till system",
+            "pos-status                       scheduler: order statuses of till-channel orders to the till system",
+            "cloud-print                      scheduler: queued cloud-print jobs to their printers",
+            "yilian-token                     scheduler: access tokens of the YiLian cloud printers",
+            "yilian-print                     scheduler: queued cloud-print jobs to the YiLian printers",
+            "erp-xsjl                         scheduler: queued sales records to the ERP",
+            "dingding                         scheduler: queued DingDing messages",
+            "crm-items                        scheduler: queued member sales to the CRM",
+            "crm-precheck                     scheduler: queued bills to the CRM to prepare checkout",
+            "crm-confirm                      scheduler: queued bills to the CRM to confirm checkout",
+            "crm-cent                         scheduler: queued sales records to the CRM for points",
+            "model-data                       scheduler: queue the sales records for each configured API step",
+            "deppon-trace                     scheduler: trace Deppon waybills, confirm receipt of signed ones",
             "pos-find <1|2|3> <receipt no.|phone|card>   till: orders to pay at the till",
             "pos-submit <posbillid> <hyid> <bmdm> <spid:qty:price:name>...   till: submit an order",
             "pos-pay <jlbh> <operator> <fkfs:amount:name>...   till: pay an order",
@@ -71,6 +88,23 @@ namespace BrireTo.Example
                 case "pickup-notice": r = AutoServiceBLL.S_AutoZTWeiXin(ref m); break;
                 case "customs-poll": r = AutoServiceBLL.S_AutoSrchHwg(ref m); break;
                 case "sms-queue": r = NoteBLL.S_AutoNoteSend(ref m); break;
+                case "dgzt": r = AutoServiceBLL.AutoRunDGZT(ref m); break;
+                case "xcx-cancel": r = AutoServiceBLL.AutoRunXcxOrderShenHe(ref m); break;
+                case "make-xsjl": r = AutoServiceBLL.AutoRunMakeXsjl(ref m); break;
+                case "candao-pos": r = AutoServiceBLL.AutoRunCanDaoSavePosXsjl(ref m); break;
+                case "pos-xsjl": r = AutoServiceBLL.AutoSavePosXsjl(ref m); break;
+                case "pos-status": r = AutoServiceBLL.AutoSendOrderStatusToPos(ref m); break;
+                case "cloud-print": r = AutoServiceBLL.AutoSendPrintMsgToCloud(ref m); break;
+                case "yilian-token": r = AutoServiceBLL.AutoGetYiLianToken(ref m); break;
+                case "yilian-print": r = AutoServiceBLL.AutoSendYiLianPrintMsgToCloud(ref m); break;
+                case "erp-xsjl": r = AutoServiceBLL.AutoSendXsjlToErp(ref m); break;
+                case "dingding": r = AutoServiceBLL.AutoSendDingDingMsg(ref m); break;
+                case "crm-items": r = AutoServiceBLL.AutoSendCrmItems(ref m); break;
+                case "crm-precheck": r = AutoServiceBLL.AutoSendCrmPreChckOutBillItems(ref m); break;
+                case "crm-confirm": r = AutoServiceBLL.AutoSendCrmConfirmChckOutBillItems(ref m); break;
+                case "crm-cent": r = AutoServiceBLL.AutoCalCrSaleBillCent(ref m); break;
+                case "model-data": r = AutoServiceBLL.AutoRunModelData(ref m); break;
+                case "deppon-trace": r = AutoServiceBLL.AutoGetDepponOrderTrace(ref m); break;
                 case "pos-find": r = new PosOrderBLL().GetPosOrder(a[1], a[2], "0", ref m); break;
                 case "pos-submit":
                     r = new PosOrderBLL().PosSubmitOrder(new PosOrderInfo

@@ -1,8 +1,9 @@
 // Stand-in for the outside library AbroadBuyLib: the customs-declaration client of the cross-border
-// logistics partners. No customs service can be reached here: a declaration applied is kept in memory
-// for the process (status "00", declared and not yet processed) under a new manifest number, can be
-// queried by manifest number or order number, and closed (status "99"). Result "T" is success, "F"
-// failure with the reason in ResultMsg and in rMsg.
+// logistics partners. No customs service can be reached here: a declaration applied is kept (in a file
+// that every process sees, see Kept.cs; status "00", declared and not yet processed) under a new manifest
+// number, can be queried by manifest number or order number, and closed (status "99"). Customs works on it
+// meanwhile: after each query it moves one step further ("22" passed, then "24" released). A query answers
+// its statuses so far, the latest first. Result "T" is success, "F" failure with the reason in ResultMsg and in rMsg.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -14,10 +15,12 @@ namespace AbroadBuyLib
 
     public class Baselib
     {
-        private class Decl { public string MftNo, OrderNo, Status, Result, LogisticsNo; }
+        internal class Decl { public string MftNo, OrderNo, Status, Result, LogisticsNo; public List<MftInfo> Past = new List<MftInfo>(); }
+        internal class Saved { public List<Decl> Decls; public int Seq; }
 
-        private static readonly List<Decl> _decls = new List<Decl>();
+        private static List<Decl> _decls = new List<Decl>();
         private static int _seq;
+        private static readonly Kept<Saved> _kept = new Kept<Saved>("customs", new object(), () => new Saved { Decls = _decls, Seq = _seq }, s => { _decls = s.Decls; _seq = s.Seq; });
         private readonly CompanyEnum _company;
 
         public Baselib(CompanyEnum company)
@@ -29,7 +32,7 @@ namespace AbroadBuyLib
         {
             string err = CheckAccount(baseInfo);
             if (err == null) err = CheckOrder(order);
-            lock (_decls)
+            using (_kept.Enter())
             {
                 Decl old = err == null ? _decls.LastOrDefault(d => d.OrderNo == order.OrderNo && d.Status != "99") : null;
                 if (old != null) err = "订单" + order.OrderNo + "已申报,申报单号" + old.MftNo;
@@ -47,7 +50,7 @@ namespace AbroadBuyLib
         public void OrderClose(OrderInfo order, BaseInfo baseInfo, string cusdecl, ref string rMsg)
         {
             string err = CheckAccount(baseInfo);
-            lock (_decls)
+            using (_kept.Enter())
             {
                 Decl decl = err == null ? Find(order) : null;
                 if (err == null && decl == null) err = "申报单不存在:" + (order == null ? "" : order.MftNo);
@@ -57,8 +60,7 @@ namespace AbroadBuyLib
                     rMsg = err;
                     return;
                 }
-                decl.Status = "99";
-                decl.Result = "订单已关闭";
+                Step(decl, "99", "订单已关闭");
                 rMsg = "";
             }
         }
@@ -66,12 +68,23 @@ namespace AbroadBuyLib
         public ReturnObj OrderSrch(OrderInfo order, BaseInfo baseInfo, string status, ref string rMsg)
         {
             string err = CheckAccount(baseInfo);
-            lock (_decls)
+            using (_kept.Enter())
             {
                 Decl decl = err == null ? Find(order) : null;
                 if (err == null && decl == null) err = "申报单不存在:" + (order == null ? "" : order.MftNo ?? order.OrderNo);
-                return err != null ? Fail(err, ref rMsg) : Ok(decl, "查询成功", ref rMsg);
+                if (err != null) return Fail(err, ref rMsg);
+                ReturnObj answer = Ok(decl, "查询成功", ref rMsg);
+                if (decl.Status == "00") Step(decl, "22", "海关审核通过");
+                else if (decl.Status == "22") Step(decl, "24", "海关放行");
+                return answer;
             }
+        }
+
+        private static void Step(Decl decl, string status, string result)
+        {
+            decl.Past.Insert(0, new MftInfo { Status = decl.Status, Result = decl.Result });
+            decl.Status = status;
+            decl.Result = result;
         }
 
         private static Decl Find(OrderInfo order)
@@ -103,7 +116,7 @@ namespace AbroadBuyLib
             return new ReturnObj
             {
                 Returnhead = new ReturnHeadInfo { Result = "T", ResultMsg = msg, MftNo = d.MftNo },
-                ReturnBody = new ReturnBodyInfo { MftNo = d.MftNo, LogisticsNo = d.LogisticsNo, MftInfos = new[] { new MftInfo { Status = d.Status, Result = d.Result } } }
+                ReturnBody = new ReturnBodyInfo { MftNo = d.MftNo, LogisticsNo = d.LogisticsNo, MftInfos = new[] { new MftInfo { Status = d.Status, Result = d.Result } }.Concat(d.Past).ToArray() }
             };
         }
 

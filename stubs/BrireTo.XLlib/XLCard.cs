@@ -1,6 +1,6 @@
 // Stand-in for the outside library BrireTo.XLlib: the client of the stored-value-card system (sell and
 // take back cards, pay, refund, reverse, balance). No card system can be reached here: cards, sales and
-// transactions are kept in memory for the process. A sale issues CardCount cards per line, numbered
+// transactions are kept where every process sees them (Kept.cs). A sale issues CardCount cards per line, numbered
 // CardType + sale number (8 digits) + index (3 digits), each loaded with its JE, its password being the
 // last 6 digits of the card number. Payments debit the cards, refunds credit them back, reversals undo a
 // payment or refund; PCH is the batch number, LSH the serial and CKH the reference number of a line.
@@ -14,20 +14,23 @@ namespace BrireTo.XLlib
 {
     public class XLCard
     {
-        private class Card { public string No, Pwd, SaleNo; public decimal Face, Balance; public bool Void; }
-        private class Sale { public string No, BillId, RefundBillId; public List<Card> Cards = new List<Card>(); }
-        private class Txn { public string BillId, SktNo, OldBillId; public bool Cancelled; public List<PayResultCardInfo> Lines = new List<PayResultCardInfo>(); }
+        internal class Card { public string No, Pwd, SaleNo; public decimal Face, Balance; public bool Void; }
+        internal class Sale { public string No, BillId, RefundBillId; public List<Card> Cards = new List<Card>(); }
+        internal class Txn { public string BillId, SktNo, OldBillId; public bool Cancelled; public List<PayResultCardInfo> Lines = new List<PayResultCardInfo>(); }
 
         private static readonly object _lock = new object();
-        private static readonly Dictionary<string, Card> _cards = new Dictionary<string, Card>();
-        private static readonly Dictionary<string, Sale> _sales = new Dictionary<string, Sale>();
-        private static readonly Dictionary<string, Txn> _pays = new Dictionary<string, Txn>();
-        private static readonly Dictionary<string, Txn> _refunds = new Dictionary<string, Txn>();
+        private static Dictionary<string, Card> _cards = new Dictionary<string, Card>();
+        private static Dictionary<string, Sale> _sales = new Dictionary<string, Sale>();
+        private static Dictionary<string, Txn> _pays = new Dictionary<string, Txn>();
+        private static Dictionary<string, Txn> _refunds = new Dictionary<string, Txn>();
         private static int _seq;
+        internal class Saved { public Dictionary<string, Card> Cards; public Dictionary<string, Sale> Sales; public Dictionary<string, Txn> Pays, Refunds; public int Seq; }
+        private static readonly Kept<Saved> _kept = new Kept<Saved>("xlcard", _lock, () => new Saved { Cards = _cards, Sales = _sales, Pays = _pays, Refunds = _refunds, Seq = _seq },
+            s => { _cards = s.Cards; _sales = s.Sales; _pays = s.Pays; _refunds = s.Refunds; _seq = s.Seq; });
 
         public bool XLCardOrderBuild(RyxxInfo ryxx, string billId, string totalJe, List<SaleCardInfo> cards, ref string saleCardNo, ref string rMsg)
         {
-            lock (_lock)
+            using (_kept.Enter())
             {
                 decimal je, count, sum = 0, total;
                 if (string.IsNullOrEmpty(billId)) return Fail("订单号为空", ref rMsg);
@@ -62,7 +65,7 @@ namespace BrireTo.XLlib
 
         public bool XLCardOrderRefund(string newBillId, string oldBillId, string saleCardNo, ref string rMsg)
         {
-            lock (_lock)
+            using (_kept.Enter())
             {
                 Sale sale;
                 if (string.IsNullOrEmpty(newBillId)) return Fail("退货单号为空", ref rMsg);
@@ -79,7 +82,7 @@ namespace BrireTo.XLlib
 
         public bool XLCardSearchBalance(string cardNo, string cardPwd, ref string cardBalance, ref string rMsg)
         {
-            lock (_lock)
+            using (_kept.Enter())
             {
                 Card card;
                 string err = Check(cardNo, cardPwd, out card);
@@ -92,7 +95,7 @@ namespace BrireTo.XLlib
 
         public bool XLCardPay(string billId, string sktNo, List<PayCardInfo> cards, ref List<PayResultCardInfo> result, ref string rMsg)
         {
-            lock (_lock)
+            using (_kept.Enter())
             {
                 if (string.IsNullOrEmpty(billId)) return Fail("消费交易号为空", ref rMsg);
                 if (_pays.ContainsKey(billId)) return Fail("消费交易号" + billId + "已存在", ref rMsg);
@@ -125,7 +128,7 @@ namespace BrireTo.XLlib
 
         public bool XLCardPayCancel(string billId, string sktNo, string totalJe, ref string rMsg)
         {
-            lock (_lock)
+            using (_kept.Enter())
             {
                 Txn txn;
                 if (billId == null || !_pays.TryGetValue(billId, out txn) || txn.Cancelled) return Fail("消费交易" + billId + "不存在或已冲正", ref rMsg);
@@ -141,7 +144,7 @@ namespace BrireTo.XLlib
 
         public bool XLCardPayRefund(string newBillId, string oldBillId, string sktNo, List<PayResultCardInfo> cards, ref string rMsg)
         {
-            lock (_lock)
+            using (_kept.Enter())
             {
                 Txn pay;
                 if (string.IsNullOrEmpty(newBillId) || _refunds.ContainsKey(newBillId)) return Fail("退货交易号" + newBillId + "为空或已存在", ref rMsg);
@@ -176,7 +179,7 @@ namespace BrireTo.XLlib
 
         public bool XLCardPayRefundCancel(string newBillId, string sktNo, string totalJe, ref string rMsg)
         {
-            lock (_lock)
+            using (_kept.Enter())
             {
                 Txn txn;
                 if (newBillId == null || !_refunds.TryGetValue(newBillId, out txn) || txn.Cancelled) return Fail("退货交易" + newBillId + "不存在或已冲正", ref rMsg);

@@ -1,5 +1,5 @@
 // Stand-in for the outside CRM client library CrmLib (CrmBusiness, CrmObj, ICrmHY, ICrm_Cw). The CRM server
-// cannot be reached: a small in-memory CRM answers instead. Bills placed with CrmOrder/QueryYHQ can be prepared,
+// cannot be reached: a small CRM answers instead, its state kept in a file that every process sees (Kept.cs). Bills placed with CrmOrder/QueryYHQ can be prepared,
 // confirmed, cancelled and returned; members' points and flowers change only through the calls that add or take
 // them (confirmed bills earn one point per full yuan). Failures come back in rMsg / false, as the callers expect.
 using System;
@@ -34,7 +34,7 @@ namespace CrmLib
         public static ICrm_Cw GetCrmCWObj(CrmConfig config) { return new CrmService(config); }
     }
 
-    /// <summary>The in-memory CRM shared by every client object of the process.</summary>
+    /// <summary>The CRM shared by every client object (and process).</summary>
     internal static class CrmStore
     {
         internal class Member { public decimal Cent; public int Flower; }
@@ -45,11 +45,14 @@ namespace CrmLib
             public decimal Total { get { return Items.Sum(o => Dec(o.xsje)); } }
         }
         internal static readonly object Lock = new object();
-        internal static readonly Dictionary<int, Member> Members = new Dictionary<int, Member>();
-        internal static readonly Dictionary<string, int> Cards = new Dictionary<string, int>();
-        internal static readonly Dictionary<string, Bill> Bills = new Dictionary<string, Bill>();
+        internal static Dictionary<int, Member> Members = new Dictionary<int, Member>();
+        internal static Dictionary<string, int> Cards = new Dictionary<string, int>();
+        internal static Dictionary<string, Bill> Bills = new Dictionary<string, Bill>();
         internal static readonly string SessionId = Guid.NewGuid().ToString("N");
         private static int _seq = 100000;
+        internal class Saved { public Dictionary<int, Member> Members; public Dictionary<string, int> Cards; public Dictionary<string, Bill> Bills; public int Seq; }
+        internal static readonly Kept<Saved> Kept = new Kept<Saved>("crm", Lock, () => new Saved { Members = Members, Cards = Cards, Bills = Bills, Seq = _seq },
+            s => { Members = s.Members; Cards = s.Cards; Bills = s.Bills; _seq = s.Seq; });
 
         internal static string NextId() { return (++_seq).ToString(); }
         internal static Member Of(int hyId)
@@ -132,7 +135,7 @@ namespace CrmLib
             ref List<ProductDecMoney> productDecMoneyList, ref string rMsg)
         {
             rMsg = "";
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 if (string.IsNullOrEmpty(jlbh)) { rMsg = "订单号为空"; return null; }
                 var b = CrmStore.Open(_config, crmHyid, crmHykNo, jlbh, spList, ref rMsg);
@@ -147,7 +150,7 @@ namespace CrmLib
         public void CrmCancelOrder(decimal transMoney, string transId, List<pay> pays, string billId, ref string rMsg)
         {
             rMsg = "";
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 var b = CrmStore.Find(billId, ref rMsg);
                 if (b == null) return;
@@ -162,7 +165,7 @@ namespace CrmLib
         public OrderInfo DealOrderProcessPrepare(string billId, List<pay> payList, bool isPay, string code, ref string rMsg)
         {
             rMsg = "";
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 var b = CrmStore.Find(billId, ref rMsg);
                 if (b == null) return null;
@@ -176,7 +179,7 @@ namespace CrmLib
         public OrderInfo DealOrderProcessConfirm(string billId, ref string rMsg)
         {
             rMsg = "";
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 var b = CrmStore.Find(billId, ref rMsg);
                 if (b == null) return null;
@@ -194,7 +197,7 @@ namespace CrmLib
             ref List<ProductDecMoney> productDecMoneyList, ref string rMsg)
         {
             rMsg = "";
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 var b = CrmStore.Open(_config, userId, crmHykNo, jlbh, spList, ref rMsg);
                 if (b == null) return null;
@@ -207,7 +210,7 @@ namespace CrmLib
         public void CrmOrderTuiHuo(string crmHyid, string crmHykNo, string thdbh, string dhdbh, List<SpInfo> spList, ref string backmsg, ref decimal qmqje, ref string rMsg)
         {
             rMsg = "";
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 var orig = CrmStore.Bills.Values.LastOrDefault(o => !o.IsReturn && o.State == "confirmed" && o.Jlbh == dhdbh);
                 if (orig == null) { rMsg = "CRM原单不存在或未付款:" + dhdbh; return; }
@@ -223,7 +226,7 @@ namespace CrmLib
         public void CrmOrderTuiHuoPayment(string billId, int hyId, object other, List<pay> pays, string couponNo, ref OrderInfo info, ref string rMsg)
         {
             rMsg = "";
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 var b = CrmStore.Find(billId, ref rMsg);
                 if (b == null) return;
@@ -255,7 +258,7 @@ namespace CrmLib
 
         public VipCardInfoResult GetVipCard(VipCardInfo param, ref string rMsg)
         {
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 int hyId = 0;
                 if (param != null && param.condType == 1) hyId = CrmStore.ToInt(param.condValue);
@@ -276,7 +279,7 @@ namespace CrmLib
         public List<ProductDecMoney> QueryMemberDecMoney(string billId, List<pay> pays, ref string decMoney, ref string rMsg)
         {
             rMsg = "";
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 if (_config == null) { rMsg = "CRM未配置"; return null; }
                 if (CrmStore.Find(billId, ref rMsg) == null) return null;
@@ -289,7 +292,7 @@ namespace CrmLib
 
         public UpdateVipCentResult UpdateVipCent(UpdateVipCent param, ref string rMsg)
         {
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 if (param == null || !Ready(param.vipId, ref rMsg)) return new UpdateVipCentResult { SuccFlag = false, msg = rMsg == "" ? "参数错误" : rMsg };
                 var m = CrmStore.Of(param.vipId);
@@ -301,7 +304,7 @@ namespace CrmLib
 
         public bool AddFlower(int userId, string company, int billId, int flowerNum, string bz, ref string rMsg)
         {
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 if (!Ready(userId, ref rMsg)) return false;
                 if (flowerNum <= 0) { rMsg = "鲜花数错误"; return false; }
@@ -312,7 +315,7 @@ namespace CrmLib
 
         public bool GetUserInfoFlower(int userId, ref int flowerNum, ref string rMsg)
         {
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 if (!Ready(userId, ref rMsg)) return false;
                 flowerNum = CrmStore.Of(userId).Flower;
@@ -322,7 +325,7 @@ namespace CrmLib
 
         public bool ReduceFlower(int userId, string company, int billId, int flowerNum, string bz, ref string rMsg)
         {
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 if (!Ready(userId, ref rMsg)) return false;
                 var m = CrmStore.Of(userId);
@@ -334,7 +337,7 @@ namespace CrmLib
 
         public bool ReduceCent(int userId, string company, string sktno, int billId, int centNum, string bz, ref string rMsg)
         {
-            lock (CrmStore.Lock)
+            using (CrmStore.Kept.Enter())
             {
                 if (!Ready(userId, ref rMsg)) return false;
                 var m = CrmStore.Of(userId);

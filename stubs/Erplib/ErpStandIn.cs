@@ -19,15 +19,24 @@ namespace Erplib
     public static class ErpStandIn
     {
         internal static readonly object Sync = new object();
-        internal static readonly List<ErpProduct> Products = new List<ErpProduct>();
+        internal static List<ErpProduct> Products = new List<ErpProduct>();
         // Numbers handed out by the ERP/POS; seeded from the clock so a restart does not reuse old ones.
         private static int _seq = (int)(DateTime.UtcNow - new DateTime(2020, 1, 1)).TotalSeconds;
+        internal class Saved
+        {
+            public List<ErpProduct> Products; public Dictionary<string, ErpOrder> Orders; public Dictionary<string, PosBill> Bills;
+            public Dictionary<int, CouponTrans> Coupons; public int Seq;
+        }
+        /// <summary>Products, orders, POS bills and coupon transactions, kept where every process sees them.</summary>
+        internal static readonly Kept<Saved> Kept = new Kept<Saved>("erp", Sync,
+            () => new Saved { Products = Products, Orders = BaseErp.Orders, Bills = PosManager.Bills, Coupons = PosManager.Coupons, Seq = _seq },
+            s => { Products = s.Products; BaseErp.Orders = s.Orders; PosManager.Bills = s.Bills; PosManager.Coupons = s.Coupons; _seq = Math.Max(_seq, s.Seq); });
 
         /// <summary>Registers (or replaces) a product of a store: price and per-unit discount in yuan; the
         /// discount applies from minCount pieces (above 1 it is a volume promotion).</summary>
         public static void SetProduct(string shopId, string productId, string code, string barCode, decimal price, decimal stock, decimal discount = 0, decimal minCount = 0)
         {
-            lock (Sync)
+            using (Kept.Enter())
             {
                 Products.RemoveAll(p => p.ShopId == shopId && p.ProductId == productId);
                 Products.Add(new ErpProduct { ShopId = shopId, ProductId = productId, Code = code, BarCode = barCode, DeptCode = "", Price = price, Stock = stock, Discount = discount, MinCount = minCount });
@@ -37,7 +46,7 @@ namespace Erplib
         /// <summary>Forgets every product, order, POS bill and coupon transaction.</summary>
         public static void Reset()
         {
-            lock (Sync)
+            using (Kept.Enter())
             {
                 Products.Clear();
                 BaseErp.Orders.Clear();

@@ -1,5 +1,5 @@
 // Stand-in for the outside library Erplib: PosManager, the client of the supermarket POS web service.
-// The remote POS can't be had, so it is kept in memory: goods are priced from the catalogue in
+// The remote POS can't be had, so it is kept by the stand-in (Kept.cs): goods are priced from the catalogue in
 // ErpStandIn (else from the caller's own price), prepared orders are kept as bills that can be paid
 // or refunded afterwards, coupon commits can be cancelled. A failed call returns null and puts the
 // reason in rMsg; on success rMsg is left as the caller passed it.
@@ -27,8 +27,8 @@ namespace Erplib
 
     public class PosManager
     {
-        internal static readonly Dictionary<string, PosBill> Bills = new Dictionary<string, PosBill>();
-        internal static readonly Dictionary<int, CouponTrans> Coupons = new Dictionary<int, CouponTrans>();
+        internal static Dictionary<string, PosBill> Bills = new Dictionary<string, PosBill>();
+        internal static Dictionary<int, CouponTrans> Coupons = new Dictionary<int, CouponTrans>();
 
         private static int Cents(decimal yuan)
         {
@@ -80,7 +80,7 @@ namespace Erplib
         public R_PosGetGoodsInfo GetGoodsInfo(P_PosGetGoods_VipInfo vip, string barcode, string count, string sktno, string fdbh, out string rMsg)
         {
             double n = 0;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 var p = ErpStandIn.Find(fdbh, barcode).FirstOrDefault();
                 rMsg = string.IsNullOrEmpty(fdbh) || string.IsNullOrEmpty(barcode) ? "门店或条码为空"
@@ -93,7 +93,7 @@ namespace Erplib
 
         public R_PosGetGoodsListInfo GetGoodsListInfo(List<P_PosGetGoodsListItemInfo> goods, P_PosGetGoodsListVipInfo vip, string skydm, string sktno, string fdbh, ref string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err;
                 var list = PriceAll(fdbh, goods, out err);
@@ -111,7 +111,7 @@ namespace Erplib
         public R_PosPreparePayInfo PrepareMakeOrder(string phone, string certifyType, string skydm, string sktno, string fdbh, string jylx, string jlbh,
             List<P_PosPreparePayGoodsInfo> goods, int oldJlbh, string oldSktno, ref string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err;
                 var list = PriceAll(fdbh, goods, out err);
@@ -145,7 +145,7 @@ namespace Erplib
         /// <summary>Pays a bill; the payments must add up to the bill's money (in cents).</summary>
         public R_PosPaymentsInfo SavePayments(P_PosPaymentsInfo pay, ref string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 PosBill bill = null;
                 string err = pay == null || string.IsNullOrEmpty(pay.jlbh) || !Bills.TryGetValue(pay.jlbh, out bill) ? "单据不存在:" + (pay == null ? "" : pay.jlbh) : null;
@@ -167,7 +167,7 @@ namespace Erplib
 
         public R_PosCouponCommit PosCouponCommit(P_PosCouponCommit commit, ref string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 if (commit == null || string.IsNullOrEmpty(commit.jlbh) || commit.couponPayments == null || commit.couponPayments.Count == 0
                     || commit.couponPayments.Any(c => c == null || c.balanceField <= 0))
@@ -185,7 +185,7 @@ namespace Erplib
         /// <summary>Cancels a committed coupon transaction (serverBillId 0 matches any bill).</summary>
         public R_PosCouponCancel PosCouponCancel(P_PosCouponCancel cancel, ref string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 CouponTrans trans = null;
                 string err = cancel == null || !Coupons.TryGetValue(cancel.transId, out trans) || (cancel.serverBillId != 0 && cancel.serverBillId != trans.BillId)

@@ -1,5 +1,6 @@
 // Stand-in for the outside library Erplib: the ERP web-service clients BaseErp and SuperMarketErp.
-// The remote ERP can't be had, so one in-memory ERP answers every address: orders submitted here
+// The remote ERP can't be had, so one ERP answers every address (its state kept where every process
+// sees it, see Kept.cs): orders submitted here
 // can be looked up, paid, shipped and cancelled afterwards; product, price, stock and promotion
 // lookups answer from the catalogue in ErpStandIn. A call returns 0 and an empty rMsg on success,
 // -1 and the reason in rMsg otherwise (as the callers expect).
@@ -18,7 +19,7 @@ namespace Erplib
 
     public class BaseErp
     {
-        internal static readonly Dictionary<string, ErpOrder> Orders = new Dictionary<string, ErpOrder>();
+        internal static Dictionary<string, ErpOrder> Orders = new Dictionary<string, ErpOrder>();
         private readonly string _url;
 
         public BaseErp(string url)
@@ -66,7 +67,7 @@ namespace Erplib
         public int ErpOrderSubmit(ErpOrderSubmintInfo info, bool isUpdate, out ErpOrderItemSubmitResultInfo result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 ErpOrder o;
                 string err = Offline() ?? CheckOrder(info);
@@ -83,7 +84,7 @@ namespace Erplib
         public int ErpRefundOrderSubmit(ErpOrderSubmintInfo info, out ErpOrderItemSubmitResultInfo result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 ErpOrder old = null;
                 string err = Offline() ?? CheckOrder(info);
@@ -103,7 +104,7 @@ namespace Erplib
 
         public int ErpOrderPayment(ErpPaymentInfo info, out string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 ErpOrder o = null;
                 string err = Offline() ?? Known(info == null ? null : info.B2C_JLBH, out o);
@@ -114,7 +115,7 @@ namespace Erplib
 
         public int ErpRefundOrderPayment(ErpPaymentInfo info, out string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 ErpOrder o = null;
                 string err = Offline() ?? Known(info == null ? null : info.B2C_JLBH, out o);
@@ -126,7 +127,7 @@ namespace Erplib
 
         public int ErpOrderFh(ErpFhInfo info, out string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 ErpOrder o = null;
                 string err = Offline() ?? Known(info == null ? null : info.B2C_JLBH, out o);
@@ -137,7 +138,7 @@ namespace Erplib
 
         public int ErpOrderCancel(List<string> jlbhs, out string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 ErpOrder o;
                 string err = Offline() ?? (jlbhs == null || jlbhs.Count == 0 ? "没有要取消的订单" : null);
@@ -155,7 +156,7 @@ namespace Erplib
         public int SrchDPOrder(DPOrderInfo info, out List<DPOrderResultInfo> result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err = Offline() ?? (info == null || string.IsNullOrEmpty(info.JLBH) ? "单号为空" : null);
                 if (err == null)
@@ -168,7 +169,7 @@ namespace Erplib
         public int SrchDPOrder_XSM(SrchDPOrder_XSMInfo info, out List<SrchDPOrder_XSMResultInfo> result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err = Offline() ?? (info == null || string.IsNullOrEmpty(info.SPCODE) ? "商品编码为空" : null);
                 if (err == null)
@@ -196,7 +197,7 @@ namespace Erplib
         public int GetKSMInfos(SingleKSMInfo info, out List<SingleKSMResultInfo> result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err = Offline() ?? (info == null || string.IsNullOrEmpty(info.SPCODE) ? "款式码为空" : null);
                 if (err == null) result = Xsm(info.ShopId, info.SPCODE, info.BMDM).Select(p => p.Code).Distinct().Select(c => new SingleKSMResultInfo()).ToList();
@@ -207,7 +208,7 @@ namespace Erplib
         public int GetXSMInfos(SingleKSMInfo info, out List<SingleXSMResultInfo> result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err = Offline() ?? (info == null || string.IsNullOrEmpty(info.SPCODE) ? "款式码为空" : null);
                 if (err == null) result = XsmRows(info.ShopId, info.SPCODE, info.BMDM);
@@ -218,7 +219,7 @@ namespace Erplib
         public int GetXSMInfoList(SingleXSMInfo info, out List<SingleXSMResultInfo> result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err = Offline() ?? (info == null || string.IsNullOrEmpty(info.SPCODE) ? "商品编码为空" : null);
                 if (err == null) result = XsmRows(info.ShopId, info.SPCODE, info.BMDM);
@@ -229,7 +230,7 @@ namespace Erplib
         public int GetSPSXInfos(SingleKSMInfo info, out List<SingleSPSXResultInfo> result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err = Offline() ?? (info == null || string.IsNullOrEmpty(info.SPCODE) ? "款式码为空" : null);
                 if (err == null) result = Xsm(info.ShopId, info.SPCODE, info.BMDM).Select(p => new SingleSPSXResultInfo()).ToList();
@@ -240,7 +241,7 @@ namespace Erplib
         /// <summary>Distributes the sales codes of a style to a store: they are then carried there (no stock yet).</summary>
         public int SaveSPXSM(SaveSPXSMInfo info, out string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err = Offline() ?? (info == null || string.IsNullOrEmpty(info.KSMSP_ID) || string.IsNullOrEmpty(info.FDBH) || info.ListSPXSM == null || info.ListSPXSM.Count == 0 ? "配销数据不完整" : null);
                 var style = err == null ? ErpStandIn.Products.Where(p => p.Code == info.KSMSP_ID).ToList() : null;
@@ -261,7 +262,7 @@ namespace Erplib
         /// <summary>Changes the retail price of sales codes (in every store that carries them).</summary>
         public int ChangeSPLSDJ(List<ChangeSPLSDJInfo> list, out string rMsg)
         {
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 decimal price = 0;
                 string err = Offline() ?? (list == null || list.Count == 0 ? "没有调价商品" : null);
@@ -283,7 +284,7 @@ namespace Erplib
         public int GetErpProductInfo(ConProductInfo info, out ProductInfo result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err = Offline() ?? (info == null || string.IsNullOrEmpty(info.shopId) ? "商品或门店为空" : null);
                 var x = err == null ? ErpStandIn.Find(info.shopId, info.productId).FirstOrDefault() ?? ErpStandIn.Find(info.shopId, info.barCode).FirstOrDefault() : null;
@@ -315,7 +316,7 @@ namespace Erplib
         public int GetErpProductDis(ProductDisInfo info, out ProductDisResultInfo result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 ErpProduct x;
                 string err = CheckDis(info == null ? null : info.productId, info == null ? null : info.shopId, out x);
@@ -333,7 +334,7 @@ namespace Erplib
         public int GetErpProductDis2(ProductDisInfo info, out ProductDis2ResultInfo result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 ErpProduct x;
                 string err = CheckDis(info == null ? null : info.productId, info == null ? null : info.shopId, out x);
@@ -351,7 +352,7 @@ namespace Erplib
         public int GetErpProductDisAndDis(ProductDisAndDisInfo info, out ProductDisAndDisResultInfo result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 ErpProduct x;
                 string err = CheckDis(info == null ? null : info.productId, info == null ? null : info.shopId, out x);
@@ -371,7 +372,7 @@ namespace Erplib
         public int GetStock(List<StockProductInfo> products, out List<StockProductResultInfo> result, out string rMsg)
         {
             result = null;
-            lock (ErpStandIn.Sync)
+            using (ErpStandIn.Kept.Enter())
             {
                 string err = Offline() ?? (products == null || products.Count == 0 || products.Any(s => s == null || string.IsNullOrEmpty(s.productId)) ? "查询库存的商品为空" : null);
                 if (err == null)

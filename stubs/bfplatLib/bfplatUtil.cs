@@ -4,9 +4,9 @@
 // code answers instead. A receipt pushed with SavePosXsjl can be fetched with GetPosOrderInfo, refunds and
 // returns are checked against what was saved or returned before, YiLian prints need a token handed out by
 // GetYiLianToken, and a Deppon waybill moves one step further (GOT ... SIGNED) each time it is traced.
-// Receipts are also kept as files (folder of appSetting bfplatDataPath, else bfplat/ of the temp folder), so that
-// the site finds a receipt saved by another process. A receipt (amounts in hundredths) names storeId, sktno,
-// flowNo, totalMoney, goodsList [{id, name, count, price, amount, discount}] and payList; saving it as a
+// Receipts, YiLian tokens and the trace step of each waybill are also kept as files (folder of appSetting
+// bfplatDataPath, else bfplat/ of the temp folder), so that a process finds what another one saved. A receipt
+// (amounts in hundredths) names storeId, sktno, flowNo, totalMoney, goodsList [{id, name, count, price, amount, discount}] and payList; saving it as a
 // delivery order (SavePosOrderToBfplat) writes the order and its lines into the shop's order tables
 // (B2C_DHD/B2C_DHDITEM, numbered by the shop's counter), paid and checked, with the company as channel.
 // Requests that are not well-formed fail with false and rMsg, as the callers expect.
@@ -39,11 +39,13 @@ namespace bfplatLib
         private static readonly string[] _traceSteps = { "GOT", "DEPARTURE", "ARRIVAL", "SENT_SCAN", "SIGNED" };
         private static readonly ConditionalWeakTable<PosOrderInfo, string> _handedOut = new ConditionalWeakTable<PosOrderInfo, string>();
 
-        private static string ReceiptFile(string key)
+        private static string ReceiptFile(string key) { return DataFile("receipt", key); }
+
+        private static string DataFile(string kind, string key)
         {
             string dir = ConfigurationManager.AppSettings["bfplatDataPath"] ?? Path.Combine(Path.GetTempPath(), "bfplat");
             Directory.CreateDirectory(dir);
-            return Path.Combine(dir, "receipt_" + string.Join("_", key.Split(Path.GetInvalidFileNameChars().Concat(new[] { '|' }).ToArray())) + ".json");
+            return Path.Combine(dir, kind + "_" + string.Join("_", key.Split(Path.GetInvalidFileNameChars().Concat(new[] { '|' }).ToArray())) + ".json");
         }
 
         private static string K(params object[] parts) { return string.Join("|", parts); }
@@ -332,7 +334,7 @@ namespace bfplatLib
             lock (_lock)
             {
                 var hit = _yiLianTokens.FirstOrDefault(o => o.Value == K(companyCode, cloudKey)).Key;
-                if (hit == null) _yiLianTokens[hit = Guid.NewGuid().ToString("N")] = K(companyCode, cloudKey);
+                if (hit == null) File.WriteAllText(DataFile("yilian", _yiLianTokens[hit = Guid.NewGuid().ToString("N")] = K(companyCode, cloudKey)), hit);
                 accessToken = hit;
             }
             rMsg = "";
@@ -343,7 +345,8 @@ namespace bfplatLib
             if (request == null || Empty(request.machine_code) || Empty(request.origin_id) || Empty(request.content)) { rMsg = "打印机、单号、内容不能为空"; return false; }
             lock (_lock)
             {
-                if (Empty(request.access_token) || !_yiLianTokens.ContainsKey(request.access_token)) { rMsg = "access_token无效"; return false; }
+                if (Empty(request.access_token) || !_yiLianTokens.ContainsKey(request.access_token)
+                    && !Directory.GetFiles(Path.GetDirectoryName(DataFile("yilian", "")), "yilian_*.json").Any(f => File.ReadAllText(f) == request.access_token)) { rMsg = "access_token无效"; return false; }
                 _prints[K(companyCode, request.origin_id, request.machine_code)] = request.content;
             }
             rMsg = "";
@@ -366,8 +369,9 @@ namespace bfplatLib
             int n;
             lock (_lock)
             {
-                _trace.TryGetValue(waybillNo, out n);
+                if (!_trace.TryGetValue(waybillNo, out n) && File.Exists(DataFile("deppon", waybillNo))) n = int.Parse(File.ReadAllText(DataFile("deppon", waybillNo)));
                 _trace[waybillNo] = n = Math.Min(n + 1, _traceSteps.Length);
+                File.WriteAllText(DataFile("deppon", waybillNo), n.ToString());
             }
             result.AddRange(_traceSteps.Take(n).Select(s => new depponQueryResponseItem { status = s }));
             rMsg = "";
