@@ -16,7 +16,7 @@ namespace BrireTo.Tests
     /// <summary>The jobs of the example program (business-layer entries no page reaches), through Program.Run as the
     /// example calls them; rows 850000-899999.</summary>
     [Collection("ExampleJobs")]
-    public class ExampleJobsTests
+    public partial class ExampleJobsTests
     {
         static ExampleJobsTests()
         {
