@@ -464,8 +464,8 @@ namespace BrireTo.Order.BLL
         {
             int optReturn = 0;
             optReturn = this.baseDAL.MTRefundSure(jlbh);
-            // The DAL result 0 means success; any other code maps to false.
-            if (optReturn == 0) return true;
+            // The DAL result is the number of orders changed; none maps to false.
+            if (optReturn > 0) return true;
             else return false;
         }
 

@@ -758,10 +758,10 @@ namespace BrireTo.Order.BLL
         /// </summary>
         /// <param name="oB2cDhdInfo"></param>
         /// <returns></returns>
-        public int GetOrderCount(BrireTo.Order.Model.OrderSrchInfo oB2cDhdInfo, BrireTo.Order.Model.XTCZYInfo CurrentUsr)
+        public int GetOrderCount(BrireTo.Order.Model.OrderSrchInfo oB2cDhdInfo, BrireTo.Order.Model.XTCZYInfo CurrentUsr, string xsje_b = null, string xsje_e = null)
         {
 
-            return baseDal.GetOrderCount(oB2cDhdInfo, CurrentUsr);
+            return baseDal.GetOrderCount(oB2cDhdInfo, CurrentUsr, xsje_b, xsje_e);
         }
         public DataTable GetOrderList(int pageSize, int pageIndex, OrderSrchInfo oB2cDhdInfo, BrireTo.Order.Model.XTCZYInfo CurrentUsr, string xsje_b, string xsje_e)
         {

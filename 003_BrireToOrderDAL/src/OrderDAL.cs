@@ -2963,7 +2963,7 @@ namespace BrireTo.Order.DAL
             try
             {
                 int DataCount = 0;
-                string strsql = "select count(1) from (" + OrderCheckSrchSql(oB2cDhdInfo, CurrentUsr) + ") A";
+                string strsql = "select count(1) from (select distinct * from (" + OrderCheckSrchSql(oB2cDhdInfo, CurrentUsr) + ") A) A";
                 DataCount = int.Parse(_dataProvider.ExecuteTable(strsql).Rows[0][0].ToString());
 
                 return DataCount;
@@ -3132,7 +3132,7 @@ namespace BrireTo.Order.DAL
             try
             {
                 int DataCount = 0;
-                string strsql = "select count(1) from(select JLBH,PSDJH,PSGSSJ,DJSJ from  B2C_EXPRESS where 1=1 ORDER BY DJSJ desc )";
+                string strsql = "select count(1) from(select D.JLBH,D.PSDJH,D.PSGSSJ,DJSJ from  B2C_EXPRESS D,B2C_DHD H where 1=1 AND D.JLBH=H.KDJLBH ORDER BY DJSJ desc )";
 
                 DataCount = int.Parse(_dataProvider.ExecuteTable(strsql).Rows[0][0].ToString());
                 return DataCount;

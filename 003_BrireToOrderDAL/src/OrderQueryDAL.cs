@@ -130,7 +130,7 @@ namespace BrireTo.Order.DAL
             strCon += MakeQuerySqlCon(srchinfo, CurrentUsr, xsje_b, xsje_e);
             strCon += " order by D.JLBH desc";
             // Both paged queries order by D.JLBH desc, so the page boundaries are stable.
-            DataTable orderqueryDataTable = _dataProvider.ExecuteTable(pageSize, pageIndex, strCon, null);
+            DataTable orderqueryDataTable = _dataProvider.ExecuteTable(pageSize, pageIndex, strCon, new { XSJE_B = xsje_b, XSJE_E = xsje_e });
             if (orderqueryDataTable == null || orderqueryDataTable.Rows.Count <= 0)
             {
                 // When the page is empty the condition is made always false, so an empty list
@@ -306,6 +306,10 @@ namespace BrireTo.Order.DAL
             {
                 sqpcon += " and D.JLBH =" + SqlLiteral(srchinfo.JLBH);
             }
+            if (!string.IsNullOrEmpty(xsje_b))
+                sqpcon += " and D.XSJE >= :XSJE_B";
+            if (!string.IsNullOrEmpty(xsje_e))
+                sqpcon += " and D.XSJE <= :XSJE_E";
             return sqpcon;
         }
 
@@ -351,24 +355,26 @@ namespace BrireTo.Order.DAL
                 throw;
             }
         }
-        /// <summary>
-        /// This counts all orders whatever the filter, so it agrees with GetCheckCostList only when
-        /// no JLBH is set.
-        /// </summary>
         public int GetCheckCostCount(OrderSrchInfo CheckCost, XTCZYInfo CurrentUsr)
         {
             int num = 0;
             string strCon = "SELECT COUNT(1) FROM B2C_DHD";
-            num = int.Parse(_dataProvider.ExecuteTable(strCon).Rows[0][0].ToString());
+            object param = null;
+            if (!string.IsNullOrEmpty(CheckCost.JLBH))
+            {
+                strCon += " where jlbh=:JLBH";
+                param = new { JLBH = CheckCost.JLBH };
+            }
+            num = int.Parse(_dataProvider.ExecuteTable(strCon, param).Rows[0][0].ToString());
             return num;
         }
-        public int GetOrderCount(OrderSrchInfo srchinfo, XTCZYInfo CurrentUsr)
+        public int GetOrderCount(OrderSrchInfo srchinfo, XTCZYInfo CurrentUsr, string xsje_b = null, string xsje_e = null)
         {
             try
             {
                 int num = 0;
-                string strCon = querySql_Count(srchinfo, CurrentUsr, null, null);
-                num = int.Parse(_dataProvider.ExecuteTable(strCon).Rows[0][0].ToString());
+                string strCon = querySql_Count(srchinfo, CurrentUsr, xsje_b, xsje_e);
+                num = int.Parse(_dataProvider.ExecuteTable(strCon, new { XSJE_B = xsje_b, XSJE_E = xsje_e }).Rows[0][0].ToString());
                 return num;
             }
             catch (Exception ex)

@@ -375,8 +375,10 @@ namespace bfplatLib
 
         public static void GetCarryCompanyInfoList(string type, string companyCode, out List<CarryCompany> list, out string rMsg)
         {
-            // The couriers this platform is wired to; type "0" asks for all of them.
-            var all = new List<CarryCompany> { new CarryCompany { code = "DEPPON", name = "德邦快递" } };
+            // The couriers this platform is wired to: carriers_<company>.json ([{code, name}]) of the data folder, as
+            // the receipts; none there, none wired. Type "0" asks for all of them.
+            string file = Path.Combine(Path.GetDirectoryName(ReceiptFile("")), "carriers_" + companyCode + ".json");
+            var all = File.Exists(file) ? JsonConvert.DeserializeObject<List<CarryCompany>>(File.ReadAllText(file)) ?? new List<CarryCompany>() : new List<CarryCompany>();
             list = type == "0" ? all : all.Where(o => o.code == type).ToList();
             rMsg = list.Count == 0 ? "没有该类型的物流公司:" + type : "";
         }

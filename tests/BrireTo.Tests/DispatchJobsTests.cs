@@ -346,8 +346,10 @@ namespace BrireTo.Tests
             Waybill(b + 402);
             Order(b + 1, 3, b + 401);
             Order(b + 2, 3, b + 402);
+            Waybill(b + 403);
 
             var list = Call(change, "op", "ddcx", "param", "{\"PCH\":\"2099-03-03\",\"PAGE\":0,\"ROWS\":1000}", "num", "1")["BackObject"];
+            Assert.Equal(list["dt"].Count(), (int)list["count"]);
             Assert.Contains(list["dt"], r => (long)r["JLBH"] == b + 1 && (long)r["KDJLBH"] == b + 401 && (string)r["MC"] == "顺丰速运");
             Assert.Contains(Call(change, "op", "getkdcompany")["dt"], c => (int)c["PSGSSJ"] == 11073);
             Ok(Call(change, "op", "save", "param", "[{\"KDJLBH\":\"" + (b + 401) + "\",\"PSDJH\":\"ZT1\",\"PSGSSJ\":\"2\"},{\"KDJLBH\":\"" + (b + 402) + "\",\"PSDJH\":\"ZT2\",\"PSGSSJ\":\"2\"}]"));

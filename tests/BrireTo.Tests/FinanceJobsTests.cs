@@ -280,6 +280,9 @@ namespace BrireTo.Tests
         {
             Assert.Equal("", (string)Web.Json(Q(FKFS, "op", "savefkfs", "ID", "", "NAME", "", "TYPE", "1", "SXFBL", "0.6005", "ERPDZ", ""))["BackObject"]["id"]);
             Assert.Equal(0, Convert.ToInt32(Row("select count(1) from B2C_FKFS where SXFBL=0.6005")[0]));
+            var refused = Web.Json(Q(FKFS, "op", "savehyjfcxd", "fkfs", "{\"NAME\":\"\",\"TYPE\":\"1\",\"SXFBL\":\"0.6006\"}"))["BackObject"];
+            Assert.Equal("0 付款方式名称不能为空", refused["relFlag"] + " " + refused["relMsg"]);
+            Assert.Equal(0, Convert.ToInt32(Row("select count(1) from B2C_FKFS where SXFBL=0.6006")[0]));
             Assert.Equal(1, (int)Web.Json(Q(FKFS, "op", "delete", "ID", ""))["SuccFlag"]);
         }
 

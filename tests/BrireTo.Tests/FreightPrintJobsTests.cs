@@ -136,6 +136,7 @@ namespace BrireTo.Tests
             const string cost = "Page_Base/CheckCost/CheckCost_h.ashx?op=GetCheckCostlist&page=1&rows=10&param=";
             var one = Web.Json(cost + E("{\"JLBH\":\"400101\"}"));
             Assert.Single(one["rows"]);
+            Assert.Equal(1, (int)one["total"]);
             Assert.Equal(12.5m, (decimal)one["rows"][0]["PSJESJ"]);
             Assert.Equal(8m, (decimal)one["rows"][0]["PSJE"]);
             Assert.Equal(JTokenType.Null, Web.Json(cost + E("{\"JLBH\":\"400102\"}"))["rows"][0]["PSJESJ"].Type);

@@ -1,4 +1,6 @@
 using System;
+using System.Configuration;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -157,9 +159,11 @@ insert into B2C_CARRYGZDITEM (JLBH, INX, JEXX, ZLXX) values (200001, 0, '8', '1'
         public void OrdersAreApprovedOnTheApprovalPage()
         {
             const string page = "Page_Base/OrderCheck/OrderCheck_h.ashx?op=";
-            string a = PhoneOrder(200103, "200002x1"), b = PhoneOrder(200103, "200003x2");
+            string a = PhoneOrder(200103, "200002x1"), b = PhoneOrder(200103, "200003x2", "200002x1");
             string range = E("{\"PAGE\":0,\"JLBH_S\":\"" + a + "\",\"JLBH_E\":\"" + b + "\"}");
-            var listed = Web.Json(page + "getlist&param=" + range)["BackObject"]["list"].Select(r => (string)r["JLBH"]).ToList();
+            var got = Web.Json(page + "getlist&param=" + range)["BackObject"];
+            var listed = got["list"].Select(r => (string)r["JLBH"]).ToList();
+            Assert.Equal(2, (int)got["total"]);
             Assert.Contains(a, listed);
             Assert.Contains(b, listed);
             Assert.Equal("普通订单", (string)Web.Json(page + "getOederType")["BackObject"][0]["MC"]);
@@ -226,7 +230,9 @@ insert into B2C_CARRYGZDITEM (JLBH, INX, JEXX, ZLXX) values (200001, 0, '8', '1'
             Receipt("1001", "201", 200201, "{\"id\":\"200001\",\"name\":\"茶叶\",\"count\":1,\"price\":5800,\"amount\":5800,\"discount\":0},"
                 + "{\"id\":\"200002\",\"name\":\"毛巾\",\"count\":3,\"price\":1250,\"amount\":3250,\"discount\":500}", 9050);
             Assert.Contains(Pos("1001", "getmd")["BackObject"], m => (string)m["MDMC"] == "中心店");
-            Assert.Equal("DEPPON", (string)Pos("1001", "CarryCompanyInfoList")["BackObject"][0]["code"]);
+            File.WriteAllText(Path.Combine(ConfigurationManager.AppSettings["bfplatDataPath"] ?? Path.Combine(Path.GetTempPath(), "bfplat"), "carriers_1001.json"),
+                "[{\"code\":\"DEPPON\",\"name\":\"德邦快递\"}]");
+            Assert.Equal("DEPPON", (string)Pos("1001", "CarryCompanyInfoList")["BackObject"].Single()["code"]);
             var info = Pos("1001", "getposorderinfo&fdbh=1&jlbh=200201&sktno=201")["BackObject"];
             Assert.Equal(90.5m, (decimal)info["posOrderInfo"]["totalMoney"]);
             Assert.Equal(32.5m, (decimal)info["posOrderInfo"]["goodsList"][1]["amount"]);

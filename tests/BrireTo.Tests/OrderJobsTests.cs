@@ -92,6 +92,12 @@ namespace BrireTo.Tests
             var unpaid = Web.Json(ListJ + "getlist&page=1&rows=10&param=" + Q("{" + mine + ",\"FKQK\":\"0\"}"));
             Assert.Equal(new[] { 100201 }, Jlbhs(unpaid["rows"]));
             Assert.Equal(0, (int)Web.Json(List + "getlist&page=1&rows=10&param=" + Q("{" + mine + ",\"DHRQ_S\":\"31.12.2020\"}"))["total"]);
+            var amounts = Web.Json(List + "getlist&page=1&rows=10&XSJE_B=30&XSJE_E=45&param=" + Q("{" + mine + "}"));
+            Assert.Equal(1, (int)amounts["total"]);
+            Assert.Equal(new[] { 100202 }, Jlbhs(amounts["rows"]));
+            var amountsJ = Web.Json(ListJ + "getlist&page=1&rows=10&XSJE_B=46&param=" + Q("{" + mine + "}"));
+            Assert.Equal(1, (int)amountsJ["total"]);
+            Assert.Equal(new[] { 100201 }, Jlbhs(amountsJ["rows"]));
 
             foreach (var lookups in new[] { List, ListJ })
             {
@@ -315,8 +321,9 @@ namespace BrireTo.Tests
             {
                 http.Stop();
             }
-            Web.Json(ItemJ + "qrsh&jlbh=100291");
+            Assert.Equal(0, (int)Web.Json(ItemJ + "qrsh&jlbh=100291")["SuccFlag"]);
             Assert.Equal("1", Row("select STATUS from B2C_DHD where JLBH = :J", 100291)["STATUS"].ToString());
+            Assert.Equal("更新状态出错", (string)Web.Json(ItemJ + "qrsh&jlbh=100299")["ErrorMsg"]);
         }
 
         [Fact]

@@ -181,6 +181,11 @@ namespace BrireTo.Tests
             Assert.Equal(0, (int)Step("cancel", rejected, "&scbz=" + Q("不符合条件"))["SuccFlag"]);
             Assert.Equal(new object[] { 10m, "不符合条件" }, Row("select STATUS, SCBZ from B2C_DHD where JLBH = :NO", rejected).ItemArray);
             Assert.Equal(0m, Row("select THSL from B2C_DHDITEM where JLBH = :NO and INX = 1", 500106)["THSL"]);
+            Order(500111, 101);
+            Db.Exec("update B2C_DHD set CHANNEL_CODE = 100002 where JLBH = 500111");
+            string till = ApplyFor(500111, 1, 0);
+            Assert.Equal(0, (int)Step("cancel", till, "&scbz=" + Q("不符合条件"))["SuccFlag"]);
+            Assert.Equal(10m, Row("select STATUS from B2C_DHD where JLBH = :NO", till)["STATUS"]);
 
             string terminated = Approve(ApplyFor(500106, 2, 1), -100);
             Assert.Equal(0, (int)Step("zz", terminated)["SuccFlag"]);

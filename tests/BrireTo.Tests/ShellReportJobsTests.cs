@@ -162,6 +162,8 @@ namespace BrireTo.Tests
 
             Assert.Equal("700003$7000003$测七丙", Web.Get("controls/PopModel_order/popAjax.aspx?sql=" + Uri.EscapeDataString("select PERSON_ID, RYDM, PERSON_NAME from RYXX")
                 + "&condition=" + Uri.EscapeDataString("person_id = 700003")));
+            Assert.Equal("700002$7000002$测七乙", Web.Get("controls/PopModel_order/popAjax.aspx?sql=" + Uri.EscapeDataString("select PERSON_ID, RYDM, PERSON_NAME from RYXX where PERSON_ID between 700001 and 700003")
+                + "&condition=" + Uri.EscapeDataString("rydm = '7000002'")));
             Assert.Equal("[{'RYDM':'7000001'},{'RYDM':'7000002'}]", Web.Get("controls/PopModel_order/reportAjax.aspx?sql="
                 + Uri.EscapeDataString("select RYDM from RYXX where PERSON_ID in (700001, 700002) order by RYDM")));
             Assert.StartsWith("1|系统管理员|", Web.Get("controls/PopModel_order/reportAjax.aspx?type=person"));

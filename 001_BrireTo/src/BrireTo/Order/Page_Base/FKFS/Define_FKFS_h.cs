@@ -94,15 +94,14 @@ namespace BrireTo.Order.Page_Base.FKFS
                 B2C_FKFSInfo _fkfsinfo = null;
                 _fkfsinfo = (B2C_FKFSInfo)JsonConvert.DeserializeObject(_fkfs, typeof(B2C_FKFSInfo));
 
-                // An empty name only sets the failure flag and message. The save call below still
-                // runs.
+                // An empty name sets the failure flag and message, and nothing is saved.
                 if (_fkfsinfo != null && string.IsNullOrEmpty(_fkfsinfo.NAME))
                 {
                     _msgSucc = "0";
                     _msg = "付款方式名称不能为空";
                 }
-
-                _bll.SaveB2C_FKFS(_fkfsinfo, ref _relFlag);
+                else
+                    _bll.SaveB2C_FKFS(_fkfsinfo, ref _relFlag);
             }
             catch (Exception ex)
             {

@@ -109,7 +109,7 @@ namespace BrireTo.Order.Page_Base.OrderList
                 pageSize = pageSize < -1 ? _pageSize : pageSize;
                 OrderSrchInfo srch = string.IsNullOrEmpty(param) ? new OrderSrchInfo() : JsonConvert.DeserializeObject(param, typeof(OrderSrchInfo)) as OrderSrchInfo;
                 AOrderBLL dhdBLL = new AOrderBLL();
-                int totalCount = dhdBLL.GetOrderCount(srch, this.CurrentUsr);
+                int totalCount = dhdBLL.GetOrderCount(srch, this.CurrentUsr, xsje_b, xsje_e);
                 DataTable dhdList = dhdBLL.GetOrderList(pageSize, pageIndex, srch, this.CurrentUsr, xsje_b, xsje_e);
                 return new { total = totalCount, rows = dhdList };
             }

@@ -92,7 +92,7 @@ namespace BrireTo.Order.Page_JXCS.OrderList
                 OrderSrchInfo srchInfo = string.IsNullOrEmpty(param) ? new OrderSrchInfo() : JsonConvert.DeserializeObject(param, typeof(OrderSrchInfo)) as OrderSrchInfo;
 
                 AOrderBLL aOrderBLL = new AOrderBLL();
-                var totalCount = aOrderBLL.GetOrderCount(srchInfo, CurrentUsr);
+                var totalCount = aOrderBLL.GetOrderCount(srchInfo, CurrentUsr, xsje_b, xsje_e);
                 DataTable dt = aOrderBLL.GetOrderList(pageSize, pageIndex, srchInfo, CurrentUsr, xsje_b, xsje_e);
                 return new d<int, DataTable>(totalCount, dt);
             }

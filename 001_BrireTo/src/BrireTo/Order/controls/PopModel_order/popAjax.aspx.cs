@@ -25,7 +25,7 @@ namespace BrireTo.Order.controls.PopModel_order
                 if (sql.Replace(" ", "").IndexOf("where") > 0)
                 {
                     int index = sql.IndexOf("where") + "where".Length;
-                    sql = sql.Substring(0, index) + " and " + condition + " " + sql.Substring(index + 1);
+                    sql = sql.Substring(0, index) + " " + condition + " and " + sql.Substring(index);
                 }
                 else
                 {
