@@ -1,7 +1,8 @@
 // Stand-in for the outside CRM client library CrmLib (CrmBusiness, CrmObj, ICrmHY, ICrm_Cw). The CRM server
 // cannot be reached: a small CRM answers instead, its state kept in a file that every process sees (Kept.cs). Bills placed with CrmOrder/QueryYHQ can be prepared,
 // confirmed, cancelled and returned; members' points and flowers change only through the calls that add or take
-// them (confirmed bills earn one point per full yuan). Failures come back in rMsg / false, as the callers expect.
+// them (confirmed bills earn one point per full yuan); a card type's member discount is the rate set up for it
+// (CrmStandIn.SetMemberRate, kept with the rest; none: full price). Failures come back in rMsg / false, as the callers expect.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +35,15 @@ namespace CrmLib
         public static ICrm_Cw GetCrmCWObj(CrmConfig config) { return new CrmService(config); }
     }
 
+    /// <summary>Not a member of the real library: sets up the CRM's member discount of a card type (rate 0.9 = 10% off).</summary>
+    public static class CrmStandIn
+    {
+        public static void SetMemberRate(int hykType, decimal rate)
+        {
+            using (CrmStore.Kept.Enter()) CrmStore.Rates[hykType] = rate;
+        }
+    }
+
     /// <summary>The CRM shared by every client object (and process).</summary>
     internal static class CrmStore
     {
@@ -50,9 +60,11 @@ namespace CrmLib
         internal static Dictionary<string, Bill> Bills = new Dictionary<string, Bill>();
         internal static readonly string SessionId = Guid.NewGuid().ToString("N");
         private static int _seq = 100000;
-        internal class Saved { public Dictionary<int, Member> Members; public Dictionary<string, int> Cards; public Dictionary<string, Bill> Bills; public int Seq; }
-        internal static readonly Kept<Saved> Kept = new Kept<Saved>("crm", Lock, () => new Saved { Members = Members, Cards = Cards, Bills = Bills, Seq = _seq },
-            s => { Members = s.Members; Cards = s.Cards; Bills = s.Bills; _seq = s.Seq; });
+        // member discount rate per card type (none: full price)
+        internal static Dictionary<int, decimal> Rates = new Dictionary<int, decimal>();
+        internal class Saved { public Dictionary<int, Member> Members; public Dictionary<string, int> Cards; public Dictionary<string, Bill> Bills; public int Seq; public Dictionary<int, decimal> Rates; }
+        internal static readonly Kept<Saved> Kept = new Kept<Saved>("crm", Lock, () => new Saved { Members = Members, Cards = Cards, Bills = Bills, Seq = _seq, Rates = Rates },
+            s => { Members = s.Members; Cards = s.Cards; Bills = s.Bills; _seq = s.Seq; Rates = s.Rates ?? new Dictionary<int, decimal>(); });
 
         internal static string NextId() { return (++_seq).ToString(); }
         internal static Member Of(int hyId)
@@ -272,8 +284,11 @@ namespace CrmLib
         {
             if (!Ready(hyId, ref rMsg)) return null;
             if (articles == null || articles.Length == 0 || articles.Any(o => string.IsNullOrEmpty(o.inx) || !CrmStore.IsDec(o.xsje))) { rMsg = "商品项次或金额错误"; return null; }
-            // No discount rule was ever set up in this CRM, so every article keeps its full price.
-            return new MemberDiscount { article = articles.Select(o => new DiscountArticle { inx = o.inx, rate_discount = "1", rate_discount_mul = "1", discount_bill_id = "0", zkjd = "0" }).ToArray() };
+            decimal rate;
+            using (CrmStore.Kept.Enter())
+                if (!CrmStore.Rates.TryGetValue(hykType, out rate)) rate = 1;
+            string r = rate.ToString("0.####", CultureInfo.InvariantCulture);
+            return new MemberDiscount { article = articles.Select(o => new DiscountArticle { inx = o.inx, rate_discount = r, rate_discount_mul = r, discount_bill_id = rate < 1 ? hykType.ToString() : "0", zkjd = "0" }).ToArray() };
         }
 
         public List<ProductDecMoney> QueryMemberDecMoney(string billId, List<pay> pays, ref string decMoney, ref string rMsg)

@@ -87,18 +87,21 @@ namespace BrireTo.Tests
             ShopOrder(870122, "1", "1", "01", "1", "870002:1:20");
             Db.Exec("update B2C_DHDITEM set INX = 2 where JLBH = 870122; insert into B2C_DHDFKFS (JLBH, FKFS, FKJE, FKFSNAME, YHQID) values (870121, 101, 30, '在线支付', -1), (870122, 101, 20, '在线支付', -1)");
             Config("903", "1");
+            CrmLib.CrmStandIn.SetMemberRate(1, 0.9m);
             try
             {
                 var crm = Steps(Job("crm", "870001", "VIP870001", "870001", "870120", "870121", "870122", "101:30"));
                 Assert.All(new[] { "CrmOrderSubmit", "CrmOrderPayment", "PayCwCent", "CrmOrderRefund", "CrmOrderRefundPament", "IsCancelCrmOrder", "CRMCancelOrder" }, n => Assert.True((bool)crm[n]["x"], n));
-                Assert.Equal(30f, (float)crm["GetUserCent"]["x"]);
+                Assert.Equal(new[] { "1.00", "2.00" }, crm["CalcMemberDiscount"]["x"].Select(d => (string)d["amount_discount"]));
+                Assert.Equal(27f, (float)crm["GetUserCent"]["x"]);
+                Assert.Equal("27.00|1.00,2.00", Cell("select D.XSJE || '|' || (select wm_concat(ZKJE_VIP) from B2C_DHDITEM_CRM where JLBH = D.JLBH) from B2C_DHD D where D.JLBH = 870121"));
                 Assert.Equal(2, (int)crm["GetCwFlower"]["x"]);
                 Assert.Equal("1|1|0,1|0,1", Cell(@"select (select CRMJZBJ from B2C_DHD_CRM where JLBH = 870121) || '|' || (select CRMJZBJ from B2C_DHD_CRM where JLBH = 870122) || '|'
                     || (select wm_concat(STEP) from B2C_DHDCRMZT where JLBH = 870121) || '|' || (select wm_concat(STEP) from B2C_DHDCRMZT where JLBH = 870122) from dual"));
                 Assert.Equal("20", Cell("select FKJE from B2C_DHDSPFKFS where JLBH = 870122 and INX = 2"));
                 Assert.Equal("此单不调用crm", (string)Job("crm", "870001", "VIP870001", "870001", "879999", "870121", "870122", "101:30")["result"][1]["m"]);
             }
-            finally { Config("903", "0"); }
+            finally { Config("903", "0"); CrmLib.CrmStandIn.SetMemberRate(1, 1); }
         }
 
         private static readonly string[] ErpCodes = { "870005:6900870005:99:89", "870006:6900870006:99:79" };
