@@ -16,6 +16,7 @@ namespace DataProvider
     public class MySqlDataProvider : IDataProvider
     {
         private static readonly Dictionary<string, List<string[]>> _procParams = new Dictionary<string, List<string[]>>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, HashSet<string>> _dateColumns = new Dictionary<string, HashSet<string>>();
         private readonly string _connStr;
         private MySqlConnection _conn;
         private MySqlTransaction _tran;
@@ -89,7 +90,7 @@ namespace DataProvider
         private MySqlCommand Command(string sql, object parameters)
         {
             var names = new List<string>();
-            string text = OracleSql.Binds(OracleSql.Nulls(OracleSql.ToChar(OracleSql.Dual(OracleSql.Words(OracleSql.OuterJoins(sql))))), names);
+            string text = OracleSql.Binds(OracleSql.Dates(OracleSql.Nulls(OracleSql.ToChar(OracleSql.Dual(OracleSql.Words(OracleSql.Functions(OracleSql.OuterJoins(sql)))))), DateColumns()), names);
             var cmd = new MySqlCommand(text, _conn, _tran);
             foreach (var name in names.Distinct(StringComparer.OrdinalIgnoreCase))
             {
@@ -99,6 +100,24 @@ namespace DataProvider
                 cmd.Parameters.AddWithValue("@" + name, DbValue(value));
             }
             return cmd;
+        }
+
+        /// <summary>The names of the schema's date columns (read once), which tell a date operand from a number.</summary>
+        private HashSet<string> DateColumns()
+        {
+            lock (_dateColumns)
+            {
+                HashSet<string> set;
+                if (_dateColumns.TryGetValue(_connStr, out set)) return set;
+                set = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                using (var cmd = new MySqlCommand("SELECT DISTINCT COLUMN_NAME FROM information_schema.COLUMNS WHERE TABLE_SCHEMA = DATABASE()"
+                    + " AND DATA_TYPE IN ('date', 'datetime', 'timestamp')", _conn, _tran))
+                using (var reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read()) set.Add(reader.GetString(0));
+                }
+                return _dateColumns[_connStr] = set;
+            }
         }
 
         internal static bool TryGetValue(object parameters, string name, out object value)

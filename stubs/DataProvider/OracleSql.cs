@@ -3,7 +3,8 @@
 // outer joins into LEFT JOINs and "dual X" into a one-row derived table X, quotes the column name KEY (reserved in
 // MariaDB), spaces "--" comments, sends a one-argument TO_CHAR of any value as CONCAT and a one-argument TO_DATE of
 // a date as its day number (so that the difference of two is in days, as Oracle's date difference), writes
-// NULLS FIRST/LAST out, and turns ":NAME" binds into the "@NAME" parameters of MySqlConnector.
+// NULLS FIRST/LAST out, rewrites date arithmetic, listagg, wm_concat, bit(), DELETE without FROM and the CONNECT BY
+// split of a comma list, and turns ":NAME" binds into the "@NAME" parameters of MySqlConnector.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -99,6 +100,146 @@ namespace DataProvider
                     sql = sql.Substring(0, m.Index) + (m.Value.StartsWith("to_d", StringComparison.OrdinalIgnoreCase) ? "TO_DAYS" : "CONCAT") + sql.Substring(open);
             }
             return sql;
+        }
+
+        /// <summary>
+        /// Oracle forms MariaDB reads otherwise: listagg(x, sep) WITHIN GROUP (ORDER BY y) is sent as group_concat(x ORDER BY y
+        /// SEPARATOR sep), wmsys.wm_concat as the schema's wm_concat, the function bit(..) (read as the type BIT) quoted, a
+        /// DELETE without FROM with it, and the split of a comma list into rows ("select trim(regexp_substr(X, '[^,]+', 1,
+        /// level)) from dual connect by regexp_substr(.., level) is not null", the same list twice) as a JSON_TABLE of X.
+        /// </summary>
+        public static string Functions(string sql)
+        {
+            string mask = Mask(sql, false);
+            var edits = new List<Tuple<int, int, string>>();
+            foreach (Match m in Regex.Matches(mask, @"\blistagg\s*\(", RegexOptions.IgnoreCase))
+            {
+                int open = m.Index + m.Length - 1, close = Close(mask, open);
+                var within = new Regex(@"\G\s*within\s+group\s*\(\s*order\s+by\b", RegexOptions.IgnoreCase).Match(mask, close + 1);
+                if (!within.Success) continue;
+                int end = Close(mask, mask.IndexOf('(', within.Index));
+                var args = Split(sql.Substring(open + 1, close - open - 1), ",", false);
+                edits.Add(Tuple.Create(m.Index, end + 1, "group_concat(" + args[0] + " ORDER BY "
+                    + sql.Substring(within.Index + within.Length, end - within.Index - within.Length) + " SEPARATOR " + (args.Count > 1 ? args[1] : "''") + ")"));
+            }
+            foreach (Match m in Regex.Matches(mask, @"\bwmsys\s*\.\s*(?=wm_concat\b)|(?<![\w.$#""])bit(?=\s*\()|^\s*delete\s+(?!from\b)", RegexOptions.IgnoreCase))
+                edits.Add(Tuple.Create(m.Index, m.Index + m.Length, m.Value.StartsWith("w", StringComparison.OrdinalIgnoreCase) ? ""
+                    : m.Value.Equals("bit", StringComparison.OrdinalIgnoreCase) ? "\"bit\"" : m.Value + "FROM "));
+            foreach (Match m in Regex.Matches(mask, @"\bselect\s+trim\s*\(\s*regexp_substr\s*\(\s*([^,()]+?)\s*,\s*('[^']*')\s*,\s*1\s*,\s*level\s*\)\s*\)\s+from\s+dual\s+"
+                + @"connect\s+by\s+regexp_substr\s*\([^,()]+,\s*'[^']*'\s*,\s*1\s*,\s*level\s*\)\s+is\s+not\s+null", RegexOptions.IgnoreCase))
+            {
+                if (sql.Substring(m.Groups[2].Index, m.Groups[2].Length) != "'[^,]+'") continue;
+                edits.Add(Tuple.Create(m.Index, m.Index + m.Length, "select trim(S.V) from JSON_TABLE(CONCAT('[', REPLACE(JSON_QUOTE("
+                    + sql.Substring(m.Groups[1].Index, m.Groups[1].Length) + "), ',', '\",\"'), ']'), '$[*]' COLUMNS (V VARCHAR(4000) PATH '$')) S where LENGTH(S.V) > 0"));
+            }
+            foreach (var e in edits.OrderByDescending(e => e.Item1))
+                sql = sql.Substring(0, e.Item1) + e.Item3 + sql.Substring(e.Item2);
+            return sql;
+        }
+
+        /// <summary>
+        /// Oracle's date arithmetic, which MariaDB computes on the number form of a date: "date + n" and "date - n" (n days,
+        /// fractions too) are sent as "date + INTERVAL ROUND(n*86400) SECOND", "date - date" as the days between them. A date
+        /// is sysdate, a date column of the schema, to_date/trunc/add_months of something, nvl/max/... or a subquery of a
+        /// date, or such a sum; n is computed in floating point, as Oracle's NUMBER keeps the fraction of 1/24.
+        /// </summary>
+        public static string Dates(string sql, ICollection<string> dateColumns)
+        {
+            string mask = Mask(sql, false);
+            for (int i = 0; i < sql.Length; i++)
+            {
+                if ((mask[i] != '+' && mask[i] != '-') || (i > 0 && mask[i - 1] == '-') || (i + 1 < mask.Length && mask[i + 1] == '-')) continue;
+                int start = Before(mask, i), end = After(mask, i + 1);
+                if (start < 0 || end < 0) continue;
+                string left = sql.Substring(start, i - start).Trim(), right = sql.Substring(i + 1, end - i - 1).Trim();
+                if (Regex.IsMatch(right, @"^INTERVAL\b", RegexOptions.IgnoreCase) || !IsDate(left, dateColumns)) continue;
+                string to = mask[i] == '-' && IsDate(right, dateColumns)
+                    ? "(TIMESTAMPDIFF(SECOND, " + right + ", " + left + ")/86400e0)"
+                    : "(" + left + " " + mask[i] + " INTERVAL ROUND(1e0*" + right + "*86400) SECOND)";
+                sql = sql.Substring(0, start) + to + sql.Substring(end);
+                mask = Mask(sql, false);
+                i = start - 1;
+            }
+            return sql;
+        }
+
+        private const string Keywords = "^(select|where|and|or|not|when|then|else|case|end|in|exists|is|like|between|on|by|from|as|return|values|set|having|distinct|all)$";
+
+        private static bool IsWord(char c)
+        {
+            return char.IsLetterOrDigit(c) || c == '_' || c == '.' || c == ':' || c == '$' || c == '#';
+        }
+
+        /// <summary>The start of the operand that ends before position i (a name, a call or a parenthesis), -1 for none or a factor.</summary>
+        private static int Before(string mask, int i)
+        {
+            int j = i - 1;
+            while (j >= 0 && char.IsWhiteSpace(mask[j])) j--;
+            if (j >= 0 && mask[j] == ')')
+            {
+                for (int depth = 0; j >= 0; j--)
+                {
+                    if (mask[j] == ')') depth++;
+                    else if (mask[j] == '(' && --depth == 0) break;
+                }
+                int k = j - 1, w;
+                while (k >= 0 && char.IsWhiteSpace(mask[k])) k--;
+                for (w = k; w >= 0 && IsWord(mask[w]); w--) { }
+                if (w < k && !Regex.IsMatch(mask.Substring(w + 1, k - w), Keywords, RegexOptions.IgnoreCase)) j = w + 1;
+            }
+            else if (j >= 0 && IsWord(mask[j]))
+            {
+                while (j > 0 && IsWord(mask[j - 1])) j--;
+            }
+            else return -1;
+            int p = j - 1;
+            while (p >= 0 && char.IsWhiteSpace(mask[p])) p--;
+            return j < 0 || (p >= 0 && (mask[p] == '*' || mask[p] == '/')) ? -1 : j;
+        }
+
+        /// <summary>The end of the term (factors joined by * and /) that starts at position k, -1 for none.</summary>
+        private static int After(string mask, int k)
+        {
+            for (int j = k; ; j++)
+            {
+                while (j < mask.Length && char.IsWhiteSpace(mask[j])) j++;
+                if (j >= mask.Length) return -1;
+                if (mask[j] == '(') j = Close(mask, j) + 1;
+                else if (IsWord(mask[j]))
+                {
+                    int w = j;
+                    while (j < mask.Length && IsWord(mask[j])) j++;
+                    if (Regex.IsMatch(mask.Substring(w, j - w), Keywords, RegexOptions.IgnoreCase)) return -1;
+                    int q = j;
+                    while (q < mask.Length && char.IsWhiteSpace(mask[q])) q++;
+                    if (q < mask.Length && mask[q] == '(') j = Close(mask, q) + 1;
+                }
+                else return -1;
+                int n = j;
+                while (n < mask.Length && char.IsWhiteSpace(mask[n])) n++;
+                if (n + 1 >= mask.Length || (mask[n] != '*' && mask[n] != '/') || mask[n + 1] == '*' || mask[n + 1] == '/') return j;
+                j = n;
+            }
+        }
+
+        /// <summary>Whether the first term of the expression is a date.</summary>
+        private static bool IsDate(string expr, ICollection<string> dateColumns)
+        {
+            int end = After(Mask(expr, false), 0);
+            if (end < 0 || Regex.IsMatch(Mask(expr.Substring(0, end), true), "[*/]")) return false;
+            string t = expr.Substring(0, end).Trim();
+            var call = Regex.Match(t, @"^([\w.$#]*)\s*\((.*)\)$", RegexOptions.Singleline);
+            if (!call.Success)
+                return Regex.IsMatch(t, "^(sysdate|systimestamp|current_date)$", RegexOptions.IgnoreCase) || dateColumns.Contains(t.Substring(t.LastIndexOf('.') + 1));
+            string name = call.Groups[1].Value, inner = call.Groups[2].Value, top = Mask(inner, true);
+            if (name.Length == 0)
+            {
+                var select = Regex.Match(top, @"^\s*select\s+(distinct\s+)?", RegexOptions.IgnoreCase);
+                var from = Regex.Match(top, @"\bfrom\b|,", RegexOptions.IgnoreCase);
+                return select.Success ? from.Success && IsDate(inner.Substring(select.Length, from.Index - select.Length), dateColumns) : IsDate(inner, dateColumns);
+            }
+            if (Regex.IsMatch(name, "^(to_date|trunc|add_months|last_day|next_day)$", RegexOptions.IgnoreCase)) return true;
+            return Regex.IsMatch(name, "^(nvl|coalesce|greatest|least|max|min)$", RegexOptions.IgnoreCase) && Split(inner, ",", false).Any(a => IsDate(a, dateColumns));
         }
 
         private static string MarkOuter(string sql)
