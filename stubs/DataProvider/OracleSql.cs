@@ -1,7 +1,7 @@
 // Stand-in for the outside data-access library DataProvider: the Oracle server it talked to is replaced by
 // MariaDB in Oracle mode, which reads some of Oracle's SQL otherwise. Before a statement is sent this turns "(+)"
 // outer joins into LEFT JOINs and "dual X" into a one-row derived table X, quotes the column name KEY (reserved in
-// MariaDB), spaces "--" comments, sends a one-argument TO_CHAR of any value as CONCAT and a one-argument TO_DATE of
+// MariaDB), spaces "--" comments and "1and", sends a one-argument TO_CHAR of any value as CONCAT and a one-argument TO_DATE of
 // a date as its day number (so that the difference of two is in days, as Oracle's date difference), writes
 // NULLS FIRST/LAST out, rewrites date arithmetic, listagg, wm_concat, bit(), DELETE without FROM and the CONNECT BY
 // split of a comma list, and turns ":NAME" binds into the "@NAME" parameters of MySqlConnector.
@@ -43,16 +43,16 @@ namespace DataProvider
         }
 
         /// <summary>
-        /// Quotes the bare column name KEY, which Oracle allows and MariaDB reserves, and puts the space after "--" that
-        /// MariaDB needs to see a comment.
+        /// Quotes the bare column name KEY, which Oracle allows and MariaDB reserves, puts the space after "--" that
+        /// MariaDB needs to see a comment, and the space between a number and AND/OR ("=1and"), which MariaDB reads as a name.
         /// </summary>
         public static string Words(string sql)
         {
             string mask = Mask(sql, false);
             var sb = new StringBuilder(sql);
-            foreach (Match m in Regex.Matches(mask, @"(?<![\w.@:""])key(?![\w""])|--(?=\S)", RegexOptions.IgnoreCase).Cast<Match>().Reverse())
+            foreach (Match m in Regex.Matches(mask, @"(?<![\w.@:""])key(?![\w""])|--(?=\S)|(?<![\w.@:])\d+(?=(and|or)\b)", RegexOptions.IgnoreCase).Cast<Match>().Reverse())
             {
-                sb.Remove(m.Index, m.Length).Insert(m.Index, m.Value == "--" ? "-- " : "\"KEY\"");
+                sb.Remove(m.Index, m.Length).Insert(m.Index, m.Value == "--" ? "-- " : char.IsDigit(m.Value[0]) ? m.Value + " " : "\"KEY\"");
             }
             return sb.ToString();
         }

@@ -71,9 +71,12 @@ namespace BrireTo.Tests
         {
             Order(850101, 850001, "0", "0", "1", 850001, 2, 10, "insert into B2C_DHDFKFS_BANK (DHDBH, BANKID, ZFDBH, ORDERTIME, STATUS, JE) values (:J, 101, :J, sysdate - interval 2 day, 0, 10)");
             Order(850102, 850001, "1", "1", "1", 850001, 2, 10);
+            Order(850191, 850001, "0", "0", "1", 850001, 2, 10, "update B2C_DHD set DHRQ = sysdate - interval 1 hour where JLBH = :J");
+            Order(850192, 850001, "0", "0", "1", 850001, 2, 10, "insert into B2C_DHDFKFS_BANK (DHDBH, BANKID, ZFDBH, ORDERTIME, STATUS, JE) values (:J, 101, :J, sysdate - interval 1 hour, 0, 10)");
             Assert.True((bool)Job("auto-cancel")["result"]);
             Assert.Equal("11", Cell("select STATUS from B2C_DHD where JLBH = 850101"));
             Assert.Equal("1", Cell("select STATUS from B2C_DHD where JLBH = 850102"));
+            Assert.Equal("0|0", Cell("select min(STATUS) || '|' || max(STATUS) from B2C_DHD where JLBH in (850191, 850192)"));
         }
 
         [Fact]
@@ -262,6 +265,9 @@ namespace BrireTo.Tests
             Assert.Equal("此验证码不存在或不属于该供应商！", verify("850001", "1", "850000000009"));
             Assert.Equal("没有验证此验证码的权限", verify("1", "1", "850000000001"));
             Assert.Equal("该分店不参与此次团购!", verify("850001", "2", "850000000001"));
+            Assert.Equal("套餐为套餐券，金额:30元，验证通过", verify("850001", "1", "850000000001"));
+            Assert.Equal("1|1", Cell("select V.STATUS || '|' || count(J.JLBH) from B2C_TUANVERIFY V, B2C_TGQYZJL J where V.ID = 850001 and J.DHDBH = 850114 group by V.STATUS"));
+            Assert.Equal("此验证码已使用！", verify("850001", "1", "850000000001"));
         }
 
         [Fact]
@@ -290,12 +296,15 @@ namespace BrireTo.Tests
         public void MemberOrderListShowsTheMembersOrdersByState()
         {
             Db.Exec("insert into B2C_HYXX (ID, MPHONE, NAME, STATUS) values (850004, '13985000004', '会员丁', 1)");
-            Order(850115, 850004, "0", "0", "1", 850001, 1, 5);
+            Order(850115, 850004, "0", "0", "1", 850001, 1, 5, "update B2C_DHD set DHRQ = sysdate - interval 1 hour where JLBH = :J");
             Order(850116, 850004, "1", "1", "1", 850003, 1, 12.5m);
             var all = Job("member-orders", "850004");
             Assert.Equal("2", (string)all["jlbh"]);
             Assert.Equal(new[] { 850116m, 850115m }, all["result"].Select(r => (decimal)r["JLBH"]));
-            Assert.Equal(850115m, (decimal)Job("member-orders", "850004", "wfk")["result"].Single()["JLBH"]);
+            var unpaid = Job("member-orders", "850004", "wfk")["result"].Single();
+            Assert.Equal(850115m, (decimal)unpaid["JLBH"]);
+            Assert.Equal(DateTime.Parse((string)unpaid["DHRQ"]).AddHours(24), (DateTime)unpaid["DZFJZSJ"]);
+            Assert.InRange(TimeSpan.Parse((string)unpaid["DZFSYSJ"]), TimeSpan.FromHours(22.9), TimeSpan.FromHours(23));
         }
 
         [Fact]

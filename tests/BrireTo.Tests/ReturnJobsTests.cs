@@ -143,10 +143,11 @@ namespace BrireTo.Tests
             Order(500104, 101);
             Approve(ApplyFor(500104, 1, 0), -30);
             ApplyFor(500104, 0, 1);
+            string today = DateTime.Now.ToString("yyyy-MM-dd");
             Func<string, JObject> list = optype =>
             {
                 string sql = (string)Web.Json("Page_Base/OrderRefundList/OrderRefundList_h.ashx?op=gettksql&param="
-                    + Q("{\"STATUS\":\"-1\",\"DHDBH\":\"500104\",\"OPTYPE\":\"" + optype + "\"}"))["BackObject"];
+                    + Q("{\"STATUS\":\"-1\",\"DHDBH\":\"500104\",\"OPTYPE\":\"" + optype + "\",\"DHRQ_S\":\"" + today + "\",\"DHRQ_E\":\"" + today + "\"}"))["BackObject"];
                 return Post("controls/DynamicReport_order/Report.ashx", "op=Query&page=1&rows=20&sort=JLBH&order=desc&sumColumn=THZE&sql=" + Q(Q(sql)));
             };
             var all = list("chaxun");
