@@ -155,6 +155,11 @@ namespace BrireTo.Tests
             Assert.Equal(0, (int)Web.Json(Q(JSD, "type", "sh", "jlbh", "600211"))["SuccFlag"]);
             Assert.Equal("审核失败：结算单已审核", (string)Web.Json(Q(JSD, "type", "sh", "jlbh", "600211"))["ErrorMsg"]);
             Assert.Equal("未找到订单", (string)Web.Json(Q(JSD, "type", "xntgjlbh", "jlbh", "699999"))["ErrorMsg"]);
+
+            Assert.Equal("审核失败：当前结算单不能删除", (string)Web.Json(Q(JSD, "type", "del", "jlbh", "600211"))["ErrorMsg"]);
+            Statement(600221, "600221:0101:10:9:0:0");
+            Assert.Equal(0, (int)Web.Json(Q(JSD, "type", "del", "jlbh", "600221"))["SuccFlag"]);
+            Assert.Equal(0, Convert.ToInt32(Row("select (select count(1) from B2C_JSD where JLBH=600221) + (select count(1) from B2C_JSDITEM where JLBH=600221) from dual")[0]));
         }
 
         /// <summary>Two suppliers' group-buy redemptions: order 600301 (100 by a method with a 1% fee, two codes, supplier

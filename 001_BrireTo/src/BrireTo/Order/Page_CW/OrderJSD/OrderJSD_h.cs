@@ -59,6 +59,7 @@ namespace BrireTo.Order.Page_CW.OrderJSD
                     return ShowSHMX(jlbh);
                 case "cx": return dhd_cx(jlbh, dhdbh);
                 case "sh": return jsd_sh(jlbh);
+                case "del": return jsd_del(jlbh);
                 case "xntgjlbh":return xntgjlbh(jlbh);
             }
             return null;
