@@ -56,6 +56,11 @@ namespace BrireTo.Example
             "member-address <hyid> <name> <phone> <address>",
             "member-orders <hyid> [status]    shop: the member's order list",
             "pay-callback <bankid> <payment no.> <cents> <bank serial>   gateway notice: order paid",
+            "pay <hyid> <jlbh> <bankid> <openid> [card:pwd:amount]...   shop checkout: payment methods, gateway requests, is it paid?, card payment",
+            "xl-card <card order> <order to pay> <amount per card> <refund no.>   stored-value cards: sell, balance, pay, refund",
+            "erp <order> <return> <order to cancel> <till order> <till return> <style> <spid:barcode:price:new price>...   ERP products, stock, orders (config 904 = 1)",
+            "erp-price <hyid> <fdbh> <spid:barcode:qty:price>...   ERP promotions and till prices of a cart",
+            "crm <hyid> <card no.> <spid> <tmp order> <order> <return order> <fkfs:amount>   CRM member benefits (config 903 = 1)",
             "pending <personid>               dashboard: pending-task count",
             "socket <text>                    Socket_Fc exchange with a peer on 127.0.0.1:<SocketPort>",
         };
@@ -168,6 +173,124 @@ namespace BrireTo.Example
                     {
                         Type = PaymentLib.SuccessType.Success, OrderNumber = a[2], OrderAmount = int.Parse(a[3]), Qid = a[4], RespTime = DateTime.Now
                     }, a[1]);
+                    break;
+                case "pay":
+                    var fp = new FrontPaymentBLL("");
+                    var fpd = new FrontPaymentDAL();
+                    var bill = new PaymentLib.PayInfo { OrderNumber = a[2], OrderTime = DateTime.Now, Ip = "127.0.0.1", SpName = fp.GetDHD_SPNAME(a[2], a[1]),
+                        Je = (int)(decimal.Parse(fp.GetDHDFkqkinfo(a[1], a[2]).Rows[0]["DHDJE"].ToString()) * 100) };
+                    string appStr, jsStr, bankMsg;
+                    r = new
+                    {
+                        methods = fp.MakeBankTable(false), items = fpd.GetFKFSITEM(a[3]), promotions = fpd.GetFkfsCxInfo(a[2], ""), payOnline = fp.IsOrderPaymentStatus(a[2]),
+                        request = fp.Pay(bill, a[3]), app = fp.WxPayApp1(bill, a[3], out appStr, out m) ? appStr : m, jsapi = fp.WxPayApp2(bill, a[3], a[4], out jsStr, out m) ? jsStr : m,
+                        notice = fp.HasPay(new System.IO.MemoryStream(Encoding.UTF8.GetBytes("out_trade_no=" + a[2] + "&total_fee=" + bill.Je)), a[3]),
+                        sch = fp.SchPay(a[2]), check = fp.checkbankpay(a[2], out bankMsg), fkqk = fp.checkdhdfkqk(a[2]),
+                        cards = a.Length > 5 && fp.XlPayment(a[2], a.Skip(5).Select(Fields).Select(f => new XLInfo { cardNo = f[0], cardPwd = f[1], cardAmount = f[2] }).ToList(), ref m)
+                    };
+                    break;
+                case "xl-card":
+                    var xl = new XLCardBLL();
+                    bool sold = xl.XLBuildCard(a[1], out m);
+                    // the cards sold: the card system numbers them type + sale no. + index; the password is the last 6 digits
+                    string sale = new XLCardDAL().GetDHD_XLKTable(a[1]).Rows.Cast<System.Data.DataRow>().Select(d => d["BILLID"].ToString()).FirstOrDefault();
+                    var cards = new OrderDAL("").GetB2cDhdItemDzkFk(a[1]).Rows.Cast<System.Data.DataRow>().Where(d => sale != null).SelectMany(d => Enumerable.Repeat(d["DZKLX"].ToString(), (int)decimal.Parse(d["SPSL"].ToString())))
+                        .Select((t, i) => t + sale + (i + 1).ToString("D3")).Select(c => new CardPaymentInfo { CardNo = c, CardPwd = c.Substring(c.Length - 6), PayMoney = a[3] }).ToList();
+                    Func<object> balances = () => cards.Select(c => { string b, e; return xl.XLCardSearchBalance(c.CardNo, c.CardPwd, out b, out e) ? b : e; }).ToList();
+                    var before = balances();
+                    CardPayResultInfo paid;
+                    CardPayRefundResultInfo refunded;
+                    bool pays = xl.CardPayMent(CardType.星联卡, new CardPayParamInfo { OrderBillId = a[2], PosId = "001", PayCardList = cards }, out paid);
+                    var after = balances();
+                    bool refunds = pays && xl.CardPayRefund(CardType.星联卡, new CardPayRefundParamInfo { OldOrderBillId = a[2], NewOrderBillId = a[4], PosId = "001", PayCardList = paid.ResultCardList }, out refunded);
+                    r = new { sold, cards = cards.Select(c => c.CardNo), before, pays, payMsg = paid.Msg, after, refunds, end = balances(), sent = sold && xl.UpdateXlkDHDZt(a[1], "3", "-1", "系统", "卡已寄出", "1") };
+                    break;
+                case "crm":
+                    var crm = new CrmBLL();
+                    var steps = new List<object>();
+                    Action<string, object> step = (n, x) => { steps.Add(new { n, x, m }); m = ""; };
+                    var crmPays = new List<orderFkfs> { new orderFkfs { fkfsId = Fields(a[7])[0], fkje = decimal.Parse(Fields(a[7])[1]) } };
+                    string crmBill = "", decMoney = "";
+                    decimal dec = 0;
+                    float cent = 0;
+                    int flowers = 0;
+                    List<CrmLib.Result.CrmPromBillItemDesc> rules;
+                    step("SearchArticlePromRule", crm.SearchArticlePromRule(int.Parse(a[1]), 1, "1", "1", "", a[3], out m, out rules) ? rules : null);
+                    var discounts = crm.CalcMemberDiscount(a[4], a[1], "1", ref m);
+                    step("CalcMemberDiscount", discounts);
+                    step("QueryCrmValidVoucher", new { voucher = crm.QueryCrmValidVoucher(a[4], a[1], a[2], discounts, ref crmBill, ref dec, ref m), crmBill, dec });
+                    step("CalcTmpdhdMemberDec", crm.CalcTmpdhdMemberDec(a[4], crmBill, crmPays, ref decMoney, ref m) ? decMoney : null);
+                    step("CrmOrderSubmit", crm.CrmOrderSubmit(new CrmOrderSubmitInfo { userId = a[1], crmHyid = a[1], crmHykNo = a[2], jlbh = a[5], IsPaymentOnLine = true, qwFKfs = crmPays[0].fkfsId, productMemberDiscountList = discounts }, ref m));
+                    step("CalcMemberDec", crm.CalcMemberDec(a[5], crmPays, ref m));
+                    step("CrmOrderPayment", crm.CrmOrderPayment(a[5], ref m));
+                    step("GetUserCent", crm.GetUserCent(a[1], ref cent, ref m) ? cent : -1);
+                    step("PayCwCent", crm.PayCwCent(a[1], a[5], 1, a[4], "积分抵扣", ref m));
+                    step("AddCwFlower", crm.AddCwFlower(a[1], a[5], 3, "赠送", ref m));
+                    step("PayCwFlower", crm.PayCwFlower(a[1], a[5], 1, "鲜花抵扣", ref m));
+                    step("GetCwFlower", crm.GetCwFlower(a[1], ref flowers, ref m) ? flowers : -1);
+                    step("UpdateVipCoupon", crm.UpdateVipCoupon(a[1], "1", 5, DateTime.Today.AddDays(30).ToString(), int.Parse(a[5]), ref m));
+                    step("CrmOrderRefund", crm.CrmOrderRefund(a[6], a[5], a[1], a[2], ref m));
+                    step("CrmOrderRefundPament", crm.CrmOrderRefundPament(a[6], a[5], a[1], a[2], ref m));
+                    step("IsCancelCrmOrder", crm.IsCancelCrmOrder(a[5], ref m));
+                    step("CRMCancelOrder", crm.CRMCancelOrder(a[5], ref m));
+                    r = steps;
+                    break;
+                case "erp":
+                    var erp = new ErpBLL();
+                    var till = new SuperMarkErpPosBLL();
+                    var line = new OrderDAL("").GetObject(new B2C_DHDITEMInfo { JLBH = a[1] });
+                    var codes = a.Skip(7).Select(Fields).ToList();
+                    var erpSteps = new List<object>();
+                    Action<string, object> did = (n, x) => { erpSteps.Add(new { n, x, m }); m = ""; };
+                    object found;
+                    List<DpXsmInfo> xsm;
+                    List<Erplib.ProductInfo> erpInfo;
+                    Erplib.R_PosCouponCommit coupon;
+                    Erplib.R_PosCouponCancel undone;
+                    did("SaveSPXSM", erp.SaveSPXSM(line.SHDM, line.FDBH, a[6], line.ERPBMDM, codes.Select(f => new Erplib.SPXSMInfo { XSMSP_ID = f[0], BARCODE = f[1], LSDJ = f[2] }).ToList(), out m));
+                    did("GetKSMInfos", erp.GetKSMInfos(a[6], line.ERPBMDM, "", line.FDBH, line.SHDM, out found, out m) ? found : null);
+                    did("GetXSMInfos", erp.GetXSMInfos(a[6], line.ERPBMDM, "", line.FDBH, line.SHDM, out found, out m) ? found : null);
+                    did("GetSPSXInfos", erp.GetSPSXInfos(a[6], line.ERPBMDM, "", line.FDBH, line.SHDM, out found, out m) ? found : null);
+                    did("ChangeSPLSDJ", erp.ChangeSPLSDJ(codes.Select(f => new Erplib.ChangeSPLSDJInfo { XSMSP_ID = f[0], LSDJ = f[3] }).ToList(), line.SHDM, out m));
+                    did("GetXSMInfoList", erp.GetXSMInfoList(a[6], line.ERPBMDM, "", line.FDBH, line.SHDM, out xsm, out m) ? xsm : null);
+                    did("GetErpProductInfo", erp.GetErpProductInfo(codes.Select(f => new PromotionProductErpInfo { XSMSP_ID = f[0], ERPSP_ID = f[0], BARCODE = f[1], FDBH = line.FDBH, SHDM = line.SHDM, BMDM = line.ERPBMDM }).ToList(), out erpInfo, out m) ? erpInfo : null);
+                    did("ErpOrderSubmit", erp.ErpOrderSubmit(a[1], false, out m));
+                    did("ErpGetStock", erp.ErpGetStock(a[1], out m));
+                    did("ErpOrderPayment", erp.ErpOrderPayment(a[1], "-1", "系统", out m));
+                    did("IsRefundErpOrder", erp.IsRefundErpOrder(a[1], out m));
+                    did("ErpRefundOrderSubmit", erp.ErpRefundOrderSubmit(a[2], "-1", "系统", out m));
+                    did("ErpRefundOrderPayment", erp.ErpRefundOrderPayment(a[2], "-1", "系统", out m));
+                    did("ErpOrderSubmit", erp.ErpOrderSubmit(a[3], false, out m));
+                    did("IsCancelErpOrder", erp.IsCancelErpOrder(a[3], out m));
+                    did("ErpOrderCancel", erp.ErpOrderCancel(a[3], "-1", "系统", out m));
+                    did("till ErpOrderSubmit", till.ErpOrderSubmit(a[4], out m));
+                    did("till PosCouponCommit", till.PosCouponCommit(a[4], new List<Erplib.P_PosCouponCommitInfo> { new Erplib.P_PosCouponCommitInfo { couponType = 1, balanceField = 5 } }, out coupon, out m) ? coupon : null);
+                    did("till PosCouponCancel", coupon != null && till.PosCouponCancel(new Erplib.P_PosCouponCancel { fdbh = line.FDBH, transId = coupon.transId, serverBillId = coupon.serverBillId, transMoney = 5 }, out undone, out m));
+                    did("till ErpOrderPayment", till.ErpOrderPayment(a[4], "-1", "系统", out m));
+                    did("till ErpRefundOrderSubmit", till.ErpRefundOrderSubmit(a[5], "-1", "系统", out m));
+                    did("till ErpRefundOrderPayment", till.ErpRefundOrderPayment(a[5], "-1", "系统", out m));
+                    r = erpSteps;
+                    break;
+                case "erp-price":
+                    var cxd = new ErpCxdBLL();
+                    var goods = a.Skip(3).Select(Fields).ToList();
+                    List<Erplib.ProductInfo> erpGoods;
+                    cxd.GetErpProductInfoList(goods.Select(f => new Erplib.ConProductInfo { shopId = a[2], productId = f[0], barCode = f[1] }).ToList(), out erpGoods, out m);
+                    var promotions = goods.Select(f =>
+                    {
+                        var dis = new Erplib.ProductDisInfo { shopId = a[2], productId = f[0], productPrice = decimal.Parse(f[3]) };
+                        Erplib.ProductDisResultInfo single;
+                        Erplib.ProductDis2ResultInfo volume;
+                        Erplib.ProductDisAndDisResultInfo other;
+                        string e1, e2, e3;
+                        return new { single = cxd.GetErpProductDis(dis, out single, out e1) == 0 ? single : null, volume = cxd.GetErpProductDis2(dis, out volume, out e2) == 0 ? volume : null,
+                            other = cxd.GetErpProductDisAndDis(new Erplib.ProductDisAndDisInfo { shopId = a[2], productId = f[0] }, out other, out e3) == 0 ? other : null };
+                    }).ToList();
+                    var prom = new PromotionBLL(goods.Select((f, i) => new PromotionProductInfo { productId = f[0], productCode = f[0], barcode = f[1], productInx = i.ToString(), fdbh = a[2],
+                        productNum = decimal.Parse(f[2]), productPrice = decimal.Parse(f[3]), productAmount = decimal.Parse(f[2]) * decimal.Parse(f[3]) }).ToList(), a[1], "1");
+                    decimal lowest = 0;
+                    r = new { erpGoods, promotions, calc = prom.CalcProm(), result = prom.GetPromotionReultInfoList(), first = prom.GetPromotionReultInfoList(goods[0][0], a[2]),
+                        lowest = prom.GetErpProductPrice(goods[0][0], a[2], ref lowest) ? lowest : (decimal?)null };
                     break;
                 case "pending": r = new DCLRWBLL().get_dcl(a[1]); break;
                 case "socket": r = SocketExchange(a[1], out m); break;
