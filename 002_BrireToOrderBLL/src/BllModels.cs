@@ -449,12 +449,31 @@ namespace BrireTo.Order.Model
     /// <summary>A promotion a product takes part in (rows of ProductDAL's promotion queries).</summary>
     public class CxResultInfo
     {
+        public string CXDBH { get; set; }
+        public string CXNAME { get; set; }
         public string CXFS { get; set; }
+        public string CXJG { get; set; }
+        public string CONT { get; set; }
+        public string FDBH { get; set; }
+        public string BUYRS { get; set; }
+        public string RSLIMIT { get; set; }
+        public string START_NUM { get; set; }
+        public string MAX_NUM { get; set; }
+        public string EACHNUM { get; set; }
+        public string EACHBUYNUM { get; set; }
+        public string BUYNUM { get; set; }
+        public string TOTALNUM { get; set; }
     }
 
     /// <summary>A supplier site of a group-buy product.</summary>
     public class TgSpFdInfo
     {
+        public string CODE { get; set; }
+        public string WLDWNAME { get; set; }
+        public string INX { get; set; }
+        public string FDNAME { get; set; }
+        public string FDADDRESS { get; set; }
+        public string SQMC { get; set; }
     }
 
     /// <summary>A supplier of the operator.</summary>

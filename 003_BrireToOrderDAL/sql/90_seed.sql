@@ -69,8 +69,10 @@ INSERT INTO B2C_CARRYCOMPANY (ID, CARRYID, KDJKDM, MC, YXBJ) VALUES
   (11073, 1, 'KD11073', '接口下单快递11073', 1), (200006, 2, 'KD200006', '接口下单快递200006', 1),
   (506, 2, 'KD506', '接口下单快递506', 1);
 -- SMS to pickup customers at the picking review: templates 2 and 3 (order, last pickup day, pickup code,
--- address; TYPE 1 = sent at once through interface 1, the outbox file writer of the BFnote stand-in).
+-- address; TYPE 1 = sent at once through interface 1, the outbox file writer of the BFnote stand-in);
+-- template 0, the stored text sent again (NoteBLL.resend).
 INSERT INTO B2C_NOTEDEF (JLBH, NAME, CSCS, JKJLBH, CONTENT, CSSL, TYPE) VALUES
+  (0, '重发', 3, 1, '{0}', 1, 1),
   (2, '自提订单配货完成', 3, 1, '您的订单{0}已配货完成，请于{1}前凭取货码{2}到{3}取货', 4, 1),
   (3, '自提订单到店', 3, 1, '您的订单{0}已到店，请于{1}前凭取货码{2}到{3}取货', 4, 1);
 INSERT INTO B2C_NOTEJKDEF (JLBH, NAME, VALUE) VALUES (1, 'class', 'BFnote.OutboxNote'), (1, 'OutboxDir', 'log/sms');

@@ -41,6 +41,10 @@ namespace BrireTo.Example
             "pay-callback <bankid> <payment no.> <cents> <bank serial>   gateway notice: order paid",
             "pending <personid>               dashboard: pending-task count",
             "socket <text>                    Socket_Fc exchange with a peer on 127.0.0.1:<SocketPort>",
+            "cart-edit <hyid> <guest id> <fdbh> <ddly> <tpgg> <spid:qty[:jmspid:new qty|0 delete|- delete in all stores]>...   shop: voucher goods into a guest cart, merged at login, edited, checked",
+            "member-centre <phone> <card no.> <old pwd> <new pwd> <openid> <address inx> <tpgg>   shop: cards, password, binding, gifts, default address, order counts",
+            "sms-records <phone> <log jlbh>...   SMS records: resend, send the due ones, list records and templates",
+            "product-page <hyid> <search> <e-card type> <spid[:cxdbh]>...   shop: product list and pages with their promotions",
         };
 
         public static int Main(string[] args)
@@ -137,6 +141,56 @@ namespace BrireTo.Example
                     break;
                 case "pending": r = new DCLRWBLL().get_dcl(a[1]); break;
                 case "socket": r = SocketExchange(a[1], out m); break;
+                case "cart-edit":
+                    var sc = new ShopCartBLL("1");
+                    var edits = a.Skip(6).Select(Fields).ToList();
+                    int inGuestCart = sc.AddDbProductToShopCart(a[2], edits.Select((f, i) => new ShopCartProductInfo { productId = f[0], productNum = float.Parse(f[1]), fdbh = a[3], productInx = (i + 1).ToString(), selFlag = 1, productType = int.Parse(a[4]) }).ToList(), out m);
+                    sc.UpdateCart(a[1], a[2]);
+                    var edited = edits.Where(f => f[3] != "" && f[3] != "0" && f[3] != "-").Select(f => sc.EditShopCartProductNum(a[1], f[2], f[3], a[4], a[3])).ToList();
+                    bool deleted = sc.DeleteShopCartProduct(a[1], edits.Where(f => f[3] == "0").Select(f => f[2] + "_" + a[3]).ToArray())
+                        && sc.DeleteShopCartProductAll(a[1], string.Join(",", edits.Where(f => f[3] == "-").Select(f => f[2]).DefaultIfEmpty("-1")));
+                    bool selected = sc.SelProduct("1", a[1], "", a[4], a[3], "");
+                    sc.Refreshcart(a[1]);
+                    string xg = "", yf = "";
+                    bool hwg = a[4] == "5";   // the bonded-goods checks of a bonded (DDLY 5) cart
+                    r = new { inGuestCart, edited, deleted, selected, count = sc.GetCartSpsl(a[1], a[4], a[5]), bags = sc.GetShopPackageList(a[1]), psfs = sc.JudgeProductPsfs(a[1], a[4]), md = sc.JudgeProductMd(a[1], a[4]),
+                        ptAndHwg = sc.JudgePtAndHwg(a[1]), hwgJe = hwg ? sc.JudgeHwgJe(a[1]) : 0, hwgCk = hwg && sc.JudgeHwgCK(a[1]), hwgSj = hwg ? sc.JudgeHwgSJ(a[1], "") : null, hwgDpdj = hwg && sc.JudgeCartHwgDPDJ(a[1]),
+                        cxxg = sc.GetSpCXXG_Result(a[1], ref xg), xg, yfpd = sc.GetSpYFPD_Result(a[1], ref yf), yf, gifts = sc.GetSpCxxx(a[1], a[4]), kj = sc.GetKJCxxx(a[1], a[4]) };
+                    break;
+                case "member-centre":
+                    var hy = new HyxxDAL();
+                    var me = hy.CheckExist(a[1], "", "", "");
+                    if (!hy.CheckPhone(a[1]) || me.Rows.Count != 1) { m = "手机号未注册"; r = false; break; }
+                    string hyid = jlbh = me.Rows[0]["ID"].ToString(), crmhyid = me.Rows[0]["CRMHYID"].ToString();
+                    var fm = new FrontMemberDal();
+                    bool pwd = fm.ChangePwd(hyid, a[3], a[4]) == 1 && hy.ChangePwd(hyid, a[4], ref m);
+                    int bound = hy.get_qqinfo(a[5], "1") != null ? 0 : hy.InsertB2c_OtherLog(new B2C_OTHERLOGInfo { OPENID = a[5], TYPE = "1" });
+                    int jfbd = 0, today = new HyjfcxdDAL().CanSendByCnt(hyid, "0");
+                    bool sent = today == 0 && hy.Send_JFAndYHQ(crmhyid, "1", ref jfbd, ref m);
+                    int moren = fm.UpdateMorenAddress(new B2C_USERADDRESSInfo { HYID = hyid, INX = a[6] }) + fm.ModifyMorenAddress(hyid);
+                    var fo = new FrontOrderDAL("1");
+                    int tgCnt = 0, jfCnt = 0;
+                    r = new { cards = hy.GetHyxxByCRMHYK_NO(1, a[2]), cardName = hy.GetVipCardName(a[2]), byPhone = hy.GetCardByUserPhone(a[1], a[2]), pwd, bound, today, sent, jfbd,
+                        promotions = new HyjfcxdDAL().GetHyjfcxd(crmhyid, 1), moren, addresses = fm.GetUserAddressList(hyid), statusCnt = fo.GetOrderStatusCnt(hyid), dcl = fo.GetDclOrderCount(hyid),
+                        tg = fo.GetOrderList_tg("10", "0", "", hyid, a[7], ref tgCnt, "img/"), tgCnt, jf = fo.GetOrderList_jf("10", "0", "", hyid, a[7], ref jfCnt, "img/"), jfCnt, detail = fo.GetOrderDetail("", hyid, "") };
+                    break;
+                case "sms-records":
+                    var note = new NoteBLL();
+                    int records;
+                    var resent = a.Skip(2).Select(j => { string nm = ""; return new { j, ok = note.resend(j, ref nm), nm }; }).ToList();
+                    r = new { resent, sent = note.AutoSend(ref m), list = note.GetRecord(0, 20, "", a[1], "", "", out records), records, templates = note.GetNOTEDEF() };
+                    break;
+                case "product-page":
+                    var pb = new ProductBLL();
+                    int found = 0;
+                    var list = pb.GetB2CSpxsmList(10, 0, new B2C_SPXSMInfo { SPCODE = a[2] }, ref found);
+                    r = new { list, found, cards = pb.GetECARDLX(a[3], ""), pages = a.Skip(4).Select(Fields).Select(f =>
+                    {
+                        string code = pb.SPENCRYPT(f[0]), id = pb.SPDECRYPT(code);   // the page's link carries the encrypted id
+                        return new { code, id, bj = pb.GetSpxsmBjCxInfo(id, a[1]), cx = pb.GetSpxsmCxInfo(a[1], id), tg = pb.GetSpxsmTgCxInfo(a[1], f[1], id),
+                            qg = pb.GetSpxsmQgCxInfo(a[1], f[1], id), fd = pb.GetTgSpFdInfo(id) };
+                    }).ToList() };
+                    break;
                 default: return "jobs:\n  " + string.Join("\n  ", Jobs);
             }
             return JsonConvert.SerializeObject(new { result = r, msg = m, jlbh }, Formatting.Indented);

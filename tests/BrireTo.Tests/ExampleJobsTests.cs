@@ -16,7 +16,7 @@ namespace BrireTo.Tests
     /// <summary>The jobs of the example program (business-layer entries no page reaches), through Program.Run as the
     /// example calls them; rows 850000-899999.</summary>
     [Collection("ExampleJobs")]
-    public class ExampleJobsTests
+    public partial class ExampleJobsTests
     {
         static ExampleJobsTests()
         {
@@ -33,8 +33,7 @@ namespace BrireTo.Tests
                 insert into B2C_HYXX (ID, MPHONE, NAME, STATUS, OPENID) values (850001, '13985000001', '会员甲', 1, 'o-850001'), (850002, '13985000002', '会员乙', 1, null);
                 insert into B2C_CXD (JLBH, TITLE, WXYDBJ, CXFS, STATUS, KSRQ, JSRQ) values (850001, '套餐团购', 1, 16, 2, sysdate - interval 1 day, sysdate + interval 30 day),
                   (850002, '苹果特价', 0, 1, 2, sysdate - interval 1 day, sysdate + interval 30 day);
-                insert into B2C_CXDSP (JLBH, XSMSP_ID, NEWLSDJ, XSSL, KSRQ, JSRQ) values (850001, 850004, 30, 0, sysdate - interval 1 day, sysdate + interval 30 day),
-                  (850002, 850001, 4, 0, sysdate - interval 1 day, sysdate + interval 30 day);
+                insert into B2C_CXDSP (JLBH, XSMSP_ID, NEWLSDJ, XSSL) values (850001, 850004, 30, 0), (850002, 850001, 4, 0);
                 insert into B2C_CXDFD (JLBH, XSMSP_ID, WLDWINX) values (850001, 850004, 1);");
         }
 
