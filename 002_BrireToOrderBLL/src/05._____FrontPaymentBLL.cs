@@ -589,7 +589,7 @@ namespace BrireTo.Order.BLL
         /// <param name="call"></param>
         public int GetCall(CallBackInfo call, string bankid)
         {
-            if (call.Type == SuccessType.Success)
+            if (call.Type == SuccessType.Success || call.Type == SuccessType.Valuecard)
             {
                 //保存订单
                 BanksPayResultRecord bank = new BanksPayResultRecord();

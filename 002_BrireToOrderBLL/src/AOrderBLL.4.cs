@@ -338,10 +338,7 @@ namespace BrireTo.Order.BLL
                                                 item1.HTZKJE = (totalDiscountMoney + discardProductNumDec).ToString("F2");
                                                 item1.SPSL = Math.Round(Math.Floor(decimal.Parse(pro.promProductNum)), 0, MidpointRounding.AwayFromZero).ToString("F4");
                                                 item1.XSJE = (decimal.Parse(item1.CJJ) * decimal.Parse(item1.SPSL) - decimal.Parse(item1.HTZKJE)).ToString("F2");
-                                                // ZKJE here is HTZKJE plus the ERP share again, so
-                                                // on this branch ZKJE and HTZKJE differ by
-                                                // discardProductNumDec.
-                                                item1.ZKJE = (decimal.Parse(item1.HTZKJE) + discardProductNumDec).ToString("F2");
+                                                item1.ZKJE = item1.HTZKJE;
                                                 item1.CJJ = Math.Round(decimal.Parse(item1.XSJE) / decimal.Parse(item1.SPSL), 2, MidpointRounding.AwayFromZero).ToString("F2");
                                                 item1.INX = inx.ToString();
                                                 inx++;

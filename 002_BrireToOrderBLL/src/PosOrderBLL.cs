@@ -287,6 +287,8 @@ namespace BrireTo.Order.BLL
                     baseDAL.AbortTransaction();
                     return false;
                 }
+                //更改订单为已支付 (the callback's payment record leaves an order past STATUS 0 as it is)
+                baseDAL.UpdateObject<B2C_DHDInfo>(new B2C_DHDInfo() { JLBH = posOrderPaymentInfo.JLBH, FKQK = "1", YHJZBJ = "1", FKRQ = posOrderPaymentInfo.FKRQ });
                 // The payment record and callback run after commit, so their failure reports false
                 // while the status change stays saved.
                 baseDAL.CommitTransaction();

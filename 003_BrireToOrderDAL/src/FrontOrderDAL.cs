@@ -733,7 +733,7 @@ and ddly=1
                                   a.status,a.jlbh,B.INX,B.SUBINX order by a.jlbh desc ";
             sql += @" group by d.name,a.fkqk,
                                   e.PATH,
-                                  a.status,a.jlbh";
+                                  a.status,a.jlbh,B.INX,B.SUBINX";
 
             // A page size or index that does not parse leaves the value at 0.
             int psize = 0;
@@ -741,11 +741,11 @@ and ddly=1
             int pindex = 0;
             int.TryParse(pageindex, out pindex);
             DataTable dt = _dataProvider.ExecuteTable(sql);
-            // The count query is grouped, so cnt is taken from its first row. It is 0 when nothing
-            // matches.
+            // The count query is grouped as the list is, so cnt is its number of groups. It is 0 when
+            // nothing matches.
             if (dt.Rows.Count > 0)
             {
-                cnt = Convert.ToInt32(dt.Rows[0][0].ToString());
+                cnt = dt.Rows.Count;
             }
             else
             {

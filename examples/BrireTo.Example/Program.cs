@@ -9,6 +9,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Web;
+using System.Web.SessionState;
 using BrireTo.Order.BLL;
 using BrireTo.Order.DAL;
 using BrireTo.Order.EntifyModel;
@@ -45,6 +47,7 @@ namespace BrireTo.Example
             "member-centre <phone> <card no.> <old pwd> <new pwd> <openid> <address inx> <tpgg>   shop: cards, password, binding, gifts, default address, order counts",
             "sms-records <phone> <log jlbh>...   SMS records: resend, send the due ones, list records and templates",
             "product-page <hyid> <search> <e-card type> <spid[:cxdbh]>...   shop: product list and pages with their promotions",
+            "till-checkout <hyid> <ddly> <jlbh> <skydm> <posbillid> [<zktype>:<inx>:<spid>:<discount>:<qty>]...   till: temporary order of the cart (with these promotion results), store hours, pre-submit, reprice and pay order jlbh",
         };
 
         public static int Main(string[] args)
@@ -191,6 +194,26 @@ namespace BrireTo.Example
                             qg = pb.GetSpxsmQgCxInfo(a[1], f[1], id), fd = pb.GetTgSpFdInfo(id) };
                     }).ToList() };
                     break;
+                case "till-checkout":
+                    var depts = new DropDownMenuBLL().Get_DDM_DT("", "", "DEPT_NAME", "BMDM", "DEPTID", "BM", "", false, "", "");
+                    Session(a.Skip(6).Select(Fields).Select(f => new PromotionResultInfo { zkType = (BrireTo.SysParam.EnumDiscountType)Enum.Parse(typeof(BrireTo.SysParam.EnumDiscountType), f[0]),
+                        productInx = f[1], productId = f[2], productDec = f[3], promProductNum = f[4], promType = BrireTo.SysParam.CxType.打折类型 }).ToList());
+                    var ao = new AOrderBLL();
+                    var member = ao.GetObject(new B2C_HYXXInfo { ID = a[1] });
+                    string tmp, fdbh = "", hours = "", pm = "";
+                    if (!ao.GenTmpOrder(a[1], member.CRMHYID, member.CRMHYK_NO, member.VIPTYPE, a[2], out tmp, out m)) { r = false; break; }
+                    ao.GetOrderFdbh(tmp, true, ref fdbh);
+                    bool open = ao.StoreHours(tmp, StoreHoursType.OpenTime_NoDeliveryTime, ref hours);
+                    ao.SetOrderSubmitInfo = new OrderSubmitInfo { userInfo = new UserInfo { UserId = a[1], CRMHyid = member.CRMHYID, Hyk_No = member.CRMHYK_NO }, enumDdly = (BrireTo.SysParam.EnumOrderDdly)int.Parse(a[2]) };
+                    var prep = new Erplib.R_PosPreparePayInfo();
+                    Erplib.R_PosCouponCommit coupons;
+                    int prepared = ao.PrepareOrderSubmit(ref tmp, ref prep, out m), couponed = ao.PosCouponCommit(tmp, new List<Erplib.P_PosCouponCommitInfo>(), out coupons, out m);
+                    var orderLines = ao.GetObjectList(new B2C_DHDITEMInfo { JLBH = a[3] });
+                    bool repriced = ao.SaveDpOrderWebDis(a[3], orderLines.Select(i => new QOrderItemInfo { INX = i.INX, QTZKJE = "0" }).ToList(), ref m);
+                    bool paid = new PosOrderBLL().PosOrderPaymentList(new List<PosOrderPaymentInfo> { new PosOrderPaymentInfo { JLBH = a[3], POSBILLID = a[5], FDBH = fdbh, SKTNO = "", SKYDM = a[4], FKQK = "1",
+                        FKRQ = DateTime.Now.ToString(), XSJLlIST = orderLines.Select(i => new PosOrderXsjlInfo { XSMSP_ID = i.SP_ID, XSJE = (decimal.Parse(i.XSJE) * 100).ToString("F0"), ZKJE = (decimal.Parse(i.ZKJE ?? "0") * 100).ToString("F0") }).ToList() } }, ref pm);
+                    r = new { depts, tmp, tmpLines = ao.GetObjectList(new B2C_TMPDHDITEM2Info { JLBH = tmp }), fdbh, open, hours, prepared, couponed, repriced, paid, pm };
+                    break;
                 default: return "jobs:\n  " + string.Join("\n  ", Jobs);
             }
             return JsonConvert.SerializeObject(new { result = r, msg = m, jlbh }, Formatting.Indented);
@@ -239,6 +262,18 @@ namespace BrireTo.Example
             for (int got = 0, n; got < size; got += n)
                 if ((n = c.Receive(b, got, size - got, SocketFlags.None)) == 0) throw new SocketException();
             return b;
+        }
+
+        /// <summary>The shop page's request and session holding the promotion results the page worked out. With a
+        /// current context Mono reads the configuration as a web application's: its root is this program's folder.</summary>
+        private static void Session(List<PromotionResultInfo> promotions)
+        {
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(System.IO.TextWriter.Null));
+            SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("example", new SessionStateItemCollection(),
+                new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+            HttpContext.Current.Session["__promotionReultInfoList__"] = promotions;
         }
     }
 }
