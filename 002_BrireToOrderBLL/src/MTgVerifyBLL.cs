@@ -254,9 +254,9 @@ namespace BrireTo.Order.BLL
                        }
                    }
 
-                   // info is reused as the key for reloading the full voucher row by ID.
+                   // The full voucher row is reloaded by ID alone (info still holds the plain code).
                    info.ID = tID;//代金券更新记录条件
-                   outinfo = baseDal.GetObject<B2C_TUANVERIFYInfo>(info);
+                   outinfo = baseDal.GetObject<B2C_TUANVERIFYInfo>(new B2C_TUANVERIFYInfo() { ID = tID });
 
                    DataTable dtCytgfd = baseDal.GetCytgfd(outinfo.DHDBH);
 

@@ -48,6 +48,7 @@ namespace BrireTo.Example
             "sms-records <phone> <log jlbh>...   SMS records: resend, send the due ones, list records and templates",
             "product-page <hyid> <search> <e-card type> <spid[:cxdbh]>...   shop: product list and pages with their promotions",
             "till-checkout <hyid> <ddly> <jlbh> <skydm> <posbillid> [<zktype>:<inx>:<spid>:<discount>:<qty>]...   till: temporary order of the cart (with these promotion results), store hours, pre-submit, reprice and pay order jlbh",
+            "terminal <logname> <pwd> <new pwd> <code | jlbh:pickup code | posbillid#fdbh:pickup code>...   voucher terminal: sign in, password, menu, verify codes, pickups (SMS to the member), verified list",
         };
 
         public static int Main(string[] args)
@@ -201,7 +202,9 @@ namespace BrireTo.Example
                     var ao = new AOrderBLL();
                     var member = ao.GetObject(new B2C_HYXXInfo { ID = a[1] });
                     string tmp, fdbh = "", hours = "", pm = "";
-                    if (!ao.GenTmpOrder(a[1], member.CRMHYID, member.CRMHYK_NO, member.VIPTYPE, a[2], out tmp, out m)) { r = false; break; }
+                    bool made = ao.GenTmpOrder(a[1], member.CRMHYID, member.CRMHYK_NO, member.VIPTYPE, a[2], out tmp, out m);
+                    HttpContext.Current = null;   // the page's request ends
+                    if (!made) { r = false; break; }
                     ao.GetOrderFdbh(tmp, true, ref fdbh);
                     bool open = ao.StoreHours(tmp, StoreHoursType.OpenTime_NoDeliveryTime, ref hours);
                     ao.SetOrderSubmitInfo = new OrderSubmitInfo { userInfo = new UserInfo { UserId = a[1], CRMHyid = member.CRMHYID, Hyk_No = member.CRMHYK_NO }, enumDdly = (BrireTo.SysParam.EnumOrderDdly)int.Parse(a[2]) };
@@ -213,6 +216,24 @@ namespace BrireTo.Example
                     bool paid = new PosOrderBLL().PosOrderPaymentList(new List<PosOrderPaymentInfo> { new PosOrderPaymentInfo { JLBH = a[3], POSBILLID = a[5], FDBH = fdbh, SKTNO = "", SKYDM = a[4], FKQK = "1",
                         FKRQ = DateTime.Now.ToString(), XSJLlIST = orderLines.Select(i => new PosOrderXsjlInfo { XSMSP_ID = i.SP_ID, XSJE = (decimal.Parse(i.XSJE) * 100).ToString("F0"), ZKJE = (decimal.Parse(i.ZKJE ?? "0") * 100).ToString("F0") }).ToList() } }, ref pm);
                     r = new { depts, tmp, tmpLines = ao.GetObjectList(new B2C_TMPDHDITEM2Info { JLBH = tmp }), fdbh, open, hours, prepared, couponed, repriced, paid, pm };
+                    break;
+                case "terminal":
+                    var tv = new MTgVerifyBLL();
+                    var staff = tv.GetB2C_CZYinfo(a[1], a[2]);
+                    if (staff.Rows.Count == 0) { m = "用户名或密码错误"; r = false; break; }
+                    var clerk = new WldwInfo { RYID = staff.Rows[0]["RYID"].ToString(), NAME = staff.Rows[0]["NAME"].ToString() };
+                    bool newPwd = tv.ModPassword(clerk.RYID, a[2], a[3], out m);
+                    var verified = tv.TuanVerify2(clerk.RYID, a.Skip(4).Where(c => !c.Contains(":")).ToList());
+                    var pickups = a.Skip(4).Where(c => c.Contains(":")).Select(Fields).Select(f =>
+                    {
+                        string pmsg = "", no = f[0].Split('#')[0];
+                        bool ok = f[0].Contains("#") ? tv.PosDGZTYZ("", f[1], no, f[0].Split('#')[1], clerk, ref pmsg) : tv.DGZTYZ(no, f[1], clerk, ref pmsg);
+                        var order = ok && !f[0].Contains("#") ? new AOrderBLL().GetObject(new B2C_DHDInfo { JLBH = no }) : null;
+                        if (order != null) tv.SendNote((NoteType)0, order.SHRMPHONE, "订单" + no + "已取货");
+                        return new { code = f[0], ok, pmsg };
+                    }).ToList();
+                    int vcnt = 0;
+                    r = new { who = tv.getPWD(a[1]), staff, newPwd, nav = tv.getNav(clerk.RYID), verified, pickups, list = tv.GetVerifyList(10, 0, new[] { "3", "", "", "" }, clerk.RYID, ref vcnt), vcnt };
                     break;
                 default: return "jobs:\n  " + string.Join("\n  ", Jobs);
             }
