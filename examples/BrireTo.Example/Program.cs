@@ -197,13 +197,12 @@ namespace BrireTo.Example
                     break;
                 case "till-checkout":
                     var depts = new DropDownMenuBLL().Get_DDM_DT("", "", "DEPT_NAME", "BMDM", "DEPTID", "BM", "", false, "", "");
-                    Session(a.Skip(6).Select(Fields).Select(f => new PromotionResultInfo { zkType = (BrireTo.SysParam.EnumDiscountType)Enum.Parse(typeof(BrireTo.SysParam.EnumDiscountType), f[0]),
-                        productInx = f[1], productId = f[2], productDec = f[3], promProductNum = f[4], promType = BrireTo.SysParam.CxType.打折类型 }).ToList());
                     var ao = new AOrderBLL();
                     var member = ao.GetObject(new B2C_HYXXInfo { ID = a[1] });
-                    string tmp, fdbh = "", hours = "", pm = "";
-                    bool made = ao.GenTmpOrder(a[1], member.CRMHYID, member.CRMHYK_NO, member.VIPTYPE, a[2], out tmp, out m);
-                    HttpContext.Current = null;   // the page's request ends
+                    string tmp = "", fdbh = "", hours = "", pm = "";
+                    bool made = InRequest(a.Skip(6).Select(Fields).Select(f => new PromotionResultInfo { zkType = (BrireTo.SysParam.EnumDiscountType)Enum.Parse(typeof(BrireTo.SysParam.EnumDiscountType), f[0]),
+                        productInx = f[1], productId = f[2], productDec = f[3], promProductNum = f[4], promType = BrireTo.SysParam.CxType.打折类型 }).ToList(),
+                        () => ao.GenTmpOrder(a[1], member.CRMHYID, member.CRMHYK_NO, member.VIPTYPE, a[2], out tmp, out m));
                     if (!made) { r = false; break; }
                     ao.GetOrderFdbh(tmp, true, ref fdbh);
                     bool open = ao.StoreHours(tmp, StoreHoursType.OpenTime_NoDeliveryTime, ref hours);
@@ -285,16 +284,23 @@ namespace BrireTo.Example
             return b;
         }
 
-        /// <summary>The shop page's request and session holding the promotion results the page worked out. With a
-        /// current context Mono reads the configuration as a web application's: its root is this program's folder.</summary>
-        private static void Session(List<PromotionResultInfo> promotions)
+        /// <summary>Runs a call inside the shop page's request, whose session holds the promotion results the page
+        /// worked out. The context is made without its constructor, which on Mono would switch the process to the
+        /// configuration of a web application; so it has no request, and the call's classes are made before.</summary>
+        private static T InRequest<T>(List<PromotionResultInfo> promotions, Func<T> call)
         {
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", AppDomain.CurrentDomain.BaseDirectory);
-            HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(System.IO.TextWriter.Null));
+            HttpContext.Current = (HttpContext)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(HttpContext));
             SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("example", new SessionStateItemCollection(),
                 new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
             HttpContext.Current.Session["__promotionReultInfoList__"] = promotions;
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                HttpContext.Current = null;
+            }
         }
     }
 }

@@ -89,7 +89,7 @@ namespace DataProvider
         private MySqlCommand Command(string sql, object parameters)
         {
             var names = new List<string>();
-            string text = OracleSql.Binds(OracleSql.Nulls(OracleSql.ToChar(OracleSql.Dual(OracleSql.Words(OracleSql.OuterJoins(sql))))), names);
+            string text = OracleSql.Binds(OracleSql.Nulls(OracleSql.ToChar(OracleSql.Dual(OracleSql.Words(OracleSql.Tables(OracleSql.OuterJoins(sql)))))), names);
             var cmd = new MySqlCommand(text, _conn, _tran);
             foreach (var name in names.Distinct(StringComparer.OrdinalIgnoreCase))
             {

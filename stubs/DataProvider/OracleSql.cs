@@ -62,6 +62,13 @@ namespace DataProvider
             return Regex.Replace(sql, @"\bFROM\s+dual\s+(?!(WHERE|GROUP|ORDER|UNION|CONNECT|START|FOR|MINUS)\b)(\w+)", "FROM (SELECT 'X' DUMMY) $2", RegexOptions.IgnoreCase);
         }
 
+        /// <summary>Oracle's table(f(...)) over a collection function of the schema, which MariaDB lacks: the schema's
+        /// function returns its rows as a JSON array, read with JSON_TABLE into the columns of its row type.</summary>
+        public static string Tables(string sql)
+        {
+            return Regex.Replace(sql, @"\btable\s*\(\s*(tbl_gethyjfcxd\s*\([^()]*\))\s*\)", "JSON_TABLE($1, '$$[*]' COLUMNS (JLBH DECIMAL(10) PATH '$$')) T_", RegexOptions.IgnoreCase);
+        }
+
         /// <summary>"x [ASC|DESC] NULLS FIRST|LAST", which MariaDB lacks: its nulls sort first ascending and last descending.</summary>
         public static string Nulls(string sql)
         {
