@@ -236,11 +236,11 @@ namespace BrireTo.Example
                     string tmp = "", fdbh = "", hours = "", pm = "";
                     bool made = InRequest(a.Skip(6).Select(Fields).Select(f => new PromotionResultInfo { zkType = (BrireTo.SysParam.EnumDiscountType)Enum.Parse(typeof(BrireTo.SysParam.EnumDiscountType), f[0]),
                         productInx = f[1], productId = f[2], productDec = f[3], promProductNum = f[4], promType = BrireTo.SysParam.CxType.打折类型 }).ToList(),
-                        () => ao.GenTmpOrder(a[1], member.CRMHYID, member.CRMHYK_NO, member.VIPTYPE, a[2], out tmp, out m));
+                        () => ao.GenTmpOrder(a[1], member?.CRMHYID, member?.CRMHYK_NO, member?.VIPTYPE, a[2], out tmp, out m));
                     if (!made) { r = false; break; }
                     ao.GetOrderFdbh(tmp, true, ref fdbh);
                     bool open = ao.StoreHours(tmp, StoreHoursType.OpenTime_NoDeliveryTime, ref hours);
-                    ao.SetOrderSubmitInfo = new OrderSubmitInfo { userInfo = new UserInfo { UserId = a[1], CRMHyid = member.CRMHYID, Hyk_No = member.CRMHYK_NO }, enumDdly = (BrireTo.SysParam.EnumOrderDdly)int.Parse(a[2]) };
+                    ao.SetOrderSubmitInfo = new OrderSubmitInfo { userInfo = new UserInfo { UserId = a[1], CRMHyid = member?.CRMHYID, Hyk_No = member?.CRMHYK_NO }, enumDdly = (BrireTo.SysParam.EnumOrderDdly)int.Parse(a[2]) };
                     var prep = new Erplib.R_PosPreparePayInfo();
                     Erplib.R_PosCouponCommit coupons;
                     int prepared = ao.PrepareOrderSubmit(ref tmp, ref prep, out m), couponed = ao.PosCouponCommit(tmp, new List<Erplib.P_PosCouponCommitInfo>(), out coupons, out m);
