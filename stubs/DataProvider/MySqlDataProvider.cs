@@ -90,7 +90,7 @@ namespace DataProvider
         private MySqlCommand Command(string sql, object parameters)
         {
             var names = new List<string>();
-            string text = OracleSql.Binds(OracleSql.Dates(OracleSql.Nulls(OracleSql.ToChar(OracleSql.Dual(OracleSql.Words(OracleSql.Functions(OracleSql.OuterJoins(sql)))))), DateColumns()), names);
+            string text = OracleSql.Binds(OracleSql.Dates(OracleSql.Nulls(OracleSql.ToChar(OracleSql.Dual(OracleSql.Words(OracleSql.Functions(OracleSql.Tables(OracleSql.OuterJoins(sql))))))), DateColumns()), names);
             var cmd = new MySqlCommand(text, _conn, _tran);
             foreach (var name in names.Distinct(StringComparer.OrdinalIgnoreCase))
             {
