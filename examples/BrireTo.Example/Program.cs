@@ -343,9 +343,9 @@ namespace BrireTo.Example
                     break;
                 case "product-page":
                     var pb = new ProductBLL();
-                    int found = 0;
-                    var list = pb.GetB2CSpxsmList(10, 0, new B2C_SPXSMInfo { SPCODE = a[2] }, ref found);
-                    r = new { list, found, cards = pb.GetECARDLX(a[3], ""), pages = a.Skip(4).Select(Fields).Select(f =>
+                    int listed = 0;
+                    var list = pb.GetB2CSpxsmList(10, 0, new B2C_SPXSMInfo { SPCODE = a[2] }, ref listed);
+                    r = new { list, found = listed, cards = pb.GetECARDLX(a[3], ""), pages = a.Skip(4).Select(Fields).Select(f =>
                     {
                         string code = pb.SPENCRYPT(f[0]), id = pb.SPDECRYPT(code);   // the page's link carries the encrypted id
                         return new { code, id, bj = pb.GetSpxsmBjCxInfo(id, a[1]), cx = pb.GetSpxsmCxInfo(a[1], id), tg = pb.GetSpxsmTgCxInfo(a[1], f[1], id),
@@ -369,9 +369,9 @@ namespace BrireTo.Example
                     int prepared = ao.PrepareOrderSubmit(ref tmp, ref prep, out m), couponed = ao.PosCouponCommit(tmp, new List<Erplib.P_PosCouponCommitInfo>(), out coupons, out m);
                     var orderLines = ao.GetObjectList(new B2C_DHDITEMInfo { JLBH = a[3] });
                     bool repriced = ao.SaveDpOrderWebDis(a[3], orderLines.Select(i => new QOrderItemInfo { INX = i.INX, QTZKJE = "0" }).ToList(), ref m);
-                    bool paid = new PosOrderBLL().PosOrderPaymentList(new List<PosOrderPaymentInfo> { new PosOrderPaymentInfo { JLBH = a[3], POSBILLID = a[5], FDBH = fdbh, SKTNO = "", SKYDM = a[4], FKQK = "1",
+                    bool tillPaid = new PosOrderBLL().PosOrderPaymentList(new List<PosOrderPaymentInfo> { new PosOrderPaymentInfo { JLBH = a[3], POSBILLID = a[5], FDBH = fdbh, SKTNO = "", SKYDM = a[4], FKQK = "1",
                         FKRQ = DateTime.Now.ToString(), XSJLlIST = orderLines.Select(i => new PosOrderXsjlInfo { XSMSP_ID = i.SP_ID, XSJE = (decimal.Parse(i.XSJE) * 100).ToString("F0"), ZKJE = (decimal.Parse(i.ZKJE ?? "0") * 100).ToString("F0") }).ToList() } }, ref pm);
-                    r = new { depts, tmp, tmpLines = ao.GetObjectList(new B2C_TMPDHDITEM2Info { JLBH = tmp }), fdbh, open, hours, prepared, couponed, repriced, paid, pm };
+                    r = new { depts, tmp, tmpLines = ao.GetObjectList(new B2C_TMPDHDITEM2Info { JLBH = tmp }), fdbh, open, hours, prepared, couponed, repriced, paid = tillPaid, pm };
                     break;
                 case "terminal":
                     var tv = new MTgVerifyBLL();
