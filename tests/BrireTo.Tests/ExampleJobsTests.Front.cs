@@ -82,13 +82,19 @@ namespace BrireTo.Tests
         [Fact]
         public void TillCheckoutMakesTheTemporaryOrderAndPaysTheOrderByValueCard()
         {
-            Db.Exec(@"insert into B2C_CART (ID, FDBH, SP_ID, DDLY, SELBJ, XSSL, LSDJ, DJSJ) values (880003, '88', 880001, 0, 1, 4, 25, sysdate), (880003, '88', 880002, 0, 1, 1, 35, sysdate)");
+            // 880004 is of merchant 88, in the tests' CsShList: its POS full reduction splits the line
+            Db.Exec(@"insert into SPXX (SP_ID, SHDM, ZCSP, NAME) values (880004, '88', 1, '专柜茶');
+                insert into SPXSM (XSMSP_ID, NAME, HSMSP_ID, STATUS) values (880004, '专柜茶', 880004, 0);
+                insert into SPXSMKC (XSMSP_ID, FDBH, HSMSP_ID, DEPTID, LSDJ, B2CKMSL, SXBJ) values (880004, '88', 880004, 2, 10, 100, 1);
+                insert into B2C_CART (ID, FDBH, SP_ID, DDLY, SELBJ, XSSL, LSDJ, DJSJ) values (880003, '88', 880001, 0, 1, 4, 25, sysdate), (880003, '88', 880002, 0, 1, 1, 35, sysdate),
+                  (880003, '88', 880004, 0, 1, 3, 10, sysdate)");
             Order(880121, 880003, "0", "0", "1", 880001, 4, 100, "update B2C_DHD set FDBH = '88' where JLBH = :J");
-            var r = Job("till-checkout", "880003", "0", "880121", "88", "P880121", "ERP01:0::10:4")["result"];
+            var r = Job("till-checkout", "880003", "0", "880121", "88", "P880121", "ERP01:0::10:4", "ERP01:2::6:3", "POS02::880004:1:2")["result"];
             Assert.True((bool)r["paid"]);
             Assert.Equal("88", (string)r["fdbh"]);
             Assert.Equal("1|1", Cell("select STATUS || '|' || FKQK from B2C_DHD where JLBH = 880121"));
-            Assert.Equal("10", Cell("select round(sum(HTZKJE)) from B2C_TMPDHDITEM2 where JLBH = :T", new { T = (string)r["tmp"] }));
+            Assert.Equal("16", Cell("select round(sum(HTZKJE)) from B2C_TMPDHDITEM2 where JLBH = :T", new { T = (string)r["tmp"] }));
+            Assert.Equal("2|6", Cell("select count(1) || '|' || round(sum(ZKJE)) from B2C_TMPDHDITEM2 where JLBH = :T and SP_ID = 880004", new { T = (string)r["tmp"] }));
             Assert.Equal("购物车中没有选中的商品", (string)Job("till-checkout", "880002", "0", "880121", "88", "P880121")["msg"]);
         }
 
