@@ -334,7 +334,7 @@ namespace bfplatLib
             lock (_lock)
             {
                 var hit = _yiLianTokens.FirstOrDefault(o => o.Value == K(companyCode, cloudKey)).Key;
-                if (hit == null) File.WriteAllText(DataFile("yilian", _yiLianTokens[hit = Guid.NewGuid().ToString("N")] = K(companyCode, cloudKey)), hit);
+                if (hit == null) File.WriteAllText(DataFile("yilian", hit = Guid.NewGuid().ToString("N")), _yiLianTokens[hit] = K(companyCode, cloudKey));
                 accessToken = hit;
             }
             rMsg = "";
@@ -345,8 +345,7 @@ namespace bfplatLib
             if (request == null || Empty(request.machine_code) || Empty(request.origin_id) || Empty(request.content)) { rMsg = "打印机、单号、内容不能为空"; return false; }
             lock (_lock)
             {
-                if (Empty(request.access_token) || !_yiLianTokens.ContainsKey(request.access_token)
-                    && !Directory.GetFiles(Path.GetDirectoryName(DataFile("yilian", "")), "yilian_*.json").Any(f => File.ReadAllText(f) == request.access_token)) { rMsg = "access_token无效"; return false; }
+                if (Empty(request.access_token) || !File.Exists(DataFile("yilian", request.access_token))) { rMsg = "access_token无效"; return false; }
                 _prints[K(companyCode, request.origin_id, request.machine_code)] = request.content;
             }
             rMsg = "";
@@ -381,7 +380,7 @@ namespace bfplatLib
         {
             // The couriers this platform is wired to: carriers_<company>.json ([{code, name}]) of the data folder, as
             // the receipts; none there, none wired. Type "0" asks for all of them.
-            string file = Path.Combine(Path.GetDirectoryName(ReceiptFile("")), "carriers_" + companyCode + ".json");
+            string file = DataFile("carriers", companyCode);
             var all = File.Exists(file) ? JsonConvert.DeserializeObject<List<CarryCompany>>(File.ReadAllText(file)) ?? new List<CarryCompany>() : new List<CarryCompany>();
             list = type == "0" ? all : all.Where(o => o.code == type).ToList();
             rMsg = list.Count == 0 ? "没有该类型的物流公司:" + type : "";
