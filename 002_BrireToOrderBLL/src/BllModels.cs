@@ -554,7 +554,7 @@ namespace BrireTo.Order.Model
     /// <summary>Status of a step row (B2C_DHDZT.STATUS) of the POS hand-over.</summary>
     public enum PaymentState
     {
-        WaitSend = 0
+        WaitSend = 1
     }
 
     /// <summary>Status codes of the order steps.</summary>

@@ -1472,7 +1472,7 @@ namespace BrireTo.Order.BLL
             try
             {
                 CrmLib.CrmBusiness b = new CrmLib.CrmBusiness(_crmConfigInfo);
-                b.CrmOrderTuiHuo(crmHyid, crmHykNo, thdbh, string.IsNullOrEmpty(dhdinfo.DHDBH) ? dhdinfo.JLBH : dhdinfo.DHDBH, spList, ref backmsg, ref qmqje, ref rMsg);
+                b.CrmOrderTuiHuo(crmHyid, crmHykNo, thdbh, dhdinfo.DHDBH == "" ? dhdinfo.JLBH : dhdinfo.DHDBH, spList, ref backmsg, ref qmqje, ref rMsg);
                 if (!string.IsNullOrEmpty(rMsg))
                 {
                     _log.Error(rMsg);
@@ -1561,7 +1561,7 @@ namespace BrireTo.Order.BLL
             try
             {
                 CrmLib.CrmBusiness b = new CrmLib.CrmBusiness(_crmConfigInfo);
-                b.CrmOrderTuiHuo(crmHyid, crmHykNo, thdbh, string.IsNullOrEmpty(dhdinfo.DHDBH) ? dhdinfo.JLBH : dhdinfo.DHDBH, spList, ref backmsg, ref qmqje, ref rMsg);
+                b.CrmOrderTuiHuo(crmHyid, crmHykNo, thdbh, dhdinfo.DHDBH == "" ? dhdinfo.JLBH : dhdinfo.DHDBH, spList, ref backmsg, ref qmqje, ref rMsg);
                 if (!string.IsNullOrEmpty(rMsg))
                 {
                     _log.Error(rMsg);

@@ -332,8 +332,8 @@ namespace BrireTo.Order.BLL
                                     // and so on, numbered from 1.
                                     temp.IDENTNO = "000" + jlbh + "0" + (i + 1).ToString();
                                     temp.WLDWINX = b2c_dhd.WLDW;
-                                    temp.KSRQ = cxspInfo.KSRQ;
-                                    temp.JSRQ = cxspInfo.JSRQ;
+                                    temp.KSRQ = cxInfo.KSRQ;
+                                    temp.JSRQ = cxInfo.JSRQ;
                                     temp.STATUS = "0";
                                     temp.DHDBH = jlbh;
                                     temp.WLDW = wldwcode;
@@ -369,8 +369,8 @@ namespace BrireTo.Order.BLL
                     {
                         DateTime ksyxq;
                         DateTime jsyxq;
-                        DateTime.TryParse(cxspInfo.KSRQ, out ksyxq);
-                        DateTime.TryParse(cxspInfo.JSRQ, out jsyxq);
+                        DateTime.TryParse(cxInfo.KSRQ, out ksyxq);
+                        DateTime.TryParse(cxInfo.JSRQ, out jsyxq);
                         // After the messages are sent, the order status is set to 4. The method
                         // returns true only if that update changed a row.
                         bool flag = SendMsgTGQ(wldwcode, b2c_dhd.WLDW, b2c_dhd.DHR, spInfo.NAME, pwd, ksyxq, jsyxq, b2c_dhd.DHSL, wxyy, b2c_dhd.SHRMPHONE, b2c_dhd.JLBH, cxInfo.TITLE, b2c_dhd.DDLY);

@@ -73,14 +73,15 @@ namespace BrireTo.Order.DAL
             // Replaces all items instead of merging them. If the array is empty the order ends up
             // with no item rows and the method returns true when rmsg is empty.
             _dataProvider.ExecuteNonQuery(query, new { JLBH = jlbh });
-            // Items are stored in their order: inx l gets element l.
-            for (int l = 0; l < b2c_kjztitms.Length; l++)
+            // l walks backwards while i walks forwards, so items are stored in reverse order. For
+            // 3 items, inx 0 gets element 2 and inx 2 gets element 0.
+            for (int i = 0, l = b2c_kjztitms.Length - 1; i < b2c_kjztitms.Length; i++, l--)
             { 
                 query = "insert into b2c_dhdkjztitem (jlbh,inx,sbdh,psdjh,status,ms,ali_zfdbh,ali_lsh) values(:JLBH,:INX,:SBDH,:PSDJH,:STATUS,:MS,:ALI_ZFDBH,:ALI_LSH)";
                 _dataProvider.ExecuteNonQuery(query, new
                 {
                     JLBH = jlbh,
-                    INX = l,
+                    INX = i,
                     SBDH = b2c_kjztitms[l].SBDH ?? "",
                     PSDJH = b2c_kjztitms[l].PSDJH ?? "",
                     STATUS = b2c_kjztitms[l].STATUS ?? "",

@@ -640,7 +640,7 @@ namespace BrireTo.Order.DAL
                             YDJH = jlbh,
                             YHQID = isJf ? "" : item["YHQID"].ToString()
                         };
-                        if (!IsExistObject(new B2C_HYJFBDDInfo() { YDJH = jlbh, DJLX = "0" }))
+                        if (!IsExistObject(new B2C_HYJFBDDInfo() { YDJH = jlbh, DJLX = "0", HYID = tabInfo.ID }))
                         {//防止工作流多次循环
                             InsertObject(detailForm);
                         }

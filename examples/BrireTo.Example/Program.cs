@@ -29,7 +29,7 @@ namespace BrireTo.Example
             "pickup-notice                    scheduler: WeChat notice of orders ready for pickup",
             "customs-poll                     scheduler: customs status of cross-border orders",
             "sms-queue                        scheduler: send queued SMS",
-            "dgzt                             scheduler: approve paid pickup orders (CRM, ERP, text the customer), ship approved ones",
+            "dgzt                             scheduler: approve paid pickup orders (CRM, ERP, text the customer), confirm receipt of verified ones",
             "xcx-cancel                       scheduler: cancel unfinished till-channel orders (mini program, app, self pickup)",
             "make-xsjl                        scheduler: sales records of paid orders",
             "candao-pos                       scheduler: delivery-platform orders to the till system, then their sales records",

@@ -64,7 +64,8 @@ namespace CrmLib
         internal static Dictionary<int, decimal> Rates = new Dictionary<int, decimal>();
         internal class Saved { public Dictionary<int, Member> Members; public Dictionary<string, int> Cards; public Dictionary<string, Bill> Bills; public int Seq; public Dictionary<int, decimal> Rates; }
         internal static readonly Kept<Saved> Kept = new Kept<Saved>("crm", Lock, () => new Saved { Members = Members, Cards = Cards, Bills = Bills, Seq = _seq, Rates = Rates },
-            s => { Members = s.Members; Cards = s.Cards; Bills = s.Bills; _seq = s.Seq; Rates = s.Rates ?? new Dictionary<int, decimal>(); });
+            s => { Members = s.Members ?? new Dictionary<int, Member>(); Cards = s.Cards ?? new Dictionary<string, int>(); Bills = s.Bills ?? new Dictionary<string, Bill>();
+                if (s.Seq > 0) _seq = s.Seq; Rates = s.Rates ?? new Dictionary<int, decimal>(); });
 
         internal static string NextId() { return (++_seq).ToString(); }
         internal static Member Of(int hyId)

@@ -256,7 +256,7 @@ namespace DataProvider
 
         internal static object ToType(object v, Type t)
         {
-            if (v == null || v == DBNull.Value) return null;
+            if (v == null || v == DBNull.Value) return t == typeof(string) ? "" : null; // the code compares text with "", not null
             Type u = Nullable.GetUnderlyingType(t) ?? t;
             if (u == typeof(string))
             {

@@ -36,7 +36,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void PickupOrdersAreApprovedWithATextAndApprovedOnesShipped()
+        public void PickupOrdersAreApprovedWithATextAndVerifiedOnesReceived()
         {
             Order(860401, 850001, "0", "1", "1", 850001, 1, 5, "update B2C_DHD set PSFS = 3, SHRMPHONE = '13986000401' where JLBH = :J");
             Order(860402, 850001, "8", "1", "1", 850001, 1, 5, "update B2C_DHD set PSFS = 3 where JLBH = :J");
@@ -71,6 +71,11 @@ namespace BrireTo.Tests
             Assert.True((bool)Job("candao-pos")["result"]);
             Assert.Equal("1|POS保存成功:860301", Cell("select FLAG || '|' || BZ from B2C_DHDZT where JLBH = 860301 and STEP = 31 and APINAME = 'BFPLAT.POS.SAVE.ORDER'"));
             Assert.Equal("1", Cell("select count(1) from B2C_SKTXSJL where JLBH = 860301"));
+            // saved by the till, but no sales record without lines: not sent again
+            Order(860302, 850001, "1", "1", "1", 850001, 1, 5, "update B2C_DHD set CHANNEL_CODE = 200006 where JLBH = :J; delete from B2C_DHDITEM where JLBH = :J");
+            Job("candao-pos");
+            Job("candao-pos");
+            Assert.Equal("1|1|POS保存成功:860302", Cell("select group_concat(STATUS || '|' || FLAG || '|' || BZ separator ';') from B2C_DHDZT where JLBH = 860302 and STEP = 31"));
         }
 
         [Fact]
@@ -193,21 +198,27 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void CustomsPollStoresTheStatusesOfADeclarationInTheirOrder()
+        public void ApprovedCrossBorderOrderGoesThroughAlipayAndCustomsAndIsPolledOldestFirst()
         {
-            string msg = "";
-            string mft = new AbroadBuyLib.Baselib(AbroadBuyLib.CompanyEnum.DingDone).OrderApply(new AbroadBuyLib.OrderModel.OrderInfo
-            {
-                OrderNo = "860102", Idnum = "110101199001010011",
-                Detail = new[] { new AbroadBuyLib.OrderModel.OrderItem { ProductId = "850001", Qty = 1, Amount = 5 } },
-                Logistics = new AbroadBuyLib.OrderModel.Logistics { Consignee = "收货人", ConsigneeAddr = "路1号" }
-            }, new AbroadBuyLib.OrderModel.BaseInfo { UserName = "b2c" }, "", ref msg).Returnhead.MftNo;
-            Db.Exec("insert into HWGCKDEF (HWGCKDM, JKMC) values ('NB86', 'NINGBOGUOJIWULIU')");
-            Order(860102, 850001, "1", "1", "1", 850001, 1, 5, "update B2C_DHD set DDLY = 5, HWGCKDM = 'NB86' where JLBH = :J");
-            Db.Exec("insert into B2C_DHDKJZTITEM (JLBH, INX, SBDH, STATUS) values (860102, 0, :M, 0)", new { M = mft });
-            Job("customs-poll");
-            Job("customs-poll");
-            Assert.Equal("0:22|1:0", Cell("select group_concat(INX, ':', STATUS order by INX separator '|') from B2C_DHDKJZTITEM where JLBH = 860102"));
+            Db.Exec(@"insert into SPXSM_DM (XSMSP_ID, TYPE, ""KEY"") values (850001, 4, 'HH850001');
+                insert into HWGCKDEF (HWGCKDM, JKMC, HWGGQDM) values ('NB86', 'NINGBOGUOJIWULIU', '3105');
+                insert into B2C_CARRYCOMPANY (ID, MC) values (8601, '跨境物流');
+                insert into B2C_FKFS (ID, NAME, HWGFS) values (8601, '支付宝跨境', '02');
+                insert into B2C_FKFSITEM (ID, NAME, VALUE) values (8601, 'Sign', 'k'), (8601, 'BackPayUri', 'http://127.0.0.1/alipay'),
+                  (8601, 'Charset', 'utf-8'), (8601, 'MerId', 'p8601'), (8601, 'SignMethod', 'MD5');
+                insert into B2C_DHDFKFS (JLBH, FKFS, FKJE, FKRQ) values (860102, 8601, 5, sysdate);
+                insert into B2C_DHDFKFS_BANK (DHDBH, BANKID, ZFDBH, ORDERTIME, STATUS, JE) values (860102, 8601, 'Z860102', sysdate, 1, 5);
+                insert into B2C_XYKJL (ZFDBH, YHID, JYSJ, XFJE, YHPCH, JYJG, JYLX) values ('Z860102', 8601, sysdate, 5, 'ALI860102', 1, 0)");
+            Order(860102, 850001, "1", "1", "8601", 850001, 1, 5, "update B2C_DHD set DDLY = 5, HWGCKDM = 'NB86', PSGS = 8601, SHRADDRESS = '路1号',"
+                + " HWGSJ = 0, GSJE = 0, ZZSJE = 0, XFSJE = 0, DDZL = 1 where JLBH = :J");
+            const string approve = "Page_Base/OrderCheck/OrderCheck_h.ashx?op=checkorders&jlbhs=%5B%22860102%22%5D";
+            Assert.Equal("订单860102跨境购提交错误：订单860102收货人身份证号为空", (string)Web.Json(approve)["ErrorMsg"]);
+            Assert.Equal("1|支付宝报关接口成功", Cell("select FLAG || '|' || BZ from B2C_DHDKJZT where JLBH = 860102 and STEP = 0"));
+            Db.Exec("update B2C_DHD set SFZHM = '110101199001010011' where JLBH = 860102");
+            Assert.Equal(0, (int)Web.Json(approve)["SuccFlag"]);
+            for (int i = 0; i < 3; i++) Job("customs-poll");
+            Assert.Equal("0:0|1:22|2:24", Cell("select group_concat(INX, ':', STATUS order by INX separator '|') from B2C_DHDKJZTITEM where JLBH = 860102"));
+            Assert.Equal("3", Cell("select STATUS from B2C_DHD where JLBH = 860102"));
         }
     }
 }

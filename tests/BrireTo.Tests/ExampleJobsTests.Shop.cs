@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -87,7 +88,9 @@ namespace BrireTo.Tests
             ShopOrder(870122, "1", "1", "01", "1", "870002:1:20");
             Db.Exec("update B2C_DHDITEM set INX = 2 where JLBH = 870122; insert into B2C_DHDFKFS (JLBH, FKFS, FKJE, FKFSNAME, YHQID) values (870121, 101, 30, '在线支付', -1), (870122, 101, 20, '在线支付', -1)");
             Config("903", "1");
-            CrmLib.CrmStandIn.SetMemberRate(1, 0.9m);
+            // a crm.json written by hand, holding the member rates only
+            string standIn = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "standin")).FullName;
+            File.WriteAllText(Path.Combine(standIn, "crm.json"), "{\"Rates\": {\"1\": 0.9}}");
             try
             {
                 var crm = Steps(Job("crm", "870001", "VIP870001", "870001", "870120", "870121", "870122", "101:30"));

@@ -251,6 +251,10 @@ namespace BrireTo.Tests
             Assert.Equal("2|850001|1", Cell("select count(1) || '|' || max(WLDW) || '|' || max(WLDWINX) from B2C_TUANVERIFY where DHDBH = 850112 and STATUS = 0"));
             Assert.Equal(codes["codes"].Select(c => (string)c), Job("tg-codes", "850112")["result"]["codes"].Select(c => (string)c));
             Assert.Equal("2", Cell("select count(1) from B2C_TUANVERIFY where DHDBH = 850112"));
+            // an issued code carries the group-buy's dates and verifies
+            Db.Exec("insert into B2C_CZYWLDWFD (RYID, WLDWCODE, INX) values (850002, '850001', 1)");
+            Assert.Equal("套餐为套餐券，金额:30元，验证通过", (string)Job("tg-verify", "850001", "850002", "1", (string)codes["codes"][0])["result"][0]["ErrorMsg"]);
+            Assert.Equal("1|1", Cell("select max(V.STATUS) || '|' || count(distinct J.JLBH) from B2C_TUANVERIFY V, B2C_TGQYZJL J where V.DHDBH = 850112 and V.STATUS = 1 and J.DHDBH = 850112"));
         }
 
         [Fact]

@@ -187,6 +187,12 @@ namespace BrireTo.Tests
             string till = ApplyFor(500111, 1, 0);
             Assert.Equal(0, (int)Step("cancel", till, "&scbz=" + Q("不符合条件"))["SuccFlag"]);
             Assert.Equal(10m, Row("select STATUS from B2C_DHD where JLBH = :NO", till)["STATUS"]);
+            // a delivery-platform return without a note is refused on the platform, once
+            Order(500112, 101);
+            string platform = ApplyFor(500112, 1, 0);
+            Db.Exec("update B2C_DHD set CHANNEL_CODE = 200006, CHANNEL_JLBH = 'MT500112' where JLBH = :NO", new { NO = platform });
+            Assert.Equal(0, (int)Step("cancel", platform, "&scbz=no")["SuccFlag"]);
+            Assert.Equal("餐道退款已处理:MT500112", (string)Step("cancel", platform, "&scbz=no")["ErrorMsg"]);
 
             string terminated = Approve(ApplyFor(500106, 2, 1), -100);
             Assert.Equal(0, (int)Step("zz", terminated)["SuccFlag"]);

@@ -16,6 +16,8 @@ namespace BrireTo.Order.EntifyModel
         public string JLBH { get; set; }
         public string TITLE { get; set; }
         public string WXYDBJ { get; set; }
+        public string KSRQ { get; set; }
+        public string JSRQ { get; set; }
     }
 
     /// <summary>Row of table B2C_CXDSP (promotion product).</summary>
@@ -24,8 +26,6 @@ namespace BrireTo.Order.EntifyModel
         public string JLBH { get; set; }
         public string XSMSP_ID { get; set; }
         public string NEWLSDJ { get; set; }
-        public string KSRQ { get; set; }
-        public string JSRQ { get; set; }
     }
 
     /// <summary>Row of table B2C_DHD_CRM (CRM sync of an order).</summary>
