@@ -377,7 +377,7 @@ namespace BrireTo.Tests
             if (copy == "Page_CW")
                 Assert.Equal((b + 1) + "-验证码输入有误", (string)Call(pad, "op", "PH", "PH_dhdbh", (b + 1).ToString(), "PH_Yzm", "0")["ErrorMsg"]);
             else
-                Assert.Equal("单号错误", (string)Call(pad, "op", "PH", "PH_dhdbh", (b + 99).ToString(), "PH_Yzm", "")["ErrorMsg"]);
+                Assert.Equal((b + 1) + "-验证码错误", (string)Call(pad, "op", "PH", "PH_dhdbh", (b + 1).ToString(), "PH_Yzm", "")["ErrorMsg"]);
             Assert.Equal("8", Status(b + 1));
             Ok(Call(pad, "op", "PH", "PH_dhdbh", (b + 1).ToString(), "PH_Yzm", (b + 1).ToString()));
 
@@ -415,7 +415,7 @@ namespace BrireTo.Tests
             Waybill(b + 401);
             Order(b + 1, 8, b + 401, psfs: 1, fkfs: 3);
 
-            var answer = Call("Page_Base/OrderKDPH_Pad/OrderKDPH_Pad_h.ashx", "op", "PH", "PH_dhdbh", (b + 1).ToString(), "PH_Yzm", "");
+            var answer = Call("Page_Base/OrderKDPH_Pad/OrderKDPH_Pad_h.ashx", "op", "PH", "PH_dhdbh", (b + 1).ToString(), "PH_Yzm", (b + 1).ToString());
             Assert.Equal("财务未审核，不能进行此操作", (string)answer["ErrorMsg"]);
             Assert.Equal("8", Status(b + 1));
         }

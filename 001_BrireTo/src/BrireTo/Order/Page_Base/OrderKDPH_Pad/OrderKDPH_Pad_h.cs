@@ -129,17 +129,24 @@ namespace BrireTo.Order.Page_Base.OrderKDPH_Pad
             string msg = "";
 
             
-            aOrderBLL.Get_CSPHHZD_YZM(dhdbh);
+            string yzmDb = Convert.ToString(aOrderBLL.Get_CSPHHZD_YZM(dhdbh));
+            if (string.IsNullOrEmpty(yzm) || yzm != yzmDb)
+            {
+                result.ErrorMsg = dhdbh + "-验证码错误";
+                return result;
+            }
 
             if (!aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = CurrentUsr == null ? "0" : CurrentUsr.PERSON_ID, CZRMC = CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSOutbound).ToString() }, ref msg, Convert.ToInt32(DHD_Status.POSOutbound).ToString()))
             {
                 result.SuccFlag = -1;
                 result.ErrorMsg = dhdbh + "-此快递单发货失败，" + dhdbh + "订单状态更新失败";
+                return result;
             }
             string res = "";
             if (!new ErpBLL().ErpOrderFaHuo(dhdbh, CurrentUsr.PERSON_ID, CurrentUsr.PERSON_NAME, out res))
             {
-                result.ErrorMsg = msg;
+                aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = CurrentUsr == null ? "0" : CurrentUsr.PERSON_ID, CZRMC = CurrentUsr == null ? "" : CurrentUsr.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSCancel).ToString() }, ref msg, Convert.ToInt32(DHD_Status.POSCancel).ToString());
+                result.ErrorMsg = res;
                 return result;
             }
             if (aOrderBLL.Set_DHD_QRSH(dhdbh, CurrentUsr, dt, ref msg))
