@@ -200,10 +200,12 @@ namespace BrireTo.Order.Page_Base.OrderKDPH_Pad_New
             {
                 result.SuccFlag = -1;
                 result.ErrorMsg = dhdbh + "-此快递单发货失败，" + dhdbh + "订单状态更新失败";
+                return result;
             }
             string res = "";
             if (!new ErpBLL().ErpOrderFaHuo(dhdbh, userinfo.PERSON_ID, userinfo.PERSON_NAME, out res))
             {
+                aOrderBLL.OrderHandle(new B2C_DHDZTInfo() { JLBH = dhdbh, CZR = userinfo == null ? "0" : userinfo.PERSON_ID, CZRMC = userinfo == null ? "" : userinfo.PERSON_NAME, STEP = Convert.ToInt32(DHD_Status.POSCancel).ToString() }, ref msg, Convert.ToInt32(DHD_Status.POSCancel).ToString());
                 result.ErrorMsg = res;
                 return result;
             }
