@@ -596,14 +596,14 @@ namespace BrireTo.Order.BLL
                 bfplatLib.PosOrderRefundResponseInfo refundResponseInfo = null;
                 bool bln = bfplatLib.bfplatUtil.PosOrderRefund(new bfplatLib.PosOrderRefundRequestInfo
                 {
-                    amount = Math.Abs((int)(double.Parse(orderInfo.XSJE) * 100.0)),
+                    amount = Math.Abs((int)Math.Round(double.Parse(orderInfo.XSJE) * 100.0)),
                     cashierNo = null,
                     isTradeNo = 1,
                     orderNum = long.Parse(orderInfo.JLBH),
                     msg = tkbz,
                     status = 0,
                     storeId = orderInfo.FDBH,
-                    transportFee = Math.Abs((int)(double.Parse(orderInfo.PSJE) * 100.0))
+                    transportFee = Math.Abs((int)Math.Round(double.Parse(orderInfo.PSJE) * 100.0))
                 }, companyCode, out rMsg, out refundResponseInfo);
                 // If the platform call fails, rMsg holds whatever the platform set. The code does
                 // not fall through to the WeChat branch, because that branch sits in the else.

@@ -171,14 +171,14 @@ namespace BrireTo.Order.Page_Base.OrderRefundItem
 
                 PosOrderRefundRequestInfo request = new PosOrderRefundRequestInfo
                 {
-                    amount = Math.Abs((int)(double.Parse(DHDMODEL.XSJE) * 100)),
+                    amount = Math.Abs((int)Math.Round(double.Parse(DHDMODEL.XSJE) * 100)),
                     cashierNo = null,
                     isTradeNo = 1,
                     orderNum = long.Parse(DHDMODEL.JLBH),
                     msg = scbz,
                     status = 1,
                     storeId = DHDMODEL.FDBH,
-                    transportFee = Math.Abs((int)(double.Parse(DHDMODEL.PSJE) * 100))
+                    transportFee = Math.Abs((int)Math.Round(double.Parse(DHDMODEL.PSJE) * 100))
                 };
                 if ( !bfplatUtil.PosOrderRefund(request, CompanyCode, out errMsg,out RetailDHDModel))
                 {
