@@ -52,8 +52,16 @@ namespace BrireTo.Order.Page_CW.OrderCheck
             {
                 string param = System.Web.HttpContext.Current.Request.Params["param"] == null ? "" : System.Web.HttpContext.Current.Request.Params["param"].ToString();
 
-                // Paging is fixed at the class constants, 20 rows from index 0.
-                return GetOrderList(_pageSize, _pageIndex, param);
+                // Paging comes from the grid's page and rows; without them the class constants apply.
+                int pageIndex = _pageIndex;
+                int pageSize = _pageSize;
+                int page;
+                if (int.TryParse(System.Web.HttpContext.Current.Request.Params["page"], out page))
+                    pageIndex = page - 1;
+                int rows;
+                if (int.TryParse(System.Web.HttpContext.Current.Request.Params["rows"], out rows))
+                    pageSize = rows;
+                return GetOrderList(pageSize, pageIndex, param);
             }
             else if (opType == "checkorders")
             {
