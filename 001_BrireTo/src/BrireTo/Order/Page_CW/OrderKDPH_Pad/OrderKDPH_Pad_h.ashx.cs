@@ -170,6 +170,7 @@ namespace BrireTo.Order.Page_CW.OrderKDPH_Pad
             {
                 result.SuccFlag = -1;
                 result.ErrorMsg = dhdbh + "-" + dhdbh + "订单状态更新失败";
+                return result;
             }
 
             string json = "";
@@ -178,7 +179,10 @@ namespace BrireTo.Order.Page_CW.OrderKDPH_Pad
 
             if (!flag)
             {
-                result.ErrorMsg = msg;
+                //设置回退
+                sttatius.STEP = "8";
+                aOrder.OrderHandle(sttatius, ref msg, 8.ToString());
+                result.ErrorMsg = json;
                 return result;
             }
 
