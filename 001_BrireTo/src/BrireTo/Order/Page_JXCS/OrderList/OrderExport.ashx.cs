@@ -39,6 +39,8 @@ namespace BrireTo.Order.Page_JXCS.OrderList
 
                 AOrderBLL aOrderBLL = new AOrderBLL();
                 var totalCount = aOrderBLL.GetOrderCount(srchInfo, CurrentUsr);
+                pageSize = Math.Max(Convert.ToInt32(totalCount), pageSize);
+                pageIndex = 0;
                 DataTable dt = aOrderBLL.GetOrderList(pageSize, pageIndex, srchInfo, CurrentUsr, "", "");
                 if (dt.Rows.Count > 0)
                 {
