@@ -128,6 +128,10 @@ namespace BrireTo.Order
             {
                 sql = BaseUtilsNew.Security.Decrypt_DC(sql, null);
             }
+            else
+            {
+                throw new Exception("sql参数无效");
+            }
             param = HttpUtility.UrlDecode(param);
             col_filter_params = HttpUtility.UrlDecode(col_filter_params);
             ControlerBLL cBll = new ControlerBLL();
@@ -184,8 +188,8 @@ namespace BrireTo.Order
                 List<List<ColumnInfo>> columns = JsonConvert.DeserializeObject<List<List<ColumnInfo>>>(reportParamInfo.column);
                 rowPos = 0;
                 List<ColumnInfo> firstHeaderArr = columns[0];
-                List<ColumnInfo> secondHeaderArr = columns[1];
-                List<ColumnInfo> thiredHeaderArr = columns[2];
+                List<ColumnInfo> secondHeaderArr = columns.Count > 1 ? columns[1] : null;
+                List<ColumnInfo> thiredHeaderArr = columns.Count > 2 ? columns[2] : null;
                 if (firstHeaderArr != null && firstHeaderArr.Count > 0)//firstHeader header
                 {
                     int colPos = 0;
@@ -267,11 +271,11 @@ namespace BrireTo.Order
                         }
 
                         Aspose.Cells.Style tempStyle = new Aspose.Cells.Style();
-                        if (colInfo.align.ToUpper() == "CENTER")
+                        if ((colInfo.align ?? "").ToUpper() == "CENTER")
                             tempStyle.HorizontalAlignment = Aspose.Cells.TextAlignmentType.Center;
-                        if (colInfo.align.ToUpper() == "LEFT")
+                        if ((colInfo.align ?? "").ToUpper() == "LEFT")
                             tempStyle.HorizontalAlignment = Aspose.Cells.TextAlignmentType.Left;
-                        if (colInfo.align.ToUpper() == "RIGHT")
+                        if ((colInfo.align ?? "").ToUpper() == "RIGHT")
                             tempStyle.HorizontalAlignment = Aspose.Cells.TextAlignmentType.Right;
                         if (colInfo.fieldType == "M")
                         {
@@ -297,11 +301,11 @@ namespace BrireTo.Order
                             {
                                 sheet1.Cells[rowPos, colPosData].Value = "总合计：";
                                 Aspose.Cells.Style tempStyle = new Aspose.Cells.Style();
-                                if (collInfo.align.ToUpper() == "CENTER")
+                                if ((collInfo.align ?? "").ToUpper() == "CENTER")
                                     tempStyle.HorizontalAlignment = Aspose.Cells.TextAlignmentType.Center;
-                                if (collInfo.align.ToUpper() == "LEFT")
+                                if ((collInfo.align ?? "").ToUpper() == "LEFT")
                                     tempStyle.HorizontalAlignment = Aspose.Cells.TextAlignmentType.Left;
-                                if (collInfo.align.ToUpper() == "RIGHT")
+                                if ((collInfo.align ?? "").ToUpper() == "RIGHT")
                                     tempStyle.HorizontalAlignment = Aspose.Cells.TextAlignmentType.Right;
                                 sheet1.Cells[rowPos, colPosData].SetStyle(tempStyle);
                                 hasFetchIndex = 1;
@@ -313,11 +317,11 @@ namespace BrireTo.Order
                             sheet1.Cells[rowPos, colPosData].Value = sumObj;
 
                             Aspose.Cells.Style tempStyle = new Aspose.Cells.Style();
-                            if (collInfo.align.ToUpper() == "CENTER")
+                            if ((collInfo.align ?? "").ToUpper() == "CENTER")
                                 tempStyle.HorizontalAlignment = Aspose.Cells.TextAlignmentType.Center;
-                            if (collInfo.align.ToUpper() == "LEFT")
+                            if ((collInfo.align ?? "").ToUpper() == "LEFT")
                                 tempStyle.HorizontalAlignment = Aspose.Cells.TextAlignmentType.Left;
-                            if (collInfo.align.ToUpper() == "RIGHT")
+                            if ((collInfo.align ?? "").ToUpper() == "RIGHT")
                                 tempStyle.HorizontalAlignment = Aspose.Cells.TextAlignmentType.Right;
                             tempStyle.Number = 2;
                             sheet1.Cells[rowPos, colPosData].SetStyle(tempStyle);
@@ -383,7 +387,7 @@ namespace BrireTo.Order
                                 qsp = int.Parse(c.colspan);
                             if (!string.IsNullOrEmpty(c.rowspan))
                                 hsp = int.Parse(c.rowspan);
-                            t_html.Append("<td colspan='" + qsp + "' rowspan='" + hsp + "' style='text-align:" + c.align + ";width:" + c.width + "px'>" + c.caption + "</td>");
+                            t_html.Append("<td colspan='" + qsp + "' rowspan='" + hsp + "' style='text-align:" + HttpUtility.HtmlEncode(c.align) + ";width:" + HttpUtility.HtmlEncode(c.width) + "px'>" + HttpUtility.HtmlEncode(c.caption) + "</td>");
                             
                         }
                         t_html.Append("</tr>");
@@ -400,7 +404,7 @@ namespace BrireTo.Order
                         t_html.Append("<tr>");
                         foreach (ColumnInfo c in collists)
                         {
-                            t_html.Append("<td style='text-align:" + c.align + ";width:" + c.width + "px'>" + drow[c.field].ToString() + "</td>");
+                            t_html.Append("<td style='text-align:" + HttpUtility.HtmlEncode(c.align) + ";width:" + HttpUtility.HtmlEncode(c.width) + "px'>" + HttpUtility.HtmlEncode(drow[c.field].ToString()) + "</td>");
                         }
                         t_html.Append("</tr>");
                     }
@@ -420,7 +424,7 @@ namespace BrireTo.Order
                             {
                                 if (hasFetchIndex == 0)
                                 {
-                                    t_html.Append("<td style='text-align:" + collInfo.align + ";width:" + collInfo.width + "px'>总合计：</td>");
+                                    t_html.Append("<td style='text-align:" + HttpUtility.HtmlEncode(collInfo.align) + ";width:" + HttpUtility.HtmlEncode(collInfo.width) + "px'>总合计：</td>");
                                     hasFetchIndex = 1;
                                 }
                                 else
@@ -431,7 +435,7 @@ namespace BrireTo.Order
                             else
                             {
                                 object totalobj = rdata.Compute("sum(" + sumColInfo + ")", "");
-                                t_html.Append("<td style='text-align:" + collInfo.align + ";width:" + collInfo.width + "px'>" + totalobj + "</td>");
+                                t_html.Append("<td style='text-align:" + HttpUtility.HtmlEncode(collInfo.align) + ";width:" + HttpUtility.HtmlEncode(collInfo.width) + "px'>" + totalobj + "</td>");
                             }
                         }
                         t_html.Append("</tr>");
