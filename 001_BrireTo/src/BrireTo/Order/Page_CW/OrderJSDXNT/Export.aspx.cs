@@ -164,7 +164,7 @@ namespace BrireTo.Order.Page_CW.OrderJSDXNT
                 Response.AddHeader("content-disposition", "attachment;filename=" + HttpUtility.UrlEncode(fileName, System.Text.Encoding.UTF8) + ".xls");
                 Response.ContentType = "application nd.ms-excel";
                 Response.ContentEncoding = System.Text.Encoding.UTF8;
-                Response.Charset = "GB2312";
+                Response.Charset = "UTF-8";
 
                 /*
                 * 需明确输出的流全部为String

@@ -178,7 +178,7 @@ namespace BrireTo.Order.controls.DynamicReport_order
 
                 Response.ContentEncoding = Encoding.UTF8;
 
-                Response.Charset = "GB2312";
+                Response.Charset = "UTF-8";
 
                 strWriter = new StringWriter();
 
