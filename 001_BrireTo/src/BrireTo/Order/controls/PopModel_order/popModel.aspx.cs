@@ -30,7 +30,7 @@ namespace BrireTo.Order.controls.PopModel_order
             string title = Request["title"] == null ? "" : Request["title"].ToString();
             title = GlobalObject.decodeURIComponent(title);
 
-            this.title.Text = title;
+            this.title.Text = HttpUtility.HtmlEncode(title);
             _single = Request.QueryString["single"] == null ? "true" : Request.QueryString["single"].ToString();
             if (!IsPostBack)
             {
@@ -141,7 +141,7 @@ namespace BrireTo.Order.controls.PopModel_order
             }
             catch (Exception e)
             {
-                Response.Write("<span style='color:red'>" + e.Message + "</span>");
+                Response.Write("<span style='color:red'>" + HttpUtility.HtmlEncode(e.Message) + "</span>");
                 return false;
             }
         }
@@ -222,9 +222,9 @@ namespace BrireTo.Order.controls.PopModel_order
             {
 
                 if (!single)
-                    lb.Text = "<input id='check_" + retrunKey + "' type=\"checkbox\" name=\"check_onlyyou\" value=\"" + retrunvalue + "\"  onclick='SaveCheckState(this)'/>";
+                    lb.Text = "<input id='check_" + HttpUtility.HtmlEncode(retrunKey) + "' type=\"checkbox\" name=\"check_onlyyou\" value=\"" + HttpUtility.HtmlEncode(retrunvalue) + "\"  onclick='SaveCheckState(this)'/>";
                 else
-                    lb.Text = "<input id='radio_" + retrunKey + "' type=\"radio\" name=\"radio_onlyyou\" value=\"" + retrunvalue + "\" onclick='SaveCheckState(this)'/>";
+                    lb.Text = "<input id='radio_" + HttpUtility.HtmlEncode(retrunKey) + "' type=\"radio\" name=\"radio_onlyyou\" value=\"" + HttpUtility.HtmlEncode(retrunvalue) + "\" onclick='SaveCheckState(this)'/>";
             }
         }
         private string GetReturnValue(int rowdinex)
