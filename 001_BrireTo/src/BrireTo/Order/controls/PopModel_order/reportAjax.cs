@@ -59,21 +59,40 @@ namespace BrireTo.Order.controls.PopModel_order
             for (int i = 0; i < dt.Columns.Count; i++)
             {
                 if (i == dt.Columns.Count - 1)
-                    fmt = fmt + "'" + dt.Columns[i].Caption + "':'{" + i.ToString() + "}'";
+                    fmt = fmt + "'" + EscapeCaption(dt.Columns[i].Caption) + "':'{" + i.ToString() + "}'";
                 else
-                    fmt = fmt + "'" + dt.Columns[i].Caption + "':" + "'{" + i.ToString() + "}'" + ",";
+                    fmt = fmt + "'" + EscapeCaption(dt.Columns[i].Caption) + "':" + "'{" + i.ToString() + "}'" + ",";
             }
             for (int j = 0; j < dt.Rows.Count; j++)
             {
                 if (j == dt.Rows.Count - 1)
-                    jsonstr = jsonstr + "{" + string.Format(fmt, dt.Rows[j].ItemArray) + "}";
+                    jsonstr = jsonstr + "{" + string.Format(fmt, EscapeRow(dt.Rows[j])) + "}";
                 else
-                    jsonstr = jsonstr + "{" + string.Format(fmt, dt.Rows[j].ItemArray) + "}" + ",";
+                    jsonstr = jsonstr + "{" + string.Format(fmt, EscapeRow(dt.Rows[j])) + "}" + ",";
 
             }
 
             jsonstr += "]";
             return jsonstr;
+        }
+
+        private static string EscapeJs(string s)
+        {
+            return (s ?? "").Replace("\\", "\\\\").Replace("'", "\\'");
+        }
+
+        private static string EscapeCaption(string s)
+        {
+            return EscapeJs(s).Replace("{", "{{").Replace("}", "}}");
+        }
+
+        private static object[] EscapeRow(DataRow row)
+        {
+            object[] items = row.ItemArray;
+            object[] vals = new object[items.Length];
+            for (int k = 0; k < items.Length; k++)
+                vals[k] = EscapeJs(Convert.ToString(items[k]));
+            return vals;
         }
 
 
