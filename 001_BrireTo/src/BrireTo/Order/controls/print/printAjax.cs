@@ -130,21 +130,26 @@ namespace BrireTo.Order.controls.print
             for (int i = 0; i < dt.Columns.Count; i++)
             {
                 if (i == dt.Columns.Count - 1)
-                    fmt = fmt + "'" + dt.Columns[i].Caption + "':'{" + i.ToString() + "}'";
+                    fmt = fmt + "'" + EscapeJs(dt.Columns[i].Caption).Replace("{", "{{").Replace("}", "}}") + "':'{" + i.ToString() + "}'";
                 else
-                    fmt = fmt + "'" + dt.Columns[i].Caption + "':" + "'{" + i.ToString() + "}'" + ",";
+                    fmt = fmt + "'" + EscapeJs(dt.Columns[i].Caption).Replace("{", "{{").Replace("}", "}}") + "':" + "'{" + i.ToString() + "}'" + ",";
             }
             for (int j = 0; j < dt.Rows.Count; j++)
             {
                 if (j == dt.Rows.Count - 1)
-                    jsonstr = jsonstr + "{" + string.Format(fmt, dt.Rows[j].ItemArray) + "}";
+                    jsonstr = jsonstr + "{" + string.Format(fmt, dt.Rows[j].ItemArray.Select(v => (object)EscapeJs(string.Format("{0}", v))).ToArray()) + "}";
                 else
-                    jsonstr = jsonstr + "{" + string.Format(fmt, dt.Rows[j].ItemArray) + "}" + ",";
+                    jsonstr = jsonstr + "{" + string.Format(fmt, dt.Rows[j].ItemArray.Select(v => (object)EscapeJs(string.Format("{0}", v))).ToArray()) + "}" + ",";
 
             }
 
             jsonstr += "]";
             return jsonstr;
+        }
+
+        private static string EscapeJs(string s)
+        {
+            return s.Replace("\\", "\\\\").Replace("'", "\\'").Replace("\r", "\\r").Replace("\n", "\\n");
         }
     }
 }
