@@ -35,6 +35,10 @@ namespace NORLATEC.Web.PRJ_BASE.usercontrols
             // The spreadsheet is expected to have been placed in session as a MemoryStream by an
             // earlier request; only "op=exp" reaches here.
             System.IO.MemoryStream stream = HttpContext.Current.Session["fileExport"] as System.IO.MemoryStream;
+            if (stream == null)
+            {
+                return;
+            }
 
             Response.Clear();
             Response.Buffer = true;
