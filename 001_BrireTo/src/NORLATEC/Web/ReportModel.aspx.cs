@@ -47,7 +47,7 @@ namespace NORLATEC.Web
             strPageName = Microsoft.JScript.GlobalObject.decodeURIComponent(strPageName);
             if (!string.IsNullOrEmpty(strPageName))
             {
-                this.title.Text = strPageName;
+                this.title.Text = HttpUtility.HtmlEncode(strPageName);
             }
             string projectName = ConfigurationManager.AppSettings["projectName"] == null ? "" : ConfigurationManager.AppSettings["projectName"].ToString();
             if (!string.IsNullOrEmpty(projectName) && projectName.Contains("/") == false)
@@ -95,7 +95,7 @@ namespace NORLATEC.Web
                             Directory.CreateDirectory(dirPath);
                         }
                         paramUrlPath = dirPath + this._page;
-                        pageUrl = strNewDir + "/" + this._page;
+                        pageUrl = "reporthtml_show/" + strNewDir + "/" + this._page;
                     }
                     else
                     {
@@ -220,7 +220,7 @@ namespace NORLATEC.Web
                             {
                                 if (link.Attributes["href"] != null && !string.IsNullOrEmpty(link.Attributes["href"].Value))
                                 {
-                                    if (!string.IsNullOrEmpty(existFiles.Find(o => o.IndexOf(link.Attributes["href"].Value.ToLower()) > 0)))
+                                    if (!string.IsNullOrEmpty(existFiles.Find(o => o.IndexOf(link.Attributes["href"].Value.ToLower()) >= 0)))
                                     {
                                         continue;
                                     }
@@ -241,7 +241,7 @@ namespace NORLATEC.Web
                             {
                                 if (script.Attributes["src"] != null && !string.IsNullOrEmpty(script.Attributes["src"].Value))
                                 {
-                                    if (!string.IsNullOrEmpty(existFiles.Find(o => o.IndexOf(script.Attributes["src"].Value.ToLower()) > 0)))
+                                    if (!string.IsNullOrEmpty(existFiles.Find(o => o.IndexOf(script.Attributes["src"].Value.ToLower()) >= 0)))
                                     {
                                         continue;
                                     }
