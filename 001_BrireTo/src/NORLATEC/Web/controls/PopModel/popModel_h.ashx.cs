@@ -76,11 +76,7 @@ namespace NORLATEC.Web.controls.PopModel
                 sql = sql.Replace("%20", "+");
                 sql = HttpUtility.UrlDecode(sql);
                 sql = sql.Replace("%2b", "+");
-                System.Text.RegularExpressions.Regex r = new System.Text.RegularExpressions.Regex(@"(SELECT)|(WHERE)|(select)|(where)", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-                if (!r.IsMatch(sql))
-                {
-                    sql = BaseUtilsNew.Security.Decrypt_DC(sql);
-                }
+                sql = BaseUtilsNew.Security.Decrypt_DC(sql);
 
                 postParams = HttpUtility.UrlDecode(postParams);
 
