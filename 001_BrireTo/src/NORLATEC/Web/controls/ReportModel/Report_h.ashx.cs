@@ -561,23 +561,23 @@ namespace NORLATEC.Web.controls.ReportModel
                 DataTable zxlddt = manager.ShowZXLD(row);
                 int qhgzcount = qhgzdt.Rows.Count;
                 int zxldcount = zxlddt.Rows.Count;
-                if (projectdt.Rows.Count < 1)
+                if (projectdt.Rows.Count < 1 || qhgzcount < 1 || zxldcount < 1)
                 {
                     return new ResultClass() { SuccFlag = 1, ErrorMsg = "没有要查询的数据" };
                 }
                 sb.AppendLine("<table  cellpadding=1 cellspacing=1 border=1 style=\"background:rgb(241,244,247);\" > ");
-                sb.AppendLine("<tr><th>活动名称:</th><th colspan=17>" + projectdt.Rows[0]["PROJECT"] + "</th> </tr>");
+                sb.AppendLine("<tr><th>活动名称:</th><th colspan=17>" + HttpUtility.HtmlEncode(projectdt.Rows[0]["PROJECT"].ToString()) + "</th> </tr>");
                 sb.AppendLine("<tr><th>活动日期:</th><th colspan=17>" + projectdt.Rows[0]["KSRQ"] + "至" + projectdt.Rows[0]["JSRQ"] + "</th> </tr>");
                 sb.AppendLine("<tr><th rowspan=3>类项</th><th colspan=6>总体效果评估</th><th colspan=3>商品策略</th><th colspan=" + qhgzcount + ">企划工作</th><th colspan=" + (zxldcount + 2) + ">乙方执行</th>  </tr>");
                 sb.AppendLine("<tr>");
                 sb.AppendLine("<th colspan=3>业绩</th><th colspan=3>客流</th>    <th rowspan=2>预期按要求参与商户数</th><th rowspan=2>实际按要求参与商户数</th> <th rowspan=2>实际按要求商户参与占比</th>");
                 foreach (DataRow dr in qhgzdt.Rows)
                 {
-                    sb.AppendLine("<th rowspan=2>" + dr["NAME"].ToString() + "</th>");
+                    sb.AppendLine("<th rowspan=2>" + HttpUtility.HtmlEncode(dr["NAME"].ToString()) + "</th>");
                 }
                 foreach (DataRow dr in zxlddt.Rows)
                 {
-                    sb.AppendLine("<th rowspan=2>" + dr["NAME"].ToString() + "</th>");
+                    sb.AppendLine("<th rowspan=2>" + HttpUtility.HtmlEncode(dr["NAME"].ToString()) + "</th>");
                 }
                 sb.AppendLine("<th rowspan=2 colspan=2> 乙方款项结算a=（g2*m2+g5*m5）/35*100</th>");
                 sb.AppendLine(" </tr><tr><th>目标业绩</th><th>实际业绩</th><th>完成率(x)</th><th>目标客流</th><th>实际客流</th><th>完成率(y)</th></tr>  ");
@@ -585,11 +585,11 @@ namespace NORLATEC.Web.controls.ReportModel
 
                 foreach (DataRow dr in qhgzdt.Rows)
                 {
-                    sb.AppendLine("<th>" + dr["CONTENT"].ToString() + "</th>");
+                    sb.AppendLine("<th>" + HttpUtility.HtmlEncode(dr["CONTENT"].ToString()) + "</th>");
                 }
                 foreach (DataRow dr in zxlddt.Rows)
                 {
-                    sb.AppendLine("<th>" + dr["CONTENT"].ToString() + "</th>");
+                    sb.AppendLine("<th>" + HttpUtility.HtmlEncode(dr["CONTENT"].ToString()) + "</th>");
                 }
                 sb.AppendLine("<th >满意度</th><th>扣款</th></tr>");
                 sb.AppendLine("<tr><th rowspan=2>评分标准</th><th colspan=3 rowspan=2>g1＝50</th><th colspan=3 rowspan=2>g2＝20</th><th colspan=3 rowspan=2>g3=80</th>");
@@ -633,7 +633,7 @@ namespace NORLATEC.Web.controls.ReportModel
                 foreach (DataRow dr in dt.Rows)
                 {
                     sb.AppendLine("<tr>");
-                    sb.AppendLine("<th>" + dr["NAME"].ToString() + "</th>");
+                    sb.AppendLine("<th>" + HttpUtility.HtmlEncode(dr["NAME"].ToString()) + "</th>");
                     sb.AppendLine("<th></th>");
                     sb.AppendLine("<th></th>");
                     sb.AppendLine("<th></th>");
@@ -643,7 +643,7 @@ namespace NORLATEC.Web.controls.ReportModel
                     sb.AppendLine("<th>" + dr["ZJE"].ToString() + "</th>");
                     sb.AppendLine("<th></th>");
                     sb.AppendLine("<th></th>");
-                    sb.AppendLine("<th>" + dr["REASON"].ToString() + "</th>");
+                    sb.AppendLine("<th>" + HttpUtility.HtmlEncode(dr["REASON"].ToString()) + "</th>");
                     sb.AppendLine("</tr>");
                     cje = cje + Convert.ToDecimal(dr["CJE"]);
                     mje = mje + Convert.ToDecimal(dr["MJE"]);
@@ -669,7 +669,7 @@ namespace NORLATEC.Web.controls.ReportModel
                     return new ResultClass() { SuccFlag = 1, ErrorMsg = "没有要查询的数据" };
                 }
                 sb.AppendLine("<table  cellpadding=1 cellspacing=1 border=1 style=\"background:rgb(241,244,247);width: 1110px;\" > ");
-                sb.AppendLine("<tr><th>活动名称:</th><th colspan=7>" + dt.Rows[0]["PROJECT"] + "</th> </tr>");
+                sb.AppendLine("<tr><th>活动名称:</th><th colspan=7>" + HttpUtility.HtmlEncode(dt.Rows[0]["PROJECT"].ToString()) + "</th> </tr>");
                 sb.AppendLine("<tr><th>活动日期:</th><th colspan=7>" + dt.Rows[0]["KSRQ"] + "至" + dt.Rows[0]["JSRQ"] + "</th> </tr>");
                 sb.AppendLine("<tr><th rowspan=3>客流及销售指标</th><th></th><th >指标设定</th><th >实际数据</th><th >完成率</th><th >上年同期数据</th><th>同比增长</th></tr> ");
                 sb.AppendLine("<tr><th>客流(万人次)</th><th >200</th><th >100</th><th >0.5</th><th >50</th><th>1</th></tr> ");
@@ -682,7 +682,7 @@ namespace NORLATEC.Web.controls.ReportModel
                 for (int i = 0; i < count; i++)
                 {
                     sb.AppendLine("<tr>");//行开始
-                    sb.AppendLine("<th>" + dt.Rows[i]["NAME"].ToString() + "</th>");
+                    sb.AppendLine("<th>" + HttpUtility.HtmlEncode(dt.Rows[i]["NAME"].ToString()) + "</th>");
                     sb.AppendLine("<th>" + dt.Rows[i]["JE"].ToString() + "</th>");
                     sb.AppendLine("<th>" + dt.Rows[i]["USE_JE"].ToString() + "</th>");
                     sb.AppendLine("<th>" + dt.Rows[i]["USE_JE"].ToString() + "</th>");
