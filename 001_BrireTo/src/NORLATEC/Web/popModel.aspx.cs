@@ -40,7 +40,7 @@ namespace NORLATEC.Web
 
             urltitle = GlobalObject.decodeURIComponent(urltitle);
 
-            title.Text = urltitle;
+            title.Text = System.Web.HttpUtility.HtmlEncode(urltitle);
 
             _single = Request.QueryString["single"] == null ? "true" : Request.QueryString["single"];
 
@@ -69,6 +69,10 @@ namespace NORLATEC.Web
                     {
                         dirpath = System.Web.HttpContext.Current.Request.PhysicalApplicationPath + _page.Substring(0, _page.LastIndexOf("/") + 1);
                         destpath = System.Web.HttpContext.Current.Request.PhysicalApplicationPath + _dir + "/pophtml_show/";
+                        if (!IsUnder(dirpath, System.Web.HttpContext.Current.Request.PhysicalApplicationPath) || !IsUnder(destpath, System.Web.HttpContext.Current.Request.PhysicalApplicationPath) || !IsUnder(destpath + _page.Substring(_page.LastIndexOf("/") + 1), destpath))
+                        {
+                            throw new System.Web.HttpException(400, "Bad Request");
+                        }
 
                         if (!System.IO.Directory.Exists(destpath))
                         {
@@ -141,6 +145,10 @@ namespace NORLATEC.Web
                     {
                         dirpath = System.Web.HttpContext.Current.Request.PhysicalApplicationPath + _dir + "/pophtml/";
                         destpath = System.Web.HttpContext.Current.Request.PhysicalApplicationPath + _dir + "/pophtml_show/";
+                        if (!IsUnder(destpath, System.Web.HttpContext.Current.Request.PhysicalApplicationPath) || !IsUnder(destpath + _page, destpath))
+                        {
+                            throw new System.Web.HttpException(400, "Bad Request");
+                        }
 
                         if (!System.IO.Directory.Exists(destpath))
                         {
@@ -181,10 +189,11 @@ namespace NORLATEC.Web
                             if (System.Web.HttpContext.Current.Request.ApplicationPath != "/")
                             {
                                 System.Text.RegularExpressions.MatchCollection collection = System.Text.RegularExpressions.Regex.Matches(filecontent, "(?<=script .*?src=\")[^\"]+");
-                                foreach (System.Text.RegularExpressions.Match item in collection)
+                                for (int i = collection.Count - 1; i >= 0; i--)
                                 {
-
-                                    filecontent = filecontent.Replace(item.Value, (System.Web.HttpContext.Current.Request.ApplicationPath + item.Value).Replace("//", "/"));
+                                    System.Text.RegularExpressions.Match item = collection[i];
+                                    if (item.Value.Contains("://") || item.Value.StartsWith("//")) continue;
+                                    filecontent = filecontent.Substring(0, item.Index) + (System.Web.HttpContext.Current.Request.ApplicationPath + item.Value).Replace("//", "/") + filecontent.Substring(item.Index + item.Length);
 
                                 }
 
@@ -215,6 +224,12 @@ namespace NORLATEC.Web
             }
 
             hf_flag.Value = "0";
+        }
+
+        private static bool IsUnder(string path, string root)
+        {
+            string fullRoot = System.IO.Path.GetFullPath(root);
+            return System.IO.Path.GetFullPath(path).StartsWith(fullRoot, StringComparison.OrdinalIgnoreCase);
         }
 
     }
