@@ -117,7 +117,7 @@ namespace BrireTo.Order.BLL
                 // Voucher verification and the shipping update share one transaction. If
                 // verification fails, the method returns -1 although the order is already saved.
                 // Exceptions are only logged and do not stop the submission.
-                if (!string.IsNullOrEmpty(_orderSubmitInfo.paymentInfo.myqCode))
+                if (_orderSubmitInfo.paymentInfo != null && !string.IsNullOrEmpty(_orderSubmitInfo.paymentInfo.myqCode))
                 {
                     try
                     {
@@ -125,6 +125,7 @@ namespace BrireTo.Order.BLL
                         MTgVerifyBLL myqBLL = new MTgVerifyBLL();
                         if (!myqBLL.TuanMyqVerify(_orderSubmitInfo.paymentInfo.myqCode, ref _rMsg))
                         {
+                            this.baseDAL.AbortTransaction();
                             return -1;
                         }
                         string strMemo = "使用免邮券,券号(" + _orderSubmitInfo.paymentInfo.myqCode + ")";
@@ -500,6 +501,10 @@ namespace BrireTo.Order.BLL
                                                 dhdItem.HTZKJE = "0";
                                             }
                                         }
+                                        else
+                                        {
+                                            isHandle = true;
+                                        }
                                     }
 
                                     #region 〔一买二买二折 折上折处理〕
@@ -596,7 +601,7 @@ namespace BrireTo.Order.BLL
                                         if (dprice * decimal.Parse(dhdItem.SPSL) > thirdAmount)
                                         {
                                             thirdAmount = dprice * decimal.Parse(dhdItem.SPSL);
-                                            dhdItem.XSJE = (decimal.Parse(dhdItem.CJJ) * decimal.Parse(dhdItem.SPSL) - dje).ToString("F2"); //更新销售金额
+                                            dhdItem.XSJE = (decimal.Parse(dhdItem.CJJ) * decimal.Parse(dhdItem.SPSL)).ToString("F2"); //更新销售金额
                                             dhdItem.HTZKJE = dje.ToString("F2");
                                             dhdItem.ZKJE = dhdItem.HTZKJE;
                                             dhdItem.INX = inx.ToString();
@@ -709,10 +714,10 @@ namespace BrireTo.Order.BLL
                                     }
                                 }
 
-                                // Lines not consumed by a gift split keep their own row. The
-                                // accumulated discount comes off XSJE, and the unit price becomes
-                                // net over quantity. Example: XSJE 30.00, ZKJE 7.50, SPSL 3 gives
-                                // 22.50 and CJJ 7.50. A zero quantity throws.
+                                // Lines not consumed by a gift split or wholly split off by nth-item
+                                // entries keep their own row. The accumulated discount comes off XSJE,
+                                // and the unit price becomes net over quantity. Example: XSJE 30.00,
+                                // ZKJE 7.50, SPSL 3 gives 22.50 and CJJ 7.50. A zero quantity throws.
                                 if (!isHandle)
                                 {
                                     dhdItem.INX = inx.ToString();
@@ -905,9 +910,12 @@ namespace BrireTo.Order.BLL
                         // lists are cleared before queuing. Only the remaining fields are stored
                         // for the retry.
                         crmOrderSubmitInfo.productMemberDiscountList = null;
-                        crmOrderSubmitInfo.orderPaymentInfo.czkFkfs = null;
-                        crmOrderSubmitInfo.orderPaymentInfo.dzqFkfsList = null;
-                        crmOrderSubmitInfo.orderPaymentInfo.yhfFkfsList = null;
+                        if (crmOrderSubmitInfo.orderPaymentInfo != null)
+                        {
+                            crmOrderSubmitInfo.orderPaymentInfo.czkFkfs = null;
+                            crmOrderSubmitInfo.orderPaymentInfo.dzqFkfsList = null;
+                            crmOrderSubmitInfo.orderPaymentInfo.yhfFkfsList = null;
+                        }
                         var isMsmqInslog = B2CMSMQBLL.InsertMsmqLog(crmOrderSubmitInfo, B2CMSMQType.MSMQCRMORDERSUBMIT, _rMsg);
                         if (!isMsmqInslog)
                         {
@@ -959,7 +967,7 @@ namespace BrireTo.Order.BLL
                     }
                     else
                     {
-                        List<DzQFkfs> dzqInfos = _orderSubmitInfo.paymentInfo.dzqFkfsList;
+                        List<DzQFkfs> dzqInfos = _orderSubmitInfo.paymentInfo == null ? null : _orderSubmitInfo.paymentInfo.dzqFkfsList;
                         List<P_PosCouponCommitInfo> couponList = new List<P_PosCouponCommitInfo>();
                         if (dzqInfos != null)
                         {

@@ -372,6 +372,10 @@ namespace BrireTo.Order.BLL
                                                 item.SPSL = sllDec.ToString("F4");
                                             }
                                         }
+                                        else
+                                        {
+                                            hasPro1012 = true;
+                                        }
                                     }
 
                                     #endregion
@@ -420,10 +424,10 @@ namespace BrireTo.Order.BLL
                                             discardDisPosit = (tmpDec) * decimal.Parse(item.SPSL);
                                         }
                                         #endregion
-                                        item.XSJE = (decimal.Parse(item.CJJ) * decimal.Parse(item.SPSL) - totalDiscountMoney - discardDisPosit).ToString("F2");
+                                        item.XSJE = (decimal.Parse(item.CJJ) * decimal.Parse(item.SPSL)).ToString("F2");
                                         item.HTZKJE = (totalDiscountMoney + discardDisPosit).ToString("F2");
                                         item.ZKJE = item.HTZKJE;
-                                        item.CJJ = Math.Round(decimal.Parse(item.XSJE) / decimal.Parse(item.SPSL), 2, MidpointRounding.AwayFromZero).ToString("F2");
+                                        item.CJJ = Math.Round((decimal.Parse(item.XSJE) - decimal.Parse(item.ZKJE)) / decimal.Parse(item.SPSL), 2, MidpointRounding.AwayFromZero).ToString("F2");
                                         // The original line keeps the next index without bumping
                                         // inx; the block below that adds it to the result list
                                         // sets the same index and then increments.
