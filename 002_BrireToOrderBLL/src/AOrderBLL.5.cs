@@ -579,7 +579,7 @@ namespace BrireTo.Order.BLL
             d.JLBH = dhdbh;
             // If the record carries a DHDBH, the check and the ZFJQ step use that number instead
             // of the one passed in.
-            if (SelectB2C_DHD(d).Length > 0 && !String.IsNullOrEmpty(d.DHDBH))
+            if (SelectB2C_DHD(d).Length > 0 && !String.IsNullOrEmpty(SelectB2C_DHD(d)[0].DHDBH))
             {
                 newDhdbh = SelectB2C_DHD(d)[0].DHDBH;
             }
