@@ -71,7 +71,7 @@ namespace BrireTo.Order.BLL
 
                 // With group-buy vouchers, exactly one voucher must be given per returned unit.
                 // Requesting 3 units therefore needs 3 voucher numbers.
-                if (orderItemVoucherList.Count() != orderItem.Sum(s => float.Parse(s.THSL)))
+                if (orderItemVoucherList.Count() != orderItem.Sum(s => ParseThsl(s.THSL)))
                 {
                     rMsg = "要退的商品数量和券数量不相等";
                     return false;
@@ -97,6 +97,12 @@ namespace BrireTo.Order.BLL
                         return false;
                     }
 
+                    if (orderItemVoucherList.Count(v => v.IDENTNO == item.IDENTNO) > 1)
+                    {
+                        rMsg = "您要退的券重复";
+                        return false;
+                    }
+
                     // The verification row ID is copied onto the request item so the later status
                     // update inside the transaction can address the row directly.
                     item.ID = model.ID;
@@ -106,7 +112,7 @@ namespace BrireTo.Order.BLL
 
             // A partial return is any request whose total returned quantity differs from the order
             // quantity. Orders with gift lines must be returned whole.
-            if (orderItem.Sum(s => float.Parse(s.THSL)) != float.Parse(old_b2cdhdinfo.DHSL))//检查是否是整单退货
+            if (orderItem.Sum(s => ParseThsl(s.THSL)) != float.Parse(old_b2cdhdinfo.DHSL))//检查是否是整单退货
             {
                 //非整单退货
                 List<B2C_DHDITEMInfo> dddhWithoutFilter = baseDAL.GetObjectList<B2C_DHDITEMInfo>(new B2C_DHDITEMInfo() { JLBH = oldJlbh });
@@ -222,7 +228,7 @@ namespace BrireTo.Order.BLL
                         return false;
                     }
 
-                    thsl = float.Parse(model.THSL);
+                    thsl = ParseThsl(model.THSL);
                     // The returnable quantity is the original quantity minus whatever earlier
                     // returns already took. For example, 5 bought and 2 returned before leaves 3,
                     // and an empty returned quantity counts as 0.
@@ -469,6 +475,17 @@ namespace BrireTo.Order.BLL
                         {
                             if (!Hwg_Order_close(oldJlbh, ref rMsg))
                             {
+                                try
+                                {
+                                    baseDAL.BeginTransaction();
+                                    baseDAL.ClearThDhd(old_b2cdhdinfo.JLBH, old_b2cdhdinfo.STATUS, old_b2cdhdinfo.FKQK, thdbh);
+                                    baseDAL.CommitTransaction();
+                                }
+                                catch (Exception ex)
+                                {
+                                    baseDAL.AbortTransaction();
+                                    _log.Error("恢复原单数据失败-", old_b2cdhdinfo.JLBH, old_b2cdhdinfo.STATUS, old_b2cdhdinfo.FKQK, thdbh, ex);
+                                }
                                 return false;
                             }
                             //插入订单关闭状态
@@ -483,6 +500,17 @@ namespace BrireTo.Order.BLL
                     XLCardBLL bll = new XLCardBLL();
                     if (!bll.XLCardOrderRefund(thdbh, oldJlbh, out rMsg))
                     {
+                        try
+                        {
+                            baseDAL.BeginTransaction();
+                            baseDAL.ClearThDhd(old_b2cdhdinfo.JLBH, old_b2cdhdinfo.STATUS, old_b2cdhdinfo.FKQK, thdbh);
+                            baseDAL.CommitTransaction();
+                        }
+                        catch (Exception ex)
+                        {
+                            baseDAL.AbortTransaction();
+                            _log.Error("恢复原单数据失败-", old_b2cdhdinfo.JLBH, old_b2cdhdinfo.STATUS, old_b2cdhdinfo.FKQK, thdbh, ex);
+                        }
                         return false;
                     }
                     else
@@ -550,6 +578,11 @@ namespace BrireTo.Order.BLL
                 {
                     Proc_B2CProcTHDHD(thdbh, RefundQuanjine.ToString("F2"), out rMsg);
                 }
+                if (rMsg != "")
+                {
+                    baseDAL.AbortTransaction();
+                    return false;
+                }
 
                 if (isZzOrder)
                 {
@@ -592,6 +625,12 @@ namespace BrireTo.Order.BLL
             }
             //交易成功
             return true;
+        }
+
+        private static float ParseThsl(string thsl)
+        {
+            float value;
+            return float.TryParse(thsl, out value) ? value : 0;
         }
     }
 }
