@@ -108,6 +108,7 @@ namespace BrireTo.Order.BLL
                 List<B2C_DHDITEMInfo> b2c_dhditeminfolist = new List<B2C_DHDITEMInfo>();
                 B2C_DHDITEMInfo b2c_dhditeminfo = null;
                 B2C_DHDITEM_CRMInfo b2c_dhditem_crm = new B2C_DHDITEM_CRMInfo();
+                List<B2C_DHDITEM_CRMInfo> b2c_dhditem_crmlist = new List<B2C_DHDITEM_CRMInfo>();
                 B2C_DHDITEM_CRMInfo orderItemcrminfo = null;
                 int count = 0;
                 decimal vipjine = 0;
@@ -115,6 +116,7 @@ namespace BrireTo.Order.BLL
                 {
                     // The CRM discount row is looked up per line by JLBH, SUBINX and INX.
                     B2C_DHDITEM_CRMInfo[] b2ccrmInfo = SelectB2C_DHDITEM_CRM(new B2C_DHDITEM_CRMInfo(oi.JLBH, oi.SUBINX, oi.INX));
+                    orderItemcrminfo = null;
                     if (b2ccrmInfo != null && b2ccrmInfo.Length > 0)
                     {
                         orderItemcrminfo = b2ccrmInfo[0];
@@ -123,8 +125,8 @@ namespace BrireTo.Order.BLL
                     b2c_dhditeminfo.JLBH = jlbhnew;
                     b2c_dhditeminfo.INX = oi.INX;
                     b2c_dhditeminfo.SP_ID = oi.SP_ID;
-                    //订单数量-实际捡货数量
-                    intDhsl = int.Parse(oi.SPSL) - int.Parse(string.IsNullOrEmpty(oi.SJJHSL) ? "0" : oi.SJJHSL);
+                    //订单数量-已退数量-实际捡货数量
+                    intDhsl = int.Parse(oi.SPSL) - int.Parse(string.IsNullOrEmpty(oi.THSL) ? "0" : oi.THSL) - int.Parse(string.IsNullOrEmpty(oi.SJJHSL) ? "0" : oi.SJJHSL);
                     b2c_dhditeminfo.SPSL = "-" + intDhsl;
                     intThsl += intDhsl;
                     b2c_dhditeminfo.LSDJ = oi.LSDJ;
@@ -159,6 +161,7 @@ namespace BrireTo.Order.BLL
 
                     if (orderItemcrminfo != null)
                     {
+                        b2c_dhditem_crm = new B2C_DHDITEM_CRMInfo(jlbhnew, oi.SUBINX, oi.INX);
                         if (!string.IsNullOrEmpty(orderItemcrminfo.ZKL_VIP))
                         {
                             // The VIP discount is divided by the ordered quantity first, then
@@ -188,6 +191,7 @@ namespace BrireTo.Order.BLL
                         b2c_dhditem_crm.ZKTYPE_VIP = orderItemcrminfo.ZKTYPE_VIP;
                         b2c_dhditem_crm.ZKL_VIP = orderItemcrminfo.ZKL_VIP;
                         b2c_dhditem_crm.ZKDBH_VIP = orderItemcrminfo.ZKDBH_VIP;
+                        b2c_dhditem_crmlist.Add(b2c_dhditem_crm);
                     }
                     count++;
                     b2c_dhditeminfolist.Add(b2c_dhditeminfo);
@@ -207,7 +211,10 @@ namespace BrireTo.Order.BLL
                 {
                     InsertB2C_DHDItem(o);
                 }
-                InsertB2C_DHDItem_CRM(b2c_dhditem_crm);
+                foreach (B2C_DHDITEM_CRMInfo c in b2c_dhditem_crmlist)
+                {
+                    InsertB2C_DHDItem_CRM(c);
+                }
                 CrmBLL bll = new CrmBLL();
                 B2C_HYXXInfo b2chy = baseDAL.GetObject<B2C_HYXXInfo>(new B2C_HYXXInfo() { ID = orderinfo.DHR });
                 // With no member record for DHR, the CRM points reversal is skipped and processing
