@@ -250,6 +250,8 @@ namespace BrireTo.Order.BLL
 
             bool isxntg = baseDAL.isxntg(dhdbh);    // 是否虚拟退款(现金退款、不验证单号)
             baseDAL.BeginTransaction();
+            try
+            {
 
             B2C_DHDInfo b2c_dhdinfo = new B2C_DHDInfo();
             b2c_dhdinfo.JLBH = jlbh;
@@ -340,6 +342,11 @@ namespace BrireTo.Order.BLL
                                 return false;
                             }
                         }
+                        else
+                        {
+                            baseDAL.AbortTransaction();
+                            return false;
+                        }
                     }
 
                 }
@@ -358,6 +365,14 @@ namespace BrireTo.Order.BLL
 
             baseDAL.CommitTransaction();
             return true;
+            }
+            catch (Exception ex)
+            {
+                rMsg = ex.Message;
+                _log.Error("确认收货-" + dhdbh, ex);
+                baseDAL.AbortTransaction();
+                return false;
+            }
         }
 
         /// <summary>
@@ -379,6 +394,8 @@ namespace BrireTo.Order.BLL
             bool isxntg = baseDAL.isxntg(dhdbh);    // 是否虚拟退款(现金退款、不验证单号)
 
             baseDAL.BeginTransaction();
+            try
+            {
 
             B2C_DHDZTInfo cldh = new B2C_DHDZTInfo();
             cldh.JLBH = jlbh;
@@ -468,6 +485,11 @@ namespace BrireTo.Order.BLL
                                 return false;
                             }
                         }
+                        else
+                        {
+                            baseDAL.AbortTransaction();
+                            return false;
+                        }
                     }
                 }
                 else
@@ -485,6 +507,14 @@ namespace BrireTo.Order.BLL
 
             baseDAL.CommitTransaction();
             return true;
+            }
+            catch (Exception ex)
+            {
+                rMsg = ex.Message;
+                _log.Error("确认收货-" + dhdbh, ex);
+                baseDAL.AbortTransaction();
+                return false;
+            }
         }
 
         /// <summary>
@@ -578,11 +608,14 @@ namespace BrireTo.Order.BLL
                     }
                     baseDAL.CommitTransaction();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Catches an exception without logging it or setting rMsg, then moves on to
-                    // the status update.
+                    // Logs the exception, sets rMsg, aborts the sales-record transaction and ends
+                    // the method.
+                    rMsg = ex.Message;
+                    _log.Error("退款确认" + jlbh, ex);
                     baseDAL.AbortTransaction();
+                    return false;
                 }
             }
 
