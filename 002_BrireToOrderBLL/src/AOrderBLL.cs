@@ -81,7 +81,7 @@ namespace BrireTo.Order.BLL
                     //实际付款金额(必须等于商品金额+运费+订单优惠+商品优惠)
                     orderInfo.Amount = baseDAL.GetHwgFkje(jlbh);
                     //订单运费	
-                    orderInfo.PostFee = Convert.ToDecimal(request_obj.PSJE);
+                    orderInfo.PostFee = Convert.ToDecimal(request_obj.PSJE == "" ? "0" : request_obj.PSJE);
                     //商品总金额（应该大于或者等于单个商品的总额总和）
                     orderInfo.GoodsAmount = Convert.ToDecimal(request_obj.XSJE) +Convert.ToDecimal(request_obj.HWGSJ);
                     //微信实付金额(Aplipay)
@@ -317,7 +317,7 @@ namespace BrireTo.Order.BLL
                     //实际付款金额(必须等于商品金额+运费+订单优惠+商品优惠)
                     orderInfo.Amount = baseDAL.GetHwgFkje(jlbh);
                     //订单运费	
-                    orderInfo.PostFee = Convert.ToDecimal(request_obj3.PSJE);
+                    orderInfo.PostFee = Convert.ToDecimal(request_obj3.PSJE == "" ? "0" : request_obj3.PSJE);
                     //支付宝实付金额
                     orderInfo.Payment = baseDAL.GetHwgFkje(jlbh);
                     //行邮税
