@@ -216,6 +216,7 @@ namespace BrireTo.Order.BLL
             string repstr_true = " 1=1 ";
             string repstr_RemoveANDTrue = "AND\\s+1=1";
 
+            sql = sql.Replace("@", "'");
             sql = SqlDateTimeReplace(sql);
             retSql = sql;
 
@@ -232,13 +233,13 @@ namespace BrireTo.Order.BLL
 
                         if (model["id"] != null && (":" + model["id"].ToString()).Equals(ma.Value))
                         {
-                            Regex retReg = new Regex(string.Format(repstr_pattern, ma.Value), RegexOptions.IgnoreCase);
-                            string utfval = model["value"].ToString();
+                            Regex retReg = new Regex(string.Format(repstr_pattern, ma.Value + "\\b"), RegexOptions.IgnoreCase);
+                            string utfval = Regex.Replace(EscapeSqlValue(model["value"].ToString()), "(?<=^|,)@(.*?)@(?=,|$)", m => "'" + m.Groups[1].Value + "'");
 
                             //命中JSON
                             if (!string.IsNullOrEmpty(utfval))
                             {
-                                retSql = retSql.Replace(ma.Value, utfval);
+                                retSql = Regex.Replace(retSql, Regex.Escape(ma.Value) + "\\b", m => utfval);
                             }
                             else
                             {
@@ -250,14 +251,13 @@ namespace BrireTo.Order.BLL
                 }
                 if (!isMatch)
                 {
-                    Regex retReg = new Regex(string.Format(repstr_pattern, ma.Value), RegexOptions.IgnoreCase);
+                    Regex retReg = new Regex(string.Format(repstr_pattern, ma.Value + "\\b"), RegexOptions.IgnoreCase);
                     retSql = retReg.Replace(retSql, repstr_true);
                 }
             }
             retSql = SqlDateTimeRecovery(retSql);
             Regex rr = new Regex(repstr_RemoveANDTrue, RegexOptions.IgnoreCase);
             retSql = rr.Replace(retSql, "");
-            retSql = retSql.Replace("@", "'");
             return retSql;
         }
 
