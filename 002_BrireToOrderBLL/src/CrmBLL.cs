@@ -414,7 +414,7 @@ namespace BrireTo.Order.BLL
                     foreach (var xx in crmOrderResult.pay_article_list)
                     {
                         newfkfsid = fkfsdzinfo.SingleOrDefault(o => o.ERPFKFS == xx.pay_type);
-                        xx.pay_type = newfkfsid.B2CFKFS;
+                        if (newfkfsid != null) xx.pay_type = newfkfsid.B2CFKFS;
                     }
                 }
                 bResult = CrmBackUpdate(crmOrderSubmitInfo.jlbh, crmOrderResult, true, out rMsg);
@@ -498,9 +498,13 @@ namespace BrireTo.Order.BLL
                 {
                     baseDAL.AbortTransaction();
                     _log.Error("crm订单提交 处理会员折扣", crmOrderSubmitInfo.jlbh, crmOrderSubmitInfo.productMemberDiscountList, ex);
-                    // A discount write failure sets false, but later steps still overwrite
-                    // bResult, so this failure is not returned.
-                    bResult = false;
+                    // A discount write failure cancels the CRM order, as a failed split does, and is
+                    // returned as false.
+                    string cancelerr = "";
+                    if (crmOrderResult.pay_article_list != null && crmOrderResult.pay_article_list.Count() > 0)
+                        b.CrmCancelOrder(crmOrderResult.pay_article_list.Sum(o => decimal.Parse(o.amount)), server_transaction_id, null, server_bill_id, ref cancelerr);
+                    rMsg = "处理会员折扣出错-" + cancelerr;
+                    return false;
                 }
 
             }
@@ -657,7 +661,7 @@ namespace BrireTo.Order.BLL
                                 // Each CRM payment type must match one ERPFKFS row of this order,
                                 // or indexing the first match throws.
                                 cl_rows = fkfsDt.Select("ERPFKFS=" + cl.pay_type);
-                                cl.pay_type = cl_rows[0]["FKFS"].ToString();
+                                if (cl_rows.Length > 0) cl.pay_type = cl_rows[0]["FKFS"].ToString();
                             }
                         }
                         //付款处理会员折扣以及付款信息
@@ -1658,7 +1662,7 @@ namespace BrireTo.Order.BLL
                     foreach (CrmLib.Result.item cl in info.pay_article_list)
                     {
                         cl_rows = dt.Select("ERPFKFS=" + cl.pay_type);
-                        cl.pay_type = cl_rows[0]["FKFS"].ToString();
+                        if (cl_rows.Length > 0) cl.pay_type = cl_rows[0]["FKFS"].ToString();
                     }
                 }
                 /*退单支付数据转换-退单方式需要永久记录*/
@@ -1688,6 +1692,7 @@ namespace BrireTo.Order.BLL
                 // When the CRM call fails, the settled flag is cleared so the payment can be
                 // retried later.
                 bResult = baseDAL.CrmOrderInfo(new B2C_DHD_CRMInfo { JLBH = thdbh, CRMJZBJ = "" });
+                bResult = false;
             }
             return bResult;
         }
