@@ -391,13 +391,18 @@ namespace BrireTo.Order.BLL
            // The record number is taken before the points are added so the same number is used for
            // the points call and for the local B2C_HYJFBDD row.
            weihuaId = baseDal.GetBHZT("B2C_HYJFBDD");
-           // The member is found by CRMHYID equal to DHR; if none is found, the insert below
-           // throws after the points have already been added.
+           // The member is found by CRMHYID equal to DHR; if none is found, no local row is
+           // written and an error is logged after the points have already been added.
            B2C_HYXXInfo huiyuaninfo = baseDal.GetObject<B2C_HYXXInfo>(new B2C_HYXXInfo() { CRMHYID = info.CXDSPINFO.Rows[0]["DHR"].ToString() });
            // The local change row is written only after the points were added successfully; on
            // failure a queue entry is written so the refund can be retried later.
            if (iCrmBLL.AddCwFlower(info.CXDSPINFO.Rows[0]["DHR"].ToString(), weihuaId.ToString(), jine, "团购资格-加微花", ref rmsg))
            {
+               if (huiyuaninfo == null)
+               {
+                   BaseBLL._log.Error("返还微花后未找到会员", new object[] { info.DHDJLBH.ToString(), weihuaId.ToString() });
+               }
+               else
                baseDal.InsertObject<B2C_HYJFBDDInfo>(new B2C_HYJFBDDInfo()
                    {
                        JLBH = weihuaId.ToString(),
@@ -500,10 +505,15 @@ namespace BrireTo.Order.BLL
                                mkinfo.v_CZY = ryid;
                                mkinfo.v_YHMsg = "";
                                mkinfo.v_ErrorMsg = "";
-                               // Only the end date is checked here; there is no start-date check
-                               // as in the other two methods.
+                               // The start date and the end date are both checked, as in the other
+                               // two methods.
                                DateTime ntime = DateTime.Parse(outinfo.JSRQ);
-                               if (ntime.CompareTo(DateTime.Now) >= 0)
+                               if (DateTime.Parse(outinfo.KSRQ).CompareTo(DateTime.Now) > 0)
+                               {
+                                   rc.SuccFlag = -1;
+                                   rc.ErrorMsg = "此券还未到开始日期，不能使用!(" + outinfo.KSRQ + "至" + outinfo.JSRQ + ")";
+                               }
+                               else if (ntime.CompareTo(DateTime.Now) >= 0)
                                {
                                    B2CMAKETGQXSJL outItems = baseDal.Proc_MakeTgqYzjl(mkinfo, out msg);
                                    if (outItems != null)
