@@ -55,7 +55,7 @@ namespace BrireTo.Order.BLL
                     CSCS = info.CSCS,
                     MBJLBH = info.JLBH,
                     STATUS = "0",
-                    FSSJ = DateTime.Now.ToLongTimeString(),
+                    FSSJ = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                     KEYWORD = key
                 };
 
@@ -150,28 +150,35 @@ namespace BrireTo.Order.BLL
                         FSSJ = DateTime.Now;
                     }
 
-                    // The row is reloaded by JLBH so the update writes the stored BZ and CSCS; if
-                    // no row comes back, the later field access throws and the remaining rows are
-                    // not processed.
-                    B2C_NOTELOGInfo log = baseDal.GetObject<B2C_NOTELOGInfo>(new B2C_NOTELOGInfo(logjlbh));
-                    IBFnoteBase note = GetNote(djlx);
-                    if (note.send(phone, NR, out msg))
+                    try
                     {
-                        log.STATUS = "1";
-                        log.BZ = log.BZ + DateTime.Now.ToLongTimeString() + "延迟发送已发送\r\n";
+                        // The row is reloaded by JLBH so the update writes the stored BZ and CSCS; if
+                        // no row comes back, the later field access throws and that row is logged
+                        // and skipped.
+                        B2C_NOTELOGInfo log = baseDal.GetObject<B2C_NOTELOGInfo>(new B2C_NOTELOGInfo(logjlbh));
+                        IBFnoteBase note = GetNote(djlx);
+                        if (note.send(phone, NR, out msg))
+                        {
+                            log.STATUS = "1";
+                            log.BZ = log.BZ + DateTime.Now.ToLongTimeString() + "延迟发送已发送\r\n";
+                        }
+                        else
+                        {
+                            // Each failure lowers the remaining-attempts count CSCS by one; int.Parse
+                            // throws on a blank or non-numeric CSCS, and that row is logged and
+                            // skipped.
+                            log.CSCS = (int.Parse(log.CSCS) - 1).ToString();
+                            log.BZ = log.BZ + msg + "\r\n";
+                            // Only a failed send moves FSSJ forward; the new time is built from the
+                            // row's stored FSSJ, or from now when that value does not parse.
+                            log.FSSJ = GetFSSJ(FSSJ, YFSCS).ToString("yyyy-MM-dd HH:mm:ss");
+                        }
+                        baseDal.UpdateObject<B2C_NOTELOGInfo>(log);
                     }
-                    else
+                    catch (Exception exc)
                     {
-                        // Each failure lowers the remaining-attempts count CSCS by one; int.Parse
-                        // throws on a blank or non-numeric CSCS, and that exception leaves
-                        // AutoSend.
-                        log.CSCS = (int.Parse(log.CSCS) - 1).ToString();
-                        log.BZ = log.BZ + msg + "\r\n";
-                        // Only a failed send moves FSSJ forward; the new time is built from the
-                        // row's stored FSSJ, or from now when that value does not parse.
-                        log.FSSJ = GetFSSJ(FSSJ, YFSCS).ToLongTimeString();
+                        BaseBLL._log.Error("延迟发短信:" + logjlbh, exc);
                     }
-                    baseDal.UpdateObject<B2C_NOTELOGInfo>(log);
                 }
             }
             return true;
