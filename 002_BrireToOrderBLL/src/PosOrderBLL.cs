@@ -600,8 +600,7 @@ namespace BrireTo.Order.BLL
                             BMDM = entity.ERPBMDM
                         });
 
-                    // Items whose department is unknown still get DEPTID "-1", but bmInfo.FDBH
-                    // below then throws.
+                    // Items whose department is unknown get DEPTID "-1" and FDBH "-1".
                     b2CDHDITEMInfo = new B2C_DHDITEMInfo()
                     {
                         DEPTID = bmInfo == null ? "-1" : bmInfo.DEPTID,
@@ -621,7 +620,7 @@ namespace BrireTo.Order.BLL
                         SPSL = entity.SPSL,
                         SP_ID = entity.XSMSP_ID,
                         CJJ = Math.Round((float.Parse(entity.XSJE) / float.Parse(entity.SPSL)), 2).ToString("F2"),
-                        FDBH = bmInfo.FDBH,//当时考虑问题不周全导致
+                        FDBH = bmInfo == null ? "-1" : bmInfo.FDBH,//当时考虑问题不周全导致
                         SHDM = entity.SHDM
                     };
                     // On resend, items are updated by their keys; lines absent from the new list

@@ -173,7 +173,8 @@ namespace BrireTo.Tests
             Assert.Equal("13|1|3.000|22.50", Cell("select DDLY || '|' || STATUS || '|' || DHSL || '|' || XSJE from B2C_DHD where JLBH = :J", new { J = jlbh }));
             Assert.Equal(jlbh, Cell("select JLBH from B2C_DHD_ERP where MPOSBH = 'P850201[#]1'"));
             Assert.Equal(jlbh, (string)Job("pos-submit", "P850201", "850001", "0101", "850001:3:5:苹果")["jlbh"]);
-            Assert.Equal("开单失败", (string)Job("pos-submit", "P850202", "850001", "9999", "850001:1:5:苹果")["msg"]);
+            string unknownDept = (string)Job("pos-submit", "P850202", "850001", "9999", "850001:1:5:苹果")["jlbh"];
+            Assert.Equal("-1|-1", Cell("select DEPTID || '|' || FDBH from B2C_DHDITEM where JLBH = :J", new { J = unknownDept }));
 
             Assert.Equal("没有收款方式", (string)Job("pos-pay", jlbh, "1")["msg"]);
             Assert.True((bool)Job("pos-pay", jlbh, "1", "1:10:现金", "108:17.5:储值卡")["result"]);
