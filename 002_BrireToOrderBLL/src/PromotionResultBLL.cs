@@ -286,10 +286,11 @@ namespace BrireTo.Order.BLL
                     });
                 }
                 _fdbh = fd.Key;
-                // Till number and cashier are looked up only once, for the first store, and then
-                // reused for later stores. _shdm is never set in this class, so the lookup matches
-                // on store id with a null SHDM. A missing mapping row gives a null info and
-                // throws.
+                _sktno = null;
+                _skydm = null;
+                // Till number and cashier are looked up for each store. _shdm is never set in this
+                // class, so the lookup matches on store id with a null SHDM. A missing mapping row
+                // gives a null info and throws.
                 if (string.IsNullOrEmpty(_sktno) || string.IsNullOrWhiteSpace(_skydm))
                 {
                     B2C_MDDYInfo info = baseDAL.GetObject<B2C_MDDYInfo>(new B2C_MDDYInfo() { ERPMDID = _fdbh, SHDM = _shdm });
