@@ -135,6 +135,11 @@ namespace BrireTo.Order.BLL
             foreach (ShopCartProductInfo item in shopCartProductList)
             {
                 tempB2c_Cart_spInfo = b2c_cart_spInfoList.Find(o => o.XSMSP_ID == item.productId && o.FDBH == item.fdbh); ;
+                if (tempB2c_Cart_spInfo == null)
+                {
+                    rMsg = "未找到相关商品";
+                    return (int)SVCRETURN.FAIL;
+                }
                 if (item.productNum <= 0)
                 {
                     rMsg = "商品数量不正确";
@@ -298,6 +303,11 @@ namespace BrireTo.Order.BLL
             foreach (ShopCartProductInfo item in shopCartProductList)
             {
                 tempB2c_Cart_spInfo = tixianspInfo.Find(o => o.XSMSP_ID == item.productId && o.FDBH == item.fdbh); ;
+                if (tempB2c_Cart_spInfo == null)
+                {
+                    rMsg = "未找到相关商品";
+                    return (int)SVCRETURN.FAIL;
+                }
                 if (item.productNum <= 0)
                 {
                     rMsg = "商品数量不正确";
