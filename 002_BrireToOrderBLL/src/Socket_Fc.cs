@@ -192,6 +192,7 @@ namespace BrireTo.Order.BLL
             int TmpInByte = 0;
             int InByteCount = 0;
             string Input_String = "";
+            Decoder decoder = Encoding.Default.GetDecoder();
             while (InByteCount < target_size)
             {
                 try
@@ -205,7 +206,9 @@ namespace BrireTo.Order.BLL
                         break;
                     }
                     InByteCount += TmpInByte;
-                    Input_String += Encoding.Default.GetString(InputByte, 0, TmpInByte);
+                    char[] chars = new char[decoder.GetCharCount(InputByte, 0, TmpInByte, InByteCount >= target_size)];
+                    decoder.GetChars(InputByte, 0, TmpInByte, chars, 0, InByteCount >= target_size);
+                    Input_String += new string(chars);
                 }
                 catch (Exception)
                 {
@@ -229,8 +232,9 @@ namespace BrireTo.Order.BLL
                 Receive_Check = Receive(Check_Size);
                 if (Flag_Receive)
                     return false;
+                return true;
             }
-            return true;
+            return false;
         }
         
         public string Get_Receive_Str()
