@@ -825,6 +825,8 @@ namespace BrireTo.Order.BLL
                 int scoreCreditMoney = 0;
                 int codeCouponId = 0;
                 int codeCouponMoney = 0;
+                int YHQId = 0;
+                int yhqMoney = 0;
                 int amountMoney = 0;
                 string iszfType = string.Empty;
 
@@ -864,6 +866,13 @@ namespace BrireTo.Order.BLL
                         codeCouponMoney = curPayMoney;
                     }
                     #endregion
+                    #region 优惠券抵扣
+                    else if (iszfType == ((int)OrderPayType.yhq_deduct).ToString())
+                    {
+                        YHQId = erpfkfsId;
+                        yhqMoney = curPayMoney;
+                    }
+                    #endregion
                     else
                     {
                         id = erpfkfsId;
@@ -892,6 +901,8 @@ namespace BrireTo.Order.BLL
                 pPosPaymentInfo.PointCreditMoney = scoreCreditMoney;
                 pPosPaymentInfo.codeCouponId = codeCouponId;
                 pPosPaymentInfo.couponpayMoney = codeCouponMoney;
+                pPosPaymentInfo.YHQId = YHQId;
+                pPosPaymentInfo.YHQMoney = yhqMoney;
                 R_PosPaymentsInfo retPosPayment = new PosManager().SavePayments(pPosPaymentInfo, ref rMsg);
                 if (!string.IsNullOrEmpty(rMsg) || retPosPayment == null)
                 {
