@@ -1123,7 +1123,7 @@ namespace BrireTo.Order.BLL
                     TYPE = "2",
                     OLDSKTNO = erpOrderPayment.SKTNO_OLD,
                     OLDSKTJLBH = erpOrderPayment.JLBH_OLD,
-                    XFJLID = erpOrdercrm.CRMBILLID
+                    XFJLID = erpOrdercrm == null ? "" : erpOrdercrm.CRMBILLID
                 };
 
                 // erp SP数据
@@ -1160,7 +1160,7 @@ namespace BrireTo.Order.BLL
                         SPCODE = o.BARCODE,
                         INX = o.INX,
                         XSJE = decimal.Parse(o.XSJE),
-                        XSSL = int.Parse(o.XSSL),
+                        XSSL = decimal.Parse(o.XSSL),
                         YHJE = decimal.Parse(o.YHJE),
                         ZKJE = decimal.Parse(o.ZKJE),
                         BJ_MBJ = decimal.Parse(o.MBYH) > 0 ? "1" : "0",
