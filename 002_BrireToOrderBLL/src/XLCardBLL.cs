@@ -56,7 +56,7 @@ namespace BrireTo.Order.BLL
 				List<SaleCardInfo> saleCardList = new List<SaleCardInfo>();
 				RyxxInfo ryxxInfo = new RyxxInfo();
 				BrireTo.XLlib.XLCard xLCard = new BrireTo.XLlib.XLCard();
-				float MoneySum = 0;
+				decimal MoneySum = 0;
 				string xlkJlbh = dhdInfo.JLBH;
 				string saleCardNo = "";
 
@@ -111,7 +111,7 @@ namespace BrireTo.Order.BLL
 					// The order total is the sum of price times quantity over the card lines; for
 					// example, two cards at 100.00 and one at 50.00 give 250.00, sent to the card
 					// system as "250.00".
-					MoneySum += (float.Parse(drItem["CJJ"].ToString())) * (float.Parse(drItem["SPSL"].ToString()));
+					MoneySum += (decimal.Parse(drItem["CJJ"].ToString())) * (decimal.Parse(drItem["SPSL"].ToString()));
 				}
 
 				// An exception from the card system is only logged here, so jieguo stays false and
@@ -567,7 +567,7 @@ namespace BrireTo.Order.BLL
 
 			try
 			{
-				if (payResultCardList != null || payResultCardList.Count != 0)
+				if (payResultCardList != null && payResultCardList.Count != 0)
 				{
 
 					FrontOrderBLL frontOrderBLL = new FrontOrderBLL(SXBJ);
@@ -659,7 +659,7 @@ namespace BrireTo.Order.BLL
 
 			try
 			{
-				if (payResultCardList != null || payResultCardList.Count != 0)
+				if (payResultCardList != null && payResultCardList.Count != 0)
 				{
 
 					//挨个星联卡支付
