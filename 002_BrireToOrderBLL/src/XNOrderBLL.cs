@@ -145,9 +145,11 @@ namespace BrireTo.Order.BLL
                 b2c_dhd.BZ = bz;
                 if (!baseDAL.UpdateB2C_DHD(b2c_dhd))
                 {
+                    _log.Error("UpdateXNOrderInfo", new[] { jlbh ,"失败"});
                     jlbh = "";
                     _rMsg ="提交订单失败";
-                    _log.Error("UpdateXNOrderInfo", new[] { jlbh ,"失败"});
+                    baseDAL.AbortTransaction();
+                    return -1;
                 }
 
                 //积分支付
@@ -178,6 +180,7 @@ namespace BrireTo.Order.BLL
                     {
                         baseDAL.UpdateObject<B2C_DHDInfo>(new B2C_DHDInfo() { JLBH = jlbh, FKQK = "1", FKRQ = DateTime.Now.ToString() });
                         baseDAL.UpdateObject<B2C_DHDFKFSInfo>(new B2C_DHDFKFSInfo() { FKFS = "107", FKFSNAME = "积分", FKJE = dhdinfo.XSJE, FKRQ = DateTime.Now.ToString(), JLBH = jlbh });
+                        if (dhrinfo != null)
                         baseDAL.InsertObject<B2C_HYJFBDDInfo>(new B2C_HYJFBDDInfo()
                         {
                             JLBH = bdjyhzlbxh.ToString(), BDR = dhrinfo.ID, BDRMC = dhrinfo.NAME,
@@ -209,6 +212,7 @@ namespace BrireTo.Order.BLL
                     {
                         baseDAL.UpdateObject<B2C_DHDInfo>(new B2C_DHDInfo() { JLBH = jlbh, FKQK = "1", FKRQ = DateTime.Now.ToString() });
                         baseDAL.UpdateObject<B2C_DHDFKFSInfo>(new B2C_DHDFKFSInfo() { FKFS = "106", FKFSNAME = "微花", FKJE = dhdinfo.XSJE, FKRQ = DateTime.Now.ToString(), JLBH = jlbh });
+                        if (dhrinfo != null)
                         baseDAL.InsertObject<B2C_HYJFBDDInfo>(new B2C_HYJFBDDInfo()
                         {
                             JLBH = bdjyhzlbxh.ToString(), BDR = dhrinfo.ID,
@@ -254,9 +258,10 @@ namespace BrireTo.Order.BLL
                 b2c_dhdtemp.FKQK = baseDAL.GetB2C_DHDFKQK(jlbh);
                 if (!baseDAL.UpdateB2C_DHD(b2c_dhdtemp))
                 {
+                    _log.Error("UpdateXNOrderfkqk", new[] { jlbh, "星联卡支付更新付款失败" });
                     jlbh = "";
                     _rMsg = "星联卡支付更新付款失败";
-                    _log.Error("UpdateXNOrderfkqk", new[] { jlbh, "星联卡支付更新付款失败" });
+                    return -1;
                 }
             }
 
