@@ -49,7 +49,7 @@ namespace BrireTo.Order.DAL
 				BANKID = bankid,
 				DHDBH = dhdbh,
 				ZFDBH = zfdbh,
-				STATUS = "1"
+				STATUS = status
 			};
 			this._dataProvider.ExecuteObject(DataProvider.SQLType.Update, obj);
 		}
