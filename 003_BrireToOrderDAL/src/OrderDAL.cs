@@ -12,6 +12,11 @@ namespace BrireTo.Order.DAL
     {
         EntifyModel.OrderInfo _aOrderInfo=null;
 
+        private static string EscapeSql(string value)
+        {
+            return (value ?? "").Replace("'", "''");
+        }
+
         /// <summary>
         /// 返回货到付款的金额
         /// </summary>
@@ -20,7 +25,8 @@ namespace BrireTo.Order.DAL
         public decimal GetHwgFkje(string jlbh)
         {
             string sql = "SELECT sum(fkje) FROM b2c_dhdfkfs where fkfs in(select id from b2c_fkfs where hwgfs is not null) and jlbh =" + jlbh;
-            return decimal.Parse(this._dataProvider.ExecuteTable(sql).Rows[0][0].ToString());
+            string fkje = this._dataProvider.ExecuteTable(sql).Rows[0][0].ToString();
+            return string.IsNullOrEmpty(fkje) ? 0 : decimal.Parse(fkje);
         }
         
         //判断最近一次订单状态是查验中
@@ -159,29 +165,29 @@ namespace BrireTo.Order.DAL
 
             if (psdjh != "")
             {
-                sql = sql + " psdjh='" + psdjh + "',";
+                sql = sql + " psdjh='" + EscapeSql(psdjh) + "',";
             }
             if (ali_zfdbh != "")
             {
-                sql = sql + " ali_zfdbh='" + ali_zfdbh + "',";
+                sql = sql + " ali_zfdbh='" + EscapeSql(ali_zfdbh) + "',";
             }
             if (ali_lsh != "")
             {
-                sql = sql + " ali_lsh='" + ali_lsh + "',";
+                sql = sql + " ali_lsh='" + EscapeSql(ali_lsh) + "',";
             }
             if (status != "")
             {
-                sql = sql + " status='" + status + "',";
+                sql = sql + " status='" + EscapeSql(status) + "',";
             }
 
             if (ms != "")
             {
-                sql = sql + " ms='" + ms + "',";
+                sql = sql + " ms='" + EscapeSql(ms) + "',";
             }
 
             if (sbdh != "")
             {
-                sql = sql + " sbdh='" + sbdh + "',";
+                sql = sql + " sbdh='" + EscapeSql(sbdh) + "',";
             }
 
             sql = sql.Substring(0, sql.Length - 1);
@@ -422,7 +428,7 @@ namespace BrireTo.Order.DAL
 
         public bool update_b2c_dhditem_qtzk(string jlbh, string inx, string qtzkje)
         {
-            return 0 < _dataProvider.ExecuteNonQuery("update B2C_DHDITEM set xsje=lsdj*SPSL-" + qtzkje + ",cjj=round((lsdj*SPSL-" + qtzkje + ")/spsl,2),zkje=:QTZKJE,htzkje=0 where jlbh=:JLBH and inx=:INX", new { JLBH = jlbh, INX = inx, QTZKJE = qtzkje });
+            return 0 < _dataProvider.ExecuteNonQuery("update B2C_DHDITEM set xsje=lsdj*SPSL-:QTZKJE,cjj=round((lsdj*SPSL-:QTZKJE)/spsl,2),zkje=:QTZKJE,htzkje=0 where jlbh=:JLBH and inx=:INX", new { JLBH = jlbh, INX = inx, QTZKJE = decimal.Parse(qtzkje) });
         }
 
         #region 完成订单操作(验证通过确认收货)
@@ -678,7 +684,7 @@ namespace BrireTo.Order.DAL
             makeDhdInfo.V_YHMSG = "";
             makeDhdInfo.V_ERRORMSG = "";
             makeDhdInfo.V_PSFS = orderInfo.B2CDhdInfo.PSFS;//配送方式
-            makeDhdInfo.V_PSGS = orderInfo.B2CDhdInfo.PSGS == "0" ? orderInfo.B2CDhdInfo.PSGS : "-1";//快递公司
+            makeDhdInfo.V_PSGS = orderInfo.B2CDhdInfo.PSFS == "0" ? orderInfo.B2CDhdInfo.PSGS : "-1";//快递公司
             makeDhdInfo.V_DHDBH = orderInfo.B2CDhdInfo.JLBH;//临时单号
             makeDhdInfo.V_DHFS = orderInfo.B2CDhdInfo.DHFS;
             makeDhdInfo.V_DDLY = orderInfo.B2CDhdInfo.DDLY;//订单来源
@@ -939,7 +945,7 @@ namespace BrireTo.Order.DAL
             if (!string.IsNullOrEmpty(srchinfo.DHRMC))
             {
                 strsql = strsql + @"T.WOOL_NAME AS DHRMC
-                         from B2C_DHD D,B2C_HYXX T,B2C_DHDFPJL F where (1=1) and D.dhr=T.id and T.WOOL_NAME like '%" + srchinfo.DHRMC + "%'";
+                         from B2C_DHD D,B2C_HYXX T,B2C_DHDFPJL F where (1=1) and D.dhr=T.id and T.WOOL_NAME like '%" + EscapeSql(srchinfo.DHRMC) + "%'";
             }
             else
             {
@@ -961,7 +967,7 @@ namespace BrireTo.Order.DAL
 
             if (!string.IsNullOrEmpty(srchinfo.SPNAME))
             {
-                strsql = strsql + " and D.jlbh in (select jlbh from B2C_DHDITEM where SPNAME LIKE '%" + srchinfo.SPNAME + "%')";
+                strsql = strsql + " and D.jlbh in (select jlbh from B2C_DHDITEM where SPNAME LIKE '%" + EscapeSql(srchinfo.SPNAME) + "%')";
             }
 
             if (!string.IsNullOrEmpty(srchinfo.STATUS))
@@ -1000,17 +1006,17 @@ namespace BrireTo.Order.DAL
 
             if (!string.IsNullOrEmpty(srchinfo.SHRADDRESS))
             {
-                strsql = strsql + " and D.shraddress LIKE '%" + srchinfo.SHRADDRESS + "%'";
+                strsql = strsql + " and D.shraddress LIKE '%" + EscapeSql(srchinfo.SHRADDRESS) + "%'";
             }
 
             if (!string.IsNullOrEmpty(srchinfo.MPHONE))
             {
-                strsql = strsql + " and nvl(D.shrmphone,(select mphone from B2C_HYXX where id=D.dhr)) LIKE '%" + srchinfo.MPHONE + "%'";
+                strsql = strsql + " and nvl(D.shrmphone,(select mphone from B2C_HYXX where id=D.dhr)) LIKE '%" + EscapeSql(srchinfo.MPHONE) + "%'";
             }
 
             if (!string.IsNullOrEmpty(srchinfo.ZXRMC))
             {
-                strsql = strsql + " and D.jlbh in (select jlbh from B2C_DHDZT where jlbh=D.jlbh and step=1 and czrmc like '%" + srchinfo.ZXRMC + "%')";
+                strsql = strsql + " and D.jlbh in (select jlbh from B2C_DHDZT where jlbh=D.jlbh and step=1 and czrmc like '%" + EscapeSql(srchinfo.ZXRMC) + "%')";
             }
             if (!string.IsNullOrEmpty(srchinfo.DHRQ_S))
             {
@@ -1090,7 +1096,7 @@ namespace BrireTo.Order.DAL
 
             if (!string.IsNullOrEmpty(srchinfo.DHRMPHONE))
             {
-                strsql += " and exists(select 1 from B2C_HYXX where id=D.dhr and mphone='" + srchinfo.DHRMPHONE + "')";
+                strsql += " and exists(select 1 from B2C_HYXX where id=D.dhr and mphone='" + EscapeSql(srchinfo.DHRMPHONE) + "')";
             }
 
             if (!string.IsNullOrEmpty(srchinfo.ZFFS))
@@ -1142,6 +1148,10 @@ namespace BrireTo.Order.DAL
             }
 
             strsql += @" where (1=1) and D.ddlx<>1 and D.status=0 and ddly in (0,3,4,5,8,9) and (D.FKFS=0 OR (D.FKFS=1 AND D.FKQK=1)) and D.JLBH=M.JLBH";
+            if (!string.IsNullOrEmpty(srchinfo.DHRMC))
+            {
+                strsql = strsql + " and D.dhr=T.id and T.WOOL_NAME like '%" + EscapeSql(srchinfo.DHRMC) + "%'";
+            }
 
             if (!string.IsNullOrEmpty(srchinfo.JLBH_S))
             {
@@ -1253,7 +1263,7 @@ namespace BrireTo.Order.DAL
             }
             if (!string.IsNullOrEmpty(srchinfo.WOOL_NAME))
             {
-                strsql = strsql + " and U.WOOL_NAME like '%" + srchinfo.WOOL_NAME + "%'";
+                strsql = strsql + " and U.WOOL_NAME like '%" + EscapeSql(srchinfo.WOOL_NAME) + "%'";
             }
             if (!string.IsNullOrEmpty(srchinfo.DHRQ_S))
             {
@@ -1280,7 +1290,7 @@ namespace BrireTo.Order.DAL
 
             if (!string.IsNullOrEmpty(srchinfo.ZXR))
             {
-                strsql = strsql + " and D.jlbh in (select jlbh from B2C_DHDZT where jlbh=D.jlbh and step=1 and czrmc like '%" + srchinfo.ZXR + "%')";
+                strsql = strsql + " and D.jlbh in (select jlbh from B2C_DHDZT where jlbh=D.jlbh and step=1 and czrmc like '%" + EscapeSql(srchinfo.ZXR) + "%')";
             }
             if (!string.IsNullOrEmpty(srchinfo.ZXRQ_S))
             {
@@ -1894,7 +1904,7 @@ namespace BrireTo.Order.DAL
         {
             string tpggstr = "";
             if (!string.IsNullOrEmpty(tpgg))
-            { tpggstr = " and  T.TPGG='" + tpgg + "'"; }
+            { tpggstr = " and  T.TPGG='" + EscapeSql(tpgg) + "'"; }
 
             string sql = " select A.SP_ID,A.MJJE,A.ZKDBH,A.MJDBH,B.JMSP_ID,A.JLBH,'" + imgwebip + "'|| (select max(T.PATH) from B2C_SPTP T where B.TPJLBH = T.JLBH and B.TPINX = T.INX " + tpggstr + ") IMGURL,A.XSJE,X.ZCSP,A.SPSL,A.LSDJ,A.CJJ,C.NAME ZZFL,A.INX,nvl((SELECT KEY FROM SPXSM_NAME WHERE XSMSP_ID=B.XSMSP_ID and TYPE=getspnametype('" + SXBJ + "')),B.NAME) SPNAME, (SELECT DEPT_NAME FROM BM WHERE DEPTID=A.DEPTID) AS DEPT_NAME, A.DEPTID,NVL(B.THBJ,0) THBJ,A.BMDM,A.SHDM,A.SUBINX,A.FDBH,(select KEY from  spxsm_dm where type=1 and xsmsp_id=B. XSMSP_ID) barcode,(select KEY from  spxsm_dm where type=0 and xsmsp_id=B. XSMSP_ID) SPCODE, (SELECT NAME FROM SPSB WHERE SBID=B.SBID) SB, -(NVL((select sum(spsl) from B2C_DHDITEM t where T.jlbh in (select jlbh from B2C_DHD where DHDBH=A.JLBH and ddlx=1 and status !=10) and T.SP_ID=a.SP_ID AND T.INX=A.INX),0)) YTSL,(NVL(a.SPSL,0)+NVL((select sum(spsl) from B2C_DHDITEM t where T.jlbh in (select jlbh from B2C_DHD where DHDBH=A.JLBH and ddlx=1 and status !=10) and T.SP_ID=a.SP_ID AND T.INX=A.INX and T.zpbj=a.zpbj),0)) KTSL, nvl(A.YHJE,0) as YHJE,nvl(A.ZKJE,0) as ZKJE from B2C_DHDITEM A,SPXSM B,SPXX X,SPFL C,SPXSMKC K where  K.HSMSP_ID=X.SP_ID AND A.FDBH=K.FDBH AND B.XSMSP_ID=K.XSMSP_ID and B.SPFL = C.SPFL(+) AND A.SP_ID = B.XSMSP_ID AND A.JLBH =" + jlbh;
             return _dataProvider.ExecuteTable(sql);
@@ -2219,7 +2229,7 @@ namespace BrireTo.Order.DAL
                                 if (decimal.Parse(item.Value.ToString()) < pssumje)
                                 {
                                     pssumje -= decimal.Parse(item.Value.ToString());
-                                    sql = "insert into B2C_DHDFKFS (JLBH,FKFS,FKJE,YFJE) values (" + jlbh + "," + item.Key + "," + item.Value + "," + pssumje + ")";
+                                    sql = "insert into B2C_DHDFKFS (JLBH,FKFS,FKJE,YFJE) values (" + jlbh + "," + item.Key + "," + item.Value + "," + item.Value + ")";
                                 }
                                 else
                                 {
@@ -2376,12 +2386,12 @@ namespace BrireTo.Order.DAL
                        + "0"+ "," //	SCCDYF
                        + "0"+ "," //	GKCDYF
                        + "'" + dhdInfo.FKFS + "'" + "," //	FKFS                                       
-                       + "'" + dhdInfo.SHRMC + "'" + "," //	SHRMC
-                       + "'" + dhdInfo.SHRPHONE + "'" + "," //	SHRPHONE
-                       + "'" + dhdInfo.SHRMPHONE + "'" + "," //	SHRMPHONE
-                       + "'" + dhdInfo.SHRADDRESS + "'" + "," //	SHRADDRESS
+                       + "'" + EscapeSql(dhdInfo.SHRMC) + "'" + "," //	SHRMC
+                       + "'" + EscapeSql(dhdInfo.SHRPHONE) + "'" + "," //	SHRPHONE
+                       + "'" + EscapeSql(dhdInfo.SHRMPHONE) + "'" + "," //	SHRMPHONE
+                       + "'" + EscapeSql(dhdInfo.SHRADDRESS) + "'" + "," //	SHRADDRESS
                        + "'" + dhdInfo.PSQYDM + "'" + "," //	PSQYDM
-                       + "'" + dhdInfo.PSQYMC + "'" + "," //	PSQYMC
+                       + "'" + EscapeSql(dhdInfo.PSQYMC) + "'" + "," //	PSQYMC
                        + "'" + dhdInfo.FDBH + "'" + "," //	FDBH
                        + dhdInfo.DEPTID + "," //	DEPTID
                         + dhdInfo.DDLY + ",'"
@@ -2406,7 +2416,7 @@ namespace BrireTo.Order.DAL
                     {
                         InsertDhdItemCmd = InsertDhdItemCmd + "-" + dr["YHJE"].ToString();
                     }
-                    InsertDhdItemCmd = InsertDhdItemCmd + ",'" + dr["SHDM"].ToString() + "','" + dr["SUBINX"].ToString() + "','" + dr["YZM"].ToString() + "','-" + dr["htzkje"].ToString() + "','-" + dr["MJJE"].ToString() + "','-" + dr["MJZKJE"].ToString() + "','-" + dr["ZKJE"].ToString() + "','" + dr["FDBH"].ToString() + "','" + dr["SPNAME"].ToString() + "')";
+                    InsertDhdItemCmd = InsertDhdItemCmd + ",'" + dr["SHDM"].ToString() + "','" + dr["SUBINX"].ToString() + "','" + dr["YZM"].ToString() + "','-" + dr["htzkje"].ToString() + "','-" + dr["MJJE"].ToString() + "','-" + dr["MJZKJE"].ToString() + "','-" + dr["ZKJE"].ToString() + "','" + dr["FDBH"].ToString() + "','" + EscapeSql(dr["SPNAME"].ToString()) + "')";
                     _dataProvider.ExecuteNonQuery(InsertDhdItemCmd);
                 }
 
@@ -3716,11 +3726,11 @@ namespace BrireTo.Order.DAL
             {
                 if (!string.IsNullOrEmpty(dhdInfo.DHRMC))
                 {
-                    cmdSql = cmdSql + " and h.NAME='" + dhdInfo.DHRMC + "'";
+                    cmdSql = cmdSql + " and h.NAME='" + EscapeSql(dhdInfo.DHRMC) + "'";
                 }
                 if (!string.IsNullOrEmpty(dhdInfo.DHRMPHONE))
                 {
-                    cmdSql = cmdSql + " and h.MPHONE='" + dhdInfo.DHRMPHONE + "'";
+                    cmdSql = cmdSql + " and h.MPHONE='" + EscapeSql(dhdInfo.DHRMPHONE) + "'";
                 }
             }
 
@@ -3756,11 +3766,11 @@ namespace BrireTo.Order.DAL
             {
                 if (!string.IsNullOrEmpty(dhdInfo.DHRMC))
                 {
-                    cmdSql = cmdSql + " and h.NAME='" + dhdInfo.DHRMC + "'";
+                    cmdSql = cmdSql + " and h.NAME='" + EscapeSql(dhdInfo.DHRMC) + "'";
                 }
                 if (!string.IsNullOrEmpty(dhdInfo.DHRMPHONE))
                 {
-                    cmdSql = cmdSql + " and h.MPHONE='" + dhdInfo.DHRMPHONE + "'";
+                    cmdSql = cmdSql + " and h.MPHONE='" + EscapeSql(dhdInfo.DHRMPHONE) + "'";
                 }
             }
             cmdSql += " order by d.dhrq desc";
