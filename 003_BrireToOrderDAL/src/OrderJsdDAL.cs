@@ -190,7 +190,7 @@ namespace BrireTo.Order.DAL
                 _dataProvider.ExecuteNonQuery(sql, new { JLBH = jsdbh });
 
             }
-            if (!string.IsNullOrEmpty(bmdm) && string.IsNullOrEmpty(jzrq))
+            if (!string.IsNullOrEmpty(bmdm) && string.IsNullOrEmpty(jzrq) && string.IsNullOrEmpty(dhdbh))
             {
                 string sql = "update b2c_jsditem j set j.status=1 ,j.qrsj=sysdate where j.jlbh=:JLBH and j.status=0 and j.bmdm like :BMDM || '%'";
                 _dataProvider.ExecuteNonQuery(sql, new { JLBH = jsdbh, BMDM = bmdm });
@@ -200,7 +200,7 @@ namespace BrireTo.Order.DAL
                 string sql = "update b2c_jsditem j set j.status=1 ,j.qrsj=sysdate where j.jlbh=:JLBH and j.status=0 and j.bmdm like :BMDM || '%' and trunc(j.jzrq)=trunc(to_date(:JZRQ,'yyyy-mm-dd'))";
                 _dataProvider.ExecuteNonQuery(sql, new { JLBH = jsdbh, BMDM = bmdm, JZRQ = jzrq });
             }
-            if (string.IsNullOrEmpty(bmdm) && !string.IsNullOrEmpty(dhdbh))
+            if (!string.IsNullOrEmpty(dhdbh))
             {
                 string sql = "update b2c_jsditem set status =1 ,qrsj=sysdate where status=0 and  dhdbh=:DHDBH and jlbh=:JLBH";
                 _dataProvider.ExecuteNonQuery(sql, new { DHDBH = dhdbh, JLBH = jsdbh });
@@ -531,12 +531,12 @@ namespace BrireTo.Order.DAL
         /// <returns></returns>
         public int GetJsdWshCount(string jsdbh, string mdid, string bmdm, string wldw, string ksrq, string jsrq)
         {
-            string sql = "select count(1) from (select A.MDID,A.BMDM,A.WLDW from  B2C_JSDITEM A WHERE A.STATUS=0 ";
+            string sql = "select count(1) from (select M.JLBH,A.MDID,A.BMDM,A.WLDW from  B2C_JSDITEM A,B2C_JSD M WHERE M.JLBH=A.JLBH AND M.STATUS=0 ";
             sql = sql + " AND (:WLDW IS NULL OR A.WLDW=:WLDW2)";
             sql = sql + " AND (:BMDM IS NULL OR A.BMDM=:BMDM2)";
             sql = sql + " AND (:MDID IS NULL OR A.MDID=:MDID2)";
             sql = sql + " AND (:JSDBH IS NULL OR A.JLBH=:JSDBH2)";
-            sql = sql + " GROUP BY A.MDID,A.BMDM,A.WLDW ";
+            sql = sql + " GROUP BY M.JLBH,M.YTDM,M.YTMC,A.MDID,A.BMDM,A.WLDW ";
             sql = sql + "HAVING ";
             sql = sql + " (:JSRQ IS NULL OR TO_CHAR(max(A.JZRQ),'YYYY-MM-DD')<=:JSRQ2)";
             sql = sql + " AND  (:KSRQ IS NULL OR TO_CHAR(min(A.JZRQ),'YYYY-MM-DD')>=:KSRQ2)";
