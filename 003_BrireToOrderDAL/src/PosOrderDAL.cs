@@ -64,10 +64,9 @@ namespace BrireTo.Order.DAL
                     ztinfo.FLAG = "1";
                 }
                 DAO dao = _dataProvider.GetDao();
-                // The status row is updated first, and inserted only when no row was updated. If
-                // FLAG is not "1", the else-if branch still inserts even though the update matched
-                // a row.
-                if (dao.Update(ztinfo) > 0 && ztinfo.FLAG == "1" )  //订单状态
+                // The status row is updated first, and inserted only when no row was updated.
+                int updated = dao.Update(ztinfo);
+                if (updated > 0 && ztinfo.FLAG == "1" )  //订单状态
                 {
                     // Posting also clears the lock fields, so the order becomes visible to all
                     // users again.
@@ -83,7 +82,7 @@ namespace BrireTo.Order.DAL
                     }
                     
                 }
-                else if (dao.Insert(ztinfo) > 0 && ztinfo.FLAG == "1" )
+                else if (updated <= 0 && dao.Insert(ztinfo) > 0 && ztinfo.FLAG == "1" )
                 {
                     strupdate = "update B2C_DHD set status=:STATUS,SD = 0,SDR = null,SDRQ = null,SDRMC=null,BZ=:BZ where jlbh = :JLBH";
                     if (_dataProvider.ExecuteNonQuery(strupdate, new { STATUS = status, BZ = ztinfo.BZ ?? "", JLBH = ztinfo.JLBH }) > 0)
