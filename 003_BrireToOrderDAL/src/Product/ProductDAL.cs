@@ -638,6 +638,7 @@ namespace BrireTo.Order.DAL.Product
                 {
                     msg = ex.Message;
                     _dataProvider.AbortTransaction();
+                    ret = 0;
                 }
                 RYID = info.RYID;
                 return ret;
@@ -678,9 +679,11 @@ namespace BrireTo.Order.DAL.Product
                 ret = ret + dao.Delete(new B2C_CZYInfo() { RYID = ryid });
                 _dataProvider.CommitTransaction();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _log.Error("删除操作员", ex);
                 _dataProvider.AbortTransaction();
+                ret = 0;
             }
             return ret;
         }
