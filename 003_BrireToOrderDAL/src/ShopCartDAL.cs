@@ -239,7 +239,7 @@ namespace BrireTo.Order.DAL
         /// </summary>
         public string GetSpZJE(string hyid, string ddly)
         {
-            string sql = "select nvl(SUM( XSSL*LSDJ),0) from b2c_cart where ID='"+SqlText(hyid)+"' AND selbj=1 and ddly='"+SqlText(ddly)+"' order by djsj desc";
+            string sql = "select nvl(SUM( XSSL*LSDJ),0) from b2c_cart where ID='"+SqlText(hyid)+"' AND selbj=1 and ddly='"+SqlText(ddly)+"'";
             return _dataProvider.ExecuteTable(sql).Rows[0][0].ToString();
         }
 
@@ -390,7 +390,7 @@ namespace BrireTo.Order.DAL
             if (!string.IsNullOrEmpty(tpgg))
                 tpggWhere = " and  T.TPGG='" + SqlText(tpgg) + "'";
 
-            string sql = @"select nvl((SELECT KEY SPXSM_NANME FROM SPXSM_NAME WHERE XSMSP_ID=B.XSMSP_ID and TYPE=getspnametype("+SXBJ+")),B.NAME) NAME,'' SXTYPE1,'' SXTYPE2,'' HWGCKDM,0 ZCSP,B.DBSPBJ,B.PSBJ,k.SXBJ,B.FKBJ,'' SXVAL1,'' SXVAL2,k.LSDJ AS YJ,a.LSDJ,a.XSSL,nvl(a.jf,0) JF,B.JMSP_ID,A.SP_ID,((A.LSDJ)*A.XSSL - NVL(A.HTZKJE,0) -nvl(A.YXZKJE,0)) AMOUNTTOTAL,A.SELBJ,nvl(A.YXZKJE,0) YXZKJE,NVL(A.HTZKJE,0) HTZKJE ,a.cxdbh , (  case when b.status=0 and k.sxbj!=0 then '1' else '0' end  ) canbuy,  '99999' kcsl,'" + SqlText(imgwebip) + @"'||(select max(T.PATH) from B2C_SPTP T where B.TPJLBH = T.JLBH and B.TPINX = T.INX " + tpggWhere + @") IMGURL,(SELECT ERPBMDM FROM BM WHERE DEPTID=K.DEPTID) ERPBMDM From b2c_cart A,SPXSM B,spxsmkc k where A.SP_ID=B.XSMSP_ID and b.xsmsp_id=k.xsmsp_id AND B.DBSPBJ=1 and b.status=0 ";
+            string sql = @"select " + (string.IsNullOrEmpty(SXBJ) ? "B.NAME" : "nvl((SELECT KEY SPXSM_NANME FROM SPXSM_NAME WHERE XSMSP_ID=B.XSMSP_ID and TYPE=getspnametype(" + SXBJ + ")),B.NAME)") + @" NAME,'' SXTYPE1,'' SXTYPE2,'' HWGCKDM,0 ZCSP,B.DBSPBJ,B.PSBJ,k.SXBJ,B.FKBJ,'' SXVAL1,'' SXVAL2,k.LSDJ AS YJ,a.LSDJ,a.XSSL,nvl(a.jf,0) JF,B.JMSP_ID,A.SP_ID,((A.LSDJ)*A.XSSL - NVL(A.HTZKJE,0) -nvl(A.YXZKJE,0)) AMOUNTTOTAL,A.SELBJ,nvl(A.YXZKJE,0) YXZKJE,NVL(A.HTZKJE,0) HTZKJE ,a.cxdbh , (  case when b.status=0 and k.sxbj!=0 then '1' else '0' end  ) canbuy,  '99999' kcsl,'" + SqlText(imgwebip) + @"'||(select max(T.PATH) from B2C_SPTP T where B.TPJLBH = T.JLBH and B.TPINX = T.INX " + tpggWhere + @") IMGURL,(SELECT ERPBMDM FROM BM WHERE DEPTID=K.DEPTID) ERPBMDM From b2c_cart A,SPXSM B,spxsmkc k where A.SP_ID=B.XSMSP_ID and b.xsmsp_id=k.xsmsp_id AND B.DBSPBJ=1 and b.status=0 ";
             sql += @" AND A.id='" + SqlText(userid) + "' and A.DDLY='" + SqlText(ddly) + "'";
             if (SELBJ != "")
                 sql += " and A.SELBJ=1";
@@ -410,7 +410,7 @@ namespace BrireTo.Order.DAL
                             FROM SPXSM X,spxsmkc k
                      where x.status = 0
                      and SXVAL2 = '-1'
-                     AND SXVAL1 = '-1'"+(SXBJ==""?"" : "and bit(K.sxbj," + SXBJ + ")=1") + "and x.xsmsp_id = k.xsmsp_id" +
+                     AND SXVAL1 = '-1'"+(string.IsNullOrEmpty(SXBJ)?"" : "and bit(K.sxbj," + SXBJ + ")=1") + "and x.xsmsp_id = k.xsmsp_id" +
                         @" AND EXISTS (SELECT 1 FROM B2C_CART A,B2C_SPXSM B WHERE A.SELBJ=1 AND A.FDBH=K.FDBH AND A.FDBH=B.FDBH AND A.SP_ID=B.XSMSP_ID AND B.SHDM!='01' AND A.ID=:ID)   --剔除百货商品
                         AND ((SELECT COUNT(1) FROM B2C_CART A,SPXSM B WHERE A.SP_ID=B.XSMSP_ID AND A.SELBJ=1 AND x.status = 0 AND A.FDBH=K.FDBH and SXVAL2 = '-1' AND SXVAL1 = '-1' AND A.ID=:ID)=0) --已经存在购物袋，则不显示购物袋
                         order by XJ ASC";
@@ -606,7 +606,7 @@ namespace BrireTo.Order.DAL
         /// </summary>
         public decimal JudgeHwgJe(string userId)
         {
-            string sql = @"select sum(xssl*lsdj)+sum(nvl(psje,0)) from b2c_cart where ddly =5 and selbj=1 and id='" + SqlText(userId) + "'";
+            string sql = @"select nvl(sum(xssl*lsdj),0)+nvl(sum(nvl(psje,0)),0) from b2c_cart where ddly =5 and selbj=1 and id='" + SqlText(userId) + "'";
             decimal d = decimal.Parse(_dataProvider.ExecuteTable(sql).Rows[0][0].ToString());
             return d;
         }
@@ -658,7 +658,7 @@ namespace BrireTo.Order.DAL
         {
             string sql = "";
             string sxbjWhere = "";
-            if (ddly != "13")
+            if (ddly != "13" && !string.IsNullOrEmpty(SXBJ))
             {
                 sxbjWhere = @" and bit(K.sxbj,"+SXBJ+")=1";
             }
