@@ -142,13 +142,15 @@ namespace BrireTo.Tests
         public void SmsQueueSendsDueMessagesAndRetriesAWrongNumberLater()
         {
             Db.Exec(@"insert into B2C_NOTEJKDEF (JLBH, NAME, VALUE) values (850001, 'class', 'BFnote.OutboxNote'), (850001, 'OutboxDir', 'outbox');
-                insert into B2C_NOTEDEF (JLBH, NAME, CSCS, JKJLBH, CONTENT, CSSL, TYPE) values (850001, '通知', 3, 850001, '{0}', 1, 2);
+                insert into B2C_NOTEDEF (JLBH, NAME, CSCS, JKJLBH, CONTENT, CSSL, TYPE) values (850001, '通知', 3, 850001, '{0}', 1, 2), (850002, '无接口', 3, 850099, '{0}', 1, 2);
                 insert into B2C_NOTELOG (JLBH, PHONE, FSSJ, STATUS, BZ, MBJLBH, NR, CSCS) values
+                  (850000, '13985000000', sysdate - interval 1 minute, 0, '', 850002, '通知850000', 3),
                   (850001, '13985000001', sysdate - interval 1 minute, 0, '', 850001, '通知850001', 3),
-                  (850002, '1398500000', sysdate - interval 1 minute, 0, '', 850001, '通知850002', 3)");
+                  (850002, '1398500000', sysdate - interval 1 day, 0, '', 850001, '通知850002', 3)");
             Assert.True((bool)Job("sms-queue")["result"]);
             Assert.Equal("1", Cell("select STATUS from B2C_NOTELOG where JLBH = 850001"));
             Assert.Equal("0|2", Cell("select STATUS || '|' || CSCS from B2C_NOTELOG where JLBH = 850002"));
+            Assert.Equal("1", Cell("select count(1) from B2C_NOTELOG where JLBH = 850002 and FSSJ < sysdate - interval 12 hour"));
             string outbox = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "outbox", "sms_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
             Assert.Contains(File.ReadAllLines(outbox), l => l.EndsWith("13985000001\t通知850001"));
         }

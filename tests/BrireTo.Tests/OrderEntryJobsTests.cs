@@ -183,6 +183,7 @@ insert into B2C_CARRYGZDITEM (JLBH, INX, JEXX, ZLXX) values (200001, 0, '8', '1'
             var rows = Web.Json(page + "getlist&param=" + E("{\"JLBH_S\":\"" + a + "\",\"JLBH_E\":\"" + b + "\"}"))["BackObject"]["rows"];
             Assert.Contains(rows, r => (string)r["JLBH"] == a);
             Assert.Contains(rows, r => (string)r["JLBH"] == b);
+            Assert.Single(Web.Json(page + "getlist&page=2&rows=1&param=" + E("{\"JLBH_S\":\"" + a + "\",\"JLBH_E\":\"" + b + "\"}"))["BackObject"]["rows"]);
 
             // earlier tests leave approved orders without waybill: one run of the waybill maker may take them all
             Db.Exec("update B2C_BFCONFIG set CUR_VAL = '1000' where JLBH = 1502");

@@ -141,6 +141,10 @@ namespace BrireTo.Tests
             Assert.Equal("错误.", Encoding.UTF8.GetString(Download(session, "Page_JXCS/OrderList/OrderExport.ashx?op=x")));
             Download(session, ListJ + "getlist&page=1&rows=10&param=" + param);
             Assert.Equal(new[] { "100212", "100211" }, SheetJlbhs(Download(session, "Page_JXCS/OrderList/OrderExport.ashx?op=x")));
+            for (int more = 100213; more <= 100221; more++)
+                Order(more, "SHRMPHONE = '13900100211'", 100001, 1);
+            Download(session, ListJ + "getlist&page=1&rows=10&param=" + param);
+            Assert.Equal(11, SheetJlbhs(Download(session, "Page_JXCS/OrderList/OrderExport.ashx?op=x")).Length);
         }
 
         [Fact]
@@ -262,6 +266,10 @@ namespace BrireTo.Tests
             var line = Db.Table("select SP_ID, SPSL from B2C_DHDITEM where JLBH = :R", new { R = rest["JLBH"] }).Rows.Cast<DataRow>().Single();
             Assert.Equal("100001 -1", line["SP_ID"] + " " + (decimal)line["SPSL"]);
             Assert.Equal(-5m, (decimal)Db.Table("select FKJE from B2C_DHDFKFS where JLBH = :R", new { R = rest["JLBH"] }).Rows[0][0]);
+            Order(100273, "STATUS = 2, QHBJ = 1", 100001, 3);
+            Db.Exec("update B2C_DHDITEM set THSL = 1, SJJHSL = 1 where JLBH = 100273");
+            Assert.Equal(0, (int)Web.Json(Item + "xfyh&jlbh=100273")["SuccFlag"]);
+            Assert.Equal(-1m, (decimal)Row("select DHSL from B2C_DHD where DHDBH = :J", 100273)["DHSL"]);
 
             Assert.Equal("不能先发有货！", (string)Web.Json(ItemJ + "xfyh&jlbh=100271")["ErrorMsg"]);
             Assert.Equal("此订单无实际捡货数量，请直接终止订单！", (string)Web.Json(ItemJ + "xfyh&jlbh=100272")["ErrorMsg"]);
@@ -285,6 +293,9 @@ namespace BrireTo.Tests
             Assert.Equal(60m, (decimal)Row("select SKJE from B2C_SKTXSJLM where JLBH = :J", 100281)["SKJE"]);
 
             Assert.Equal("此订单状态不能确认收货", (string)Web.Json(Item + "qrsh&jlbh=100282&fkfs=" + Q("[]"))["ErrorMsg"]);
+            Order(100283, "STATUS = 3, FKQK = 0, FKFS = 0, FKRQ = null, PSJE = 10", 100001, 2, 100002, 1);
+            Assert.Equal(0, (int)Web.Json(Item + "qrsh&jlbh=100283&fkfs=" + Q("[{\"ID\":\"1\",\"NAME\":\"现金\",\"FKJE\":\"4\"},{\"ID\":\"101\",\"NAME\":\"在线支付\",\"FKJE\":\"56\"}]"))["SuccFlag"]);
+            Assert.Equal("4 6", string.Join(" ", Db.Table("select YFJE from B2C_DHDFKFS where JLBH = 100283 order by FKFS").Rows.Cast<DataRow>().Select(r => (decimal)r[0])));
         }
 
         [Fact]

@@ -124,6 +124,12 @@ namespace BrireTo.Tests
             Assert.Equal(2, (int)tooMany["SuccFlag"]);
             Assert.Equal("商品<衬衫>无可退数量", (string)tooMany["ErrorMsg"]);
             Assert.Equal(1, Db.Table("select JLBH from B2C_DHD where DHDBH = 500102").Rows.Count);
+
+            Order(500113, 101);
+            Db.Exec("insert into B2C_TUANVERIFY (ID, DHDBH, IDENTNO, STATUS) values (500113, 500113, 'V500113', 0)");
+            var twice = Web.Json(Apply + "thsq&jlbh=500113&datatgq=" + Q("[{\"IDENTNO\":\"V500113\"},{\"IDENTNO\":\"V500113\"}]")
+                + "&dataspxx=" + Q("[{\"INX\":\"1\",\"SUBINX\":\"0\",\"THSL\":\"2\",\"XSMSP_ID\":\"500001\"}]"));
+            Assert.Equal("您要退的券重复", (string)twice["ErrorMsg"]);
         }
 
         [Fact]

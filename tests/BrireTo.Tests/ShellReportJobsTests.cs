@@ -265,6 +265,7 @@ namespace BrireTo.Tests
 
             string many = HiddenSql("report/ReportModel.aspx?page=ShellReport7004");
             const string col = "[[{\"field\":\"I\",\"caption\":\"I\",\"align\":\"left\"}],[],[]]";
+            Assert.Equal("sql参数无效", (string)JObject.Parse(Post("ReportFile.aspx", "op", "Print", "sql", "select 1 I from dual", "params", "[]", "column", col))["ErrorMsg"]);
             var tooMany = JObject.Parse(Post("ReportFile.aspx", "op", "Print", "sql", many, "params", "[]", "column", col));
             Assert.Equal(1, (int)tooMany["SuccFlag"]);
             Assert.Equal("打印条数过多,是否继续?", (string)tooMany["ErrorMsg"]);
