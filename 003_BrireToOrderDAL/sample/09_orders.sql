@@ -1,4 +1,4 @@
--- Orders for trying the order list and one order (issue 9): a supplier, three products of store 1,
+-- Orders for trying the order list and one order: a supplier, three products of store 1,
 -- a member and five orders (ids 100000-199999). 100101 unpaid and unapproved; 100102 paid online,
 -- approved, with an invoice request; 100103 shipped by SF with waybill SF100103; 100104 short-picked;
 -- 100105 a delivery-platform order (channel 200006).

@@ -1,4 +1,4 @@
--- Returns (issue 13): a member, two products of store 1 and two received orders (STATUS 4) with the lines
+-- Returns: a member, two products of store 1 and two received orders (STATUS 4) with the lines
 -- 2 x 30.00 and 1 x 40.00 and freight 10.00: 500001 paid online (method 101), 500002 paid by WeChat Pay
 -- (method 57, booked: YHJZBJ 1, its gateway record in B2C_XYKJL).
 INSERT INTO B2C_HYXX (ID, NAME, MPHONE, CRMHYID, CRMHYK_NO, STATUS) VALUES (500001, '退货会员', '13900000001', 500001, 'C500001', 1);

@@ -1,4 +1,4 @@
--- Invoices, settlement statements and supplier settlement (issue 14): member 600001 with paid orders 600001 and
+-- Invoices, settlement statements and supplier settlement: member 600001 with paid orders 600001 and
 -- 600002 (600001 asks for an invoice) and unpaid order 600003; open settlement statement 600001 (merchant 01) of
 -- the three orders in departments 0101/0102; two suppliers whose group-buy codes of orders 600011/600012 were
 -- redeemed (op=makejsd makes their statement); ERP payment codes and a coupon type for the payment methods.

@@ -1,4 +1,4 @@
--- Data for trying the example program (issue 16; ids 800000-849999): a supplier with two sites, three
+-- Data for trying the example program (ids 800000-849999): a supplier with two sites, three
 -- products of store 1 and a group-buy voucher product, a member, orders for the scheduler jobs and the till.
 INSERT INTO B2C_WLDW (CODE, NAME) VALUES ('800001', '样例团购商户');
 INSERT INTO B2C_WLDWSITE (CODE, INX, NAME, ADDRESS, PHONE) VALUES

@@ -7,7 +7,7 @@ using Xunit;
 namespace BrireTo.Tests
 {
     /// <summary>
-    /// Waybills, picking, review, shipping, printing, courier change and pickup (jobs J14-J22) through the handlers
+    /// Waybills, picking, review, shipping, printing, courier change and pickup through the handlers
     /// of both copies of the dispatch screens. Each test works on its own block of order and waybill numbers.
     /// </summary>
     public class DispatchJobsTests

@@ -7,8 +7,8 @@ using Xunit;
 
 namespace BrireTo.Tests
 {
-    /// <summary>Invoices (J26), settlement statements (J29), supplier settlement statements (J30), payment methods
-    /// (J42) and verification staff (J43) through their handlers; rows in 600000-699999.</summary>
+    /// <summary>Invoices, settlement statements, supplier settlement statements, payment methods
+    /// and verification staff through their handlers; rows in 600000-699999.</summary>
     public class FinanceJobsTests
     {
         private const string FP = "Page_Base/OrderFP/OrderFP_h.ashx";
@@ -45,7 +45,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J26_InvoicesAreRequestedListedAndMarkedIssued()
+        public void InvoicesAreRequestedListedAndMarkedIssued()
         {
             Orders(600101, "600101:1:100:2", "600102:1:50.5:3", "600103:0:20:2");
             Db.Exec("insert into B2C_DHDITEM (JLBH, INX, SPNAME, SP_ID, SPSL, XSJE) values (600101, 1, '苹果', 600101, 2, 60), (600101, 2, '梨', 600102, 1, 40)");
@@ -69,7 +69,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J26_ASecondRequestUpdatesAndMistakesAreRefused()
+        public void ASecondRequestUpdatesAndMistakesAreRefused()
         {
             Orders(600111, "600111:1:10:2");
             Web.Json(Q(FP, "op", "savefpinfo", "param", "{\"JLBH\":\"600111\",\"FPLX\":\"1\",\"FPTT\":\"旧抬头\"}"));
@@ -105,7 +105,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J29_StatementIsBrowsedConfirmedAndApproved()
+        public void StatementIsBrowsedConfirmedAndApproved()
         {
             string today = DateTime.Today.ToString("yyyy-MM-dd");
             Statement(600201, "600201:0101:100:95:0:0", "600202:0102:50.5:48:1:0", "600203:0101:20:19:0:0");
@@ -139,7 +139,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J29_ApprovalWaitsForEveryLineAndRevokedLinesReopen()
+        public void ApprovalWaitsForEveryLineAndRevokedLinesReopen()
         {
             Statement(600211, "600211:0101:10:9:0:1", "600212:0101:20:19:0:0");
             Assert.Equal("审核失败：结算单还有1笔未确认的明细,不能审核", (string)Web.Json(Q(JSD, "type", "sh", "jlbh", "600211"))["ErrorMsg"]);
@@ -166,7 +166,7 @@ namespace BrireTo.Tests
         /// W60301, department 2) and order 600302 (30 cash + 20 with fee, one code, supplier W60302, department 3).</summary>
         private static void Redemptions()
         {
-            Db.Exec("delete from B2C_FKFS where NAME='团购支付600301'"); // payment-method ids have four digits: one is defined (J42)
+            Db.Exec("delete from B2C_FKFS where NAME='团购支付600301'"); // payment-method ids have four digits: one is defined
             string fkfs = (string)Web.Json(Q(FKFS, "op", "savefkfs", "ID", "", "NAME", "团购支付600301", "TYPE", "1", "ISSHOW", "1", "SXFBL", "0.01", "ERPDZ", ""))["BackObject"]["id"];
             Db.Exec("delete from B2C_WLDW where CODE in ('W60301', 'W60302')");
             Db.Exec("insert into B2C_WLDW (CODE, NAME) values ('W60301', '供应商甲'), ('W60302', '供应商乙')");
@@ -182,7 +182,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J30_SupplierStatementIsMadeConfirmedApprovedAndExported()
+        public void SupplierStatementIsMadeConfirmedApprovedAndExported()
         {
             Redemptions();
             Assert.Equal(0, (int)Web.Json(Q(XNT, "op", "makejsd", "ytdm", "888"))["SuccFlag"]);
@@ -223,7 +223,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J30_WrongStepsAreRefusedAndLeaveTheLinesAsTheyWere()
+        public void WrongStepsAreRefusedAndLeaveTheLinesAsTheyWere()
         {
             Redemptions();
             Web.Json(Q(XNT, "op", "makejsd", "ytdm", "888"));
@@ -239,7 +239,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J42_PaymentMethodIsDefinedWithItsErpMappingAndCouponAndDeleted()
+        public void PaymentMethodIsDefinedWithItsErpMappingAndCouponAndDeleted()
         {
             Db.Exec("delete from B2C_FKFSDZ where ERPFKFS in ('60401', '60402', '60403')");
             Db.Exec("delete from B2C_FKFS where NAME in ('卡600401', '券600402')");
@@ -281,7 +281,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J42_NamelessOrIdlessRequestsSaveAndDeleteNothing()
+        public void NamelessOrIdlessRequestsSaveAndDeleteNothing()
         {
             Assert.Equal("", (string)Web.Json(Q(FKFS, "op", "savefkfs", "ID", "", "NAME", "", "TYPE", "1", "SXFBL", "0.6005", "ERPDZ", ""))["BackObject"]["id"]);
             Assert.Equal(0, Convert.ToInt32(Row("select count(1) from B2C_FKFS where SXFBL=0.6005")[0]));
@@ -309,7 +309,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J43_VerificationStaffIsDefinedShownChangedAndDeleted()
+        public void VerificationStaffIsDefinedShownChangedAndDeleted()
         {
             ClearStaff();
             Assert.Contains(Web.Json(Q(DYYH, "op", "getmenu"))["BackObject"]["rows"], m => (int)m["dr_MENUID"] == 4200549 && (string)m["dr_parentpos"] == "01");
@@ -344,7 +344,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J43_TakenLognameAndCounterUserWithoutOperatorAreRefused()
+        public void TakenLognameAndCounterUserWithoutOperatorAreRefused()
         {
             ClearStaff();
             Assert.Equal(0, (int)SaveStaff("", "j6yz600511", "0", "1", "[]", "[]", "[{\"DEPTID\":1}]", "[]")["SuccFlag"]);

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace BrireTo.Tests
 {
-    /// <summary>Freight rules, freight cost, freight and tracking-number imports, printing (issue 12); rows 4xxxxx.</summary>
+    /// <summary>Freight rules, freight cost, freight and tracking-number imports, printing; rows 4xxxxx.</summary>
     public class FreightPrintJobsTests
     {
         private const string Rule = "Page_Base/CarryGZD/DefineCarryGZD_h.ashx?op=";
@@ -45,7 +45,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J40_DefineApproveStartStopARuleWithItems()
+        public void DefineApproveStartStopARuleWithItems()
         {
             Db.Exec("delete from B2C_CARRY where CARRYID=400001");
             Db.Exec("insert into B2C_CARRY (CARRYID,CARRYMC) values (400001,'J4快递')");
@@ -71,7 +71,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J40_RuleSteps_RefusedInTheWrongStatus_DeleteOnlyWhenNew()
+        public void RuleSteps_RefusedInTheWrongStatus_DeleteOnlyWhenNew()
         {
             var info = E("{\"TITLE\":\"J4待删\",\"CARRYID\":\"400001\"}");
             string a = (string)Web.Json(Rule + "defcarrygzd&info=" + info + "&dtitem=" + E("[{\"JEXX\":\"5\"}]"))["BackObject"]["jlbh"];
@@ -89,7 +89,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J40_AStartedRuleSetsTheFreightOfItsCarrier_AStoppedOneNoLonger()
+        public void AStartedRuleSetsTheFreightOfItsCarrier_AStoppedOneNoLonger()
         {
             Db.Exec("delete from B2C_CARRYCOMPANY where ID=400001");
             Db.Exec("insert into B2C_CARRYCOMPANY (ID,CARRYID,KDJKDM,MC,YXBJ) values (400001,400001,'J4','J4快递',1)");
@@ -106,7 +106,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J41_SearchRulesByTitleStatusCarrierAndDates()
+        public void SearchRulesByTitleStatusCarrierAndDates()
         {
             Db.Exec("delete from B2C_CARRYGZD where JLBH between 400001 and 400003");
             Db.Exec(@"insert into B2C_CARRYGZD (JLBH,TITLE,STATUS,CARRYID,KSRQ,JSRQ) values
@@ -130,7 +130,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J27_FreightCostOfOrders()
+        public void FreightCostOfOrders()
         {
             Orders(new object[] { 400101, 1, null, null, 8, 12.5 }, new object[] { 400102, 1, null, null, 0, null });
             const string cost = "Page_Base/CheckCost/CheckCost_h.ashx?op=GetCheckCostlist&page=1&rows=10&param=";
@@ -148,7 +148,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J28_SaveViewApproveAFreightImport_BooksTheFreightOnWaybillsAndOrders()
+        public void SaveViewApproveAFreightImport_BooksTheFreightOnWaybillsAndOrders()
         {
             Orders(new object[] { 400201, 3, 400201, "J4YF400201", 8, null }, new object[] { 400202, 3, null, "J4YF400201", 8, 3 },
                 new object[] { 400203, 3, 400203, "J4YF400203", 0, null });
@@ -171,7 +171,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J28_FreightImportRefusals_UnknownWaybill_CheckedTwice_WaybillCheckedElsewhere_Delete()
+        public void FreightImportRefusals_UnknownWaybill_CheckedTwice_WaybillCheckedElsewhere_Delete()
         {
             Orders(new object[] { 400211, 3, 400211, "J4YF400211", 8, null });
             ClearImports();
@@ -192,7 +192,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J23_SaveImportedTrackingNumbers_ExcelReadingNeedsAnExistingFile()
+        public void SaveImportedTrackingNumbers_ExcelReadingNeedsAnExistingFile()
         {
             Orders(new object[] { 400301, 1, 400301, null, 8, null }, new object[] { 400302, 1, 400302, null, 8, null });
             const string kd = "Page_Base/DefineKJGCARRY/DefineKJGCARRY_h.ashx?opType=";
@@ -209,7 +209,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J24_PrintListLookupsAndATemplatePrint()
+        public void PrintListLookupsAndATemplatePrint()
         {
             Orders(new object[] { 400401, 1, null, null, 8, null }, new object[] { 400402, 3, null, null, 8, null }, new object[] { 400403, 0, null, null, 8, null });
             Db.Exec("delete from B2C_PRINT where JLBH=400402");
@@ -241,7 +241,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J25_ListCloudPrintJobsAndRequeueThem()
+        public void ListCloudPrintJobsAndRequeueThem()
         {
             Db.Exec("delete from CLOUDPRINT where TERMINALID='J4T1'");
             Db.Exec(@"insert into CLOUDPRINT (TERMINALID,ORDER_ID,CONTENT,STATUS,FDBH,CHANNEL,PROCTIME) values
@@ -260,7 +260,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J51_PrintTestPageAndHandler()
+        public void PrintTestPageAndHandler()
         {
             Assert.Equal("Hello World", Web.Get("Print/PrintModelTest.ashx"));
             Assert.Contains("/controls/print/print.js", Web.Get("Print/PrintTest.aspx"));

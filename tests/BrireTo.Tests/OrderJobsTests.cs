@@ -14,7 +14,7 @@ using Xunit;
 namespace BrireTo.Tests
 {
     /// <summary>
-    /// The order list and one order (issue 9): each job through its handler as the page calls it, on orders of
+    /// The order list and one order: each job through its handler as the page calls it, on orders of
     /// member 100001 at store 1 made here (ids 100201-100309; the phone 13900 + order number tells a test's own).
     /// </summary>
     public class OrderJobsTests
@@ -73,7 +73,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J01OrderListFiltersAndPagesAndItsLookupsAnswer()
+        public void OrderListFiltersAndPagesAndItsLookupsAnswer()
         {
             Order(100201, "STATUS = 0, FKQK = 0, FKFS = 0", 100001, 2, 100002, 1);
             Order(100202, "PSJE = 10", 100002, 1, 100001, 1);
@@ -128,7 +128,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J02ExportGivesASpreadsheetOfTheListedOrders()
+        public void ExportGivesASpreadsheetOfTheListedOrders()
         {
             Order(100211, null, 100001, 1, 100002, 1);
             Order(100212, "STATUS = 3", 100002, 2);
@@ -148,7 +148,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J03OrderViewShowsItemsPaymentsInvoiceAndPrints()
+        public void OrderViewShowsItemsPaymentsInvoiceAndPrints()
         {
             Order(100221, "FP_STATUS = 1, PSJE = 10", 100001, 2, 100002, 1);
             Db.Exec("insert into B2C_DHDFPJL (JLBH, FPLX, FPNR, FPTYPE, FPTT, STATUS) values (100221, 0, '食品', 1, '测试公司', 0)");
@@ -168,7 +168,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J04TrackingAnswersFromTheWaybill()
+        public void TrackingAnswersFromTheWaybill()
         {
             Order(100231, "STATUS = 3, PSGSSJ = 1, KDJLBH = 100231, PSDJH = 'SF100231'", 100001, 1, 100002, 1);
             Db.Exec("insert into B2C_EXPRESS (JLBH, DHR, STATUS, PSGS, PSGSSJ, PSDJH, PHRQ, FHRQ) values (100231, 100001, 3, 1, 1, 'SF100231', "
@@ -185,7 +185,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J05LockKeepsTheOrderToItsLockerUntilUnlocked()
+        public void LockKeepsTheOrderToItsLockerUntilUnlocked()
         {
             Order(100241, null, 100001, 1, 100002, 1);
             Assert.Equal(0, (int)Web.Json(Item + "sd&issd=false&jlbh=100241")["SuccFlag"]);
@@ -206,7 +206,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J06InvoiceIsMarkedIssuedOnceAndOnlyWhenRequested()
+        public void InvoiceIsMarkedIssuedOnceAndOnlyWhenRequested()
         {
             Order(100251, "FP_STATUS = 1", 100001, 1, 100002, 1);
             Db.Exec("insert into B2C_DHDFPJL (JLBH, FPLX, FPTYPE, FPTT, STATUS) values (100251, 0, 1, '测试公司', 0)");
@@ -222,7 +222,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J07TerminatingCancelsAnUnpaidOrderAndRefundsAPaidOneInFull()
+        public void TerminatingCancelsAnUnpaidOrderAndRefundsAPaidOneInFull()
         {
             Order(100261, "STATUS = 0, FKQK = 0, FKFS = 0, KDJLBH = 100261", 100001, 1, 100002, 1);
             Order(100262, "PSJE = 10", 100001, 2, 100002, 1);
@@ -251,7 +251,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J08ShortPickedOrderKeepsThePickedAndRefundsTheRest()
+        public void ShortPickedOrderKeepsThePickedAndRefundsTheRest()
         {
             Order(100271, "STATUS = 2, QHBJ = 1", 100001, 2, 100002, 1);
             Db.Exec("update B2C_DHDITEM set SJJHSL = 1 where JLBH = 100271");
@@ -276,7 +276,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J09ReceiptRecordsPaymentSplitsItAndWritesTheSalesRecord()
+        public void ReceiptRecordsPaymentSplitsItAndWritesTheSalesRecord()
         {
             Order(100281, "STATUS = 3, FKQK = 0, FKFS = 0, FKRQ = null, PSJE = 10", 100001, 2, 100002, 1);
             Order(100282, null, 100001, 1);
@@ -299,7 +299,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J38DeliveryPlatformRefundIsAgreedOrRejectedThere()
+        public void DeliveryPlatformRefundIsAgreedOrRejectedThere()
         {
             Order(100291, "CHANNEL_CODE = 200006, CHANNEL_JLBH = 'MT100291'", 100001, 1, 100002, 1);
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -338,7 +338,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J39ItemQuantitiesAreAdjustedTogetherOrNotAtAll()
+        public void ItemQuantitiesAreAdjustedTogetherOrNotAtAll()
         {
             Order(100301, "CHANNEL_CODE = 200006", 100001, 2, 100002, 1);
             Func<string, JObject> save = rows => Web.Json(ItemJ + "saveorder&jlbh=100301&param=" + Q(rows));

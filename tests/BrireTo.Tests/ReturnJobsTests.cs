@@ -11,7 +11,7 @@ using Xunit;
 
 namespace BrireTo.Tests
 {
-    /// <summary>Returns and refunds (J31-J37) through their handlers, on received orders made here (ids 5xxxxx).</summary>
+    /// <summary>Returns and refunds through their handlers, on received orders made here (ids 5xxxxx).</summary>
     public class ReturnJobsTests
     {
         private const string Apply = "Page_Base/OrderRefund/OrderItemRefund_h.ashx?op=";
@@ -40,7 +40,7 @@ namespace BrireTo.Tests
                 Db.Exec("insert into B2C_XYKJL (ZFDBH, YHID, JYSJ, XFJE, YHPCH, SHPCH, JYJG, JYLX) values (:NO, 57, sysdate, 110, :PCH, :NO, 1, 0)", new { NO = no.ToString(), PCH = "WX" + no });
         }
 
-        /// <summary>Applies for the return of shirts and trousers of the order (J31 thsq); the new return's number.</summary>
+        /// <summary>Applies for the return of shirts and trousers of the order (thsq); the new return's number.</summary>
         private static string ApplyFor(int no, int shirts, int trousers)
         {
             string lines = "[" + (shirts > 0 ? "{\"INX\":\"1\",\"SUBINX\":\"0\",\"THSL\":\"" + shirts + "\",\"XSMSP_ID\":\"500001\"}" : "")

@@ -109,7 +109,7 @@ namespace BrireTo.Tests
             + "{\"field\":\"XSJE\",\"caption\":\"金额\",\"align\":\"right\",\"fieldType\":\"M\"}],[],[]]";
 
         [Fact]
-        public void J50_ShellShowsTheOperatorModuleAndMenu()
+        public void ShellShowsTheOperatorModuleAndMenu()
         {
             Assert.Contains("<span id=\"lblUserName\">系统管理员</span>", Web.Get("Web/index.aspx"));
             Assert.Equal("[{ id: 'aB2CORDER', pId:'B2CORDER', name: '测试管理',title: 'B2CORDER',level:'1'}]", Web.Get("Web/menu.ashx?op=module"));
@@ -119,7 +119,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J47_LookupListsAnswerFromTheirTables()
+        public void LookupListsAnswerFromTheirTables()
         {
             Assert.Contains("1", Web.Json("BF_ddl.ashx?type=getfd")["BackObject"].Select(s => (string)s["FDBH"]));
             var byName = Web.Json("BF_ddl.ashx?type=getryxx&key=" + Uri.EscapeDataString("测七"));
@@ -142,7 +142,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J46_LookupPopupsPickFromTheirSql()
+        public void LookupPopupsPickFromTheirSql()
         {
             string sql = HiddenSql("popModel.aspx?page=ShellPop7001&title=" + Uri.EscapeDataString("人员"));
             var page = JObject.Parse(Post("controls/PopModel/popModel_h.ashx", "op", "Query", "sql", sql, "params", "[{\"id\":\"RYDM\",\"value\":\"@7000%@\"}]",
@@ -170,7 +170,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J44_GridReportQueriesSortsFiltersAndSums()
+        public void GridReportQueriesSortsFiltersAndSums()
         {
             string sql = HiddenSql("report/ReportModel.aspx?page=ShellReport7001");
             var page = JObject.Parse(Post("controls/ReportModel/Report_h.ashx", "op", "Query", "sql", sql, "params", "[{\"id\":\"STATUS\",\"value\":\"1\"}]",
@@ -197,7 +197,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J45_ExportsAndPrintCarryTheGridRows()
+        public void ExportsAndPrintCarryTheGridRows()
         {
             string sql = HiddenSql("report/ReportModel.aspx?page=ShellReport7001");
             var export = JObject.Parse(Post("ReportFile.aspx", "op", "Export", "sql", sql, "params", "[{\"id\":\"STATUS\",\"value\":\"1\"}]",
@@ -223,7 +223,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J48_KpiChartsAddUpTargetsResultsAndBudgets()
+        public void KpiChartsAddUpTargetsResultsAndBudgets()
         {
             var year = Web.Json("controls/ReportModel/Report_h.ashx?op=echartquery&YEAR=7001")["BackObject"][0];
             Assert.Equal(new[] { "销售目标：300  实际：290", "客流目标：50  实际：55" }, year["description"].Select(d => (string)d));
@@ -242,7 +242,7 @@ namespace BrireTo.Tests
         }
 
         [Fact]
-        public void J49_GridLayoutIsKeptForTheSession()
+        public void GridLayoutIsKeptForTheSession()
         {
             Post("controls/ReportModel/Report_h.ashx", "op", "saveUserSetting", "menuid", "700001", "column", "[{&quot;field&quot;:&quot;JLBH&quot;}]");
             var saved = JObject.Parse(Post("controls/ReportModel/Report_h.ashx", "op", "saveUserSetting", "menuid", "700002", "column", "[]"));
