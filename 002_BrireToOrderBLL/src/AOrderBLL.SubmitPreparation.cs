@@ -222,11 +222,11 @@ namespace BrireTo.Order.BLL
 
                             //插入临时订单
                             int inx = 0;
-                            bool hasPro1012 = false;
+                            bool lineReplaced = false;
                             List<B2C_TMPDHDITEM2Info> hitemInfoList2 = new List<B2C_TMPDHDITEM2Info>(); ;
                             foreach (B2C_TMPDHDITEM2Info item in hitemInfoList)
                             {
-                                hasPro1012 = false;
+                                lineReplaced = false;
                                 totalDiscountMoney =0;
                                 tmpDec = 0;
 
@@ -374,7 +374,7 @@ namespace BrireTo.Order.BLL
                                         }
                                         else
                                         {
-                                            hasPro1012 = true;
+                                            lineReplaced = true;
                                         }
                                     }
 
@@ -435,15 +435,14 @@ namespace BrireTo.Order.BLL
                                     }
                                     #endregion
 
-                                    // The promotion type is matched on the number 1013 while the
-                                    // flag is named hasPro1012. When it matches, the line is
-                                    // swapped for one line per sub-product and the original line
-                                    // is left out of the results.
-                                    PromotionResultInfo promotionResultInfo1010 = promotionResultInfoList.SingleOrDefault(o => (int)o.promType == 1013 && o.productId == item.SP_ID);
-                                    if (promotionResultInfo1010 != null)
+                                    // When promotion type 1013 matches, the line is swapped for
+                                    // one line per sub-product and the original line is left out
+                                    // of the results.
+                                    PromotionResultInfo promotionResultInfo1013 = promotionResultInfoList.SingleOrDefault(o => (int)o.promType == 1013 && o.productId == item.SP_ID);
+                                    if (promotionResultInfo1013 != null)
                                     {
                                         decimal sellMoneyDec = 0;
-                                        foreach (ProductInfo productInfotmp in promotionResultInfo1010.subProductInfoList)
+                                        foreach (ProductInfo productInfotmp in promotionResultInfo1013.subProductInfoList)
                                         {
                                             sellMoneyDec += (decimal)productInfotmp.SaleCount * productInfotmp.Price;
                                             B2C_TMPDHDITEM2Info itemdb2 = item.CloneObjInfo();
@@ -461,12 +460,12 @@ namespace BrireTo.Order.BLL
                                             itemdb2.DBSP_ID = item.SP_ID;
                                             hitemInfoList2.Add(itemdb2);
                                         }
-                                        hasPro1012 = true;
+                                        lineReplaced = true;
                                     }
                                 }
                                 #endregion
 
-                                if (!hasPro1012)
+                                if (!lineReplaced)
                                 {
                                     item.INX = inx.ToString();
                                     // This subtracts the ZKJE set by the POS discounts above from

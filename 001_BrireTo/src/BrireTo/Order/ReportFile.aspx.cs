@@ -189,7 +189,7 @@ namespace BrireTo.Order
                 rowPos = 0;
                 List<ColumnInfo> firstHeaderArr = columns[0];
                 List<ColumnInfo> secondHeaderArr = columns.Count > 1 ? columns[1] : null;
-                List<ColumnInfo> thiredHeaderArr = columns.Count > 2 ? columns[2] : null;
+                List<ColumnInfo> thirdHeaderArr = columns.Count > 2 ? columns[2] : null;
                 if (firstHeaderArr != null && firstHeaderArr.Count > 0)//firstHeader header
                 {
                     int colPos = 0;
@@ -237,7 +237,7 @@ namespace BrireTo.Order
                                 int subColPos = colPos;
                                 foreach (string strI3 in subIndex3)
                                 {
-                                    ColumnInfo subcols = thiredHeaderArr[int.Parse(strI3)];
+                                    ColumnInfo subcols = thirdHeaderArr[int.Parse(strI3)];
                                     if (subcols == null)
                                         continue;
                                     sheet1.Cells[rowPos + 2, subColPos].Value = subcols.caption;

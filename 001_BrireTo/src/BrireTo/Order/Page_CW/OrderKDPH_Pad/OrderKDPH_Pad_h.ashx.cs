@@ -157,7 +157,7 @@ namespace BrireTo.Order.Page_CW.OrderKDPH_Pad
                 return result;
             }
 
-            B2C_DHDZTInfo sttatius = new B2C_DHDZTInfo
+            B2C_DHDZTInfo status = new B2C_DHDZTInfo
             {
                 JLBH = dhdbh,
                 CZR = CurrentUsr == null ? "0" : CurrentUsr.PERSON_ID,
@@ -166,7 +166,7 @@ namespace BrireTo.Order.Page_CW.OrderKDPH_Pad
             };
 
             //设置为已发货且更新订单状态
-            if (!aOrder.OrderHandle(sttatius, ref msg, 3.ToString()))
+            if (!aOrder.OrderHandle(status, ref msg, 3.ToString()))
             {
                 result.SuccFlag = -1;
                 result.ErrorMsg = dhdbh + "-" + dhdbh + "订单状态更新失败";
@@ -180,8 +180,8 @@ namespace BrireTo.Order.Page_CW.OrderKDPH_Pad
             if (!flag)
             {
                 //设置回退
-                sttatius.STEP = "8";
-                aOrder.OrderHandle(sttatius, ref msg, 8.ToString());
+                status.STEP = "8";
+                aOrder.OrderHandle(status, ref msg, 8.ToString());
                 result.ErrorMsg = json;
                 return result;
             }

@@ -215,16 +215,16 @@ namespace BrireTo.Order.controls.PopModel_order
         protected void GridView1_RowDataBound(object sender, GridViewRowEventArgs e)
         {
             Literal lb = e.Row.Cells[0].FindControl("lit_HtmlControl") as Literal;
-            string retrunvalue = GetReturnValue(e.Row.RowIndex);
+            string returnValue = GetReturnValue(e.Row.RowIndex);
             bool single = System.Convert.ToBoolean(_single);
-            string retrunKey = retrunvalue.IndexOf("$") > 0 ? retrunvalue.Split('$')[0] : retrunvalue;
+            string returnKey = returnValue.IndexOf("$") > 0 ? returnValue.Split('$')[0] : returnValue;
             if (lb != null)
             {
 
                 if (!single)
-                    lb.Text = "<input id='check_" + HttpUtility.HtmlEncode(retrunKey) + "' type=\"checkbox\" name=\"check_onlyyou\" value=\"" + HttpUtility.HtmlEncode(retrunvalue) + "\"  onclick='SaveCheckState(this)'/>";
+                    lb.Text = "<input id='check_" + HttpUtility.HtmlEncode(returnKey) + "' type=\"checkbox\" name=\"check_onlyyou\" value=\"" + HttpUtility.HtmlEncode(returnValue) + "\"  onclick='SaveCheckState(this)'/>";
                 else
-                    lb.Text = "<input id='radio_" + HttpUtility.HtmlEncode(retrunKey) + "' type=\"radio\" name=\"radio_onlyyou\" value=\"" + HttpUtility.HtmlEncode(retrunvalue) + "\" onclick='SaveCheckState(this)'/>";
+                    lb.Text = "<input id='radio_" + HttpUtility.HtmlEncode(returnKey) + "' type=\"radio\" name=\"radio_onlyyou\" value=\"" + HttpUtility.HtmlEncode(returnValue) + "\" onclick='SaveCheckState(this)'/>";
             }
         }
         private string GetReturnValue(int rowdinex)
