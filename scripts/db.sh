@@ -1,6 +1,6 @@
 #!/bin/bash
 # Starts MariaDB (Oracle mode) on 127.0.0.1 with a data folder of the project, when it is not running,
-# then creates the database $1 afresh with its user and loads 003_BrireToOrderDAL/sql/*.sql in order.
+# then creates the database $1 afresh with its user and loads BrireToOrderDAL/sql/*.sql in order.
 set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 run="$root/.run"; data="$run/mysql"
@@ -22,7 +22,7 @@ fi
 sql -e "drop database if exists \`$db\`; create database \`$db\`;
   create user if not exists 'brireto'@'127.0.0.1' identified by 'brireto';
   grant all on \`$db\`.* to 'brireto'@'127.0.0.1';"
-for f in "$root"/003_BrireToOrderDAL/sql/*.sql; do
+for f in "$root"/BrireToOrderDAL/sql/*.sql; do
   [ -e "$f" ] || continue
   sql --database="$db" < "$f" || { echo "loading $f failed" >&2; exit 1; }
 done

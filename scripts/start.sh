@@ -1,19 +1,19 @@
 #!/bin/bash
 # Builds the site and serves it on http://127.0.0.1:$PORT/ (fastcgi-mono-server4 behind nginx),
 # with MariaDB and a fresh database brireto (KEEP_DB=1 keeps the one there is; SAMPLE=1 loads the sample
-# data of 003_BrireToOrderDAL/sample/).
+# data of BrireToOrderDAL/sample/).
 set -e
 root="$(cd "$(dirname "$0")/.." && pwd)"
 port="${PORT:-8080}"; fcgi="${FCGI_PORT:-9000}"
-web="$root/001_BrireTo/src/BrireTo/Order"
+web="$root/BrireTo/src/BrireTo/Order"
 run="$root/.run"; mkdir -p "$run/nginx"
 for p in "$run/nginx/nginx.pid" "$run/fastcgi.pid"; do [ -f "$p" ] && kill "$(cat "$p")" 2>/dev/null || true; rm -f "$p"; done
-dotnet build "$root/001_BrireTo/BrireTo.csproj" -v:q -nologo
+dotnet build "$root/BrireTo/BrireTo.csproj" -v:q -nologo
 # a fresh database starts with fresh outside systems: the stand-ins' state files in the temp folder go too
 if [ "$KEEP_DB" != 1 ]; then "$root/scripts/db.sh" "${DB_NAME:-brireto}"
   t="${TMPDIR:-/tmp}"; rm -rf "$t/standin" "$t"/bfplat/deppon_* "$t"/bfplat/yilian_*; fi
 if [ "$SAMPLE" = 1 ]; then
-  for f in "$root"/003_BrireToOrderDAL/sample/*.sql; do
+  for f in "$root"/BrireToOrderDAL/sample/*.sql; do
     [ -e "$f" ] && mariadb --protocol=socket -S "$root/.run/mysqld.sock" -uroot "${DB_NAME:-brireto}" < "$f"
   done
 fi

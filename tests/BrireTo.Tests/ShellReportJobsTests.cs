@@ -92,11 +92,11 @@ namespace BrireTo.Tests
         private static string FindWebRoot()
         {
             var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "001_BrireTo")))
+            while (!Directory.Exists(Path.Combine(dir.FullName, "BrireTo")))
             {
                 dir = dir.Parent;
             }
-            return Path.Combine(dir.FullName, "001_BrireTo", "src", "BrireTo", "Order");
+            return Path.Combine(dir.FullName, "BrireTo", "src", "BrireTo", "Order");
         }
     }
 
