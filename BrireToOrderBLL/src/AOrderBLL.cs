@@ -33,6 +33,13 @@ namespace BrireTo.Order.BLL
         }
         public bool Hwg_Order_apply(string jlbh, string ali_zfdbh, string ali_lsh, ref string msg)
         {
+            // A retry after the Alipay declaration: its numbers were kept with its step.
+            if (string.IsNullOrEmpty(ali_zfdbh) && baseDAL.isAlipayacquire(jlbh))
+            {
+                string[] kept = (baseDAL.GetAlipayacquireBz(jlbh) + "||").Split('|');
+                ali_zfdbh = kept[1];
+                ali_lsh = kept[2];
+            }
             //-----------------------
             string cusdecl = "";
             DataTable dt_jkmc = baseDAL.GetHwgType(jlbh);

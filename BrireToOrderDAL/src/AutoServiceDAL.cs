@@ -99,12 +99,12 @@ namespace BrireTo.Order.DAL
                     modelDHDZT.STATUS = ((int)DHDZT.拣货完成).ToString();
                     modelDHDZT.FLAG = "1";
                     modelDHDZT.STEP = "6";
-                    // A failed OrderHandle stops the loop, so the remaining items are never
-                    // re-inserted after the delete. The result then depends on rmsg, which
-                    // OrderHandle is expected to fill.
+                    // A failed OrderHandle skips the express step; the remaining items are
+                    // still re-inserted. The result then depends on rmsg, which OrderHandle is
+                    // expected to fill.
                     if (!_orderDAL.OrderHandle(modelDHDZT, ref rmsg, ((int)DHDZT.拣货完成).ToString()))
                     {
-                        break;
+                        continue;
                     }
                     else {
                         //自动处理拣货完成的单，同时自动快递处理待发货的状态；

@@ -257,7 +257,7 @@ end canreturn");
         {
             // Statuses come from type 100 rows with xsbj=1. CNT counts only matching orders, so
             // count(D.JLBH) is 0 for outer-joined rows without an order.
-            return _dataProvider.ExecuteTable("select count(D.JLBH) CNT,F.MC,F.ID from b2c_dhd d,b2c_define f where d.status(+)=f.id and f.type=100 and f.xsbj=1 and d.dhr='" + EscapeSql(UserId) + "' group by f.id,F.MC ORDER BY F.ID");
+            return _dataProvider.ExecuteTable("select count(D.JLBH) CNT,F.MC,F.ID from b2c_dhd d,b2c_define f where d.status(+)=f.id and f.type=100 and f.xsbj=1 and d.dhr(+)='" + EscapeSql(UserId) + "' group by f.id,F.MC ORDER BY F.ID");
         }
         /// <summary>
         /// 查询待处理订单数量

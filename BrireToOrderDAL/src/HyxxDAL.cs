@@ -193,7 +193,7 @@ namespace BrireTo.Order.DAL
                 sql += " and MRSHRBJ=:MRBJ ";
                 sql += " order by inx "; 
             }
-            else
+            else if (!string.IsNullOrEmpty(mrbj))
             {
                 sql += " and MRSHRBJ=:MRBJ ";
             }           

@@ -219,6 +219,13 @@ namespace BrireTo.Order.DAL
             return false;
         }
 
+        //支付宝报关成功的记录: 支付宝报关接口成功|支付单编号|流水号
+        public string GetAlipayacquireBz(string jlbh)
+        {
+            DataTable dt = this._dataProvider.ExecuteTable("select BZ from B2C_DHDKJZT where step = 0 and flag = 1 and jlbh=:JLBH", new { JLBH = jlbh });
+            return dt.Rows.Count > 0 ? dt.Rows[0]["BZ"].ToString() : "";
+        }
+
 
 
 

@@ -330,7 +330,6 @@ namespace BrireTo.Order.DAL
             {
                 _dataProvider.ExecuteNonQuery("update b2c_cart set yxzkje=0 where id='" + SqlText(userId) + "'");//该会员的所有商品为无效
             }
-            Update_ZKJE(1, userId);
         }
 
         /// <summary>

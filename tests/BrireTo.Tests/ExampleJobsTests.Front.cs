@@ -50,6 +50,8 @@ namespace BrireTo.Tests
             var r = Job("member-centre", "13988000002", "K880002", "old880002", "new880002", "qq-880002", "1", "100")["result"];
             Assert.True((bool)r["pwd"]);
             Assert.Equal(2, (int)r["tgCnt"]);
+            Assert.Equal(Cell("select count(1) from B2C_DEFINE where TYPE = 100 and XSBJ = 1"), ((JArray)r["statusCnt"]).Count.ToString());
+            Assert.Contains(r["statusCnt"], s => (int)s["CNT"] == 0);
             Assert.Equal("1", Cell("select count(1) from B2C_HYXX where ID = 880002 and PWD = pg_encrypt_decrypt.ENCRYPT_3KEY_MODE('new880002', 1) and PWDRQ is not null"));
             Assert.Equal("1", Cell("select count(1) from B2C_OTHERLOG where OPENID = 'qq-880002'"));
             Assert.Equal("50", Cell("select round(JE) from B2C_HYJFBDD where HYID = 880002 and YDJH = 880001"));

@@ -213,9 +213,10 @@ namespace BrireTo.Tests
                 + " HWGSJ = 0, GSJE = 0, ZZSJE = 0, XFSJE = 0, DDZL = 1 where JLBH = :J");
             const string approve = "Page_Base/OrderCheck/OrderCheck_h.ashx?op=checkorders&jlbhs=%5B%22860102%22%5D";
             Assert.Equal("订单860102跨境购提交错误：订单860102收货人身份证号为空", (string)Web.Json(approve)["ErrorMsg"]);
-            Assert.Equal("1|支付宝报关接口成功", Cell("select FLAG || '|' || BZ from B2C_DHDKJZT where JLBH = 860102 and STEP = 0"));
+            Assert.StartsWith("1|支付宝报关接口成功|ALI860102|", Cell("select FLAG || '|' || BZ from B2C_DHDKJZT where JLBH = 860102 and STEP = 0"));
             Db.Exec("update B2C_DHD set SFZHM = '110101199001010011' where JLBH = 860102");
             Assert.Equal(0, (int)Web.Json(approve)["SuccFlag"]);
+            Assert.Equal(Cell("select BZ from B2C_DHDKJZT where JLBH = 860102 and STEP = 0"), "支付宝报关接口成功|" + Cell("select ALI_ZFDBH || '|' || ALI_LSH from B2C_DHDKJZTITEM where JLBH = 860102"));
             for (int i = 0; i < 3; i++) Job("customs-poll");
             Assert.Equal("0:0|1:22|2:24", Cell("select group_concat(INX, ':', STATUS order by INX separator '|') from B2C_DHDKJZTITEM where JLBH = 860102"));
             Assert.Equal("3", Cell("select STATUS from B2C_DHD where JLBH = 860102"));

@@ -233,6 +233,9 @@ namespace BrireTo.Tests
             Assert.Equal("没有已确认的明细", (string)Web.Json(Q(XNT, part.Concat(new[] { "op", "check" }).ToArray()))["ErrorMsg"]);
             Assert.Equal("确认操作失败", (string)Web.Json(Q(XNT, part.Concat(new[] { "op", "querenitem", "jzdbhs", "600301,x" }).ToArray()))["ErrorMsg"]);
             Assert.Equal("无分店数据", (string)Web.Json(Q(XNT, "op", "querenitem", "jsdbh", jsdbh, "mdid", "", "bmdm", "0101", "wldw", "W60301"))["ErrorMsg"]);
+            Db.Exec("delete from XTCZY_QX where PERSON_ID = 1 and MSG_ID = 4201003");
+            try { Assert.Equal("没有操作权限", (string)Web.Json(Q(XNT, part.Concat(new[] { "op", "querenitem", "jzdbhs", "600301" }).ToArray()))["ErrorMsg"]); }
+            finally { Db.Exec("insert into XTCZY_QX (PERSON_ID, MSG_ID) values (1, 4201003)"); }
             Assert.Equal(0, Convert.ToInt32(Row("select count(1) from B2C_JSDITEM where JZDBH between 600301 and 600303 and STATUS<>0")[0]));
             Assert.Equal("", Web.Get(Q(XNT, "op", "jsditemmx", "jsdbh", "")));
             Assert.Equal("暂无数据", Web.Get(Q("Page_CW/OrderJSDXNT/Export.aspx", "op", "excel", "lx", "1", "wldw", "W69999", "columns", "JLBH:x")));
@@ -283,7 +286,8 @@ namespace BrireTo.Tests
         [Fact]
         public void NamelessOrIdlessRequestsSaveAndDeleteNothing()
         {
-            Assert.Equal("", (string)Web.Json(Q(FKFS, "op", "savefkfs", "ID", "", "NAME", "", "TYPE", "1", "SXFBL", "0.6005", "ERPDZ", ""))["BackObject"]["id"]);
+            var nameless = Web.Json(Q(FKFS, "op", "savefkfs", "ID", "", "NAME", "", "TYPE", "1", "SXFBL", "0.6005", "ERPDZ", ""));
+            Assert.Equal("1 付款方式名称不能为空", nameless["SuccFlag"] + " " + nameless["ErrorMsg"]);
             Assert.Equal(0, Convert.ToInt32(Row("select count(1) from B2C_FKFS where SXFBL=0.6005")[0]));
             var refused = Web.Json(Q(FKFS, "op", "savehyjfcxd", "fkfs", "{\"NAME\":\"\",\"TYPE\":\"1\",\"SXFBL\":\"0.6006\"}"))["BackObject"];
             Assert.Equal("0 付款方式名称不能为空", refused["relFlag"] + " " + refused["relMsg"]);

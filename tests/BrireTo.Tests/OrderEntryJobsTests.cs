@@ -79,6 +79,7 @@ insert into B2C_CARRYGZDITEM (JLBH, INX, JEXX, ZLXX) values (200001, 0, '8', '1'
         public void PhoneOrderCartIsBuiltThroughTheHandler()
         {
             Assert.Equal("中心路2号", (string)Call("showshrxx", "hyid=200101")["BackObject"][0]["SHRADDRESS"]);
+            Assert.Equal(1, new BrireTo.Order.BLL.HyxxBLL().GetUserAddressList("200101", "").Rows.Count);
             Assert.Equal(0, (int)Call("addtoCart", "hyid=200101&ddly=0&splist=" + E("[\"200001\",\"200002\",\"200003\"]"))["SuccFlag"]);
             Assert.Equal(0, (int)Call("addtoCart", "hyid=200101&ddly=0&splist=" + E("[\"200001\"]"))["SuccFlag"]);
             Assert.Equal(0, (int)Call("updatecart", "hyid=200101&ddly=0&rows=" + Rows("200003x4"))["SuccFlag"]);
@@ -91,6 +92,15 @@ insert into B2C_CARRYGZDITEM (JLBH, INX, JEXX, ZLXX) values (200001, 0, '8', '1'
                 cart.Select(c => c["productId"] + ":" + c["productNum"] + ":" + c["selFlag"] + ":" + c["productPrice"]).OrderBy(s => s));
             var tea = Db.Table("select CXDBH, ZKJE, FDBH, DDLY from B2C_CART where ID = 200101 and SP_ID = 200001").Rows[0];
             Assert.Equal("200001/16/1/0", tea["CXDBH"] + "/" + tea["ZKJE"] + "/" + tea["FDBH"] + "/" + tea["DDLY"]);
+        }
+
+        [Fact]
+        public void CartDiscountStaysOnlyOnLinesOfAValidPromotion()
+        {
+            Db.Exec("insert into B2C_CART (ID, FDBH, SP_ID, DDLY, XSSL, LSDJ, CXDBH, ZKJE, YXZKJE) values (200199, '1', 200001, 0, 2, 58, 200001, 16, 0), (200199, '1', 200002, 0, 1, 12.5, NULL, 3, 0)");
+            new BrireTo.Order.BLL.ShopCartBLL().UpdateYXZKJE("200199");
+            Assert.Equal(16m, Val("select YXZKJE from B2C_CART where ID = 200199 and SP_ID = 200001", null));
+            Assert.Equal(0m, Val("select YXZKJE from B2C_CART where ID = 200199 and SP_ID = 200002", null));
         }
 
         [Fact]

@@ -145,6 +145,8 @@ namespace BrireTo.Tests
                 Order(more, "SHRMPHONE = '13900100211'", 100001, 1);
             Download(session, ListJ + "getlist&page=1&rows=10&param=" + param);
             Assert.Equal(11, SheetJlbhs(Download(session, "Page_JXCS/OrderList/OrderExport.ashx?op=x")).Length);
+            Download(session, ListJ + "getlist&page=1&rows=10&XSJE_B=999999&param=" + param);
+            Assert.Empty(Download(session, "Page_JXCS/OrderList/OrderExport.ashx?op=x"));
         }
 
         [Fact]

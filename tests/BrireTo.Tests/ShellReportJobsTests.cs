@@ -113,7 +113,9 @@ namespace BrireTo.Tests
         {
             Assert.Contains("<span id=\"lblUserName\">系统管理员</span>", Web.Get("Web/index.aspx"));
             Assert.Equal("[{ id: 'aB2CORDER', pId:'B2CORDER', name: '测试管理',title: 'B2CORDER',level:'1'}]", Web.Get("Web/menu.ashx?op=module"));
-            Assert.Contains(">特价促销单</a>", (string)Web.Json("Web/menu.ashx?op=menu")["html"]);
+            string menu = (string)Web.Json("Web/menu.ashx?op=menu")["html"];
+            Assert.Contains(">特价促销单</a>", menu);
+            Assert.Contains("/Page_Base/FKFS/Srch_B2C_FKFS.aspx?menuid=4200050&", menu);
             Assert.Equal(-99, (int)Web.Json("Web/menu.ashx?op=menu", false)["SuccFlag"]);
             Assert.Equal("", Web.Get("Web/menu.ashx?op=nosuch"));
         }
@@ -127,8 +129,9 @@ namespace BrireTo.Tests
             var byCode = Web.Json("BF_ddl.ashx?type=getryxx&page=1&rows=1&key=700000&bm=7101");
             Assert.Equal(2, (int)byCode["total"]);
             Assert.Equal("测七部", (string)byCode["rows"][0]["DEPT_NAME"]);
-            var sql = Web.Json("BF_ddl.ashx?type=getsqldata&sql=" + Uri.EscapeDataString("select RYDM from RYXX where PERSON_NAME = @测七乙@"));
+            var sql = Web.Json("BF_ddl.ashx?type=getsqldata&sql=" + Uri.EscapeDataString(Protect("select RYDM from RYXX where PERSON_NAME = @测七乙@")));
             Assert.Equal("7000002", (string)sql["BackObject"][0]["RYDM"]);
+            Assert.Equal(-1, (int)Web.Json("BF_ddl.ashx?type=getsqldata&sql=" + Uri.EscapeDataString("select RYDM from RYXX"))["SuccFlag"]);
             Assert.Contains("ZTO", Web.Json("BF_ddl.ashx?type=getcompany&yxbj=1")["BackObject"].Select(c => (string)c["KDJKDM"]));
             Assert.Contains("SF", Web.Json("BF_ddl.ashx?type=getphcompany&ptype=1")["BackObject"].Select(c => (string)c["KDJKDM"]));
 
@@ -138,6 +141,8 @@ namespace BrireTo.Tests
             var places = JArray.Parse(Web.Get(menu + "&type=showdata&level=1&value=71&isAuthorizeUse=false"));
             Assert.Equal(new[] { "7101", "7102" }, places.Select(p => (string)p["XSDDDM"]));
             Assert.Equal("七号店_七号店西", (string)JObject.Parse(Web.Get(menu + "&type=getonedata&value=7102"))["XSDDMC"]);
+            Assert.Equal("DropMenuList_h.ashx:无效table或code", Web.Get(menu.Replace("table=XSDD", "table=XSDD%20where%201%3D1") + "&type=showdata&level=0&value=&isAuthorizeUse=false"));
+            Assert.Equal("DropMenuList_h.ashx:无效table或code", Web.Get(menu.Replace("code=XSDDDM", "code=XSDDDM%20desc%2C1") + "&type=getonedata&value=7102"));
             Assert.Equal("522222", (string)Web.Json("PRJ_BASE/usercontrols/BF_DropMenu/DropMenuList_h.ashx?type=getbmfs&name=bm")["BackObject"]["codeRule"]);
         }
 
@@ -154,18 +159,28 @@ namespace BrireTo.Tests
             const string grid = "controls/PopModel_order/popModel.aspx?single=false&title=x";
             string form = Web.Get(grid);
             string html = Post(grid, "__VIEWSTATE", Field(form, "__VIEWSTATE"), "__EVENTVALIDATION", Field(form, "__EVENTVALIDATION"),
-                "hf_Sql", "select PERSON_ID, RYDM, PERSON_NAME from RYXX where PERSON_ID between 700001 and 700003 order by RYDM",
+                "hf_Sql", Protect("select PERSON_ID, RYDM, PERSON_NAME from RYXX where PERSON_ID between 700001 and 700003 order by RYDM"),
                 "hf_Col", "RYDM:工号,PERSON_NAME:姓名", "hf_ReturnField", "PERSON_ID$PERSON_NAME", "hf_ReturnList", "false", "btn_query", "查询");
             Assert.Contains("共 3 条", html);
             Assert.Contains("value=\"700002$测七乙\"", html);
             Assert.Contains("<td>7000003</td><td>测七丙</td>", html);
 
-            Assert.Equal("700003$7000003$测七丙", Web.Get("controls/PopModel_order/popAjax.aspx?sql=" + Uri.EscapeDataString("select PERSON_ID, RYDM, PERSON_NAME from RYXX")
+            Assert.DoesNotContain("共 3 条", Post(grid, "__VIEWSTATE", Field(form, "__VIEWSTATE"), "__EVENTVALIDATION", Field(form, "__EVENTVALIDATION"),
+                "hf_Sql", "select PERSON_ID from RYXX", "hf_Col", "PERSON_ID:x", "hf_ReturnField", "PERSON_ID", "hf_ReturnList", "false", "btn_query", "查询"));
+
+            const string pop = "controls/PopModel_order/popAjax.aspx?sql=";
+            Assert.Equal("700003$7000003$测七丙", Web.Get(pop + Uri.EscapeDataString(Protect("select PERSON_ID, RYDM, PERSON_NAME from RYXX"))
                 + "&condition=" + Uri.EscapeDataString("person_id = 700003")));
-            Assert.Equal("700002$7000002$测七乙", Web.Get("controls/PopModel_order/popAjax.aspx?sql=" + Uri.EscapeDataString("select PERSON_ID, RYDM, PERSON_NAME from RYXX where PERSON_ID between 700001 and 700003")
+            Assert.Equal("700002$7000002$测七乙", Web.Get(pop + Uri.EscapeDataString(Protect("select PERSON_ID, RYDM, PERSON_NAME from RYXX where PERSON_ID between 700001 and 700003"))
                 + "&condition=" + Uri.EscapeDataString("rydm = '7000002'")));
+            Assert.Equal("QX$7000003", Web.Get(pop + Uri.EscapeDataString(Protect("select 'QX' TAG, RYDM from RYXX")) + "&condition=" + Uri.EscapeDataString("person_id = 700003")));
+            Assert.DoesNotContain("7000003", Web.Get(pop + Uri.EscapeDataString("select RYDM from RYXX") + "&condition=" + Uri.EscapeDataString("person_id = 700003")));
+            string error = Web.Get(pop + Uri.EscapeDataString(Protect("select RYDM from RYXX")) + "&condition=" + Uri.EscapeDataString("rydm = 'x' and"));
+            Assert.Contains("&#39;", error);
+            Assert.DoesNotContain("'", error);
             Assert.Equal("[{'RYDM':'7000001'},{'RYDM':'7000002'}]", Web.Get("controls/PopModel_order/reportAjax.aspx?sql="
-                + Uri.EscapeDataString("select RYDM from RYXX where PERSON_ID in (700001, 700002) order by RYDM")));
+                + Uri.EscapeDataString(Protect("select RYDM from RYXX where PERSON_ID in (700001, 700002) order by RYDM"))));
+            Assert.Throws<InvalidOperationException>(() => Web.Get("controls/PopModel_order/reportAjax.aspx?sql=" + Uri.EscapeDataString("select RYDM from RYXX")));
             Assert.StartsWith("1|系统管理员|", Web.Get("controls/PopModel_order/reportAjax.aspx?type=person"));
         }
 
@@ -192,8 +207,9 @@ namespace BrireTo.Tests
             Assert.Equal("42.75", (string)dynamic["Footer"][0]["XSJE"]);
             Assert.Equal(4, JObject.Parse(Post("controls/ReportModel/Report_h.ashx", "op", "condition", "sql", plain))["BackObject"].Count());
 
+            Assert.DoesNotContain("700003", Web.Get("controls/print/printAjax.ashx?main=ture&sql=" + Uri.EscapeDataString("select JLBH from B2C_DHD where JLBH = 700003")));
             Assert.Equal("[{'JLBH':'700003','XSJE':'5'}]", Web.Get("controls/print/printAjax.ashx?main=ture&sql="
-                + Uri.EscapeDataString("select JLBH, XSJE from B2C_DHD where JLBH = 700003")));
+                + Uri.EscapeDataString(Protect("select JLBH, XSJE from B2C_DHD where JLBH = 700003"))));
         }
 
         [Fact]
@@ -284,6 +300,12 @@ namespace BrireTo.Tests
             Assert.Equal("没有要查询的数据", (string)Web.Json("controls/ReportModel/Report_h.ashx?op=specialChart&optype=2&YEAR=7002&SEASON=1")["ErrorMsg"]);
             Assert.Equal("参数空", (string)JObject.Parse(Post("controls/ReportModel/Report_h.ashx", "op", "saveUserSetting", "menuid", ""))["ErrorMsg"]);
             Assert.Equal(-99, (int)Web.Json("controls/ReportModel/Report_h.ashx?op=echartquery&YEAR=7001", false)["SuccFlag"]);
+        }
+
+        /// <summary>SQL protected ("_DC") as a page hands it to the handlers that run it.</summary>
+        private static string Protect(string sql)
+        {
+            return BaseUtilsNew.Security.Encrypt_DC(sql);
         }
 
         /// <summary>The protected SQL a report or popup page hands its grid (hidden field hf_Sql).</summary>

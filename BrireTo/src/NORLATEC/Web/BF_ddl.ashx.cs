@@ -127,6 +127,7 @@ namespace NORLATEC.Web
             DataTable dt = null;
             //前台传过来的sql东西EasyUI库会对其转码，我们再转换回来
             sql = HttpContext.Current.Server.UrlDecode(sql);
+            sql = BaseUtilsNew.Security.Decrypt_DC(sql);
             //后台处理完后再为其加上单引号
             sql = sql.Replace("@", "'");
             sql = sql.Replace("&lt;", "<");

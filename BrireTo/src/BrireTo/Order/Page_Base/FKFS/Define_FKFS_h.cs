@@ -148,8 +148,7 @@ namespace BrireTo.Order.Page_Base.FKFS
                         {
                             _dt = (DataTable)JsonConvert.DeserializeObject(_erpdz, typeof(DataTable));
                         }
-                            // When NAME is empty, nothing is saved, yet success is returned with
-                            // an empty id.
+                            // When NAME is empty, nothing is saved and the save fails.
                             if (fkfsInfo != null && !string.IsNullOrEmpty(fkfsInfo.NAME))
                             {
                                 FkfsBLL fkfsbll = new FkfsBLL();                      
@@ -174,6 +173,10 @@ namespace BrireTo.Order.Page_Base.FKFS
                                     }
                                 }
                                
+                            }
+                            else
+                            {
+                                return new ResultClass { SuccFlag = 1, ErrorMsg = "付款方式名称不能为空" };
                             }
                        
                         // SuccFlag 0 means success and 1 means failure in this method. SaveInfo

@@ -159,7 +159,7 @@ namespace BrireTo.Order.Page_Base.OrderCheck
 
                                 if (_abll.alipay_acquire(_jlbhArray[i], ref _msg, ref _orderid, ref _paymenttransactionid))
                                 {
-                                    _abll.InsertB2C_DHDKJZT(_jlbhArray[i], "0", true, CurrentUsr.PERSON_ID, CurrentUsr.PERSON_NAME, "支付宝报关接口成功");
+                                    _abll.InsertB2C_DHDKJZT(_jlbhArray[i], "0", true, CurrentUsr.PERSON_ID, CurrentUsr.PERSON_NAME, "支付宝报关接口成功|" + _orderid + "|" + _paymenttransactionid);
 
                                 }
                                 else
@@ -170,8 +170,8 @@ namespace BrireTo.Order.Page_Base.OrderCheck
                                 }
                             }
 
-                            // On a retry, if Alipay was already declared, _orderid and
-                            // _paymenttransactionid stay empty when this submission runs.
+                            // On a retry, if Alipay was already declared, Hwg_Order_apply reads
+                            // the numbers kept with its step.
                             if (!_abll.IsHwgStatus(_jlbhArray[i]))
                             {
                                 if (_abll.Hwg_Order_apply(_jlbhArray[i], _orderid, _paymenttransactionid, ref _msg))

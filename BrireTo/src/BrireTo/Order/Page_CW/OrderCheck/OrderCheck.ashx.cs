@@ -152,7 +152,7 @@ namespace BrireTo.Order.Page_CW.OrderCheck
                                 {
                                     // Each filing step is logged with its status code, "0" for
                                     // payment and "1" for the order filing.
-                                    aOrderBLL.InsertB2C_DHDKJZT(_Codes[i], "0", true, CurrentUsr.PERSON_ID, CurrentUsr.PERSON_NAME, "支付宝报关接口成功");
+                                    aOrderBLL.InsertB2C_DHDKJZT(_Codes[i], "0", true, CurrentUsr.PERSON_ID, CurrentUsr.PERSON_NAME, "支付宝报关接口成功|" + alipay_hwbh + "|" + alipay_seqno);
                                 }
                                 else
                                 {

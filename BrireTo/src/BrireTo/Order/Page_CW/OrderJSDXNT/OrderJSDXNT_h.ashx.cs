@@ -362,7 +362,8 @@ namespace BrireTo.Order.Page_CW.OrderJSDXNT
 
         public bool EnableMsgItem(int msg_id)
         {
-            return true;
+            QxBLL pBLL = new QxBLL();
+            return pBLL.EnableMsgItem(int.Parse(CurrentUsr.PERSON_ID), msg_id);
         }
         public bool IsReusable
         {

@@ -38,10 +38,11 @@ namespace BrireTo.Order.Page_JXCS.OrderList
                 OrderSrchInfo srchInfo = string.IsNullOrEmpty(reqParam) ? new OrderSrchInfo() : JsonConvert.DeserializeObject(reqParam, typeof(OrderSrchInfo)) as OrderSrchInfo;
 
                 AOrderBLL aOrderBLL = new AOrderBLL();
-                var totalCount = aOrderBLL.GetOrderCount(srchInfo, CurrentUsr);
+                string xsje_b = Session["OrderListXSJE_B"] as string, xsje_e = Session["OrderListXSJE_E"] as string;
+                var totalCount = aOrderBLL.GetOrderCount(srchInfo, CurrentUsr, xsje_b, xsje_e);
                 pageSize = Math.Max(Convert.ToInt32(totalCount), pageSize);
                 pageIndex = 0;
-                DataTable dt = aOrderBLL.GetOrderList(pageSize, pageIndex, srchInfo, CurrentUsr, "", "");
+                DataTable dt = aOrderBLL.GetOrderList(pageSize, pageIndex, srchInfo, CurrentUsr, xsje_b, xsje_e);
                 if (dt.Rows.Count > 0)
                 {
                     HttpContext.Current.Response.Clear();

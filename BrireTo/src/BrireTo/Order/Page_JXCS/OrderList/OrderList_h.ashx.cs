@@ -50,6 +50,8 @@ namespace BrireTo.Order.Page_JXCS.OrderList
                     reqParam = System.Web.HttpUtility.UrlDecode(reqParam);
                     //记录查询条件
                     Session["OrderListParam"] = reqParam;
+                    Session["OrderListXSJE_B"] = xsje_b;
+                    Session["OrderListXSJE_E"] = xsje_e;
                     return GetOrderList(pageSize, pageIndex, reqParam, xsje_b, xsje_e);
                 default:
                     return new ResultClass()

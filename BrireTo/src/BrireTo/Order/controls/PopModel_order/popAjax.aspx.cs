@@ -15,16 +15,16 @@ namespace BrireTo.Order.controls.PopModel_order
         {
             try
             {
-                string sql = Request.QueryString["sql"].ToString();
+                string sql = BaseUtilsNew.Security.Decrypt_DC(Request.QueryString["sql"].ToString());
 
 
                 string condition = Request.QueryString["condition"].ToString();
 
 
-                sql = sql.ToLower();
-                if (sql.Replace(" ", "").IndexOf("where") > 0)
+                string lower = sql.ToLower();
+                if (lower.Replace(" ", "").IndexOf("where") > 0)
                 {
-                    int index = sql.IndexOf("where") + "where".Length;
+                    int index = lower.IndexOf("where") + "where".Length;
                     sql = sql.Substring(0, index) + " " + condition + " and " + sql.Substring(index);
                 }
                 else
@@ -38,8 +38,8 @@ namespace BrireTo.Order.controls.PopModel_order
             }
             catch (Exception err)
             {
-                ScriptManager.RegisterStartupScript(this.Page, this.GetType(), "error", "alert('" + err.Message + "')", true);
-                Response.Write(err.Message);
+                ScriptManager.RegisterStartupScript(this.Page, this.GetType(), "error", "alert('" + HttpUtility.JavaScriptStringEncode(err.Message) + "')", true);
+                Response.Write(HttpUtility.HtmlEncode(err.Message));
             }
         }
 

@@ -105,6 +105,7 @@ namespace BrireTo.Order.controls.PopModel_order
                 {
                     return false;
                 }
+                sqlwhere = BaseUtilsNew.Security.Decrypt_DC(sqlwhere);
                 ControlerBLL logic = new ControlerBLL();
 
                 #region 执行SQL

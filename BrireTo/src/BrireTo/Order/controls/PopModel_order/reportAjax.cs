@@ -31,7 +31,7 @@ namespace BrireTo.Order.controls.PopModel_order
                     return;
 
                 }
-            string sql = Request.QueryString["sql"].ToString();
+            string sql = BaseUtilsNew.Security.Decrypt_DC(Request.QueryString["sql"].ToString());
 
             string jsonstr = GetJsonStr(sql);
             Response.Write(jsonstr);

@@ -25,6 +25,7 @@ namespace BrireTo.Order.controls.print
                     sql = GlobalObject.decodeURIComponent(sql);
                 }
                 catch { }
+                sql = BaseUtilsNew.Security.Decrypt_DC(sql);
                 Report_ExportBLL bll = new Report_ExportBLL();
                 DataTable dt = bll.Getdata(sql);
                 dt = RemoveColumn(dt);

@@ -57,6 +57,10 @@ namespace NORLATEC.Web.PRJ_BASE.usercontrols.BF_DropMenu
                 {
                     table = HttpUtility.UrlDecode(table);
                 }
+                if (!IsSqlName(table) || !(string.IsNullOrEmpty(code) || IsSqlName(code)))
+                {
+                    throw new Exception("无效table或code");
+                }
                 if (!string.IsNullOrEmpty(authorizeCode))
                     authorizeCode = HttpContext.Current.Server.UrlDecode(authorizeCode);
                 //缓存Key
@@ -233,6 +237,10 @@ namespace NORLATEC.Web.PRJ_BASE.usercontrols.BF_DropMenu
                 if (!string.IsNullOrEmpty(table))
                 {
                     table = HttpUtility.UrlDecode(table);
+                }
+                if (!IsSqlName(table) || !(string.IsNullOrEmpty(code) || IsSqlName(code)))
+                {
+                    throw new Exception("无效table或code");
                 }
                 string orderby = string.IsNullOrEmpty(code) ? "1" : code + " ASC";
                 string chkey;
@@ -491,6 +499,12 @@ namespace NORLATEC.Web.PRJ_BASE.usercontrols.BF_DropMenu
             }
             authorStr = " and ( " + authorStr + ")";
             return authorStr;
+        }
+
+        /// <summary>A table or column name of the request: word characters and one "." at most, so that no SQL rides in it.</summary>
+        private static bool IsSqlName(string name)
+        {
+            return Regex.IsMatch(name ?? "", @"^\w+(\.\w+)?$");
         }
 
         private bool GetAuthorStr(ref string str)
