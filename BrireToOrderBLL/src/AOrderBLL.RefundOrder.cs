@@ -621,7 +621,8 @@ namespace BrireTo.Order.BLL
             {
                 baseDAL.AbortTransaction();
                 _log.Error("更改订单状态失败-", old_b2cdhdinfo.JLBH, old_b2cdhdinfo.STATUS, old_b2cdhdinfo.FKQK, thdbh, e);
-                //成功了,更改订单状态失败无所谓
+                rMsg = e.Message;
+                return false;
             }
             //交易成功
             return true;

@@ -117,8 +117,7 @@ namespace BrireTo.Order.BLL
 
                 List<PromotionResultInfo> PRInfoList = pBLL.GetPromotionReultInfoList();
                 // ERP discount rows are deleted and rebuilt inside one transaction; on any failure
-                // it is rolled back and the error is only logged, so the method still goes on to
-                // the member and ERP submits with the old discounts.
+                // it is rolled back and the method returns false before the member and ERP submits.
                 try
                 {
                     baseDAL.BeginTransaction();
@@ -183,6 +182,8 @@ namespace BrireTo.Order.BLL
                 {
                     _log.Error("处理erp折扣失败", ex);
                     baseDAL.AbortTransaction();
+                    rMsg = "处理erp折扣失败";
+                    return false;
                 }
             }
             //--------------------

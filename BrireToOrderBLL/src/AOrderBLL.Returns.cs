@@ -206,7 +206,8 @@ namespace BrireTo.Order.BLL
                 // below still run before that check.
                 int dhdflag = insertB2C_DHD(info);
                 // Lines are inserted after the header and one by one. No transaction is opened in
-                // this method, so rows written before a later early return stay in place.
+                // this method, so rows written before a later early return stay in place; a CRM or
+                // POS failure voids the return order (status 10).
                 foreach (B2C_DHDITEMInfo o in b2c_dhditeminfolist)
                 {
                     InsertB2C_DHDItem(o);
@@ -221,6 +222,7 @@ namespace BrireTo.Order.BLL
                 // goes on.
                 if (b2chy != null && !bll.CrmOrderRefund(jlbhnew, orderinfo.JLBH, b2chy.CRMHYID, b2chy.CRMHYK_NO, ref msg))
                 {
+                    baseDAL.ClearThDhd(orderinfo.JLBH, orderinfo.STATUS, orderinfo.FKQK, jlbhnew);
                     return false;
                 }
 
@@ -256,11 +258,12 @@ namespace BrireTo.Order.BLL
                        });
                 }
                 bfplatLib.PosOrderReturnResponseInfo response = null;
-                // A POS failure returns its message. The return order and CRM reversal already
-                // written are kept.
+                // A POS failure returns its message. The return order is voided (status 10), as on a
+                // CRM failure, so a rerun starts afresh; the CRM reversal already made is kept.
                 bool bPosReturn = bfplatLib.bfplatUtil.PosOrderReturn(request, CompanyCode, ref _mg, ref response);
                 if (!bPosReturn)
                 {
+                    baseDAL.ClearThDhd(orderinfo.JLBH, orderinfo.STATUS, orderinfo.FKQK, jlbhnew);
                     msg = _mg;
                     return false;
                 }

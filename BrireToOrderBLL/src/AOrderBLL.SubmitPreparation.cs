@@ -503,14 +503,16 @@ namespace BrireTo.Order.BLL
 
                             // If anything in the try block throws, including decimal.Parse on a
                             // bad string or SingleOrDefault finding duplicates, the lines stay as
-                            // they were and the error is only logged. The discount list still goes
-                            // into the session.
+                            // they were and the method fails before the discount list goes into
+                            // the session.
                             baseDAL.CommitTransaction();
                         }
                         catch (Exception ex)
                         {
                             _log.Error("处理erp折扣失败", ex);
                             baseDAL.AbortTransaction();
+                            rMsg = "处理erp折扣失败";
+                            return false;
                         }
                     }
 

@@ -140,8 +140,7 @@ namespace BrireTo.Order.BLL
                         log_Hwg.Info("海外购订单查询结果", returnobj.ReturnBody);
                         // One status item is written per manifest entry, and INX is the entry's
                         // position starting at 0. An empty MftInfos array still calls
-                        // UpdateHwgztitem with no items, but then the MftInfos[0] check below
-                        // throws.
+                        // UpdateHwgztitem with no items, and the check below is then skipped.
                         B2C_DHDKJZTITEMInfo[] kjztitem = new B2C_DHDKJZTITEMInfo[returnobj.ReturnBody.MftInfos.Length];
                         for (int j = 0; j < returnobj.ReturnBody.MftInfos.Length; j++)
                         {
@@ -157,10 +156,10 @@ namespace BrireTo.Order.BLL
                         }
                         baseDal.UpdateHwgztitem(hwgsrch.Rows[i]["JLBH"].ToString(), kjztitem, ref rmsg);
 
-                        // Only the first manifest entry's status decides cancellation. The status
+                        // Only the first manifest entry's status, if there is one, decides cancellation. The status
                         // codes "13", "23" and "01" trigger a full refund of every product on the
                         // order.
-                        if (returnobj.ReturnBody.MftInfos[0].Status == "13" || returnobj.ReturnBody.MftInfos[0].Status == "23" || returnobj.ReturnBody.MftInfos[0].Status == "01")
+                        if (returnobj.ReturnBody.MftInfos.Length > 0 && (returnobj.ReturnBody.MftInfos[0].Status == "13" || returnobj.ReturnBody.MftInfos[0].Status == "23" || returnobj.ReturnBody.MftInfos[0].Status == "01"))
                         {//国检审核未过或者海关单证审核未过，则库存不足
                             //取消订单
                             aorderbll.RefundOrderAllProducts(hwgsrch.Rows[i]["JLBH"].ToString(), "", "", "国检审核未过或者海关单证审核未过或者库存不足", false, "-1", "系统", GetAutoServiceParamCompanyCode(), ref rmsg);
@@ -522,9 +521,13 @@ namespace BrireTo.Order.BLL
             ErpBLL erpbll = new ErpBLL();
             foreach (DataRow dr in dt.Rows)
             {
-                // ERP shipping and order confirmation run for every row. The rmsg from the ERP
-                // call is not checked before the confirmation.
-                erpbll.ErpOrderFaHuo(dr["JLBH"].ToString(), "-1", "系统自动", out rmsg);
+                // ERP shipping runs for every row; an order whose shipping fails is skipped and
+                // not confirmed.
+                if (!erpbll.ErpOrderFaHuo(dr["JLBH"].ToString(), "-1", "系统自动", out rmsg))
+                {
+                    _log.Error("erp订单发货失败", rmsg);
+                    continue;
+                }
                 orderDal.DhdQueRen(dr["JLBH"].ToString(), new XTCZYInfo(){ PERSON_ID="-1", PERSON_NAME="系统自动"}, null, "1", out rmsg);
             }
             return true;
@@ -1053,9 +1056,9 @@ namespace BrireTo.Order.BLL
                     foreach (dingdingRequest item in infoList)//逐个推送
                     {
                         result = bfplatUtil.SendDingDingMsg(item, ref rMsg);
-                        // Status is updated by company code, so every message row of that company
-                        // gets the result of this send.
-                        baseDal.updateDingDingMessageStatus(item.company_code, result ? 1 : 2);//更新发送状态
+                        // Status is updated by company code and message text, so each message
+                        // row gets the result of its own send.
+                        baseDal.updateDingDingMessageStatus(item.company_code, item.msg.text.content, result ? 1 : 2);//更新发送状态
                     }
                 }
                 catch (Exception ex)

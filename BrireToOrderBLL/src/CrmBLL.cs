@@ -50,9 +50,8 @@ namespace BrireTo.Order.BLL
 
         public CrmBLL()
         {
-            // The flag starts from the base order source, but several methods below set it to true
-            // from the order's own DDLY and never reset it, so it stays set for later calls on the
-            // same instance.
+            // The flag starts from the base order source; each method below sets it again from the
+            // order's own DDLY.
             isZZSystem = (DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString());
             baseDAL = new CrmOrderDAL();
 
@@ -588,7 +587,7 @@ namespace BrireTo.Order.BLL
                 return true;
             }
             //有生活卡系统的使用CRM的付款方式,但是付款时要改变参数
-            if (b2cdhdinfo.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString()) isZZSystem = true;
+            isZZSystem = (b2cdhdinfo.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString());
 
             bool bResult = false;
             /*crm支付*/
@@ -973,7 +972,7 @@ namespace BrireTo.Order.BLL
                 rMsg = "没有获取到要上传到CRM的商品";
                 return null;
             }
-            if (dt.Rows[0]["DDLY"].ToString() == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString()) isZZSystem = true;
+            isZZSystem = (dt.Rows[0]["DDLY"].ToString() == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString());
             DataView dv = dt.AsDataView();
             // Rows are sorted by INX here, unlike the submit path, because the discount query
             // sends one flat item list.
@@ -1129,7 +1128,7 @@ namespace BrireTo.Order.BLL
             List<B2C_DHDITEMInfo> dhdfkfsinfo = null;
             List<B2C_FKFSDZInfo> fkfsdzinfo = null; B2C_FKFSDZInfo newfkfsid = null;
             var dhdinfo = baseDAL.GetObject<B2C_DHDInfo>(new B2C_DHDInfo { JLBH = jlbh });
-            if (dhdinfo.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString()) isZZSystem = true;
+            isZZSystem = (dhdinfo.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString());
             if (isZZSystem)
             {
                 dhdfkfsinfo = baseDAL.GetObjectList<B2C_DHDITEMInfo>(new B2C_DHDITEMInfo { JLBH = jlbh });
@@ -1219,7 +1218,7 @@ namespace BrireTo.Order.BLL
             // "0" is returned.
             if (tp2Info == null) return true;
             List<B2C_FKFSDZInfo> fkfsdzinfo = null; B2C_FKFSDZInfo newfkfsid = null;
-            if (tp2Info.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString()) isZZSystem = true;
+            isZZSystem = (tp2Info.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString());
             if (isZZSystem)
             {
                 fkfsdzinfo = baseDAL.GetObjectList<B2C_FKFSDZInfo>(new B2C_FKFSDZInfo { SHDM = tp2Info.SHDM });
@@ -1316,7 +1315,7 @@ namespace BrireTo.Order.BLL
             }
             B2C_DHDInfo dhdinfo = baseDAL.GetObject<B2C_DHDInfo>(new B2C_DHDInfo { JLBH = dhdbh });//crm订单上传完成才退单
             List<B2C_DHDITEMInfo> dhdItemInfo = baseDAL.GetObjectList<B2C_DHDITEMInfo>(new B2C_DHDITEMInfo { JLBH = dhdbh });
-            if (dhdinfo.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString()) isZZSystem = true;
+            isZZSystem = (dhdinfo.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString());
 
             decimal transMoney = 0;
             /*获取电子券系列付款方式 lbp_posfkfs eCouponNo */
@@ -1387,7 +1386,7 @@ namespace BrireTo.Order.BLL
             }
 
             B2C_DHDInfo dhdinfo = baseDAL.GetObject<B2C_DHDInfo>(new B2C_DHDInfo { JLBH = dhdbh });//crm订单上传完成才退单
-            if (dhdinfo.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString()) isZZSystem = true;
+            isZZSystem = (dhdinfo.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString());
             decimal transMoney = 0;
             /*获取电子券系列付款方式 lbp_posfkfs eCouponNo */
             List<CrmLib.Param.pay> pays = new List<CrmLib.Param.pay>();
@@ -1604,7 +1603,7 @@ namespace BrireTo.Order.BLL
             // CRM, so nothing is sent.
             if (dhdCrmInfoTemp.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString() && dhdCrmInfoTemp.FKFS == "0") return true;
             //有生活卡系统的使用CRM的付款方式,但是付款时要改变参数
-            if (dhdCrmInfoTemp.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString()) isZZSystem = true;
+            isZZSystem = (dhdCrmInfoTemp.DDLY == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString());
 
             bool isTmpOrder = false;
             bool isCrmOrder = baseDAL.OrderProductIsUserdCrm(thdbh, isTmpOrder);
@@ -1900,10 +1899,7 @@ namespace BrireTo.Order.BLL
                 rMsg = "crm订单数据错误-款台";
                 return false;
             }
-            if (dtitem.Rows[0]["DDLY"].ToString() == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString())
-            {
-                isZZSystem = true;
-            }
+            isZZSystem = (dtitem.Rows[0]["DDLY"].ToString() == Convert.ToInt32(EnumOrderCity.殡葬服务).ToString());
             // The terminal number comes from the first item of the temporary order, and an empty
             // one stops the deduction.
             string posno = isZZSystem ? dtitem.Rows[0]["ZZSKTNO"].ToString() : dtitem.Rows[0]["sktno"].ToString();

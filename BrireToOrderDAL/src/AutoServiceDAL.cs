@@ -349,13 +349,14 @@ namespace BrireTo.Order.DAL
         /// 更新钉钉消息的状态
         /// </summary>
         /// <param name="companyCode"></param>
+        /// <param name="message"></param>
         /// <param name="status"></param>
-        public void updateDingDingMessageStatus(string companyCode, int status)
+        public void updateDingDingMessageStatus(string companyCode, string message, int status)
         {
             // status is an int and is concatenated into the SQL text. Only today's rows (PROCDATE
-            // = TRUNC(SYSDATE)) for the company are updated.
-            string sql = @"update dingdingmessage set  STATUS=" + status + @" where PROCDATE=TRUNC(SYSDATE) AND COMPANY_CODE=:COMPANY_CODE";
-            _dataProvider.ExecuteTable(sql, new { COMPANY_CODE = companyCode });
+            // = TRUNC(SYSDATE)) of the company with this message are updated.
+            string sql = @"update dingdingmessage set  STATUS=" + status + @" where PROCDATE=TRUNC(SYSDATE) AND COMPANY_CODE=:COMPANY_CODE AND MESSAGE=:MESSAGE";
+            _dataProvider.ExecuteTable(sql, new { COMPANY_CODE = companyCode, MESSAGE = message });
         }
 
         /// <summary>

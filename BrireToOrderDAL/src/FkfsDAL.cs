@@ -146,7 +146,7 @@ namespace BrireTo.Order.DAL
 				}
 				if (!string.IsNullOrEmpty(fkinfo.YHQLX))
 				{
-					sqlcon = sqlcon + " and f.yhqid='" + Escape(fkinfo.YHQLX) + "'";
+					sqlcon = sqlcon + " and f.yhqlx='" + Escape(fkinfo.YHQLX) + "'";
 				}
 			}
 			count = Convert.ToInt32(this._dataProvider.ExecuteTable(sqlcnt + sqlcon).Rows[0]["CNT"]);

@@ -46,7 +46,7 @@ namespace BrireTo.Order.DAL
                     WOOL_NAME3 = oB2cHyxxInfo.WOOL_NAME,
                     MPHONE = oB2cHyxxInfo.MPHONE
                 };
-                DataTable tabletem = this._dataProvider.ExecuteTable(pageSize, pageIndex, cntSql, param); //取会员总数
+                DataTable tabletem = this._dataProvider.ExecuteTable(cntSql, param); //取会员总数
                 if (tabletem != null && tabletem.Rows.Count > 0)
                 {
                     cnt = int.Parse(tabletem.Rows[0][0].ToString());
@@ -300,7 +300,7 @@ namespace BrireTo.Order.DAL
         public int UpdateDr_Dj(string id, string drsj)
         {
             string sql = "update b2c_hyxx set drcs=nvl(drcs,0)+1, drsj=to_date(:DRSJ,'yyyy-mm-dd hh24:mi:ss') where id=:ID";
-            string sql1 = "update b2c_hyxx set scsj=to_date('" + DateTime.Now.ToString() + "','yyyy-mm-dd hh24:mi:ss') where id=:ID and scsj is null";
+            string sql1 = "update b2c_hyxx set scsj=to_date('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','yyyy-mm-dd hh24:mi:ss') where id=:ID and scsj is null";
             _dataProvider.ExecuteNonQuery(sql1, new { ID = id });
             return _dataProvider.ExecuteNonQuery(sql, new { DRSJ = drsj, ID = id });
         }
@@ -733,12 +733,12 @@ namespace BrireTo.Order.DAL
             DataTable temp = _dataProvider.ExecuteTable(strSql, new { JLBH = hrgroupid });
             bool flg = false;
             //先判断会员类型
-            if (!flg)
+            if (!flg && !string.IsNullOrEmpty(hyInfo.VIPTYPE))
             {
                 flg = temp.Select("VIPTYPE=" + hyInfo.VIPTYPE).Length > 0;
             }
             //再判断会员属性
-            if (!flg)
+            if (!flg && !string.IsNullOrEmpty(hyInfo.ZCBJ))
             {
                 flg = temp.Select("ZCBJ=" + hyInfo.ZCBJ).Length > 0;
             }

@@ -81,6 +81,14 @@ namespace BrireTo.Tests
                 Assert.Equal(1, dal.UpdateDj("9301", "2026-03-05 05:06:07"));
                 Assert.Equal("2026-03-05 05:06:07", dal.GetObject(new B2C_HYXXInfo { ID = "9301" }).DRSJ);
                 Assert.Equal(2m, Db.Table("select DRCS from B2C_HYXX where ID = 9301").Rows[0]["DRCS"]);
+                Assert.Equal(1, dal.UpdateDr_Dj("9301", "2026-03-06 05:06:07"));
+                Assert.Equal(System.DateTime.Today, ((System.DateTime)Db.Table("select SCSJ from B2C_HYXX where ID = 9301").Rows[0]["SCSJ"]).Date);
+
+                dal.InsertObject(new B2C_HYXXInfo { ID = "9302", NAME = "paged", MPHONE = "13900009302" });
+                dal.InsertObject(new B2C_HYXXInfo { ID = "9303", NAME = "paged", MPHONE = "13900009302" });
+                int count = 0;
+                Assert.Single(dal.GetHyxxList(1, 1, new B2C_HYXXInfo { MPHONE = "13900009302" }, ref count));
+                Assert.Equal(2, count);
             }
         }
     

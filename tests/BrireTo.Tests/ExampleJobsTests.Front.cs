@@ -44,7 +44,8 @@ namespace BrireTo.Tests
                 insert into B2C_HYGROUP (JLBH, STATUS) values (880001, 2); insert into B2C_HYGROUPITEM (JLBH, VIPTYPE) values (880001, '1');
                 insert into B2C_HYJFCXD (JLBH, HYGROUPID, KSRQ, JSRQ, STATUS, CXLX) values (880001, 880001, sysdate - interval 1 day, sysdate + interval 1 day, 2, 1);
                 insert into B2C_HYJFCXDITEM (JLBH, YHQID, JE) values (880001, -1, 50);
-                insert into B2C_HYXX (ID, MPHONE, NAME, STATUS, CRMHYID, CRMHYK_NO, VIPTYPE, ZCBJ) values (880004, '13988000004', '会员辛', 1, 880004, 'K880004', '1', 1)");
+                insert into B2C_HYXX (ID, MPHONE, NAME, STATUS, CRMHYID, CRMHYK_NO, VIPTYPE, ZCBJ) values (880004, '13988000004', '会员辛', 1, 880004, 'K880004', '1', 1), (880005, '13988000005', '会员壬', 1, 880005, 'K880005', null, null);
+                insert into B2C_HYGROUPITEM (JLBH, HYID) values (880001, 880005)");
             Order(880111, 880002, "4", "1", "1", 880001, 2, 24, "update B2C_DHD set DDLY = 1, TGJLBH = 880002 where JLBH = :J; insert into B2C_DHDITEM (JLBH, INX, SUBINX, SP_ID, SPSL, XSJE) values (:J, 1, 0, 880002, 1, 22)");
             Assert.False((bool)Job("member-centre", "13988000002", "K880002", "wrong", "new880002", "qq-880002", "1", "100")["result"]["pwd"]);
             var r = Job("member-centre", "13988000002", "K880002", "old880002", "new880002", "qq-880002", "1", "100")["result"];
@@ -57,6 +58,8 @@ namespace BrireTo.Tests
             Assert.Equal("50", Cell("select round(JE) from B2C_HYJFBDD where HYID = 880002 and YDJH = 880001"));
             Job("member-centre", "13988000004", "K880004", "", "", "qq-880004", "0", "100");
             Assert.Equal("50", Cell("select round(JE) from B2C_HYJFBDD where HYID = 880004 and YDJH = 880001"));
+            Job("member-centre", "13988000005", "K880005", "", "", "qq-880005", "0", "100");
+            Assert.Equal("50", Cell("select round(JE) from B2C_HYJFBDD where HYID = 880005 and YDJH = 880001"));
             Assert.Equal("1", Cell("select INX from B2C_USERADDRESS where HYID = 880002 and MRSHRBJ = 1"));
         }
 

@@ -138,9 +138,11 @@ namespace BrireTo.Tests
         public void DingDingMessagesWithoutReceiversFail()
         {
             Db.Exec(@"insert into DINGDINGMESSAGE (COMPANY_CODE, PROCDATE, AGENT_ID, USERLIST, DATATYPE, MESSAGE, STATUS) values
-                ('8601', trunc(sysdate), '860001', 'u860001', 1, '订单待处理', 0), ('8602', trunc(sysdate), '860002', null, 1, '无接收人', 0)");
+                ('8601', trunc(sysdate), '860001', 'u860001', 1, '订单待处理', 0), ('8602', trunc(sysdate), '860002', null, 1, '无接收人', 0),
+                ('8601', trunc(sysdate), '860001', null, 1, '无接收人8601', 0)");
             Assert.True((bool)Job("dingding")["result"]);
-            Assert.Equal("1", Cell("select STATUS from DINGDINGMESSAGE where COMPANY_CODE = '8601'"));
+            Assert.Equal("1", Cell("select STATUS from DINGDINGMESSAGE where COMPANY_CODE = '8601' and MESSAGE = '订单待处理'"));
+            Assert.Equal("2", Cell("select STATUS from DINGDINGMESSAGE where MESSAGE = '无接收人8601'"));
             Assert.Equal("2", Cell("select STATUS from DINGDINGMESSAGE where COMPANY_CODE = '8602'"));
         }
 

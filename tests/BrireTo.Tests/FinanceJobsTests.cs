@@ -268,9 +268,9 @@ namespace BrireTo.Tests
             Assert.Equal("M600401", (string)Web.Json(Q(FKFS, "op", "loadfkfsitme", "ID", id))["BackObject"]["list"][0]["VALUE"]);
             Db.Exec("delete from B2C_FKFSITEM where ID=:ID", new { ID = id });
 
-            var coupon = Web.Json(Q(FKFS, "op", "savehyjfcxd", "fkfs", "{\"NAME\":\"券600402\",\"TYPE\":\"1\",\"ISSHOW\":\"1\",\"ISYHQ\":\"1\",\"YHQID\":\"600401\"}"));
+            var coupon = Web.Json(Q(FKFS, "op", "savehyjfcxd", "fkfs", "{\"NAME\":\"券600402\",\"TYPE\":\"1\",\"ISSHOW\":\"1\",\"ISYHQ\":\"1\",\"YHQID\":\"600401\",\"YHQLX\":\"2\"}"));
             Assert.Equal("1", (string)coupon["BackObject"]["relFlag"]);
-            var byCoupon = Web.Json(Q(FKFS, "op", "fklist", "YHQLX", "600401"))["BackObject"];
+            var byCoupon = Web.Json(Q(FKFS, "op", "fklist", "NAME", "60040", "YHQLX", "2"))["BackObject"];
             Assert.Equal(1, (int)byCoupon["total"]);
             Assert.Equal("满减券600401", (string)byCoupon["list"][0]["YHQMC"]);
             Assert.Equal(2, (int)Web.Json(Q(FKFS, "op", "fklist", "NAME", "60040"))["BackObject"]["total"]);

@@ -235,7 +235,9 @@ namespace BrireTo.Tests
             string page = Web.Get("StiPrintTemplateEngine.aspx?tplName=tpl_shjsddy&directPrint=2&jlbh=400401");
             Assert.Contains("<td>400401</td><td>&#29579;&#20116;</td><td>8.00</td>", page);
             Assert.Equal("4", Convert.ToString(Row("select DJLX from PRINT_LOG where JLBH=400401", null)["DJLX"]));
+            Db.Exec("delete from PRINT_LOG where JLBH=400401");
             Assert.StartsWith("%PDF", Web.Get("StiPrintTemplateEngine.aspx?tplName=tpl_shjsddy&directPrint=1&jlbh=400401"));
+            Assert.Equal("4", Convert.ToString(Row("select DJLX from PRINT_LOG where JLBH=400401", null)["DJLX"]));
             Assert.StartsWith("参数错误", Web.Get("StiPrintTemplateEngine.aspx?tplName="));
             Assert.StartsWith("无相关模板", Web.Get("StiPrintTemplateEngine.aspx?tplName=tpl_j4none"));
         }

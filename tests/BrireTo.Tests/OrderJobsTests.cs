@@ -272,6 +272,14 @@ namespace BrireTo.Tests
             Db.Exec("update B2C_DHDITEM set THSL = 1, SJJHSL = 1 where JLBH = 100273");
             Assert.Equal(0, (int)Web.Json(Item + "xfyh&jlbh=100273")["SuccFlag"]);
             Assert.Equal(-1m, (decimal)Row("select DHSL from B2C_DHD where DHDBH = :J", 100273)["DHSL"]);
+            // a till refusal voids the return order, so a rerun returns the units once
+            Order(100274, "STATUS = 2, QHBJ = 1, FDBH = null", 100001, 2);
+            Db.Exec("update B2C_DHDITEM set SJJHSL = 1 where JLBH = 100274");
+            Assert.Equal("退货参数错误", (string)Web.Json(Item + "xfyh&jlbh=100274")["ErrorMsg"]);
+            Db.Exec("update B2C_DHD set FDBH = '1' where JLBH = 100274");
+            Assert.Equal(0, (int)Web.Json(Item + "xfyh&jlbh=100274")["SuccFlag"]);
+            Assert.Equal("4 10", string.Join(" ", Db.Table("select STATUS from B2C_DHD where DHDBH = 100274 order by STATUS").Rows.Cast<DataRow>().Select(r => r[0])));
+            Assert.Equal(1m, (decimal)Row("select THSL from B2C_DHDITEM where JLBH = :J", 100274)["THSL"]);
 
             Assert.Equal("不能先发有货！", (string)Web.Json(ItemJ + "xfyh&jlbh=100271")["ErrorMsg"]);
             Assert.Equal("此订单无实际捡货数量，请直接终止订单！", (string)Web.Json(ItemJ + "xfyh&jlbh=100272")["ErrorMsg"]);

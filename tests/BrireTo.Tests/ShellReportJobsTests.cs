@@ -38,7 +38,7 @@ namespace BrireTo.Tests
             Db.Exec("insert into B2C_DHD (JLBH, STATUS, XSJE, SHRMC, DEPTID) values (700001, 1, 10.5, '甲', 1), (700002, 1, 20.25, '乙', 1), "
                 + "(700003, 0, 5, '丙', 1), (700004, 1, 7, '丁', 1)");
             Db.Exec("insert into XSDD (XSDDDM, XSDDMC, FDBH) values ('71', '七号店', '700001'), ('7101', '七号店东', '700001'), "
-                + "('7102', '七号店西', '700001'), ('72', '八号店', '700002')");
+                + "('7102', '七号店\"西', '700001'), ('72', '八号店', '700002')");
             Db.Exec("insert into HD_KPI (YEARMONTH, KPITYPE, NAME, JH, SJ) values ('700101', 0, '销售', 100, 90), ('700102', 0, '销售', 120, 130), "
                 + "('700104', 0, '销售', 80, 70), ('700101', 1, '客流', 50, 55)");
             Db.Exec("insert into HD_DQ (YEARMONTH, NAME, QS, DAYS) values ('700101', '年货节', '第1期', 10)");
@@ -140,7 +140,8 @@ namespace BrireTo.Tests
             Assert.Equal("七号店", (string)stores.Single()["XSDDMC"]);
             var places = JArray.Parse(Web.Get(menu + "&type=showdata&level=1&value=71&isAuthorizeUse=false"));
             Assert.Equal(new[] { "7101", "7102" }, places.Select(p => (string)p["XSDDDM"]));
-            Assert.Equal("七号店_七号店西", (string)JObject.Parse(Web.Get(menu + "&type=getonedata&value=7102"))["XSDDMC"]);
+            Assert.Empty(JArray.Parse(Web.Get(menu + "&type=showdata&level=1&value=&isAuthorizeUse=false")));
+            Assert.Equal("七号店_七号店\"西", (string)JObject.Parse(Web.Get(menu + "&type=getonedata&value=7102"))["XSDDMC"]);
             Assert.Equal("DropMenuList_h.ashx:无效table或code", Web.Get(menu.Replace("table=XSDD", "table=XSDD%20where%201%3D1") + "&type=showdata&level=0&value=&isAuthorizeUse=false"));
             Assert.Equal("DropMenuList_h.ashx:无效table或code", Web.Get(menu.Replace("code=XSDDDM", "code=XSDDDM%20desc%2C1") + "&type=getonedata&value=7102"));
             Assert.Equal("522222", (string)Web.Json("PRJ_BASE/usercontrols/BF_DropMenu/DropMenuList_h.ashx?type=getbmfs&name=bm")["BackObject"]["codeRule"]);

@@ -105,6 +105,11 @@ namespace NORLATEC.Web
 
 
 
+                //记录打印日志（直接打印会结束响应，须先记录）
+                if (tplName == "tpl_shjsddy")
+                {
+                    PrintReportRecord(report);
+                }
                 if (directPrint == "1")
                 {
                     DirectPrint(report);
@@ -120,12 +125,6 @@ namespace NORLATEC.Web
                 else
                 {
                     MakeReportViewer(report);
-                }
-
-                //记录打印日志
-                if (tplName == "tpl_shjsddy")
-                {
-                    PrintReportRecord(report);
                 }
             }
         }

@@ -77,14 +77,14 @@ namespace NORLATEC.Web.PRJ_BASE.usercontrols.BF_DropMenu
                     chkey = table;
                     sql = "select  *  from " + table + " order by " + orderby;
                 }
+                //配置了上级，且未传上级编号，则不加载下级。在什么情况下使用，比如类别，设定了三级，一次性去加三级数据吧，时间太久
+                if (value.Length == 0 && int.Parse(level) > 0)
+                {
+                    var _result1 = JsonConvert.DeserializeObject("[]") as JArray;
+                    return _result1;
+                }
                 if (HttpContext.Current.Cache[CompanyCode + chkey] == null)
                 {
-                    //配置了上级，且未传上级编号，则不加载下级。在什么情况下使用，比如类别，设定了三级，一次性去加三级数据吧，时间太久
-                    if (value.Length == 0 && int.Parse(level) > 0)
-                    {
-                        var _result1 = JsonConvert.DeserializeObject("[]") as JArray;
-                        return _result1;
-                    }
                     dt = GetData(sql);
                     //缓存时间设为10分钟
                     HttpContext.Current.Cache.Insert(CompanyCode + chkey, dt, null, DateTime.UtcNow.AddMinutes(10), TimeSpan.Zero);
@@ -321,7 +321,7 @@ namespace NORLATEC.Web.PRJ_BASE.usercontrols.BF_DropMenu
                     }
                 }
                 //构造JSON数据
-                string json = "{\"" + code + "\":\"" + value + "\",\"" + name + "\":\"" + name1 + "\",\"" + id + "\":\"" + id1 + "\"}";
+                string json = "{\"" + code + "\":\"" + HttpUtility.JavaScriptStringEncode(value) + "\",\"" + name + "\":\"" + HttpUtility.JavaScriptStringEncode(name1) + "\",\"" + id + "\":\"" + HttpUtility.JavaScriptStringEncode(id1) + "\"}";
                 //返回数据
                 var result = JsonConvert.DeserializeObject<JObject>(json);
                 return result;
@@ -446,11 +446,11 @@ namespace NORLATEC.Web.PRJ_BASE.usercontrols.BF_DropMenu
                     if (id != "")
                     {
                         id1 = dr[id].ToString();
-                        json += "{\"" + code + "\":\"" + codenum + "\",\"" + name + "\":\"" + name1 + "\",\"" + id + "\":\"" + id1 + "\"},";
+                        json += "{\"" + code + "\":\"" + HttpUtility.JavaScriptStringEncode(codenum) + "\",\"" + name + "\":\"" + HttpUtility.JavaScriptStringEncode(name1) + "\",\"" + id + "\":\"" + HttpUtility.JavaScriptStringEncode(id1) + "\"},";
                     }
                     else
                     {
-                        json += "{\"" + code + "\":\"" + codenum + "\",\"" + name + "\":\"" + name1 + "\"},";
+                        json += "{\"" + code + "\":\"" + HttpUtility.JavaScriptStringEncode(codenum) + "\",\"" + name + "\":\"" + HttpUtility.JavaScriptStringEncode(name1) + "\"},";
                     }
                 }
             }
