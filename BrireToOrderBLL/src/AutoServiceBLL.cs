@@ -156,9 +156,9 @@ namespace BrireTo.Order.BLL
                         }
                         baseDal.UpdateHwgztitem(hwgsrch.Rows[i]["JLBH"].ToString(), kjztitem, ref rmsg);
 
-                        // Only the first manifest entry's status, if there is one, decides cancellation. The status
-                        // codes "13", "23" and "01" trigger a full refund of every product on the
-                        // order.
+                        // Only the first manifest entry's status, if there is one, decides
+                        // cancellation. The status codes "13", "23" and "01" trigger a full refund
+                        // of every product on the order.
                         if (returnobj.ReturnBody.MftInfos.Length > 0 && (returnobj.ReturnBody.MftInfos[0].Status == "13" || returnobj.ReturnBody.MftInfos[0].Status == "23" || returnobj.ReturnBody.MftInfos[0].Status == "01"))
                         {//国检审核未过或者海关单证审核未过，则库存不足
                             //取消订单
